@@ -1,0 +1,10 @@
+using UnityEngine.Events;
+
+namespace Crosstales.DJ
+{
+   /// <summary>Serializable event for filter changes.</summary>
+   [System.Serializable]
+   public class FilterChangeEvent : UnityEvent
+   {
+   }
+}

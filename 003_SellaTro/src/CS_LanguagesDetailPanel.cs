@@ -1,0 +1,205 @@
+using System;
+using System.Text;
+using CodeStage.AntiCheat.ObscuredTypes;
+using crosstales.BWF.Data;
+using crosstales.BWF.Manager;
+using crosstales.BWF.Model;
+using SellaTro.Data;
+using SimpleFileBrowser;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using static SellaTro.CS_GlobalCollections;
+using static SellaTro.CS_GlobalData;
+
+namespace SellaTro
+{
+    /// <summary>
+    /// Detail panel for one language entry, keyed by Name rather than Category: shows its source
+    /// and description, and drives add, duplicate, edit and delete.
+    /// </summary>
+    public class CS_LanguagesDetailPanel : MonoBehaviour
+    {
+        #region SECTION 1 : Serializable Fields
+
+        [Header("Dialog Specific")]
+        public ScrollRect DialogScrollRect = null;
+        public GameObject EditorControls = null;
+        public Button AddButton = null;
+        public Button DuplicateButton = null;
+        public Button DeleteButton = null;
+        public Button EditButton = null;
+
+        [Header("Language Specific Fields")]
+        public TextMeshProUGUI Title = null;
+        public TextMeshProUGUI Source = null;
+        public Image Portrait = null;
+        public CS_TMPLinkable Description = null;
+
+        #endregion
+
+        //////////////////////////////////////////////////
+
+        #region SECTION 2 : Non-Serialized Fields
+
+        [NonSerialized] public CS_CompendiumDataEditorLanguages MainEditorWindow = null;
+
+        DS_LanguagesJSON.DS_LanguageData MainData = null;
+        bool ListenersAssigned = false;
+        CS_LanguagesEditor LanguageEditor = null;
+        [SerializeField] GameObject LanguageEditorPrefab = null;
+
+        #endregion
+
+        //////////////////////////////////////////////////
+
+        #region SECTION 3 : Universal Methods
+        public void PopulatePanel(DS_LanguagesJSON.DS_LanguageData _LanguageData, bool _ShowAllDetails, bool _ExposeControls, bool _ExposeAddButton)
+        {
+            MainData = _LanguageData;
+            Title.text = MainData.Name;
+            EditorControls.SetActive(_ExposeControls);
+            AddButton.gameObject.SetActive(_ExposeAddButton);
+            Source.text = GlobalDataInstance.RulesReferenceData.GetSourceDisplay(MainData.SourceID);
+            StringBuilder DescriptionText = new StringBuilder();
+            if (!string.IsNullOrEmpty(MainData.Description)) DescriptionText.AppendFormat("<style=Description>{0}</style><br><br>", MainData.Description);
+            // This marker is added after the description, so it appears below the description text
+            // when both are present.
+            if (!string.IsNullOrEmpty(MainData.ActionScript)) DescriptionText.Append("<align=center><color=green>HAS ACTION SCRIPT ASSIGNED</color></align>");
+            Description.SetText(DescriptionText.ToString());
+
+            if (DialogScrollRect != null) DialogScrollRect.verticalNormalizedPosition = 1f;
+
+
+
+            // Listeners are attached only on the first populate; the panel is reused across
+            // selections, so attaching again would fire each action once per earlier populate.
+            if (!ListenersAssigned)
+            {
+                AddButton.onClick.AddListener(() =>
+                {
+                    ModalPanelDetails MPD = new ModalPanelDetails("", "Do you want to add a new language?");
+                    MPD.Button1Details = new EventButtonDetails("Cancel", () => { });
+                    MPD.Button2Details = new EventButtonDetails("Add New Language", () => { AddData(); });
+                    CS_DialogModule.DialogController.AskQuestion(MPD, true);
+                });
+
+                DuplicateButton.onClick.AddListener(() =>
+                {
+                    ModalPanelDetails MPD = new ModalPanelDetails("", "Do you want to duplicate the selected language?");
+                    MPD.Button1Details = new EventButtonDetails("Cancel", () => { });
+                    MPD.Button2Details = new EventButtonDetails("Duplicate Language", () => { DuplicateData(); });
+                    CS_DialogModule.DialogController.AskQuestion(MPD, true);
+                });
+
+                DeleteButton.onClick.AddListener(() =>
+                {
+                    ModalPanelDetails MPD = new ModalPanelDetails("", "Do you want to remove the selected language?");
+                    MPD.Button1Details = new EventButtonDetails("Cancel", () => { });
+                    MPD.Button2Details = new EventButtonDetails("Remove Language", () => { DeleteData(); });
+                    CS_DialogModule.DialogController.AskQuestion(MPD, true);
+                });
+
+                EditButton.onClick.AddListener(() =>
+                {
+                    EditData();
+                });
+
+                ListenersAssigned = true;
+            }
+
+
+
+            DuplicateButton.interactable = true;
+            DeleteButton.interactable = true;
+            EditButton.interactable = true;
+
+            // "NOTHING FOUND" is the placeholder entry for an empty search, so editing controls
+            // are hidden even when _ExposeControls is true.
+            if (MainData.Name == "NOTHING FOUND") EditorControls.SetActive(false);
+        }
+
+        /// <summary>
+        /// Resets the panel to a no-selection state; the buttons are made non-interactable, but
+        /// EditorControls visibility is left unchanged.
+        /// </summary>
+        public void ClearPanel()
+        {
+            Title.text = "Nothing Selected";
+            Source.text = "";
+            Description.ClearText();
+
+            DuplicateButton.interactable = false;
+            DeleteButton.interactable = false;
+            EditButton.interactable = false;
+        }
+        #endregion
+
+        //////////////////////////////////////////////////
+
+        #region SECTION 4 : Type-Specific Methods 
+
+        private void AddData()
+        {
+            // Clearing the search box first lets the new entry appear when RefreshSearch runs
+            // after the editor closes.
+            MainEditorWindow.CompendiumEditorController.SearchInput.text = "";
+            LanguageEditor = Instantiate(LanguageEditorPrefab, CS_DialogGameModule.DialogController.transform).GetComponent<CS_LanguagesEditor>();
+            LanguageEditor.SetData(null);
+            // The callback destroys the editor in every case, and refreshes and selects the
+            // returned ID only on success.
+            LanguageEditor.PopulatePanel("New Language", ENUM_EditMode.Add, (bool _Success, string _ID) =>
+            {
+                if (LanguageEditor != null) Destroy(LanguageEditor.gameObject);
+                if (_Success) MainEditorWindow.RefreshSearch(_ID);
+            });
+        }
+
+        private void DuplicateData()
+        {
+            LanguageEditor = Instantiate(LanguageEditorPrefab, CS_DialogGameModule.DialogController.transform).GetComponent<CS_LanguagesEditor>();
+            LanguageEditor.SetData(MainData);
+            LanguageEditor.PopulatePanel("Duplicate Language", ENUM_EditMode.Duplicate, (bool _Success, string _ID) =>
+            {
+                if (LanguageEditor != null) Destroy(LanguageEditor.gameObject);
+                if (_Success) MainEditorWindow.RefreshSearch(_ID);
+            });
+        }
+
+        /// <summary>
+        /// Deletes the first entry found from the end of the list whose Name matches the shown one,
+        /// ignoring case, then saves and reloads. Duplicate names lose only one entry; with no
+        /// match nothing is saved.
+        /// </summary>
+        private void DeleteData()
+        {
+            for (int i = GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData.Count - 1; i >= 0; i--)
+            {
+                if (GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData[i].Name.Equals(MainData.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData.RemoveAt(i);
+                    GlobalDataInstance.LanguagesData.SaveJSON();
+                    GlobalDataInstance.LanguagesData.LoadJSON();
+                    // The deleted entry is gone, so the search refreshes to the placeholder
+                    // selection.
+                    MainEditorWindow.RefreshSearch("NOTHING FOUND");
+                    return;
+                }
+            }
+        }
+
+        private void EditData()
+        {
+            LanguageEditor = Instantiate(LanguageEditorPrefab, CS_DialogGameModule.DialogController.transform).GetComponent<CS_LanguagesEditor>();
+            LanguageEditor.SetData(MainData);
+            LanguageEditor.PopulatePanel("Change Language", ENUM_EditMode.Edit, (bool _Success, string _ID) =>
+            {
+                if (LanguageEditor != null) Destroy(LanguageEditor.gameObject);
+                if (_Success) MainEditorWindow.RefreshSearch(_ID);
+            });
+        }
+
+        #endregion
+    }
+}

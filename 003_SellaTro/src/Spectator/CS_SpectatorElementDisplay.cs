@@ -1,0 +1,11 @@
+namespace SellaTro.Spectator
+{
+    //=================================================
+    //
+    // CS_SpectatorElementDisplay:
+    //
+    //=================================================
+    public class CS_SpectatorElementDisplay : BC_SpectatorPanel
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace SellaTro.Spectator
+{
+    //=================================================
+    //
+    // CS_SpectatorEncounter:
+    //
+    //=================================================
+    public class CS_SpectatorEncounter : BC_SpectatorPanel
+    {
+    }
+}

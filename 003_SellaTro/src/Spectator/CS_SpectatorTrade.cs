@@ -1,0 +1,12 @@
+using TMPro;
+using UnityEngine;
+
+namespace SellaTro.Spectator
+{
+    /// <summary>
+    /// Trade panel using only the base panel behaviour.
+    /// </summary>
+    public class CS_SpectatorTrade : BC_SpectatorPanel
+    {
+    }
+}
