@@ -11,7 +11,7 @@ using SellaTro.Data;
 
 namespace SellaTroStart
 {
-    public static class SceneTable
+    public static partial class SceneTable
     {
         public const string StartUpScene = "SC___StartUp";
 
@@ -53,21 +53,17 @@ namespace SellaTroStart
             ["SC_SpectatorEngine"] = new[] { "CS_SpectatorStreamingEngine" },
         };
 
-        /// <summary>Objects a scene holds inactive at load (the code activates them): controller field names.</summary>
-        static readonly Dictionary<string, string[]> StartsHidden = new Dictionary<string, string[]>
+        /// <summary>What the scene files of the start-up and main-menu scenes hold (rules: start/SceneParts.cs).</summary>
+        static readonly (string Class, string Field, string Rule)[] CoreParts =
         {
-            [StartUpScene] = new[] { "PressAKey" },
-            ["SC__MainMenu"] = new[] { "SubscribeMenuButton", "GamesMasterMenuButton" },
-        };
-
-        /// <summary>Layout the scene files hold: (class, field, field of the container it sits in), so hiding or fading the container hides it.</summary>
-        static readonly (string Class, string Field, string Parent)[] Nesting =
-        {
-            ("CS_StartUpController", "LoadingAndUpgradeMessage", "LoadingAndUpgradeCanvas"),
-            ("CS_StartUpController", "SecondaryUpgradeMessage", "LoadingAndUpgradeCanvas"),
-            ("CS_MainMenuController", "LoadingAndUpgradeMessage", "LoadingAndUpgradeCanvas"),
-            ("CS_MainMenuController", "SecondaryUpgradeMessage", "LoadingAndUpgradeCanvas"),
-            ("CS_HelpScreen", "BackgroundCloseButton", "HelpScreenCanvas"),
+            ("CS_StartUpController", "PressAKey", "hidden"),
+            ("CS_MainMenuController", "SubscribeMenuButton", "hidden"),
+            ("CS_MainMenuController", "GamesMasterMenuButton", "hidden"),
+            ("CS_StartUpController", "LoadingAndUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
+            ("CS_StartUpController", "SecondaryUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
+            ("CS_MainMenuController", "LoadingAndUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
+            ("CS_MainMenuController", "SecondaryUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
+            ("CS_HelpScreen", "BackgroundCloseButton", "in:HelpScreenCanvas"),
         };
 
         /// <summary>Singletons of the GlobalControllersPrefab (logic) and the GlobalCanvasPrefab (UI), one child object each.</summary>
@@ -143,6 +139,8 @@ namespace SellaTroStart
         public static void RegisterAll()
         {
             foreach (string name in Roots.Keys) { string n = name; SceneManager.RegisterScene(n, () => Build(n)); }
+            Engine.SceneReference = SceneReference;
+            Engine.ScenePart = ScenePart;
         }
 
         /// <summary>A class of the program by its name under namespace SellaTro (null if the program has none).</summary>
@@ -159,7 +157,6 @@ namespace SellaTroStart
                 var go = new GameObject(c.Replace("CS_", ""));
                 go.SetActive(false);    // fields first (as the scene file holds them), then Awake
                 Component comp = go.AddComponent(t);
-                Nest(comp);
                 if (comp is CS_StartUpController)
                 {
                     var shelf = new GameObject("Prefabs");
@@ -167,9 +164,6 @@ namespace SellaTroStart
                     SetObjectField(comp, "GlobalControllersPrefab", ControllersPrefab(shelf.transform));
                     SetObjectField(comp, "GlobalCanvasPrefab", CanvasPrefab(shelf.transform));
                 }
-                if (StartsHidden.TryGetValue(scene, out string[] hidden))
-                    foreach (string f in hidden)
-                        if (comp.GetType().GetField(f, Fields)?.GetValue(comp) is Component part) part.gameObject.SetActive(false);
                 go.SetActive(true);
             }
             new GameObject("StatusBar").AddComponent<CS_CurrentGameState>();
@@ -207,14 +201,6 @@ namespace SellaTroStart
             go.transform.SetParent(root.transform, false);
             Component c = go.AddComponent(t);
             ClearSceneReferences(c);
-            Nest(c);
-        }
-
-        static void Nest(Component c)
-        {
-            foreach (var (cls, field, parent) in Nesting)
-                if (c.GetType().Name == cls && c.GetType().GetField(field, Fields)?.GetValue(c) is Component child && c.GetType().GetField(parent, Fields)?.GetValue(c) is Component box)
-                    child.transform.SetParent(box.transform, false);
         }
 
         /// <summary>A prefab holds no reference to scene objects: fields hidden from the inspector (set from code) and fields of a

@@ -18,6 +18,12 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         /// <summary>Runs once per frame after Update (for stand-ins that advance on their own, e.g. audio, tweens, web requests).</summary>
         public static event Action FrameUpdate;
+        /// <summary>The host's part of the scene and prefab files (the start's scene table). SceneReference answers a null serialized reference
+        /// before a blank placeholder is made (true: the scene gives it, the value may stay null); ScenePart runs when a component has its
+        /// serialized fields, before it wakes.</summary>
+        public delegate bool SceneReferenceHandler(Component owner, FieldInfo field, out Object value);
+        public static SceneReferenceHandler SceneReference;
+        public static Action<Component> ScenePart;
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<ScriptableObject> assets = new List<ScriptableObject>();
@@ -185,8 +191,43 @@ namespace UnityEngine
                     try { f.SetValue(o, Activator.CreateInstance(f.FieldType)); } catch (Exception) { }
         }
 
-        /// <summary>Fills each null serialized field of a UnityEngine.Object type with a blank placeholder named after the field.</summary>
-        public static void FillSerializedFields(Component c) => Fill(c, c.transform);
+        /// <summary>Fills each null serialized field of a UnityEngine.Object type with a blank placeholder named after the field (or what the
+        /// host's scene part gives), then lets the scene part set the component up as its scene or prefab holds it.</summary>
+        public static void FillSerializedFields(Component c)
+        {
+            Fill(c, c.transform);
+            try { ScenePart?.Invoke(c); } catch (Exception ex) { Debug.LogException(ex); }
+        }
+
+        /// <summary>A blank object as a scene or prefab file holds it (it answers GetComponent by adding the kind asked for), made inactive.</summary>
+        public static GameObject BlankObject(string name, Transform parent)
+        {
+            var g = new GameObject(name) { isPlaceholder = true };
+            g.SetActive(false);
+            if (parent != null) g.transform.SetParent(parent, false);
+            return g;
+        }
+
+        /// <summary>Inactive, kept root that holds prefab assets: never awake and never found as scene objects.</summary>
+        public static Transform PrefabShelf
+        {
+            get
+            {
+                if (shelf == null || shelf.destroyed) { shelf = new GameObject("PrefabAssets") { dontDestroy = true }; shelf.SetActive(false); }
+                return shelf.transform;
+            }
+        }
+        static GameObject shelf;
+        static bool Shelved(GameObject g) => shelf != null && g.transform.root == shelf.transform;
+
+        /// <summary>The component type a blank placeholder holds for T: T itself, or an abstract T's only concrete kind (several kinds: the
+        /// scene or prefab file says which, so none is guessed).</summary>
+        internal static Type Sole(Type t)
+        {
+            Type c = Concrete(t);
+            if (c == null || c == t || t.IsInterface) return c;
+            return AllTypes().Count(x => t.IsAssignableFrom(x) && !x.IsAbstract && !x.IsInterface && !x.ContainsGenericParameters) == 1 ? c : null;
+        }
 
         static void Fill(Object target, Transform owner)
         {
@@ -197,6 +238,9 @@ namespace UnityEngine
                     // a native component's parts (e.g. a dropdown's item image) are filled too; its assets (sprites) stay as made
                     if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(target) == null && (!StandIn(f.DeclaringType) || typeof(Component).IsAssignableFrom(f.FieldType)))
                     {
+                        // a link to another of the object's own kind is set by the code at run time (a prefab holds none)
+                        if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.IsInstanceOfType(target)) continue;
+                        if (target is Component c && SceneReference != null && SceneReference(c, f, out Object given)) { if (given != null) f.SetValue(target, given); continue; }
                         Object v = Placeholder(f.FieldType, f.Name, owner);
                         if (v != null) f.SetValue(target, v);
                     }
@@ -208,7 +252,7 @@ namespace UnityEngine
         {
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
-                Type ct = t == typeof(GameObject) || typeof(Transform).IsAssignableFrom(t) ? t : Concrete(t);
+                Type ct = t == typeof(GameObject) || typeof(Transform).IsAssignableFrom(t) ? t : Sole(t);
                 if (ct == null) return null;
                 // a scene refers to the one instance (of a kind no class holds twice: ten Turntables are ten), to its root controllers, and (for
                 // a kind no class holds twice) to the one part of a root controller (a panel the root and its parts share), or made before it
@@ -255,7 +299,7 @@ namespace UnityEngine
         {
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return assets.Where(a => !a.destroyed && type.IsInstanceOfType(a)).ToList();
-            var live = objects.Where(g => !g.destroyed && (includeInactive || g.activeInHierarchy)).ToList();
+            var live = objects.Where(g => !g.destroyed && (includeInactive || g.activeInHierarchy) && !Shelved(g)).ToList();
             if (type.IsAssignableFrom(typeof(GameObject)) && type != typeof(object)) return live;
             return live.SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToList<Object>();
         }

@@ -44,7 +44,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            return isPlaceholder && Engine.CanAdd(type) ? AddComponent(Engine.Concrete(type)) : null;
+            return isPlaceholder && Engine.CanAdd(type) && Engine.Sole(type) != null ? AddComponent(Engine.Sole(type)) : null;
         }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();

@@ -1,0 +1,130 @@
+// The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
+// as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
+// Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
+// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+
+namespace SellaTroStart
+{
+    public static partial class SceneTable
+    {
+        static Dictionary<string, List<(string Field, string Rule)>> parts;
+
+        static Dictionary<string, List<(string Field, string Rule)>> Parts => parts ??=
+            new[] { CoreParts, SettingsParts, BundleParts, CharacterParts, EditorParts, CampaignParts, LobbyParts }.SelectMany(x => x)
+                .GroupBy(p => p.Class).ToDictionary(g => g.Key, g => g.Select(p => (p.Field, p.Rule)).ToList());
+
+        /// <summary>The rules for a component's class and its base classes.</summary>
+        static IEnumerable<(string Field, string Rule)> RulesOf(Component c)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                if (Parts.TryGetValue(t.Name, out var list))
+                    foreach (var p in list) yield return p;
+        }
+
+        static FieldInfo FieldOf(Component c, string name)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                if (t.GetField(name, Fields | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
+            return null;
+        }
+
+        static GameObject ObjectOf(object v) => v is GameObject g ? g : (v as Component)?.gameObject;
+
+        /// <summary>A reference the scene gives: a prefab or scene object holding a class, or none.</summary>
+        static bool SceneReference(Component owner, FieldInfo field, out UnityEngine.Object value)
+        {
+            value = null;
+            foreach (var (f, rule) in RulesOf(owner))
+            {
+                if (f != field.Name) continue;
+                if (rule == "empty") return true;
+                bool prefab = rule.StartsWith("prefab:");
+                if (!prefab && !rule.StartsWith("holds:")) continue;
+                Type t = ProgramType(rule.Substring(rule.IndexOf(':') + 1));
+                if (t == null) { Debug.LogError("Start: no class " + rule); return false; }
+                GameObject g = Engine.BlankObject(field.Name, prefab ? Engine.PrefabShelf : owner.transform);
+                g.AddComponent(t);
+                g.SetActive(true);
+                value = field.FieldType == typeof(GameObject) ? g : (UnityEngine.Object)g.GetComponent(field.FieldType);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>Sets a component up as its scene or prefab holds it.</summary>
+        static void ScenePart(Component c)
+        {
+            foreach (var (name, rule) in RulesOf(c).ToList())
+            {
+                if (name == "")
+                {
+                    if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
+                    continue;
+                }
+                FieldInfo f = FieldOf(c, name);
+                if (f == null) { Debug.LogError("Start: " + c.GetType().Name + " has no field " + name); continue; }
+                string arg = rule.Contains(':') ? rule.Substring(rule.IndexOf(':') + 1) : "";
+                object v = f.GetValue(c);
+                switch (rule.Split(':')[0])
+                {
+                    case "hidden": case "shown": ObjectOf(v)?.SetActive(rule == "shown"); break;
+                    case "in":
+                        GameObject box = ObjectOf(FieldOf(c, arg)?.GetValue(c));
+                        if (box != null && ObjectOf(v) is GameObject child) child.transform.SetParent(box.transform, false);
+                        break;
+                    case "same":
+                        object other = FieldOf(c, arg)?.GetValue(c);
+                        if (ObjectOf(v) is GameObject made && made != ObjectOf(other) && made.transform.parent == c.transform) UnityEngine.Object.DestroyImmediate(made);
+                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : other is GameObject og ? og.GetComponent(f.FieldType) : other);
+                        break;
+                    case "options":
+                        if (v is TMP_Dropdown d && d.options.Count == 0) d.AddOptions(arg.Split('|').ToList());
+                        break;
+                    case "value":
+                        f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, arg) : Convert.ChangeType(arg, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                        break;
+                    case "rows":
+                        Rows(c, f, arg);
+                        break;
+                }
+            }
+        }
+
+        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
+        static void Rows(Component c, FieldInfo f, string arg)
+        {
+            string[] a = arg.Split(':');
+            int n = int.Parse(a[0]);
+            Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+            if (f.GetValue(c) is ICollection have && have.Count > 0) return;
+            Type holds = a.Length > 1 ? ProgramType(a[1]) : element;
+            var rows = new List<object>();
+            for (int i = 0; i < n; i++)
+            {
+                GameObject g = Engine.BlankObject(f.Name + i, c.transform);
+                if (element != typeof(GameObject)) g.AddComponent(holds);
+                g.SetActive(true);
+                rows.Add(element == typeof(GameObject) ? g : (object)g.GetComponent(element));
+            }
+            if (f.FieldType.IsArray)
+            {
+                Array arr = Array.CreateInstance(element, n);
+                for (int i = 0; i < n; i++) arr.SetValue(rows[i], i);
+                f.SetValue(c, arr);
+            }
+            else
+            {
+                var list = (IList)Activator.CreateInstance(f.FieldType);
+                foreach (object r in rows) list.Add(r);
+                f.SetValue(c, list);
+            }
+        }
+    }
+}
