@@ -94,6 +94,15 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void Characters_FirstLoadWithoutFile_ListsNone()
+        {
+            // in the game set's folder the file is made as "{}" and read back: the engine's reader leaves no list null
+            Directory.CreateDirectory(CS_GlobalConst.__JSON_ROOT__ + "gamesets/set1");
+            Data.CharactersData.LoadJSON();
+            Assert.Empty(Data.CharactersData.CharactersAllJSON.CharacterAllData);
+        }
+
+        [Fact]
         public void Bundles_LocalFileCreated_LoadsAnEmptyIndexThatAnswersQueries()
         {
             IEnumerator load = Data.BundlesData.CheckLocalFileCreatedAndLoad();

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using SellaTro.Cloud;
 using SellaTroStart;
@@ -53,6 +55,18 @@ namespace SellaTro.Tests
             s.Do("click Free Forever Version");
             Assert.Equal("SC__MainMenu", Scene);
             return s;
+        }
+
+        /// <summary>The test's jump back to the main menu (closing what the last route left open), with valid settings and its modal prompt
+        /// (no game sets) answered "No Thanks".</summary>
+        static void ReturnToMainMenu(Session s)
+        {
+            foreach (BC_DialogBox d in UnityEngine.Object.FindObjectsOfType<BC_DialogBox>()) UnityEngine.Object.Destroy(d.gameObject);
+            CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.SettingsAreValid = true;
+            CS_SceneLoader.SceneLoaderInstance.LoadScene("SC__MainMenu");
+            s.Do("wait 2");
+            s.Do("click No Thanks");
+            Assert.Null(s.Error);
         }
 
         [Fact]
@@ -134,11 +148,7 @@ namespace SellaTro.Tests
             };
             foreach (var route in routes)
             {
-                if (Scene != "SC__MainMenu")
-                {
-                    CS_SceneLoader.SceneLoaderInstance.LoadScene("SC__MainMenu");
-                    s.Do("wait 2");
-                }
+                if (Scene != "SC__MainMenu") ReturnToMainMenu(s);
                 foreach (string line in route.Lines)
                 {
                     s.Do(line);
@@ -152,6 +162,7 @@ namespace SellaTro.Tests
         public void MainMenu_Subscribe_OpensTheSubscribeDialog()
         {
             Session s = ToMainMenu();
+            ReturnToMainMenu(s);
             s.Do("click SubscribeMenuButton");
             Assert.Null(s.Error);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<CS_SubscribeUpgradeComingSoon>());
@@ -171,10 +182,56 @@ namespace SellaTro.Tests
             Assert.Single(UnityEngine.Object.FindObjectsOfType<CS_BundleManagerController>());
         }
 
+        /// <summary>A component whose coroutine hides its own object in its last step.</summary>
+        sealed class SelfHiding : MonoBehaviour
+        {
+            IEnumerator Start() { yield return null; gameObject.SetActive(false); }
+        }
+
+        [Fact]
+        public void HandlerThrows_LoggedWithBang_SessionGoesOn()
+        {
+            Session s = Session.Boot();
+            var boom = new GameObject("Boom").AddComponent<UnityEngine.UI.Button>();
+            boom.onClick.AddListener(() => throw new InvalidOperationException("boom"));
+            s.Do("click Boom");
+            Assert.Equal("InvalidOperationException: boom", Assert.Single(s.Exceptions).Split(" (")[0]);
+            new GameObject("Hider").AddComponent<SelfHiding>();
+            s.Do("key Space");
+            Assert.Empty(s.Exceptions);
+            AssertShows(s, "Free Version");
+        }
+
+        [Fact]
+        public void InstallBundle_ContentServerBundle_AsksWithItsSize()
+        {
+            Session s = ToMainMenu();
+            CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.SettingsAreValid = true;
+            CS_SceneLoader.SceneLoaderInstance.LoadScene("SC__MainMenu");
+            s.Do("wait 2");
+            s.Do("click Yes Please");
+            var table = UnityEngine.Object.FindObjectOfType<CS_BundleManagerAvailableBundleTable>(true);
+            var pack = new SellaTro.Data.DS_PackIndex.DS_PackIndexData { ID = "freshinstall/ugm_core_fresh_install", FolderID = "UGM_CORE_FRESH_INSTALL" };
+            CS_GlobalCanvas.GlobalCanvasInstance.StartCoroutine((IEnumerator)typeof(CS_BundleManagerAvailableBundleTable)
+                .GetMethod("InstallBundle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(table, new object[] { pack, "Game Set Pack" }));
+            s.Do("wait 2");
+            // the size check (a HEAD on the bundle) passes: the install question, not "a problem fetching the bundle package"
+            AssertShows(s, "Install Bundle UGM_CORE_FRESH_INSTALL?");
+        }
+
+        [Fact]
+        public void RecordFileSize_ContentServerMp3_ReadFromTheContentFolder()
+        {
+            string file = Path.Combine(UnityEngine.Networking.UnityWebRequest.ContentFolder, "Data+Versions", "Previews", "preview.mp3");
+            var record = new Crosstales.DJ.Model.Record(UnityEngine.Networking.UnityWebRequest.ContentServerRoot + "Data+Versions/Previews/preview.mp3");
+            Assert.Equal(new FileInfo(file).Length, record.FileSize);
+        }
+
         [Fact]
         public void MainMenu_Quit_EndsTheProgram()
         {
             Session s = ToMainMenu();
+            ReturnToMainMenu(s);
             s.Do("click QuitButton");
             s.Do("click Yes Please");
             Assert.True(s.Ended);

@@ -395,6 +395,7 @@ namespace UnityEngine
                 bool more;
                 try { more = top.MoveNext(); }
                 catch (Exception ex) { Debug.LogException(ex); Finish(c); return; }
+                if (c.done) return;     // the step stopped its own coroutine (its owner was hidden or destroyed)
                 if (!more)
                 {
                     c.stack.Pop();

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.JsonUtility: hands on to Newtonsoft.Json with the engine's rules (public and [SerializeField] fields only,
-// no properties, no dictionaries, [NonSerialized] skipped, UnityEngine.Object references not written as values, null strings/lists/classes written blank).
+// no properties, no dictionaries, [NonSerialized] skipped, UnityEngine.Object references not written as values, null strings/lists/classes written blank, no list/array or nested class left null when read).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +33,7 @@ namespace UnityEngine
                 if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
                 return !(t.Namespace ?? "").StartsWith("System") && t.IsDefined(typeof(SerializableAttribute), false);   // no DateTime, decimal, ...
             }
+            internal IEnumerable<FieldInfo> Fields(Type t) => GetSerializableMembers(t).Cast<FieldInfo>();
             internal static Type Element(Type t) => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization ms)
@@ -48,6 +49,7 @@ namespace UnityEngine
                 JsonObjectContract c = base.CreateObjectContract(t);
                 c.OnSerializingCallbacks.Add((o, ctx) => depth++);
                 c.OnSerializedCallbacks.Add((o, ctx) => depth--);
+                c.OnDeserializedCallbacks.Add((o, ctx) => NoNulls(o, 0));
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(t))
                 {
                     c.OnSerializingCallbacks.Add((o, ctx) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
@@ -69,16 +71,38 @@ namespace UnityEngine
                 if (v != null) return v;
                 if (type == typeof(string)) return "";
                 if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-                if (UnityRules.Element(type) != null || (type.IsClass && depth < 7 && type.GetConstructor(Type.EmptyTypes) != null)) return Activator.CreateInstance(type);
+                if (UnityRules.Element(type) != null || (type.IsClass && depth < MaxDepth && type.GetConstructor(Type.EmptyTypes) != null)) return Activator.CreateInstance(type);
                 return null;
             }
         }
 
         [ThreadStatic] static int depth;   // nesting of the object being written (the engine stops blank classes at its depth limit)
+        const int MaxDepth = 7;
 
+        // a read object has no null list/array (empty when the text lacks it) and no null nested serializable class (a blank one), all the way down
+        static void NoNulls(object o, int level)
+        {
+            foreach (FieldInfo f in rules.Fields(o.GetType()))
+            {
+                Type t = f.FieldType;
+                object v = f.GetValue(o);
+                if (v == null && t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+                else if (v == null && UnityRules.Element(t) != null) f.SetValue(o, Activator.CreateInstance(t));
+                else if (v == null && t.IsClass && t != typeof(string) && !t.IsAbstract && level < MaxDepth
+                         && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    f.SetValue(o, v = Activator.CreateInstance(t, true));
+                if (v != null && UnityRules.Element(t) == null && t != typeof(string) && !t.IsPrimitive && !t.IsEnum && level < MaxDepth)
+                {
+                    NoNulls(v, level + 1);
+                    if (t.IsValueType) f.SetValue(o, v);
+                }
+            }
+        }
+
+        static readonly UnityRules rules = new UnityRules();
         static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings
         {
-            ContractResolver = new UnityRules(),
+            ContractResolver = rules,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,

@@ -40,6 +40,8 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public Camera pressEventCamera { get; set; }
         public InputButton button { get; set; }
+        /// <summary>The object being dragged (the one with the drag handler), for the drop target.</summary>
+        public GameObject pointerDrag { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -50,6 +52,7 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }

@@ -60,12 +60,20 @@ namespace UnityEngine.Networking
             }
         }
 
+        /// <summary>The local file or folder that a content server URL stands for (null for another URL).</summary>
+        internal static string ContentPath(string u) => u.StartsWith(ContentServerRoot, StringComparison.OrdinalIgnoreCase)
+            ? Path.Combine(ContentFolder, Uri.UnescapeDataString(u.Substring(ContentServerRoot.Length).Split('?', '#')[0])) : null;
+
+        /// <summary>Bytes the server sends for a file, or for a bundle (a folder here) the bytes of its files.</summary>
+        internal static long Size(string path) => File.Exists(path) ? new FileInfo(path).Length
+            : Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+
         void Execute()
         {
             string path = null, u = url?.Trim() ?? "";
             bool remote = u.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || u.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
-            if (u.StartsWith(ContentServerRoot, StringComparison.OrdinalIgnoreCase))
-                path = Path.Combine(ContentFolder, Uri.UnescapeDataString(u.Substring(ContentServerRoot.Length).Split('?', '#')[0]));
+            if (ContentPath(u) != null)
+                path = ContentPath(u);
             else if (u.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
                 path = new Uri(u).LocalPath;
             else if (!remote && u.Length > 0)
@@ -76,10 +84,11 @@ namespace UnityEngine.Networking
             {
                 Fail(Result.ConnectionError, "Cannot connect to destination host");
             }
-            else if (File.Exists(path) || Directory.Exists(path) && downloadHandler is DownloadHandlerAssetBundle)
+            // a bundle folder is fetched as a bundle, and a HEAD on the server's bundle answers its size
+            else if (File.Exists(path) || Directory.Exists(path) && (downloadHandler is DownloadHandlerAssetBundle || method == kHttpVerbHEAD && ContentPath(u) != null))
             {
                 responseCode = 200;
-                if (File.Exists(path)) responseHeaders["Content-Length"] = new FileInfo(path).Length.ToString();
+                responseHeaders["Content-Length"] = Size(path).ToString();
                 if (method != kHttpVerbHEAD)
                 {
                     try { downloadHandler?.Receive(File.Exists(path) ? File.ReadAllBytes(path) : null, path); }

@@ -69,7 +69,7 @@ namespace UnityEngine.SceneManagement
             try { builders[name](); }
             catch (Exception ex) { Debug.LogException(ex); }
             finally { Engine.building = false; if (mode == LoadSceneMode.Additive) activeName = keep; }
-            sceneLoaded?.Invoke(new Scene(name), mode);
+            try { sceneLoaded?.Invoke(new Scene(name), mode); } catch (Exception ex) { Debug.LogException(ex); }
         }
 
         internal static void Reset() { pending.Clear(); activeName = ""; }
