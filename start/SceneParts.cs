@@ -1,7 +1,8 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
 // Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
-// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object.
+// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object; a Field (or an in: target)
+// that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,14 +70,14 @@ namespace SellaTroStart
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
-                if (f == null) { Debug.LogError("Start: " + c.GetType().Name + " has no field " + name); continue; }
+                if (f == null && rule != "hidden" && rule != "shown") { Debug.LogError("Start: " + c.GetType().Name + " has no field " + name); continue; }
                 string arg = rule.Contains(':') ? rule.Substring(rule.IndexOf(':') + 1) : "";
-                object v = f.GetValue(c);
+                object v = f != null ? f.GetValue(c) : PlainObject(c, name);
                 switch (rule.Split(':')[0])
                 {
                     case "hidden": case "shown": ObjectOf(v)?.SetActive(rule == "shown"); break;
                     case "in":
-                        GameObject box = ObjectOf(FieldOf(c, arg)?.GetValue(c));
+                        GameObject box = ObjectOf(FieldOf(c, arg) is FieldInfo bf ? bf.GetValue(c) : PlainObject(c, arg));
                         if (box != null && ObjectOf(v) is GameObject child) child.transform.SetParent(box.transform, false);
                         break;
                     case "same":
@@ -95,6 +96,15 @@ namespace SellaTroStart
                         break;
                 }
             }
+        }
+
+        /// <summary>A plain object of the scene under the component, named so (no field refers to it), made active on first use.</summary>
+        static GameObject PlainObject(Component c, string name)
+        {
+            if (c.transform.Find(name) is Transform t) return t.gameObject;
+            GameObject g = Engine.BlankObject(name, c.transform);
+            g.SetActive(true);
+            return g;
         }
 
         /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
