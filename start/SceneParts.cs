@@ -1,7 +1,9 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
-// Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
-// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object.
+// Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
+// | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
+// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
+// holds:Class: the object holds that class too). same:Field.Other reaches through a field to another component's field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -66,6 +68,7 @@ namespace SellaTroStart
                 if (name == "")
                 {
                     if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
+                    else if (rule.StartsWith("holds:") && c.GetComponent(ProgramType(rule.Substring(6))) == null) c.gameObject.AddComponent(ProgramType(rule.Substring(6)));
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
@@ -80,7 +83,8 @@ namespace SellaTroStart
                         if (box != null && ObjectOf(v) is GameObject child) child.transform.SetParent(box.transform, false);
                         break;
                     case "same":
-                        object other = FieldOf(c, arg)?.GetValue(c);
+                        object other = c;
+                        foreach (string step in arg.Split('.')) other = other is Component oc ? FieldOf(oc, step)?.GetValue(oc) : null;
                         if (ObjectOf(v) is GameObject made && made != ObjectOf(other) && made.transform.parent == c.transform) UnityEngine.Object.DestroyImmediate(made);
                         f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : other is GameObject og ? og.GetComponent(f.FieldType) : other);
                         break;
@@ -88,7 +92,17 @@ namespace SellaTroStart
                         if (v is TMP_Dropdown d && d.options.Count == 0) d.AddOptions(arg.Split('|').ToList());
                         break;
                     case "value":
-                        f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, arg) : Convert.ChangeType(arg, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                        f.SetValue(c, Value(f.FieldType, arg));
+                        break;
+                    case "each":
+                        string[] kind = arg.Split(':')[0].Split('.');
+                        foreach (string one in arg.Substring(arg.IndexOf(':') + 1).Split('|'))
+                        {
+                            GameObject row = Engine.BlankObject(one, ObjectOf(v).transform);
+                            Component held = row.AddComponent(ProgramType(kind[0]));
+                            FieldOf(held, kind[1]).SetValue(held, Value(FieldOf(held, kind[1]).FieldType, one));
+                            row.SetActive(true);
+                        }
                         break;
                     case "rows":
                         Rows(c, f, arg);
@@ -96,6 +110,8 @@ namespace SellaTroStart
                 }
             }
         }
+
+        static object Value(Type t, string v) => t.IsEnum ? Enum.Parse(t, v) : Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
         static void Rows(Component c, FieldInfo f, string arg)
