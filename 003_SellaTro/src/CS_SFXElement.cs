@@ -90,7 +90,7 @@ namespace SellaTro
             {
                 // A URL longer than five characters that does not start with HTTP is treated as a
                 // file in the campaign audio folder; anything else is played as given.
-                if(ElementData.URL.Length > 5 && !ElementData.URL.StartsWith("HTTP", System.StringComparison.OrdinalIgnoreCase)) { CS_ServerGeneralFunctions.ServerGeneralFunctionsInstance.PlaySFXFile(Target.All, string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_AUDIO__, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID) + ElementData.URL, LoopAudio, (float)Volume / 100, false); }
+                if(ElementData.URL.Length > 5 && !ElementData.URL.StartsWith("HTTP", System.StringComparison.OrdinalIgnoreCase)) { CS_ServerGeneralFunctions.ServerGeneralFunctionsInstance.PlaySFXFile(Target.All, Utilities.FileIO.CS_UtilitiesFileIO.ReplaceMainFilePath(string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_AUDIO__, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID) + ElementData.URL), LoopAudio, (float)Volume / 100, false); }
                 else { CS_ServerGeneralFunctions.ServerGeneralFunctionsInstance.PlaySFXFile(Target.All, ElementData.URL, LoopAudio, (float)Volume / 100, false); }
             }
             //play an SFX from the assetbundle
