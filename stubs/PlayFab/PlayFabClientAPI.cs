@@ -14,7 +14,8 @@ namespace PlayFab
 {
     public static class PlayFabClientAPI
     {
-        /// <summary>What a cloud script answers, by function name: empty unless a test sets it, so by default no script returns anything (no subscription level, no GM details, no servers).</summary>
+        /// <summary>What a cloud script answers, by function name: empty unless a test sets it, so by default no script returns anything
+        /// (no subscription level, no GM details, no servers) but GetBundles, which lists the content server's pack index.</summary>
         public static readonly Dictionary<string, object> CloudScriptAnswers = new Dictionary<string, object>();
 
         class Account
@@ -136,9 +137,25 @@ namespace PlayFab
             Answer(() =>
             {
                 LoggedIn();
-                CloudScriptAnswers.TryGetValue(request.FunctionName ?? "", out object answer);
+                if (!CloudScriptAnswers.TryGetValue(request.FunctionName ?? "", out object answer) && request.FunctionName == "GetBundles") answer = Bundles();
                 return new ExecuteCloudScriptResult { FunctionName = request.FunctionName, FunctionResult = answer };
             }, resultCallback, errorCallback);
+
+        /// <summary>The cloud script GetBundles: the rows of the content folder's PackIndex file (a JSON array of objects, read on each call)
+        /// keyed "0", "1", ... as the cloud answers them; nothing when the folder has no index.</summary>
+        static Json.JsonObject Bundles()
+        {
+            string file = Path.Combine(UnityEngine.Networking.UnityWebRequest.ContentFolder, "PackIndex");
+            if (!File.Exists(file)) return null;
+            var answer = new Json.JsonObject();
+            foreach (Dictionary<string, object> row in JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(File.ReadAllText(file)))
+            {
+                var item = new Json.JsonObject();
+                foreach (KeyValuePair<string, object> kv in row) item[kv.Key] = kv.Value;
+                answer[answer.Count.ToString()] = item;
+            }
+            return answer;
+        }
     }
 
     public enum PlayFabErrorCode
