@@ -149,7 +149,7 @@ namespace SellaTro
             BaseGameSetID = _ItemData.BaseGameSetID;
 
             myButton.onClick.RemoveAllListeners();
-            myButton.onClick.AddListener(delegate { _InstallAction?.Invoke(); });
+            myButton.onClick.AddListener(delegate { if (CanInstall()) _InstallAction?.Invoke(); });
             PreviewButton.onClick.RemoveAllListeners();
             PreviewButton.onClick.AddListener(delegate { _PreviewAction?.Invoke(); });
         }

@@ -551,8 +551,8 @@ namespace SellaTro
             // asking.
             CS_DebugModule.Important($"UPDATING {_Type} Bundle: {_BundleData.FolderID} - {_BundleData.Name}");
 
-            // Reinstall the bundle
-            yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.CheckAndInstallBundle(_BundleData.BundleID);
+            // Update the bundle, merging into the installed files
+            yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.CheckAndInstallBundle(_BundleData.BundleID, true);
 
             // Changes the filter now available for download - and also updates scrollView
             ChangeFilter(CurrentFilter);
