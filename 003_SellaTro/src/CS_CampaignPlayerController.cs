@@ -325,7 +325,7 @@ namespace SellaTro
         }
 
         /// <summary>
-        /// Saves the versions file first, then every root, game-set and campaign resource list.
+        /// Saves the versions file first, then every root, game-set and campaign resource list, then the area's element lists.
         /// </summary>
         private void _DoSaveJSON()
         {
@@ -335,6 +335,8 @@ namespace SellaTro
             foreach (BC_JSONLists _List in CS_GlobalData.GlobalDataInstance.ResourceGameSetFiles)
                 _List.SaveJSON();
             foreach (BC_JSONLists _List in CS_GlobalData.GlobalDataInstance.ResourceCampaignFiles)
+                _List.SaveJSON();
+            foreach (BC_JSONLists _List in CS_GlobalData.GlobalDataInstance.ResourceCampaignAreaElementFiles)
                 _List.SaveJSON();
             CS_DialogModule.DialogController.DisplayFooterMessage("Changes have been imortalized");
         }
