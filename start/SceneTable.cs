@@ -35,7 +35,7 @@ namespace SellaTroStart
             ["SC_SpectatorDesigner"] = new[] { "CS_SpectatorDesigner" },
             ["SC_CharacterSelection"] = new[] { "CS_CharacterSelectionController" },
             ["SC_CharacterCreator"] = new[] { "CS_CharacterCreatorController" },
-            ["SC_CharacterSheet"] = new[] { "CS_CharacterSheetController" },
+            ["SC_CharacterSheet"] = new[] { "CS_CharacterSheetController", "CS_CharacterSheetFunctions", "CS_CampaignQuickControls" },
             ["SC_CampaignSelection"] = new[] { "CS_CampaignSelectionController" },
             ["SC_CampaignMenu"] = new[] { "CS_CampaignMenuController" },
             ["SC_NPCSelection"] = new[] { "CS_NPCSelectionController" },
@@ -70,7 +70,7 @@ namespace SellaTroStart
         static readonly string[] ControllerParts = { "CS_GlobalTimers", "CS_DiscordController", "CS_GlobalData", "CS_GlobalNetworking", "CS_GlobalBundles",
             "Cloud.CS_PlayFabModule", "CS_GlobalAudio", "CS_GlobalTheme", "CS_UtilitiesModule", "Utilities.CS_UtilitiesTrueRandom", "CS_GlobalCache", "CS_GlobalActionScripts" };
         static readonly string[] ServerParts = { "CS_ServerGeneralFunctions", "CS_ServerCharacterFunctions", "CS_ServerSyncFunctions", "CS_ServerSpectatorFunctions" };
-        static readonly string[] CanvasParts = { "CS_DialogModule", "CS_DialogGameModule", "CS_DialogElementEditorModule", "CS_HelpScreen", "CS_ProgressBox", "CS_UtilitiesRolling" };
+        static readonly string[] CanvasParts = { "CS_DialogModule", "CS_DialogGameModule", "CS_DialogElementEditorModule", "CS_HelpScreen", "CS_ProgressBox", "Utilities.CS_UtilitiesRolling", "Dice.CS_DiceTray" };
 
         /// <summary>JSON list assets of CS_GlobalData: field, ResourceFile (file name without .json), FileType, collection list.
         /// Names follow the literals the code uses for the same files (CS_UpgradeDataV19, CS_UtilitiesModule reindex, CS_GlobalData).</summary>
