@@ -1,6 +1,6 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
-// Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
+// Rules: hidden | shown | in:Field (or in:Name, a container of that name) | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
 // Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object.
 using System;
 using System.Collections;
@@ -76,7 +76,9 @@ namespace SellaTroStart
                 {
                     case "hidden": case "shown": ObjectOf(v)?.SetActive(rule == "shown"); break;
                     case "in":
-                        GameObject box = ObjectOf(FieldOf(c, arg)?.GetValue(c));
+                        // a field's object, or (no such field) a plain container of that name under the component, as the prefab holds it
+                        GameObject box = FieldOf(c, arg) != null ? ObjectOf(FieldOf(c, arg).GetValue(c)) : c.transform.Find(arg)?.gameObject;
+                        if (box == null && FieldOf(c, arg) == null) { box = Engine.BlankObject(arg, c.transform); box.SetActive(true); }
                         if (box != null && ObjectOf(v) is GameObject child) child.transform.SetParent(box.transform, false);
                         break;
                     case "same":
