@@ -230,6 +230,7 @@ namespace SellaTroStart
                 var asset = f.GetValue(data) as BC_JSONLists;
                 if (asset == null) { asset = (BC_JSONLists)ScriptableObject.CreateInstance(f.FieldType); f.SetValue(data, asset); }
                 asset.name = field;
+                JsonUtility.FromJsonOverwrite("{}", asset);     // as the asset file holds it: no list or nested class left null
                 resourceFile.SetValue(asset, file);
                 fileType.SetValue(asset, Enum.Parse(fileType.FieldType, type));
                 if (!lists.TryGetValue(list, out var l)) lists[list] = l = new List<BC_JSONLists>();
