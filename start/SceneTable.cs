@@ -66,11 +66,12 @@ namespace SellaTroStart
             ("CS_HelpScreen", "BackgroundCloseButton", "in:HelpScreenCanvas"),
         };
 
-        /// <summary>Singletons of the GlobalControllersPrefab (logic) and the GlobalCanvasPrefab (UI), one child object each.</summary>
+        /// <summary>Singletons of the GlobalControllersPrefab (logic) and the GlobalCanvasPrefab (UI), one child object each. The canvas draws its
+        /// later children above: an element editor below the engines and pickers it opens, those below the question dialogs they ask.</summary>
         static readonly string[] ControllerParts = { "CS_GlobalTimers", "CS_DiscordController", "CS_GlobalData", "CS_GlobalNetworking", "CS_GlobalBundles",
             "Cloud.CS_PlayFabModule", "CS_GlobalAudio", "CS_GlobalTheme", "CS_UtilitiesModule", "Utilities.CS_UtilitiesTrueRandom", "CS_GlobalCache", "CS_GlobalActionScripts" };
         static readonly string[] ServerParts = { "CS_ServerGeneralFunctions", "CS_ServerCharacterFunctions", "CS_ServerSyncFunctions", "CS_ServerSpectatorFunctions" };
-        static readonly string[] CanvasParts = { "CS_DialogModule", "CS_DialogGameModule", "CS_DialogElementEditorModule", "CS_HelpScreen", "CS_ProgressBox", "Utilities.CS_UtilitiesRolling", "Dice.CS_DiceTray" };
+        static readonly string[] CanvasParts = { "CS_DialogElementEditorModule", "CS_DialogGameModule", "CS_DialogModule", "CS_HelpScreen", "CS_ProgressBox", "Utilities.CS_UtilitiesRolling", "Dice.CS_DiceTray" };
 
         /// <summary>JSON list assets of CS_GlobalData: field, ResourceFile (file name without .json), FileType, collection list.
         /// Names follow the literals the code uses for the same files (CS_UpgradeDataV19, CS_UtilitiesModule reindex, CS_GlobalData).</summary>

@@ -5,17 +5,7 @@ namespace SellaTroStart
     {
         static readonly (string Class, string Field, string Rule)[] CampaignParts =
         {
-            // the characters' table holds the shared base rules: BC_Portrait's designer buttons start hidden, BC_Viewer's panel starts hidden
-            ("BC_Portrait", "MoveLeftButton", "hidden"),
-            ("BC_Portrait", "DeleteButton", "hidden"),
-            ("BC_Portrait", "ChangeButton", "hidden"),
-            ("BC_Portrait", "DuplicateButton", "hidden"),
-            ("BC_Portrait", "MoveRightButton", "hidden"),
-            ("BC_Portrait", "RotateImageButton", "hidden"),
-            ("BC_Viewer", "ViewerCanvasGroup", "hidden"),
-            ("BC_Viewer", "CloseButton", "in:ViewerCanvasGroup"),
-            ("BC_Viewer", "ViewerScrollRect", "in:ViewerCanvasGroup"),
-            // every campaign viewer starts closed: its controls sit in its panel (BC_Viewer.ViewerCanvasGroup starts hidden)
+            // every campaign viewer starts closed: its controls sit in its panel (the characters' table: BC_Viewer's panel starts hidden, BC_Portrait's designer buttons too)
             ("CS_CampaignViewer", "ID", "in:ViewerCanvasGroup"),
             ("CS_CampaignViewer", "BaseID", "in:ViewerCanvasGroup"),
             ("CS_CampaignViewer", "CampaignID", "in:ViewerCanvasGroup"),
@@ -99,6 +89,11 @@ namespace SellaTroStart
             ("CS_CampaignQuickControls", "QuickControlsParent", "in:QuickControlsScroll"),
             // the character panel of the test-character pick (CharacterAllMultiSelect) and of the big view shows six abilities
             ("CS_SpectatorCharacterPanel", "AbilityStats", "rows:6"),
+            // the monster panel of the encounter engine and of the big view shows six abilities too
+            ("CS_MonsterDetailPanel", "AbilityStats", "rows:6"),
+
+            // the global dice tray rolls with at least one dice material (the encounter engine's initiative rolls)
+            ("CS_DiceTray", "Materials", "rows:1"),
 
             // the map screens: the map image and its pins sit in the zoomed content of the scroll view; a click on the map places a pin
             ("CS_CampaignChapterMapController", "ImageRectTransform", "in:MapScrollRect"),
@@ -156,6 +151,11 @@ namespace SellaTroStart
             ("CS_CampaignPlayerFunctions", "TimerPrefab", "prefab:CS_TimerElement"),
             ("CS_CampaignPlayerFunctions", "TrapPrefab", "prefab:CS_TrapElement"),
             ("CS_CampaignPlayerFunctions", "WrapUpPointPrefab", "prefab:CS_WrapUpPointElement"),
+            // the separator kinds (sprites) the separator editor offers; the ability check editor's four checks
+            ("CS_CampaignPlayerFunctions", "SeparatorSprites", "rows:1"),
+            ("CS_AbilityCheckEditor", "DCCheckButton", "rows:4"),
+            ("CS_AbilityCheckEditor", "AbilityCheckDropDown", "rows:4"),
+            ("CS_AbilityCheckEditor", "SkillCheckDropDown", "rows:4"),
             // the designer's element bar: one drag source per element kind; a drop on a track element (or a track's empty slot) adds one
             ("CS_CampaignPlayerFunctions", "ElementButtonBar", "each:CS_CampaignElementDragSource.ElementType:Overview|StoryText|POI|Mood|Encounter|Trap|Loot|Image|GMNote|PreparedMessage|WrapUpPoint|SFX|Music|Puzzle|Map|NPCMonsterContainer|Experience|JumpTo|Syrinscape|Separator|AbilityCheck|Clue|HardwarePreset|SpecialTool|Spotify|Timer|ILMA|PreparedQuestion|RestURL|Spacer|Quest|SceneAnimation"),
             ("BC_CampaignPlayerElement", "", "holds:CS_CampaignElementDropTarget"),
