@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using SellaTroStart;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace SellaTro.Tests
+{
+    /// <summary>Jobs of the campaigns (issue 16), on the sample packs installed as a user installs them, at the GM tier the test sets
+    /// (total immersion where the audio needs it), through the start's session from the main menu: Games Master, designer mode, the
+    /// sample game set, campaign selection, the campaign menu, chapters, locations, areas and the campaign player.</summary>
+    [Collection("Engine")]
+    public class CampaignsTests : IDisposable
+    {
+        public CampaignsTests() => Packs.InstalledDataFolder();
+
+        public void Dispose()
+        {
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers.Remove("GetLevel");
+            Engine.Reset();
+        }
+
+        static string Scene => SceneManager.GetActiveScene().name;
+        static string GameSetFolder => CS_GlobalConst.__JSON_ROOT__ + "gamesets/ugm_gs_sample/";
+        static string CampaignFolder => GameSetFolder + "campaigns/ugm_cp_sample/";
+        static string Text(string file) => File.ReadAllText(file);
+        static bool Shows(Session s, string text) => s.Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase));
+        static void AssertShows(Session s, string text) => Assert.True(Shows(s, text), "screen lacks \"" + text + "\":\n" + string.Join("\n", s.Screen));
+
+        /// <summary>Runs typed lines; each must do what it says.</summary>
+        static void Do(Session s, params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                s.Do(line);
+                Assert.True(s.Error == null, line + ": " + s.Error + "\n" + string.Join("\n", s.Screen));
+            }
+        }
+
+        /// <summary>Main menu (GM tier) -> Games Master -> designer mode -> the sample game set (licence accepted) -> campaign selection.</summary>
+        static Session ToCampaigns(string level = "300")
+        {
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = level;
+            Session s = Packs.ToMainMenu();
+            Do(s, "click NO THANKS", "click GamesMasterMenuButton", "click GoAloneButton", "click SelectButton", "click OK", "click Accept Licence",
+                "click SelectButton", "click RunCampaignButton");
+            Assert.Equal("SC_CampaignSelection", Scene);
+            return s;
+        }
+
+        /// <summary>Campaign selection -> the sample campaign (licence accepted) with the sample hero as test character -> campaign menu.</summary>
+        static Session ToCampaignMenu(string level = "300")
+        {
+            Session s = ToCampaigns(level);
+            Do(s, "click SelectButton", "click OK", "click Accept Licence", "click SelectButton", "click ToggleBox", "click OK");
+            Assert.Equal("SC_CampaignMenu", Scene);
+            return s;
+        }
+
+        /// <summary>Campaign menu -> chapter list -> chapter one -> its location -> its area in the campaign player.</summary>
+        static Session ToCampaignPlayer(string level = "300")
+        {
+            Session s = ToCampaignMenu(level);
+            Do(s, "click CampaignPlayerButton", "click SelectButton", "click SelectButton", "click SelectButton");
+            Assert.Equal("SC_CampaignPlayer", Scene);
+            return s;
+        }
+
+        /// <summary>Names the entry in the open "new ... setup" dialog and saves it.</summary>
+        static void NameAndSave(Session s, string name) => Do(s, "click NewName/InputFieldButton", "type InputBox " + name, "click Update", "click SaveButton");
+
+        [Fact]
+        public void CampaignSelection_AddDuplicateArchiveDelete_LicenceAndTestCharactersOpenTheMenu()
+        {
+            Session s = ToCampaigns();
+            // a new campaign without a name is refused; with one it gets its folders (the duplicators list them all)
+            Do(s, "click DesignerModeButton", "click AddCampaign", "click SaveButton");
+            AssertShows(s, "Campaign Name and ID cannot be blank");
+            Do(s, "click OK");
+            NameAndSave(s, "Camp Two");
+            AssertShows(s, "text Camp Two");
+            string campaigns = GameSetFolder + "campaigns/";
+            string two = Directory.GetDirectories(campaigns, "usr_cp_camptwo*").Single();
+            foreach (string folder in new[] { "npcs", "areaelements", "portraits", "maps", "images", "audio" })
+                Assert.True(Directory.Exists(Path.Combine(two, folder)), folder);
+            // duplicate the new campaign
+            Do(s, "click DesignerModeButton", "click DuplicateButton 2", "click Yes Please");
+            NameAndSave(s, "Camp Three");
+            AssertShows(s, "Do you want to open the new duplicated campaign: Camp Three");
+            Do(s, "click Close");
+            Assert.Single(Directory.GetDirectories(campaigns, "usr_cp_campthree*"));
+            // archive it (hidden): listed again only with the hidden ones shown
+            Do(s, "click DesignerModeButton", "click ChangeButton 3", "click IsVisible", "click CloseButton", "click Yes Please");
+            Assert.False(Shows(s, "text Camp Three"));
+            Assert.Contains("\"HideCampaign\": true", Text(GameSetFolder + "campaigns.json"));
+            Do(s, "click ShowHiddenCampaignsToggle");
+            AssertShows(s, "text Camp Three");
+            // delete it
+            Do(s, "click DesignerModeButton", "click DeleteButton 3", "click Yes Please", "click Yes Please");
+            Assert.Empty(Directory.GetDirectories(campaigns, "usr_cp_campthree*"));
+            Assert.DoesNotContain("Camp Three", Text(GameSetFolder + "campaigns.json"));
+            // the sample campaign's licence: viewed and accepted, then it opens with a test character
+            Do(s, "click ViewLicenceButton 1");
+            AssertShows(s, "Sample Campaign License");
+            Do(s, "click Accept Licence", "click SelectButton 1");
+            AssertShows(s, "Select Traditional Characters");
+            Do(s, "click ToggleBox", "click OK");
+            Assert.Equal("SC_CampaignMenu", Scene);
+            AssertShows(s, "THE \"Sample Campaign\" OVERVIEW");
+        }
+
+        [Fact]
+        public void NPCs_AddDuplicateDelete_OpenTheSheet_EditInTheCreator()
+        {
+            Session s = ToCampaignMenu();
+            Do(s, "click CampaignNPCsButton", "click DesignerModeButton", "click AddNPC");
+            NameAndSave(s, "Grik the Goblin");
+            AssertShows(s, "Do you want to open the new NPC: Grik the Goblin");
+            Do(s, "click Close");
+            AssertShows(s, "text Grik the Goblin");
+            string npcs = CampaignFolder + "npcs/";
+            Assert.Single(Directory.GetFiles(npcs, "npc_grikthegoblin*.json"));
+            Assert.Contains("Grik the Goblin", Text(CampaignFolder + "campaignnpcs.json"));
+            // duplicate, then delete the copy
+            Do(s, "click DesignerModeButton", "click DuplicateButton", "click Yes Please");
+            NameAndSave(s, "Grak");
+            Do(s, "click Close");
+            AssertShows(s, "text Grak");
+            Assert.Single(Directory.GetFiles(npcs, "npc_grak_*.json"));
+            Do(s, "click DesignerModeButton", "click DeleteButton 2", "click Yes Please", "click Yes Please");
+            Assert.False(Shows(s, "text Grak"));
+            Assert.Empty(Directory.GetFiles(npcs, "npc_grak_*.json"));
+            // the NPC's sheet, through the GM quick controls, and back
+            Do(s, "click SelectButton");
+            Assert.Equal("SC_CharacterSheet", Scene);
+            AssertShows(s, "text Grik the Goblin");
+            Do(s, "click BackToMainMenuButton");
+            Assert.Equal("SC_NPCSelection", Scene);
+            // edited in the creator and saved to its file
+            Do(s, "click DesignerModeButton", "click ChangeButton");
+            Assert.Equal("SC_CharacterCreator", Scene);
+            Do(s, "click RoleplayNotes/InputFieldButton", "type InputBox Sneaky and greedy.", "click Update Notes", "click SaveButton");
+            Assert.Equal("SC_NPCSelection", Scene);
+            Assert.Contains("\"RoleplayNotes\": \"Sneaky and greedy.\"", Text(Directory.GetFiles(npcs, "npc_grikthegoblin*.json").Single()));
+        }
+    }
+}
