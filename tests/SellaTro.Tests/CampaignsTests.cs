@@ -145,5 +145,52 @@ namespace SellaTro.Tests
             Assert.Equal("SC_NPCSelection", Scene);
             Assert.Contains("\"RoleplayNotes\": \"Sneaky and greedy.\"", Text(Directory.GetFiles(npcs, "npc_grikthegoblin*.json").Single()));
         }
+
+        /// <summary>A picture to pick for a map (the program reads picked paths lower-cased, as it writes its own files).</summary>
+        static string MapPicture()
+        {
+            string picture = Path.Combine(CS_GlobalConst.__JSON_ROOT__, "..", "pick", "map.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(picture));
+            File.Copy(Path.Combine(Packs.ContentFolder, "Data+Versions", "19", "StandaloneWindows64", "campaignpacks", "ugm_cp_sample", "cpimage.png"), picture, true);
+            return Path.GetFullPath(picture);
+        }
+
+        [Fact]
+        public void ChaptersLocationsAreas_ListAndMapViews_AddEditMoveDuplicate_MapImage_Pin()
+        {
+            Session s = ToCampaignMenu();
+            string picture = MapPicture();
+            Do(s, "click CampaignPlayerButton", "click DesignerModeButton", "click AddCampaignChapter", "type InputBox Chapter Two", "click Set New Name");
+            AssertShows(s, "text Chapter Two");
+            // edit its subtitle and its map image in the viewer (designer buttons show after the list is rebuilt in designer mode)
+            Do(s, "click DesignerModeButton", "click DesignerModeButton", "click ChangeButton 2", "click SubTitle/InputFieldButton",
+                "type InputBox Down the valley", "click Update", "file " + picture, "click MapImageButton", "click CloseButton", "click Yes Please");
+            Assert.Contains("\"SubTitle\": \"Down the valley\"", Text(CampaignFolder + "campaignchapters.json"));
+            Assert.True(File.Exists(CampaignFolder + "maps/chap_2.png"));
+            // move it before chapter one, then duplicate it
+            Do(s, "click DesignerModeButton", "click DesignerModeButton", "click MoveRightButton 1");
+            Assert.Matches("\"Name\": \"Chapter One\",[^}]*\"DisplayOrder\": 2", Text(CampaignFolder + "campaignchapters.json"));
+            Do(s, "click DuplicateButton 2", "click Yes Please", "type InputBox Chapter Three", "click Set New Name");
+            AssertShows(s, "text Chapter Three");
+            // the world map: a new image and a pin for chapter one, saved on leaving the map
+            Do(s, "click ChangeViewButton");
+            Assert.Equal("SC_CampaignChapterMapSelect", Scene);
+            Do(s, "click DesignerModeButton", "file " + picture, "click ChangeImage", "click Select Image");
+            Assert.True(File.Exists(CampaignFolder + "maps/wld_world_map.png"));
+            Do(s, "pick DropDownField Chapter One (1)", "click DropDownFieldButton", "point MapImage 100 50", "click DesignerModeButton", "click ChangeViewButton", "click Yes Please");
+            Assert.Equal("SC_CampaignChapterSelection", Scene);
+            Assert.Matches("\"Name\": \"Chapter One\",[^}]*\"CoordInfo\": \\{\\s*\"x\": 100,\\s*\"y\": 50", Text(CampaignFolder + "campaignchapters.json"));
+            // chapter one's locations: add one, see both on the map
+            Do(s, "click SelectButton 2", "click DesignerModeButton", "click AddCampaignLocation", "type InputBox Hidden Spring", "click Set New Name", "click ChangeViewButton");
+            Assert.Equal("SC_CampaignLocationMapSelect", Scene);
+            AssertShows(s, "A:Goblin Cave / 2:Hidden Spring");
+            Assert.Contains("Hidden Spring", Text(CampaignFolder + "campaignlocations.json"));
+            // the goblin cave's areas: add one, pin it on the area map
+            Do(s, "click ChangeViewButton", "click SelectButton 1", "click DesignerModeButton", "click AddCampaignArea", "type InputBox Back Tunnel", "click Set New Name",
+                "click ChangeViewButton", "click DesignerModeButton", "pick DropDownField Back Tunnel (2)", "click DropDownFieldButton", "point MapImage 40 30",
+                "click DesignerModeButton", "click ChangeViewButton", "click Yes Please");
+            Assert.Equal("SC_CampaignAreaSelection", Scene);
+            Assert.Matches("\"Name\": \"Back Tunnel\",[^}]*\"CoordInfo\": \\{\\s*\"x\": 40,\\s*\"y\": 30", Text(CampaignFolder + "campaignareas.json"));
+        }
     }
 }
