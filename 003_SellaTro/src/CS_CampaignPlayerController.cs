@@ -264,9 +264,9 @@ namespace SellaTro
         private void UndoChangesClick()
         {
             ModalPanelDetails _Details = new ModalPanelDetails("", "Undo Campaign Area Changes?");
-            // Undo discards edits by reloading this scene, which rebuilds every track from the
-            // stored data.
-            _Details.Button1Details = new EventButtonDetails("Undo", delegate { DesignerMode = false; CS_SceneLoader.SceneLoaderInstance.LoadScene("SC_CampaignPlayer", CS_SceneLoader.LoaderType.FadeIn, CS_OverlayAnimationsModule.ENUM_FadeSpeed.Fast, true); });
+            // Undo discards edits: the area's lists are read again from their files and this scene
+            // reloads, which rebuilds every track from the stored data.
+            _Details.Button1Details = new EventButtonDetails("Undo", delegate { DesignerMode = false; CS_GlobalData.GlobalDataInstance.CampaignElementsData.LoadJSON(); CS_GlobalData.GlobalDataInstance.CampaignLootData.LoadJSON(); CS_GlobalData.GlobalDataInstance.CampaignEncountersData.LoadJSON(); BC_CampaignPlayerElement.IsDirty = false; CS_SceneLoader.SceneLoaderInstance.LoadScene("SC_CampaignPlayer", CS_SceneLoader.LoaderType.FadeIn, CS_OverlayAnimationsModule.ENUM_FadeSpeed.Fast, true); });
             _Details.Button2Details = new EventButtonDetails("Save", delegate { });
             CS_DialogModule.DialogController.AskQuestion(_Details);
         }
