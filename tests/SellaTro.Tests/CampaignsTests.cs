@@ -192,5 +192,70 @@ namespace SellaTro.Tests
             Assert.Equal("SC_CampaignAreaSelection", Scene);
             Assert.Matches("\"Name\": \"Back Tunnel\",[^}]*\"CoordInfo\": \\{\\s*\"x\": 40,\\s*\"y\": 30", Text(CampaignFolder + "campaignareas.json"));
         }
+
+        static System.Collections.Generic.List<Data.DS_CampaignElementsJSON.DS_CampaignElementData> Elements =>
+            CS_GlobalData.GlobalDataInstance.CampaignElementsData.CampaignElementsJSON.CampaignElementData;
+
+        static Data.DS_CampaignElementsJSON.DS_CampaignElementData Element(string text) => Elements.Single(e => e.Text == text);
+
+        /// <summary>Saves the open element editor (whichever kind it is).</summary>
+        static void SaveEditor(Session s)
+        {
+            BC_CampaignEditor editor = UnityEngine.Object.FindObjectOfType<BC_CampaignEditor>();
+            Assert.NotNull(editor);
+            Do(s, "click " + editor.name + "/SaveButton");
+            Assert.Null(UnityEngine.Object.FindObjectOfType<BC_CampaignEditor>());
+        }
+
+        [Fact]
+        public void CampaignPlayer_Designer_AddEachKindThroughItsEditor_EditReorderSaveUndo_TrackTitles()
+        {
+            Session s = ToCampaignPlayer("400");
+            string file = CampaignFolder + "areaelements/ae_chap_1_loc_1_area_1.json";
+            Do(s, "click ToggleDesignerButton");
+            // an element kind dropped on the top half of the first element goes above it
+            Do(s, "drag GMNote StoryTextPrefab(Clone) top", "type DescriptionInput Watch the ridge.");
+            SaveEditor(s);
+            Assert.Equal(1, Element("Watch the ridge.").Order);
+            Assert.Equal(2, Element("Smoke drifts from a cave mouth in the hillside.").Order);
+            // moved down again, then edited
+            Do(s, "click MoveElementDown 1");
+            Assert.Equal(2, Element("Watch the ridge.").Order);
+            Do(s, "click EditElement 1", "type StoryInput Smoke and ash.");
+            SaveEditor(s);
+            Assert.Equal(1, Element("Smoke and ash.").Order);
+            // one of each kind through its editor (as a drop on track 1's empty slot calls it), saved as its editor opens
+            Do(s, "drag Timer Track1NoItemsAdd");
+            SaveEditor(s);
+            int count = Elements.Count - 1;
+            var kinds = Enum.GetValues<CS_GlobalCollections.ENUM_ElementType>().Where(k => k != CS_GlobalCollections.ENUM_ElementType.None).ToList();
+            foreach (var kind in kinds.Where(k => k != CS_GlobalCollections.ENUM_ElementType.Timer))
+            {
+                CS_CampaignPlayerFunctions.CampaignPlayerFunctionsInstance.CreateNewElement(kind, null, true, null);
+                Engine.RunFrames(3);
+                BC_CampaignEditor editor = UnityEngine.Object.FindObjectOfType<BC_CampaignEditor>();
+                Assert.True(editor != null, kind.ToString());
+                editor.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == "SaveButton").onClick.Invoke();
+                for (int i = 0; i < 100 && UnityEngine.Object.FindObjectOfType<BC_CampaignEditor>() != null; i++) Engine.Step();
+                Assert.True(UnityEngine.Object.FindObjectOfType<BC_CampaignEditor>() == null, kind + " editor did not save");
+            }
+            Assert.Equal(count + kinds.Count, Elements.Count);
+            Do(s, "click SaveButton", "click Save", "click DialogBackgroundButton");
+            string saved = Text(file);
+            Assert.Contains("Smoke and ash.", saved);
+            // hardware presets and special tools are made in the story text editor, as story text
+            foreach (var kind in kinds.Where(k => k != CS_GlobalCollections.ENUM_ElementType.HardwarePreset && k != CS_GlobalCollections.ENUM_ElementType.SpecialTool))
+                Assert.Contains("\"ElementType\": " + (int)kind + ",", saved);
+            // an unsaved change is undone
+            Do(s, "drag Spacer Track1NoItemsAdd");
+            SaveEditor(s);
+            Do(s, "click UndoButton", "click Undo");
+            Assert.Equal(count + kinds.Count, Elements.Count);
+            Assert.Equal(saved, Text(file));
+            // track titles
+            Do(s, "click ToggleDesignerButton", "click ToggleCustomiserButton", "click CustomiserTrackTitleChangeButton", "click Track One", "type InputBox Story", "click Update Name");
+            AssertShows(s, "text Story");
+            Assert.Contains("\"Track1Name\": \"Story\"", Text(CampaignFolder + "campaignsingle.json"));
+        }
     }
 }
