@@ -366,8 +366,8 @@ namespace SellaTro
       // going on. It checks once per second and has no time limit.
       if (MusicTypeDropDown.DropDownField.value == 1 && !string.IsNullOrEmpty(FileNameEdit.GetDBValue()))
       {
-        // The path is lower-cased before the lock check.
-        FileInfo _FileToCheck = new FileInfo((string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_AUDIO__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID) + FileNameEdit.GetDBValue()).ReplaceMainFilePath().ToLower());
+        // The path is lower-cased (as the file was written) before the lock check.
+        FileInfo _FileToCheck = new FileInfo((string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_AUDIO__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID) + FileNameEdit.GetDBValue()).ReplaceMainFilePath());
         while (_FileToCheck.IsFileLocked())
           yield return new WaitForSeconds(1);
       }

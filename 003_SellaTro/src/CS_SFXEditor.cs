@@ -475,12 +475,12 @@ namespace SellaTro
                 //No need to attempt copying this file if it doesn't even exist.
                 if (!string.IsNullOrEmpty(FileNameEdit.GetDBValue()))
                 {
-                    // The full path is lower-cased before the lock check.
+                    // The full path is lower-cased (as the file was written) before the lock check.
                     FileInfo _FileToCheck = new FileInfo(CS_UtilitiesFileIO.ReplaceMainFilePath(string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_AUDIO__,
                                                                                                               CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID,
                                                                                                               CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID
                                                                                             ) + FileNameEdit.GetDBValue()
-                                                                                        ).ToLower());
+                                                                                        ));
 
                     while (CS_UtilitiesFileIO.IsFileLocked(_FileToCheck))
                         yield return new WaitForSeconds(1);
