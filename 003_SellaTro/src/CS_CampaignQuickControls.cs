@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using SellaTro.Data;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,6 +48,9 @@ namespace SellaTro
         [SerializeField] private GameObject QuickControlPrefab = null;
         [SerializeField] private Button AddQuickControlButton = null;
 
+        [Header("Engines")]
+        [SerializeField] private Button DicePollingButton = null;
+
         private bool DetailPanelOpen = true;
         #endregion Variables
 
@@ -70,6 +74,7 @@ namespace SellaTro
             OpenQuickControlsButton.onClick.AddListener(() => { ToggleDetailPanel(0.5f); });
             AddQuickAudioButton.onClick.AddListener(() => { AskGlobalOrCampaign("quick audio", NewQuickAudio); });
             AddQuickControlButton.onClick.AddListener(() => { AskGlobalOrCampaign("quick control", NewQuickControl); });
+            DicePollingButton.onClick.AddListener(() => { OpenDicePolling(); });
 
             ToggleDetailPanel(0f, true);
         }
@@ -200,5 +205,29 @@ namespace SellaTro
             CS_DialogModule.DialogController.AskQuestion(_ModalPanelDetails, true);
         }
         #endregion Quick Buttons
+
+        #region Dice Polling
+        /// <summary>
+        /// Opens the dice polling engine (a group check) with the game set's first four difficulty classes as its DC columns. Ask To Roll asks
+        /// each connected player with an active character to make the game set's main roll on their own device.
+        /// </summary>
+        private void OpenDicePolling()
+        {
+            DS_RulesReferencesJSON.DS_RulesReferenceBasicNameDescAbbrWithIntLookupDataWithInt[] _DCs = CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DifficultyClassTable.Take(4).ToArray();
+            string[] _DCHeaders = new string[4];
+            int[] _DCValues = new int[4];
+            for (int i = 0; i < _DCs.Length; i++) { _DCHeaders[i] = _DCs[i].Name; _DCValues[i] = _DCs[i].Lookup; }
+
+            ModalPanelDetails _ModalPanelDetails = new ModalPanelDetails("Dice Polling", "");
+            _ModalPanelDetails.Button1Details = new EventButtonDetails("Close", () => { });
+            _ModalPanelDetails.Button2Details = new EventButtonDetails("Ask To Roll", () =>
+            {
+                foreach (CS_ConnectedPlayerData _Player in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
+                    if ((_Player.ClientType == 1 || _Player.ClientType == 5) && _Player.CharacterIsActive)
+                        CS_ServerGeneralFunctions.ServerGeneralFunctionsInstance.AskPlayerToRoll(_Player.NetworkID, _Player.CharacterUniqueID, "Dice Polling", CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RollsMain[0].Value, 1, false, false, false);
+            });
+            CS_DialogGameModule.DialogController.OpenDicePollingEngine(_ModalPanelDetails, 0, _DCHeaders, _DCValues, null);
+        }
+        #endregion Dice Polling
     }
 }

@@ -87,6 +87,10 @@ namespace SellaTroStart
             ("CS_CampaignQuickControls", "AddQuickControlButton", "in:DetailPanel"),
             ("CS_CampaignQuickControls", "QuickAudioParent", "in:QuickAudioScroll"),
             ("CS_CampaignQuickControls", "QuickControlsParent", "in:QuickControlsScroll"),
+            ("CS_CampaignQuickControls", "DicePollingButton", "in:DetailPanel"),
+            // the dice polling engine's rows: a roll and a button per DC column (four)
+            ("CS_ListItemDicePolling", "CharacterDC", "rows:4"),
+            ("CS_ListItemDicePolling", "DCClick", "rows:4"),
             // the character panel of the test-character pick (CharacterAllMultiSelect) and of the big view shows six abilities
             ("CS_SpectatorCharacterPanel", "AbilityStats", "rows:6"),
             // the monster panel of the encounter engine and of the big view shows six abilities too
