@@ -257,5 +257,94 @@ namespace SellaTro.Tests
             AssertShows(s, "text Story");
             Assert.Contains("\"Track1Name\": \"Story\"", Text(CampaignFolder + "campaignsingle.json"));
         }
+
+        /// <summary>An audio file to pick (in the data folder: the program reads picked paths lower-cased).</summary>
+        static string AudioFile(string name)
+        {
+            string file = Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, "..", "pick", name));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.Copy(Path.Combine(Packs.ContentFolder, "..", "..", "tests", "SellaTro.Tests", "data", "night_owl - slow_tune.ogg"), file, true);
+            return file;
+        }
+
+        /// <summary>Adds a music, mood or SFX element that plays a local file in a loop, through its editor.</summary>
+        static void AddAudioElement(Session s, string kind, string name)
+        {
+            Do(s, "drag " + kind + " Track1NoItemsAdd", "type ButtonNameInput " + name, "pick " + kind + "TypeDropDown/DropDownField Local File (.wav .mp3 .ogg)",
+                "file " + AudioFile(name.ToLowerInvariant() + ".ogg"), "click InputFieldButton", "click LoopToggle");
+            SaveEditor(s);
+        }
+
+        static Crosstales.DJ.Turntable[] Turntables(string kind) => typeof(CS_GlobalAudio).GetFields().Where(f => f.Name.StartsWith("Turntable" + kind))
+            .Select(f => (Crosstales.DJ.Turntable)f.GetValue(CS_GlobalAudio.GlobalAudioInstance)).ToArray();
+
+        /// <summary>The file a turntable of the kind is playing (null when none plays).</summary>
+        static string Playing(string kind) => Turntables(kind).Where(t => t.isAudioPlaying).Select(t => t.Record.FilePath).FirstOrDefault();
+
+        [Fact]
+        public void RunElements_EncounterXPLootTimersJumpDisplays_AudioAtTotalImmersion()
+        {
+            Session s = ToCampaignPlayer("400");
+            string folder = CampaignFolder + "areaelements/";
+            // XP award: all of it to the test character
+            Do(s, "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
+            AssertShows(s, "Award Left / 0xp");
+            Assert.Contains("XPLEFT:0|", Text(folder + "ae_chap_1_loc_1_area_1.json"));
+            Assert.Contains("\"Experience\": 100", Text(GameSetFolder + "characters/char_sample_hero.json"));
+            // encounter: initiative (monsters rolled, the test character's roll asked), turns, hit points, closed with its state saved
+            Do(s, "click StartEncounterButton", "click Roll");
+            AssertShows(s, "Round 1 : Turn 1");
+            for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
+                Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+            Do(s, "click InitNextButton");
+            AssertShows(s, "Round 1 : Turn 2");
+            // the first goblin's row in the initiative order (the rolls decide where it is)
+            int row = 0, goblin = 0;
+            foreach (string line in s.Screen)
+            {
+                if (line.Contains("button ButtonRightClick")) row++;
+                else if (goblin == 0 && System.Text.RegularExpressions.Regex.IsMatch(line, @"text \d+ Goblin")) goblin = row + 1;
+            }
+            Do(s, "click ButtonRightClick " + goblin, "click Hit Points", "click Sub5Button", "click Save Hit Points");
+            AssertShows(s, "HP / 2/ 7");
+            Do(s, "click Close");
+            AssertShows(s, "Goblin Guards (STARTED)");
+            Assert.Contains("\"HPLeft\": 2,", Text(folder + "enc_chap_1_loc_1_area_1.json"));
+            Assert.Contains("\"CurrentTurns\": 2,", Text(folder + "enc_chap_1_loc_1_area_1.json"));
+            // loot distribution: the dagger taken out of the campaign loot
+            Do(s, "click AwardLootButton", "click ToggleBox", "click Choose", "click ButtonClick", "click AddTransaction", "click Finish Looting");
+            AssertShows(s, "LOOTING SAVED!");
+            Assert.Contains("\"QtyLeft\": 0", Text(folder + "loot_chap_1_loc_1_area_1.json"));
+            // a rounds timer runs with the rounds; jump to an area (here the same one)
+            Do(s, "click OK", "click ToggleTrack3Button", "click StartStopTimerButton");
+            AssertShows(s, "Rnd Timer (Running) / Reinforcements");
+            Do(s, "click JumpButton", "click Yes");
+            Assert.Equal("SC_CampaignPlayer", Scene);
+            // story text, image and GM note shown; music, mood and SFX from campaign files through the turntables
+            Do(s, "click ToggleDesignerButton", "drag Image Track1NoItemsAdd", "type TitleInput Cave Sketch", "file " + MapPicture(), "click ElementImageButton", "click Change Image");
+            SaveEditor(s);
+            AddAudioElement(s, "Music", "Night Tune");
+            AddAudioElement(s, "Mood", "Gloom");
+            AddAudioElement(s, "SFX", "Clang");
+            Do(s, "click ToggleDesignerButton", "click ElementImageButton");
+            AssertShows(s, "button ZoomFitButton");
+            Do(s, "click BackgroundImageButton");
+            AssertShows(s, "The goblins flee when one of them falls.");
+            Do(s, "click PlayMusic");
+            Assert.EndsWith("audio/chap_1_loc_1_area_1night tune.ogg", Playing("Music"));
+            Do(s, "click PlaySFX");
+            Assert.EndsWith("audio/chap_1_loc_1_area_1clang.ogg", Playing("SFX"));
+            Do(s, "click PlayMood");
+            Assert.Contains(Turntables("Music"), t => t.isAudioPlaying && t.Record.FilePath.EndsWith("audio/chap_1_loc_1_area_1gloom.ogg"));
+            // a real-time timer counts down (started and stopped by its button)
+            Do(s, "click ToggleDesignerButton", "drag Timer Track1NoItemsAdd", "type ButtonTitleInput Torch", "click MinutesRoundsButton", "click Plus1Button", "click Update");
+            SaveEditor(s);
+            Do(s, "click ToggleDesignerButton");
+            UnityEngine.UI.Button timer = UnityEngine.Object.FindObjectsOfType<CS_TimerElement>().Single(t => t.ElementData.Title == "Torch").GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == "StartStopTimerButton");
+            timer.onClick.Invoke();
+            Engine.RunSeconds(5);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>(), t => t.text == "\"Torch\" Timer: 00:55");
+            timer.onClick.Invoke();
+        }
     }
 }
