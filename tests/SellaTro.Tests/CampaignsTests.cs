@@ -282,7 +282,7 @@ namespace SellaTro.Tests
         static string Playing(string kind) => Turntables(kind).Where(t => t.isAudioPlaying).Select(t => t.Record.FilePath).FirstOrDefault();
 
         [Fact]
-        public void RunElements_EncounterXPLootTimersJumpDisplays_AudioAtTotalImmersion()
+        public void RunElements_EncounterXPLootTimersJump_ImageMapClueNote_AudioAtTotalImmersion()
         {
             Session s = ToCampaignPlayer("400");
             string folder = CampaignFolder + "areaelements/";
@@ -320,15 +320,23 @@ namespace SellaTro.Tests
             AssertShows(s, "Rnd Timer (Running) / Reinforcements");
             Do(s, "click JumpButton", "click Yes");
             Assert.Equal("SC_CampaignPlayer", Scene);
-            // story text, image and GM note shown; music, mood and SFX from campaign files through the turntables
-            Do(s, "click ToggleDesignerButton", "drag Image Track1NoItemsAdd", "type TitleInput Cave Sketch", "file " + MapPicture(), "click ElementImageButton", "click Change Image");
-            SaveEditor(s);
+            // image, map, clue and GM note shown; music, mood and SFX from campaign files through the turntables
+            Do(s, "click ToggleDesignerButton");
+            foreach (string kind in new[] { "Image", "Map", "Clue" })
+            {
+                Do(s, "drag " + kind + " Track1NoItemsAdd", "type TitleInput " + kind + " Shown", "file " + MapPicture(), "click " + kind + "Editor(Clone)/ElementImageButton", "click Change Image");
+                SaveEditor(s);
+            }
             AddAudioElement(s, "Music", "Night Tune");
             AddAudioElement(s, "Mood", "Gloom");
             AddAudioElement(s, "SFX", "Clang");
-            Do(s, "click ToggleDesignerButton", "click ElementImageButton");
-            AssertShows(s, "button ZoomFitButton");
-            Do(s, "click BackgroundImageButton");
+            Do(s, "click ToggleDesignerButton");
+            foreach (string kind in new[] { "Image", "Map", "Clue" })
+            {
+                Do(s, "click " + kind + "Prefab(Clone)/ElementImageButton");
+                Assert.Contains(s.Screen.SkipWhile(l => !l.Contains("button BackgroundImageButton")), l => l.Contains("text " + kind + " Shown"));
+                Do(s, "click BackgroundImageButton");
+            }
             AssertShows(s, "The goblins flee when one of them falls.");
             Do(s, "click PlayMusic");
             Assert.EndsWith("audio/chap_1_loc_1_area_1night tune.ogg", Playing("Music"));
@@ -345,6 +353,35 @@ namespace SellaTro.Tests
             Engine.RunSeconds(5);
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>(), t => t.text == "\"Torch\" Timer: 00:55");
             timer.onClick.Invoke();
+        }
+
+        [Fact]
+        public void QuickControls_QuickAudio_DicePolling_AudioElementsRefusedBelowTotalImmersion()
+        {
+            Session s = ToCampaignPlayer();
+            // a campaign quick control (scene text), saved with the campaign and shown when pressed
+            Do(s, "click OpenQuickControlsButton", "click AddQuickControlButton", "click Campaign", "type ButtonNameInput Night Falls", "type TitleInput Night",
+                "type DescriptionInput The torches gutter.", "click SaveCampaignQuickControlPanel");
+            Assert.Contains("\"Name\": \"Night Falls\"", Text(CampaignFolder + "campaignsingle.json"));
+            Do(s, "click Night Falls");
+            AssertShows(s, "text The torches gutter.");
+            // a campaign quick audio button (a local file, looped) plays through an SFX turntable
+            Do(s, "click AddQuickAudioButton", "click Campaign", "type ButtonNameInput Thunder", "pick AudioSourceDropDown/DropDownField Local File (.wav .mp3 .ogg)",
+                "file " + AudioFile("thunder.ogg"), "click InputFieldButton", "click LoopToggle", "click SaveCampaignQuickAudioPanel", "click Thunder");
+            Assert.EndsWith("audio/cpga_thunder.ogg", Playing("SFX"));
+            // the dice polling engine: the test character's row under the game set's DC columns; Ask To Roll asks and closes it
+            Do(s, "click DicePollingButton");
+            Assert.Contains(s.Screen.SkipWhile(l => !l.StartsWith("dialog DicePollingEngine")), l => l.Contains("text Sample Hero"));
+            AssertShows(s, "button DCClick3");
+            Do(s, "click Ask To Roll");
+            Assert.DoesNotContain(s.Screen, l => l.StartsWith("dialog DicePollingEngine"));
+            // below total immersion a music element with a file or address is refused with the code's message
+            Do(s, "click OpenQuickControlsButton", "click ToggleDesignerButton", "drag Music Track1NoItemsAdd", "type ButtonNameInput Far Tune",
+                "pick MusicTypeDropDown/DropDownField Remote Server File (.wav .mp3 .ogg)", "click InputFieldButton", "type InputBox https://example.org/far.mp3", "click Add Remote");
+            SaveEditor(s);
+            Do(s, "click ToggleDesignerButton", "click PlayMusic");
+            AssertShows(s, "Upgrade for Total Immersion / Mood, Music and SFX are only available for the Total Immersion Tier.");
+            Assert.Null(Playing("Music"));
         }
     }
 }
