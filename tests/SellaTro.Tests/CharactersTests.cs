@@ -87,5 +87,59 @@ namespace SellaTro.Tests
             Do(s, "click DesignerModeButton", "click Sample Game Set");
             Assert.Equal("SC_GamesMasterMenu", Scene);
         }
+        static DS_CharactersJSON Characters() => JsonUtility.FromJson<DS_CharactersJSON>(File.ReadAllText(SetFolder + "characters.json"));
+
+        /// <summary>Player menu, go alone, the sample game set (its licence accepted) to character selection.</summary>
+        static void ToCharacterSelection(Session s, bool firstTime)
+        {
+            Do(s, "click PlayerMenuButton", "click GoAloneButton", "click Sample Game Set");
+            if (firstTime) Do(s, "click OK", "click Accept Licence", "click Sample Game Set");
+            Assert.Equal("SC_CharacterSelection", Scene);
+        }
+
+        static void Duplicate(Session s, int portrait, string name) =>
+            Do(s, "click DesignerModeButton", "click DuplicateButton " + portrait, "click Yes Please", "click NewName/InputFieldButton", "type InputBox " + name,
+                "click Update", "click SaveButton", "click Close");
+
+        [Fact]
+        public void CharacterSelection_ListSearchDuplicateArchiveDelete_FreeUserSeesFirstOnly()
+        {
+            Session s = Boot("200");
+            Do(s, "click NO THANKS");
+            ToCharacterSelection(s, true);
+            AssertShows(s, "button SelectButton \"Sample Hero\"");
+
+            // search: the compendium of the set's characters opens the chosen one's sheet
+            Do(s, "click SearchButton", "click ToggleBox", "click Select Character");
+            Assert.Equal("SC_CharacterSheet", Scene);
+            Do(s, "click BackToMainMenuButton");
+
+            // duplicate (player tier) twice, archive one through the creator, delete the other
+            Duplicate(s, 1, "Twin Hero");
+            Duplicate(s, 1, "Trio Hero");
+            Assert.True(File.Exists(SetFolder + "characters/char_twinhero_000003.json"));
+            AssertShows(s, "button SelectButton 3 \"Trio Hero\"");
+            Do(s, "click DesignerModeButton", "click ChangeButton 2");
+            Assert.Equal("SC_CharacterCreator", Scene);
+            Do(s, "click ArchivedCharacter", "click SaveButton");
+            Assert.Equal("SC_CharacterSelection", Scene);
+            Assert.False(Shows(s, "Twin Hero"));
+            Assert.True(Characters().CharacterAllData.Single(c => c.CharacterName == "Twin Hero").Archived);
+            Do(s, "click ShowArchivedCharactersToggle");
+            AssertShows(s, "button SelectButton 2 \"Twin Hero\"");
+            Do(s, "click DesignerModeButton", "click DeleteButton 3", "click Yes Please", "click Yes Please");
+            Assert.Equal(new[] { "Sample Hero", "Twin Hero" }, Characters().CharacterAllData.Select(c => c.CharacterName));
+            Assert.False(File.Exists(SetFolder + "characters/char_triohero_000004.json"));
+
+            // the free tier (the cloud now answers 0) lists only the first of the two characters, and says so
+            Engine.Reset();
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "0";
+            s = Packs.ToMainMenu();
+            ToCharacterSelection(s, false);
+            AssertShows(s, "TOO MANY CHARACTERS FOR FREE VERSION - DISPLAYING FIRST CHARACTER");
+            Do(s, "click OK");
+            AssertShows(s, "button SelectButton \"Sample Hero\"");
+            Assert.False(Shows(s, "Twin Hero"));
+        }
     }
 }
