@@ -141,5 +141,52 @@ namespace SellaTro.Tests
             AssertShows(s, "button SelectButton \"Sample Hero\"");
             Assert.False(Shows(s, "Twin Hero"));
         }
+        /// <summary>The saved sheet of the one character whose file name starts so (its ID ends in the set's running number).</summary>
+        static DS_CharacterSingleJSON.DS_CharacterDetailData Sheet(string id) =>
+            JsonUtility.FromJson<DS_CharacterSingleJSON>(File.ReadAllText(Directory.GetFiles(SetFolder + "characters", id + "*.json").Single())).CharacterSingleData;
+
+        /// <summary>A new character "Nova" from character selection (designer mode), opened on its sheet.</summary>
+        static void NewCharacter(Session s)
+        {
+            Do(s, "click DesignerModeButton", "click AddCharacter", "click NewName/InputFieldButton", "type InputBox Nova", "click Update", "click SaveButton",
+                "click Open Character");
+            Assert.Equal("SC_CharacterSheet", Scene);
+        }
+
+        [Fact]
+        public void NewCharacter_ThroughTheCreatorPanels_SavedInItsFileAndTheList()
+        {
+            Session s = Boot("200");
+            Do(s, "click NO THANKS");
+            ToCharacterSelection(s, true);
+
+            // the new-entry dialog refuses an empty name with the code's message
+            Do(s, "click DesignerModeButton", "click AddCharacter", "click SaveButton");
+            AssertShows(s, "Character Name and ID cannot be blank");
+            Do(s, "click OK", "click CancelButton", "click DesignerModeButton");
+            NewCharacter(s);
+            Assert.Equal("Nova", Sheet("char_nova_").CharacterName);
+            Assert.Contains(Characters().CharacterAllData, c => c.CharacterID == Sheet("char_nova_").CharacterID && c.CharacterName == "Nova");
+
+            // the creator's panels: name (an empty one refused), race, class, abilities, combat stats, skills
+            Do(s, "click ChangeDetailsButton", "click Enter Edit Mode");
+            Assert.Equal("SC_CharacterCreator", Scene);
+            Do(s, "click CharacterName/InputFieldButton", "type InputBox", "click Update Name");
+            AssertShows(s, "You cannot have a blank name");
+            Do(s, "click OK", "click CharacterName/InputFieldButton", "type InputBox Nova Star", "click Update Name",
+                "click Race/InputFieldButton", "click ToggleBox 1", "click Choose Race",
+                "click ClassesScrollList/AddButton", "click ToggleBox 2", "click Save Classes",
+                "click CreatorButton 4", "click ChangeAbilityStatButton 1", "click buttonUp", "click Change Ability",
+                "click CreatorButton 7", "click ArmourClass/InputFieldButton", "click buttonUp", "click Change AC",
+                "click CreatorButton 9", "click SaveButton");
+            Assert.Equal("SC_CharacterSheet", Scene);
+            DS_CharacterSingleJSON.DS_CharacterDetailData nova = Sheet("char_nova_");
+            Assert.Equal("Nova Star", nova.CharacterName);
+            Assert.Equal("Human", nova.PersonalDetails.Race);
+            Assert.Contains(nova.PersonalDetails.ClassStats, c => c.Name == "Wizard");
+            Assert.Equal(11, nova.AbilityData.Single(a => a.Abbr == "STR").Value);
+            Assert.Equal(11, nova.CombatStats.ArmourClass);
+            Assert.Contains(Characters().CharacterAllData, c => c.CharacterName == "Nova Star");
+        }
     }
 }
