@@ -116,6 +116,7 @@ namespace SellaTroStart
             ("CS_MainStatPanel", "DeathCountText", "in:DeathCountBox"),
             ("CS_MainStatPanel", "SuccessCountText", "in:SuccessCountBox"),
             ("CS_CharacterSheetFunctions", "AbilityStats", "rows:12"),
+            ("CS_SpectatorCharacterPanel", "AbilityStats", "rows:6"),
             ("CS_CharacterSheetFunctions", "CombatStats", "rows:6"),
             ("CS_CharacterSheetFunctions", "TrackerStats", "rows:6"),
             ("CS_CharacterSheetFunctions", "SkillPrefab", "prefab:CS_SkillPanel"),
