@@ -188,5 +188,59 @@ namespace SellaTro.Tests
             Assert.Equal(11, nova.CombatStats.ArmourClass);
             Assert.Contains(Characters().CharacterAllData, c => c.CharacterName == "Nova Star");
         }
+        [Fact]
+        public void CharacterSheet_HitPointsRestsAddsQuestNoteLevelUpEditShapeSwitch()
+        {
+            Session s = Boot("200");
+            Do(s, "click NO THANKS");
+            ToCharacterSelection(s, true);
+            Duplicate(s, 1, "Twin Hero");
+            Do(s, "click Sample Hero");
+            Assert.Equal("SC_CharacterSheet", Scene);
+            AssertShows(s, "text Wizard L1");
+
+            // hit points down by 5; a short rest (no hit die), then a long rest restores them
+            Do(s, "click MainStatPanelButton", "click HP", "click Sub5Button", "click SaveButton");
+            AssertShows(s, "HP / 1/ 6");
+            Do(s, "click PopupButtonPanel", "click RestButton", "click Short Rest", "click No Thanks", "click Replenish", "click Oh Yes");
+            AssertShows(s, "You Rested successfully");
+            Do(s, "click DialogBackgroundButton", "click RestButton", "click Long Rest", "click Full Hit Dice", "click Yes Please", "click Replenish",
+                "click Oh Yes", "click DialogBackgroundButton");
+            AssertShows(s, "HP / 6/ 6");
+
+            // equipment, a spell and a race trait through their multi-select dialogs; a quest and a note through their viewers
+            Do(s, "click EquipmentButton", "click AddEquipmentButton", "click ToggleBox", "click Add Equipment",
+                "click MagicButton", "click AddMagicButton", "click buttonUp", "click Show Spells", "click ToggleBox 2", "click Add Spell",
+                "click FeaturesTraitsButton", "click AddFeatureOrTraitButton", "click ToggleBox", "click Accept",
+                "click QuestsButton", "click AddQuestButton", "type QuestTitle Find the relic", "click SaveButton",
+                "click NotesButton", "click AddNoteButton", "type NoteTitle Met a wizard", "click SaveButton");
+            DS_CharacterSingleJSON.DS_CharacterDetailData hero = Sheet("char_sample_hero");
+            Assert.Equal(6, hero.HitStats.HitPointsLeft);
+            Assert.Equal(2, hero.Storage[0].StorageItems.Single(i => i.Name == "Dagger").Qty);
+            Assert.Contains(hero.MagicData[0].SpellsForLevel[0].SpellData, sp => sp.Name == "Shield");
+            Assert.Contains(hero.RaceTraitData, t => t.Name == "Versatile");
+            Assert.Equal("Find the relic", hero.QuestData.Single().Name);
+            Assert.Equal("Met a wizard", hero.NoteData.Single().Name);
+
+            // enough experience offers a level up, made in the creator; editing goes there and back too
+            Do(s, "click CharacterXPChangeButton", "click Plus100Button", "click Plus100Button", "click Plus100Button", "click SaveButton");
+            AssertShows(s, "LEVEL UP TO L2");
+            Do(s, "click OK", "click LevelUpButton", "click Level Change");
+            Assert.Equal("SC_CharacterCreator", Scene);
+            Do(s, "click ItemClickedButton 1", "click buttonUp", "click Change Level", "click SaveButton");
+            AssertShows(s, "text Wizard L2");
+            Do(s, "click ChangeDetailsButton", "click Enter Edit Mode");
+            Assert.Equal("SC_CharacterCreator", Scene);
+            Do(s, "click SaveButton");
+            Assert.Equal("SC_CharacterSheet", Scene);
+
+            // shape change (a polymorph into the set's monster, then back) and a switch to the other character
+            Do(s, "click PopupButtonPanel", "click ChangeCharacterShapeButton", "click Polymorph", "click ToggleBox", "click OK");
+            AssertShows(s, "text Sample Hero (Goblin)");
+            Do(s, "click ChangeCharacterShapeButton", "click Revert");
+            AssertShows(s, "text Wizard L2");
+            Do(s, "click ChangeCharacterButton", "click ButtonClick 2", "click OK");
+            AssertShows(s, "text Twin Hero");
+        }
     }
 }
