@@ -136,6 +136,10 @@ namespace SellaTroStart
             ("CS_CharacterSheetFunctions", "NoteViewer", "prefab:CS_NoteViewer"),
             ("CS_CharacterSheetFunctions", "QuestViewer", "prefab:CS_QuestViewer"),
 
+            // the global canvas's dice tray: the non-physical die it rolls with, and the material it indexes (blank)
+            ("CS_DiceTray", "NonPhysicalDicePrefab", "prefab:Dice.CS_Dice"),
+            ("CS_DiceTray", "Materials", "rows:1"),
+
             // the global canvas's busy overlay and progress box (loading a game set, checking a character): their texts sit in them
             ("CS_OverlayAnimationsModule", "BusyCanvas", "hidden"),
             ("CS_OverlayAnimationsModule", "BusyRotator", "in:BusyCanvas"),

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using SellaTro.Data;
 using SellaTroStart;
 using UnityEngine;
@@ -241,6 +242,26 @@ namespace SellaTro.Tests
             AssertShows(s, "text Wizard L2");
             Do(s, "click ChangeCharacterButton", "click ButtonClick 2", "click OK");
             AssertShows(s, "text Twin Hero");
+        }
+        [Fact]
+        public void Dice_RollDialogRollsAPhraseAndRefusesOthers_QuickRollInRange()
+        {
+            Session s = Boot("0");
+            ToCharacterSelection(s, true);
+            Do(s, "click Sample Hero", "click PopupButtonPanel", "click RollDiceButton", "type InputBox 2x6");
+            AssertShows(s, "\"2x6\" is not a dice phrase.");
+
+            // the dialog asks again; a dice phrase rolls on the dice tray: the total and each die
+            Do(s, "type InputBox 2d6+3");
+            Match roll = s.Screen.Select(l => Regex.Match(l, @"Total Rolled \(2d6\+3\) / (\d+) / (\d+), (\d+)$")).Single(m => m.Success);
+            int[] dice = { int.Parse(roll.Groups[2].Value), int.Parse(roll.Groups[3].Value) };
+            Assert.All(dice, d => Assert.InRange(d, 1, 6));
+            Assert.Equal(dice.Sum() + 3, int.Parse(roll.Groups[1].Value));
+
+            // the sample hero's quick roll (1d20) rolls on the tray and shows its result
+            Do(s, "click button1 2", "click button1", "click QuickRoll1Button");
+            Match quick = s.Screen.Select(l => Regex.Match(l, @"Quick Roll / Total Rolled \(1d20\) / (\d+)$")).Single(m => m.Success);
+            Assert.InRange(int.Parse(quick.Groups[1].Value), 1, 20);
         }
     }
 }
