@@ -232,6 +232,7 @@ namespace SellaTroStart
                 asset.name = field;
                 resourceFile.SetValue(asset, file);
                 fileType.SetValue(asset, Enum.Parse(fileType.FieldType, type));
+                JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(asset), asset);    // as its asset file holds it: no list or nested class left null
                 if (!lists.TryGetValue(list, out var l)) lists[list] = l = new List<BC_JSONLists>();
                 l.Add(asset);
             }

@@ -1,6 +1,6 @@
 using System;
-using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using SellaTroStart;
 using UnityEngine;
@@ -10,16 +10,16 @@ using Xunit;
 namespace SellaTro.Tests
 {
     /// <summary>The content server's sample packs (stubs/content, listed in the README) installed as a user installs them, for the tests
-    /// whose jobs need a game set. Use from a test (tests run one at a time, in one data folder per process):
+    /// whose jobs need a game set. Use from a test (tests run one at a time, in the one data folder of the process):
     /// <code>
     ///   Packs.InstalledDataFolder();            // the data folder as it is after installing the game set and the campaign
     ///   Session s = Packs.ToMainMenu();         // boots the start on it, signed in, to the main menu
-    ///   s.Do("click CurrentGameSetButton"); ... // then drive the screens
+    ///   s.Do("click PlayerMenuButton"); ...     // then drive the screens
     /// </code>
-    /// The first call in a run boots a new data folder, registers the account "tester01" (password "secret01"), restarts so the
-    /// cloud lists the pack index, and installs <see cref="GameSet"/> and then <see cref="Campaign"/> through the bundle manager's
-    /// install call (CS_DLCModule.CheckAndInstallBundle, as its Install button does after asking); that folder is kept and copied
-    /// back over the data folder on each call. <see cref="EmptyDataFolder"/> gives an empty folder instead (a first run).</summary>
+    /// The first call in a run boots an empty data folder, registers the account <see cref="User"/> on the settings screen (whose
+    /// restart signs in, so the cloud lists the content server's packs), opens the bundle manager from the main menu's prompt and
+    /// installs <see cref="GameSet"/> and then <see cref="Campaign"/> with their Install buttons; that folder is kept and copied back
+    /// over the data folder on each call. <see cref="EmptyDataFolder"/> gives an empty folder instead (a first run).</summary>
     public static class Packs
     {
         /// <summary>Pack IDs (bundle paths on the content server) and the folder IDs they install under.</summary>
@@ -58,13 +58,11 @@ namespace SellaTro.Tests
         {
             if (installed == null)
             {
-                string root = EmptyDataFolder();
-                Session s = FirstSignIn();
-                Install(s, GameSetID);
-                Install(s, CampaignID);
+                Environment.SetEnvironmentVariable("SELLATRO_CONTENT", ContentFolder);
+                InstallFromBundleManager(FirstRunToBundleManager(), "GameSets", "Campaigns");
                 Engine.Reset();
                 string keep = Directory.CreateTempSubdirectory("packs").FullName;
-                Copy(root, keep);
+                Copy(Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, "..")), keep);
                 installed = keep;
             }
             string data = EmptyDataFolder();
@@ -76,39 +74,41 @@ namespace SellaTro.Tests
         public static Session ToMainMenu()
         {
             Session s = Session.Boot();
-            s.Do("key Space");
-            s.Do("click Free Forever Version");
+            Do(s, "key Space", "click Free Forever Version");
             Assert.True(SceneManager.GetActiveScene().name == "SC__MainMenu", "not at the main menu:\n" + string.Join("\n", s.Screen));
             return s;
         }
 
-        /// <summary>On an empty data folder: boots and registers <see cref="User"/> on the settings screen, whose restart signs in,
-        /// so the cloud lists the content server's packs; ends at the main menu.</summary>
-        public static Session FirstSignIn()
+        /// <summary>A first run: empties the data folder, boots and registers <see cref="User"/> on the settings screen, whose restart
+        /// signs in (so the cloud lists the content server's packs); the main menu finds no game set and its prompt opens the bundle manager.</summary>
+        public static Session FirstRunToBundleManager()
         {
+            EmptyDataFolder();
             Session s = Session.Boot();
-            foreach (string line in new[] { "key Space", "click Register/Login", "type BroadcastNameInput Tester", "click RegistrationButton", "click PLAYER",
+            Do(s, "key Space", "click Register/Login", "type BroadcastNameInput Tester", "click RegistrationButton", "click PLAYER",
                 "type Username " + User, "type EmailAddress " + User + "@example.org", "type Password " + Password, "type PasswordConfirm " + Password,
-                "click AgreeTerms", "click RegisterButton", "click RESTART UGM", "key Space", "click Free Forever Version" })
+                "click AgreeTerms", "click RegisterButton", "click RESTART UGM", "key Space", "click Free Forever Version");
+            Assert.True(s.Screen.Any(l => l.Contains("No GameSets Detected")), "no bundle manager prompt:\n" + string.Join("\n", s.Screen));
+            Do(s, "click Yes Please");
+            Assert.True(SceneManager.GetActiveScene().name == "SC__BundleManager", "not at the bundle manager:\n" + string.Join("\n", s.Screen));
+            return s;
+        }
+
+        /// <summary>In the bundle manager's available list: for each kind (its filter: GameSets, Campaigns, Moods, Themes, Tools...) the
+        /// filter, the first pack's Install button and "Yes Please".</summary>
+        public static void InstallFromBundleManager(Session s, params string[] kinds)
+        {
+            foreach (string kind in kinds) Do(s, "click AvailableButton", "click FilterAvailable" + kind, "click InstallButton", "click Yes Please");
+        }
+
+        static void Do(Session s, params string[] lines)
+        {
+            foreach (string line in lines)
             {
                 s.Do(line);
-                Assert.True(s.Error == null, line + ": " + s.Error);
+                Assert.True(s.Error == null && s.Exceptions.Count == 0, line + ": " + s.Error + string.Join("\n", s.Exceptions));
             }
-            Assert.True(SceneManager.GetActiveScene().name == "SC__MainMenu", "not at the main menu:\n" + string.Join("\n", s.Screen));
-            return s;
         }
-
-        /// <summary>Installs a pack of the index by its ID through the bundle manager's install call and waits for it.</summary>
-        public static void Install(Session s, string id)
-        {
-            bool done = false;
-            CS_GlobalBundles.GlobalBundlesInstance.StartCoroutine(Run(CS_GlobalBundles.GlobalBundlesInstance.DLCModule.CheckAndInstallBundle(id), () => done = true));
-            for (int i = 0; i < 6000 && !done; i++) Engine.Step();
-            Assert.True(done, "install of " + id + " did not end");
-            s.Do("wait 1");
-        }
-
-        static IEnumerator Run(IEnumerator work, Action then) { yield return work; then(); }
 
         static void Copy(string from, string to)
         {
