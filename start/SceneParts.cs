@@ -1,9 +1,10 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
-// Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
+// Rules: hidden | shown | in:Field | prefab:[Class] | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
 // | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
 // Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
-// holds:Class: the object holds that class too). same:Field.Other reaches through a field to another component's field.
+// holds:Class: the object holds that class too; into:Class.Field: the live object of Class refers to this component in its Field).
+// same:Field.Other reaches through a field to another component's field.
 // A Field (or an in: target) that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
@@ -50,10 +51,11 @@ namespace SellaTroStart
                 if (rule == "empty") return true;
                 bool prefab = rule.StartsWith("prefab:");
                 if (!prefab && !rule.StartsWith("holds:")) continue;
-                Type t = ProgramType(rule.Substring(rule.IndexOf(':') + 1));
-                if (t == null) { Debug.LogError("Start: no class " + rule); return false; }
+                string kind = rule.Substring(rule.IndexOf(':') + 1);
+                Type t = kind == "" ? null : ProgramType(kind);     // "prefab:" alone: a prefab that holds no class the code reads
+                if (t == null && kind != "") { Debug.LogError("Start: no class " + rule); return false; }
                 GameObject g = Engine.BlankObject(field.Name, prefab ? Engine.PrefabShelf : owner.transform);
-                g.AddComponent(t);
+                if (t != null) g.AddComponent(t);
                 g.SetActive(true);
                 value = field.FieldType == typeof(GameObject) ? g : (UnityEngine.Object)g.GetComponent(field.FieldType);
                 return true;
@@ -70,6 +72,8 @@ namespace SellaTroStart
                 {
                     if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
                     else if (rule.StartsWith("holds:") && c.GetComponent(ProgramType(rule.Substring(6))) == null) c.gameObject.AddComponent(ProgramType(rule.Substring(6)));
+                    else if (rule.StartsWith("into:") && UnityEngine.Object.FindObjectOfType(ProgramType(rule.Substring(5).Split('.')[0])) is Component holder)
+                        FieldOf(holder, rule.Split('.')[1]).SetValue(holder, c);
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
@@ -87,7 +91,7 @@ namespace SellaTroStart
                         object other = c;
                         foreach (string step in arg.Split('.')) other = other is Component oc ? FieldOf(oc, step)?.GetValue(oc) : null;
                         if (ObjectOf(v) is GameObject made && made != ObjectOf(other) && made.transform.parent == c.transform) UnityEngine.Object.DestroyImmediate(made);
-                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : other is GameObject og ? og.GetComponent(f.FieldType) : other);
+                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : f.FieldType.IsInstanceOfType(other) ? other : ObjectOf(other)?.GetComponent(f.FieldType));
                         break;
                     case "options":
                         if (v is TMP_Dropdown d && d.options.Count == 0) d.AddOptions(arg.Split('|').ToList());
@@ -123,17 +127,24 @@ namespace SellaTroStart
 
         static object Value(Type t, string v) => t.IsEnum ? Enum.Parse(t, v) : Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture);
 
-        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
+        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type), or N blank assets.</summary>
         static void Rows(Component c, FieldInfo f, string arg)
         {
             string[] a = arg.Split(':');
             int n = int.Parse(a[0]);
             Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-            if (f.GetValue(c) is ICollection have && have.Count > 0) return;
+            if (f.GetValue(c) is ICollection have && have.Cast<object>().Any(x => x != null)) return;    // an initialiser's empty slots are the scene's to fill
             Type holds = a.Length > 1 ? ProgramType(a[1]) : element;
             var rows = new List<object>();
             for (int i = 0; i < n; i++)
             {
+                if (!typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject))
+                {   // assets (e.g. materials): blank placeholders
+                    var asset = (UnityEngine.Object)Activator.CreateInstance(element, true);
+                    asset.name = f.Name + i;
+                    rows.Add(asset);
+                    continue;
+                }
                 GameObject g = Engine.BlankObject(f.Name + i, c.transform);
                 if (element != typeof(GameObject)) g.AddComponent(holds);
                 g.SetActive(true);
