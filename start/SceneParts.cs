@@ -1,6 +1,6 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
-// Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
+// Rules: hidden | shown | in:Field | prefab:[Class] | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
 // Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object; a Field (or an in: target)
 // that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
@@ -48,10 +48,11 @@ namespace SellaTroStart
                 if (rule == "empty") return true;
                 bool prefab = rule.StartsWith("prefab:");
                 if (!prefab && !rule.StartsWith("holds:")) continue;
-                Type t = ProgramType(rule.Substring(rule.IndexOf(':') + 1));
-                if (t == null) { Debug.LogError("Start: no class " + rule); return false; }
+                string kind = rule.Substring(rule.IndexOf(':') + 1);
+                Type t = kind == "" ? null : ProgramType(kind);     // "prefab:" alone: a prefab that holds no class the code reads
+                if (t == null && kind != "") { Debug.LogError("Start: no class " + rule); return false; }
                 GameObject g = Engine.BlankObject(field.Name, prefab ? Engine.PrefabShelf : owner.transform);
-                g.AddComponent(t);
+                if (t != null) g.AddComponent(t);
                 g.SetActive(true);
                 value = field.FieldType == typeof(GameObject) ? g : (UnityEngine.Object)g.GetComponent(field.FieldType);
                 return true;
@@ -83,7 +84,7 @@ namespace SellaTroStart
                     case "same":
                         object other = FieldOf(c, arg)?.GetValue(c);
                         if (ObjectOf(v) is GameObject made && made != ObjectOf(other) && made.transform.parent == c.transform) UnityEngine.Object.DestroyImmediate(made);
-                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : other is GameObject og ? og.GetComponent(f.FieldType) : other);
+                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : f.FieldType.IsInstanceOfType(other) ? other : ObjectOf(other)?.GetComponent(f.FieldType));
                         break;
                     case "options":
                         if (v is TMP_Dropdown d && d.options.Count == 0) d.AddOptions(arg.Split('|').ToList());
