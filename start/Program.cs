@@ -1,5 +1,6 @@
 // The start: loads the start-up scene, then reads one user action per line from standard input and prints the screen after each.
 // Option --boot-seconds N: take the first line after N seconds of start-up (e.g. to press the force-backup button while loading).
+// Option --cloud-tests: load the cloud test screen (CS_PlayFabTests) after start-up.
 using System;
 using System.Globalization;
 
@@ -12,6 +13,7 @@ namespace SellaTroStart
             int at = Array.IndexOf(args, "--boot-seconds");
             Session session = at >= 0 && at + 1 < args.Length && float.TryParse(args[at + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float secs)
                 ? Session.Boot(secs) : Session.Boot();
+            if (Array.IndexOf(args, "--cloud-tests") >= 0) session.LoadScene(SceneTable.CloudTestsScene);
             Print(session);
             string line;
             while (!session.Ended && (line = Console.In.ReadLine()) != null)

@@ -27,6 +27,7 @@ namespace SellaTroStart
             ["SC__About"] = new[] { "CS_AboutController" },
             ["SC__NetworkMenu"] = new[] { "CS_NetworkController", "CS_HelpScreenHelperNetworkMenu" },
             ["SC__SyncDevices"] = new[] { "CS_SyncDevicesController" },
+            [CloudTestsScene] = new[] { "Cloud.CS_PlayFabTests" },
             ["SC_GameSetSelection"] = new[] { "CS_GameSetSelectionController" },
             ["SC_GamesMasterMenu"] = new[] { "CS_GamesMasterMenuController" },
             ["SC_GameSetEditors"] = new[] { "CS_GameSetEditorController" },
@@ -63,7 +64,7 @@ namespace SellaTroStart
             ("CS_StartUpController", "SecondaryUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
             ("CS_MainMenuController", "LoadingAndUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
             ("CS_MainMenuController", "SecondaryUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
-            ("CS_HelpScreen", "BackgroundCloseButton", "in:HelpScreenCanvas"),
+            ("CS_HelpScreen", "BackgroundCloseButton", "same:HelpScreenCanvas"),     // not a child: AssignHelpPrefab destroys the canvas's children
         };
 
         /// <summary>Singletons of the GlobalControllersPrefab (logic) and the GlobalCanvasPrefab (UI), one child object each.</summary>

@@ -1,4 +1,4 @@
-// What the screen shows, read from the live objects: active texts, buttons (name + label), input fields, dropdowns, open dialogs.
+// What the screen shows, read from the live objects: active texts, buttons (name + label), input fields, dropdowns, sliders, open dialogs.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -99,6 +99,9 @@ namespace SellaTroStart
                             case TMP_Dropdown d:
                                 to.Add(ind + "dropdown " + Named(d) + " = \"" + (d.options.Count > d.value && d.value >= 0 ? Plain(d.options[d.value].text) : "") + "\" [" +
                                     string.Join("|", d.options.Select(o => Plain(o.text))) + "]");
+                                break;
+                            case Slider sl when sl.enabled:
+                                to.Add(ind + "slider " + g.name + " = " + sl.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                 break;
                             case Toggle tg when tg.enabled:
                                 to.Add(ind + "toggle " + g.name + (tg.isOn ? " [x]" : " [ ]"));

@@ -34,6 +34,13 @@ namespace SellaTroStart
             return s;
         }
 
+        /// <summary>Loads a scene that no code of the program loads (a start option) and runs until its screen settles.</summary>
+        public void LoadScene(string scene)
+        {
+            SceneManager.LoadScene(scene);
+            Settle(MaxSettle);
+        }
+
         /// <summary>Runs one typed line. False when the line ends the session ("quit").</summary>
         public bool Do(string line)
         {
@@ -72,13 +79,20 @@ namespace SellaTroStart
                     if (index < 0 && !(int.TryParse(option, out index) && index >= 0 && index < drop.options.Count)) { Error = "no option " + option; return true; }
                     drop.value = index;
                     break;
+                case "slide":
+                    string[] sv = rest.Split(' ');
+                    Slider slider = ScreenText.Find<Slider>(sv[0]);
+                    if (slider == null) { Error = "no slider " + sv[0]; return true; }
+                    if (sv.Length < 2 || !float.TryParse(sv[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float to)) { Error = "slide needs a value"; return true; }
+                    slider.value = to;
+                    break;
                 case "wait":
                     if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float secs) || secs < 0) { Error = "wait needs seconds"; return true; }
                     Engine.RunSeconds(secs);
                     Screen = ScreenText.Describe();
                     return true;
                 default:
-                    Error = "unknown command " + verb + " (key X, click BUTTON_OR_TOGGLE, type FIELD TEXT, pick DROPDOWN OPTION, wait N, quit)";
+                    Error = "unknown command " + verb + " (key X, click BUTTON_OR_TOGGLE, type FIELD TEXT, pick DROPDOWN OPTION, slide SLIDER VALUE, wait N, quit)";
                     return true;
             }
             Settle(MaxSettle);

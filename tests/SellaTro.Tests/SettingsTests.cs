@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using SellaTro.Cloud;
+using SellaTroStart;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace SellaTro.Tests
+{
+    /// <summary>Jobs of issue 13: Settings above the free tier, sound and theme settings, the help screen, the cloud test screen.</summary>
+    [Collection("Engine")]
+    public class SettingsTests : IDisposable
+    {
+        public SettingsTests()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_CONTENT")))
+                Environment.SetEnvironmentVariable("SELLATRO_CONTENT", Path.GetFullPath(Path.Combine(Here(), "..", "..", "stubs", "content")));
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_DATA")))
+                Environment.SetEnvironmentVariable("SELLATRO_DATA", Directory.CreateTempSubdirectory("start").FullName);
+            string root = Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, ".."));
+            Environment.SetEnvironmentVariable("SELLATRO_DATA", root);
+            Engine.Reset();
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+            Directory.CreateDirectory(root);
+            Engine.Reset();
+            CS_GlobalBundles.LoadedAssetBundles.Clear();
+        }
+
+        public void Dispose() { PlayFab.PlayFabClientAPI.CloudScriptAnswers.Clear(); Engine.Reset(); }
+
+        static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
+        static string Scene => SceneManager.GetActiveScene().name;
+        static void Shows(Session s, string text) => Assert.True(s.Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase)), "screen lacks \"" + text + "\":\n" + string.Join("\n", s.Screen));
+
+        static Session Do(Session s, params string[] lines)
+        {
+            foreach (string line in lines) { s.Do(line); Assert.True(s.Error == null, line + ": " + s.Error); }
+            return s;
+        }
+
+        static string SavedSettings => File.ReadAllText(CS_GlobalConst.__JSON_ROOT__ + "settings.json");
+
+        /// <summary>A new user's first start: the splash, then "Register/Login" opens Settings, where a broadcast name is typed.</summary>
+        static Session ToSettings() => Do(Session.Boot(), "key Space", "click Register/Login", "type BroadcastNameInput Tester");
+
+        [Fact]
+        public void Settings_PlayerTier_NetworkPlayKeptAfterBackAndRestart()
+        {
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
+            // registered as a player through the Settings screens, restarted signed in: the main menu offers network play
+            Session s = Do(ToSettings(), "click RegistrationButton", "click PLAYER", "type Username tester01", "type EmailAddress tester01@example.org",
+                "type Password secret01", "type PasswordConfirm secret01", "click AgreeTerms", "click RegisterButton", "click RESTART UGM", "key Space");
+            Assert.Equal("SC__MainMenu", Scene);
+            Do(s, "click NETWORK PLAY", "click No Thanks", "click OpenSettingsMenu");
+            Shows(s, "dropdown AllowNetworkPlay = \"Enabled\"");
+            Do(s, "click ReceiveNetworkSoundCues", "click EnableDebugMode", "click BackToMainMenuButton");
+            Assert.Equal("SC__MainMenu", Scene);
+            Assert.Matches("\"AllowedConnections\":\\s*1", SavedSettings);
+            Assert.Matches("\"ConnectionMethod\":\\s*1", SavedSettings);
+            Engine.Reset();
+            s = Do(Session.Boot(), "key Space", "click No Thanks", "click OpenSettingsMenu");
+            Shows(s, "dropdown AllowNetworkPlay = \"Enabled\"");
+            Shows(s, "toggle ReceiveNetworkSoundCues [x]");
+            Shows(s, "toggle EnableDebugMode [x]");
+            Do(s, "click BackToMainMenuButton");
+            Assert.Matches("\"ConnectionMethod\":\\s*1", SavedSettings);
+        }
+
+        [Fact]
+        public void Settings_SoundSlider_SavedOnBack()
+        {
+            Session s = ToSettings();
+            Shows(s, "slider MusicVolumeSlider = -6");
+            Do(s, "slide MusicVolumeSlider -10", "click BackToMainMenuButton", "click No Thanks", "click OpenSettingsMenu");
+            Assert.Matches("\"MusicVolume\":\\s*-10000", SavedSettings);
+            Shows(s, "slider MusicVolumeSlider = -10");
+        }
+
+        [Fact]
+        public void Help_MainMenuHelpButton_OpensAndCloses()
+        {
+            Session s = Do(ToSettings(), "click BackToMainMenuButton", "click No Thanks", "click HelpButton");
+            Assert.True(CS_HelpScreen.HelpScreenInstance.IsHelpOpen);
+            Do(s, "click HelpScreenCanvas");
+            Assert.False(CS_HelpScreen.HelpScreenInstance.IsHelpOpen);
+        }
+
+        [Fact]
+        public void CloudTestsScreen_EachButtonAnswersInADialog()
+        {
+            Session s = Session.Boot();
+            s.LoadScene(SceneTable.CloudTestsScene);
+            Do(s, "click OK");
+            foreach (string button in new[] { "Register", "Authenticate", "AccountRecovery", "GetLevel", "GetGMDetails", "GetRemoteServers", "GetBundles" })
+            {
+                Do(s, "click Test" + button + "Button");
+                Assert.True(s.Screen.Any(l => l.StartsWith("dialog ")), button + " showed no dialog");
+                Do(s, "click DialogBackgroundButton");
+            }
+        }
+    }
+}
