@@ -1,8 +1,10 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
-// Rules: hidden | shown | in:Field | prefab:[Class] | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
-// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object; a Field (or an in: target)
-// that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
+// Rules: hidden | shown | in:Field | prefab:[Class] | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
+// | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
+// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
+// holds:Class: the object holds that class too). same:Field.Other reaches through a field to another component's field.
+// A Field (or an in: target) that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,6 +70,7 @@ namespace SellaTroStart
                 if (name == "")
                 {
                     if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
+                    else if (rule.StartsWith("holds:") && c.GetComponent(ProgramType(rule.Substring(6))) == null) c.gameObject.AddComponent(ProgramType(rule.Substring(6)));
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
@@ -82,7 +85,8 @@ namespace SellaTroStart
                         if (box != null && ObjectOf(v) is GameObject child) child.transform.SetParent(box.transform, false);
                         break;
                     case "same":
-                        object other = FieldOf(c, arg)?.GetValue(c);
+                        object other = c;
+                        foreach (string step in arg.Split('.')) other = other is Component oc ? FieldOf(oc, step)?.GetValue(oc) : null;
                         if (ObjectOf(v) is GameObject made && made != ObjectOf(other) && made.transform.parent == c.transform) UnityEngine.Object.DestroyImmediate(made);
                         f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : f.FieldType.IsInstanceOfType(other) ? other : ObjectOf(other)?.GetComponent(f.FieldType));
                         break;
@@ -90,7 +94,17 @@ namespace SellaTroStart
                         if (v is TMP_Dropdown d && d.options.Count == 0) d.AddOptions(arg.Split('|').ToList());
                         break;
                     case "value":
-                        f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, arg) : Convert.ChangeType(arg, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                        f.SetValue(c, Value(f.FieldType, arg));
+                        break;
+                    case "each":
+                        string[] kind = arg.Split(':')[0].Split('.');
+                        foreach (string one in arg.Substring(arg.IndexOf(':') + 1).Split('|'))
+                        {
+                            GameObject row = Engine.BlankObject(one, ObjectOf(v).transform);
+                            Component held = row.AddComponent(ProgramType(kind[0]));
+                            FieldOf(held, kind[1]).SetValue(held, Value(FieldOf(held, kind[1]).FieldType, one));
+                            row.SetActive(true);
+                        }
                         break;
                     case "rows":
                         Rows(c, f, arg);
@@ -107,6 +121,8 @@ namespace SellaTroStart
             g.SetActive(true);
             return g;
         }
+
+        static object Value(Type t, string v) => t.IsEnum ? Enum.Parse(t, v) : Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
         static void Rows(Component c, FieldInfo f, string arg)
