@@ -3,7 +3,8 @@
 // Rules: hidden | shown | in:Field | prefab:[Class] | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
 // | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
 // Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
-// holds:Class: the object holds that class too). same:Field.Other reaches through a field to another component's field.
+// holds:Class: the object holds that class too; into:Class.Field: the live object of Class refers to this component in its Field).
+// same:Field.Other reaches through a field to another component's field.
 // A Field (or an in: target) that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
@@ -71,6 +72,8 @@ namespace SellaTroStart
                 {
                     if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
                     else if (rule.StartsWith("holds:") && c.GetComponent(ProgramType(rule.Substring(6))) == null) c.gameObject.AddComponent(ProgramType(rule.Substring(6)));
+                    else if (rule.StartsWith("into:") && UnityEngine.Object.FindObjectOfType(ProgramType(rule.Substring(5).Split('.')[0])) is Component holder)
+                        FieldOf(holder, rule.Split('.')[1]).SetValue(holder, c);
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
@@ -124,17 +127,24 @@ namespace SellaTroStart
 
         static object Value(Type t, string v) => t.IsEnum ? Enum.Parse(t, v) : Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture);
 
-        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
+        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type), or N blank assets.</summary>
         static void Rows(Component c, FieldInfo f, string arg)
         {
             string[] a = arg.Split(':');
             int n = int.Parse(a[0]);
             Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-            if (f.GetValue(c) is ICollection have && have.Count > 0) return;
+            if (f.GetValue(c) is ICollection have && have.Cast<object>().Any(x => x != null)) return;    // an initialiser's empty slots are the scene's to fill
             Type holds = a.Length > 1 ? ProgramType(a[1]) : element;
             var rows = new List<object>();
             for (int i = 0; i < n; i++)
             {
+                if (!typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject))
+                {   // assets (e.g. materials): blank placeholders
+                    var asset = (UnityEngine.Object)Activator.CreateInstance(element, true);
+                    asset.name = f.Name + i;
+                    rows.Add(asset);
+                    continue;
+                }
                 GameObject g = Engine.BlankObject(f.Name + i, c.transform);
                 if (element != typeof(GameObject)) g.AddComponent(holds);
                 g.SetActive(true);
