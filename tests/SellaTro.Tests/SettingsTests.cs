@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using SellaTro.Cloud;
 using SellaTroStart;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,24 +12,9 @@ namespace SellaTro.Tests
     [Collection("Engine")]
     public class SettingsTests : IDisposable
     {
-        public SettingsTests()
-        {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_CONTENT")))
-                Environment.SetEnvironmentVariable("SELLATRO_CONTENT", Path.GetFullPath(Path.Combine(Here(), "..", "..", "stubs", "content")));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_DATA")))
-                Environment.SetEnvironmentVariable("SELLATRO_DATA", Directory.CreateTempSubdirectory("start").FullName);
-            string root = Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, ".."));
-            Environment.SetEnvironmentVariable("SELLATRO_DATA", root);
-            Engine.Reset();
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-            Directory.CreateDirectory(root);
-            Engine.Reset();
-            CS_GlobalBundles.LoadedAssetBundles.Clear();
-        }
+        public SettingsTests() => Packs.EmptyDataFolder();
 
         public void Dispose() { PlayFab.PlayFabClientAPI.CloudScriptAnswers.Clear(); Engine.Reset(); }
-
-        static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
         static string Scene => SceneManager.GetActiveScene().name;
         static void Shows(Session s, string text) => Assert.True(s.Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase)), "screen lacks \"" + text + "\":\n" + string.Join("\n", s.Screen));
@@ -78,6 +61,21 @@ namespace SellaTro.Tests
             Do(s, "slide MusicVolumeSlider -10", "click BackToMainMenuButton", "click No Thanks", "click OpenSettingsMenu");
             Assert.Matches("\"MusicVolume\":\\s*-10000", SavedSettings);
             Shows(s, "slider MusicVolumeSlider = -10");
+        }
+
+        [Fact]
+        public void Settings_InstalledThemePicked_SavedAndLoaded()
+        {
+            Session s = Packs.FirstSignIn();
+            Packs.Install(s, Packs.ThemeID);
+            // the program lists the installed packs' themes as it starts
+            Engine.Reset();
+            s = Do(Packs.ToMainMenu(), "click No Thanks", "click OpenSettingsMenu", "pick ThemeDropdown/DropDownField Sample Theme", "click BackToMainMenuButton");
+            Assert.Matches("\"CurrentTheme\":\\s*\"UGM_TP_SAMPLE\"", File.ReadAllText(CS_GlobalConst.__JSON_ROOT__ + "themes.json"));
+            Engine.Reset();
+            s = Do(Packs.ToMainMenu(), "click No Thanks", "click OpenSettingsMenu");
+            Assert.Equal("Sample Theme", CS_GlobalTheme.GlobalThemeInstance.CurrentTheme.Name);
+            Shows(s, "dropdown ThemeDropdown/DropDownField = \"Sample Theme\"");
         }
 
         [Fact]
