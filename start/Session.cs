@@ -43,6 +43,13 @@ namespace SellaTroStart
             return s;
         }
 
+        /// <summary>Loads a scene that no code of the program loads (a start option) and runs until its screen settles.</summary>
+        public void LoadScene(string scene)
+        {
+            SceneManager.LoadScene(scene);
+            Settle(MaxSettle);
+        }
+
         /// <summary>Runs one typed line. False when the line ends the session ("quit"). What a handler throws is logged, as the engine's event
         /// system does, and the frames go on.</summary>
         public bool Do(string line)
@@ -87,6 +94,13 @@ namespace SellaTroStart
                         if (index < 0 && !(int.TryParse(option, out index) && index >= 0 && index < drop.options.Count)) { Error = "no option " + option; return true; }
                         drop.value = index;
                         break;
+                    case "slide":
+                        Slider slider = Target<Slider>(rest, false, true, out string to, out string sname);
+                        if (slider == null) { Error = "no slider " + sname; return true; }
+                        if (Behind(slider, sname)) return true;
+                        if (!float.TryParse(to, NumberStyles.Float, CultureInfo.InvariantCulture, out float at)) { Error = "slide needs a value"; return true; }
+                        slider.value = at;
+                        break;
                     case "point":
                         string[] w = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                         if (w.Length < 3 || !float.TryParse(w[^2], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
@@ -120,7 +134,7 @@ namespace SellaTroStart
                         Screen = ScreenText.Describe();
                         return true;
                     default:
-                        Error = "unknown command " + verb + " (key X, click BUTTON_OR_TOGGLE [N], type FIELD [N] TEXT, pick DROPDOWN [N] OPTION, point NAME X Y, " +
+                        Error = "unknown command " + verb + " (key X, click BUTTON_OR_TOGGLE [N], type FIELD [N] TEXT, pick DROPDOWN [N] OPTION, slide SLIDER [N] VALUE, point NAME X Y, " +
                             "drag SOURCE TARGET [top|bottom], file PATH, wait N, quit)";
                         return true;
                 }
