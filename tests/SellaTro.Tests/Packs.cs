@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -19,7 +20,9 @@ namespace SellaTro.Tests
     /// The first call in a run boots an empty data folder, registers the account <see cref="User"/> on the settings screen (whose
     /// restart signs in, so the cloud lists the content server's packs), opens the bundle manager from the main menu's prompt and
     /// installs <see cref="GameSet"/> and then <see cref="Campaign"/> with their Install buttons; that folder is kept and copied back
-    /// over the data folder on each call. <see cref="EmptyDataFolder"/> gives an empty folder instead (a first run).</summary>
+    /// over the data folder on each call. For a first run instead: <see cref="EmptyDataFolder"/>, then <see cref="FirstSignIn"/> (to the
+    /// main menu) or <see cref="FirstRunToBundleManager"/>; packs are added with <see cref="InstallFromBundleManager"/> (the buttons) or
+    /// <see cref="Install"/> (the bundle manager's install call, from any screen).</summary>
     public static class Packs
     {
         /// <summary>Pack IDs (bundle paths on the content server) and the folder IDs they install under.</summary>
@@ -79,20 +82,41 @@ namespace SellaTro.Tests
             return s;
         }
 
-        /// <summary>A first run: empties the data folder, boots and registers <see cref="User"/> on the settings screen, whose restart
-        /// signs in (so the cloud lists the content server's packs); the main menu finds no game set and its prompt opens the bundle manager.</summary>
-        public static Session FirstRunToBundleManager()
+        /// <summary>A first run on the (empty) data folder: boots and registers <see cref="User"/> on the settings screen, whose restart
+        /// signs in, so the cloud lists the content server's packs; ends at the main menu, which offers the bundle manager ("No GameSets Detected").</summary>
+        public static Session FirstSignIn()
         {
-            EmptyDataFolder();
             Session s = Session.Boot();
             Do(s, "key Space", "click Register/Login", "type BroadcastNameInput Tester", "click RegistrationButton", "click PLAYER",
                 "type Username " + User, "type EmailAddress " + User + "@example.org", "type Password " + Password, "type PasswordConfirm " + Password,
                 "click AgreeTerms", "click RegisterButton", "click RESTART UGM", "key Space", "click Free Forever Version");
+            Assert.True(SceneManager.GetActiveScene().name == "SC__MainMenu", "not at the main menu:\n" + string.Join("\n", s.Screen));
+            return s;
+        }
+
+        /// <summary>Empties the data folder, signs in (<see cref="FirstSignIn"/>) and opens the bundle manager from the main menu's prompt.</summary>
+        public static Session FirstRunToBundleManager()
+        {
+            EmptyDataFolder();
+            Session s = FirstSignIn();
             Assert.True(s.Screen.Any(l => l.Contains("No GameSets Detected")), "no bundle manager prompt:\n" + string.Join("\n", s.Screen));
             Do(s, "click Yes Please");
             Assert.True(SceneManager.GetActiveScene().name == "SC__BundleManager", "not at the bundle manager:\n" + string.Join("\n", s.Screen));
             return s;
         }
+
+        /// <summary>Installs a pack of the index by its ID through the bundle manager's own install call (what its Install button runs
+        /// once the user says yes) and waits for it, wherever the session is.</summary>
+        public static void Install(Session s, string id)
+        {
+            bool done = false;
+            CS_GlobalBundles.GlobalBundlesInstance.StartCoroutine(Run(CS_GlobalBundles.GlobalBundlesInstance.DLCModule.CheckAndInstallBundle(id), () => done = true));
+            for (int i = 0; i < 6000 && !done; i++) Engine.Step();
+            Assert.True(done, "install of " + id + " did not end");
+            s.Do("wait 1");
+        }
+
+        static IEnumerator Run(IEnumerator work, Action then) { yield return work; then(); }
 
         /// <summary>In the bundle manager's available list: for each kind (its filter: GameSets, Campaigns, Moods, Themes, Tools...) the
         /// filter, the first pack's Install button and "Yes Please".</summary>
