@@ -1,7 +1,11 @@
 // The scene and prefab files' part of each class's serialized fields, as (Class, Field, Rule) rows, applied by the engine stand-in
 // as it fills a component's serialized references (Engine.SceneReference) and before the component wakes (Engine.ScenePart).
-// Rules: hidden | shown | in:Field (or in:Name, a container of that name) | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V.
-// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object.
+// Rules: hidden | shown | in:Field | prefab:[Class] | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
+// | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
+// Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
+// holds:Class: the object holds that class too; into:Class.Field: the live object of Class refers to this component in its Field).
+// same:Field.Other reaches through a field to another component's field.
+// A Field (or an in: target) that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,10 +51,11 @@ namespace SellaTroStart
                 if (rule == "empty") return true;
                 bool prefab = rule.StartsWith("prefab:");
                 if (!prefab && !rule.StartsWith("holds:")) continue;
-                Type t = ProgramType(rule.Substring(rule.IndexOf(':') + 1));
-                if (t == null) { Debug.LogError("Start: no class " + rule); return false; }
+                string kind = rule.Substring(rule.IndexOf(':') + 1);
+                Type t = kind == "" ? null : ProgramType(kind);     // "prefab:" alone: a prefab that holds no class the code reads
+                if (t == null && kind != "") { Debug.LogError("Start: no class " + rule); return false; }
                 GameObject g = Engine.BlankObject(field.Name, prefab ? Engine.PrefabShelf : owner.transform);
-                g.AddComponent(t);
+                if (t != null) g.AddComponent(t);
                 g.SetActive(true);
                 value = field.FieldType == typeof(GameObject) ? g : (UnityEngine.Object)g.GetComponent(field.FieldType);
                 return true;
@@ -66,31 +71,43 @@ namespace SellaTroStart
                 if (name == "")
                 {
                     if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
+                    else if (rule.StartsWith("holds:") && c.GetComponent(ProgramType(rule.Substring(6))) == null) c.gameObject.AddComponent(ProgramType(rule.Substring(6)));
+                    else if (rule.StartsWith("into:") && UnityEngine.Object.FindObjectOfType(ProgramType(rule.Substring(5).Split('.')[0])) is Component holder)
+                        FieldOf(holder, rule.Split('.')[1]).SetValue(holder, c);
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
-                if (f == null) { Debug.LogError("Start: " + c.GetType().Name + " has no field " + name); continue; }
+                if (f == null && rule != "hidden" && rule != "shown") { Debug.LogError("Start: " + c.GetType().Name + " has no field " + name); continue; }
                 string arg = rule.Contains(':') ? rule.Substring(rule.IndexOf(':') + 1) : "";
-                object v = f.GetValue(c);
+                object v = f != null ? f.GetValue(c) : PlainObject(c, name);
                 switch (rule.Split(':')[0])
                 {
                     case "hidden": case "shown": ObjectOf(v)?.SetActive(rule == "shown"); break;
                     case "in":
-                        // a field's object, or (no such field) a plain container of that name under the component, as the prefab holds it
-                        GameObject box = FieldOf(c, arg) != null ? ObjectOf(FieldOf(c, arg).GetValue(c)) : c.transform.Find(arg)?.gameObject;
-                        if (box == null && FieldOf(c, arg) == null) { box = Engine.BlankObject(arg, c.transform); box.SetActive(true); }
+                        GameObject box = ObjectOf(FieldOf(c, arg) is FieldInfo bf ? bf.GetValue(c) : PlainObject(c, arg));
                         if (box != null && ObjectOf(v) is GameObject child) child.transform.SetParent(box.transform, false);
                         break;
                     case "same":
-                        object other = FieldOf(c, arg)?.GetValue(c);
+                        object other = c;
+                        foreach (string step in arg.Split('.')) other = other is Component oc ? FieldOf(oc, step)?.GetValue(oc) : null;
                         if (ObjectOf(v) is GameObject made && made != ObjectOf(other) && made.transform.parent == c.transform) UnityEngine.Object.DestroyImmediate(made);
-                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : other is GameObject og ? og.GetComponent(f.FieldType) : other);
+                        f.SetValue(c, f.FieldType == typeof(GameObject) ? ObjectOf(other) : f.FieldType.IsInstanceOfType(other) ? other : ObjectOf(other)?.GetComponent(f.FieldType));
                         break;
                     case "options":
                         if (v is TMP_Dropdown d && d.options.Count == 0) d.AddOptions(arg.Split('|').ToList());
                         break;
                     case "value":
-                        f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, arg) : Convert.ChangeType(arg, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                        f.SetValue(c, Value(f.FieldType, arg));
+                        break;
+                    case "each":
+                        string[] kind = arg.Split(':')[0].Split('.');
+                        foreach (string one in arg.Substring(arg.IndexOf(':') + 1).Split('|'))
+                        {
+                            GameObject row = Engine.BlankObject(one, ObjectOf(v).transform);
+                            Component held = row.AddComponent(ProgramType(kind[0]));
+                            FieldOf(held, kind[1]).SetValue(held, Value(FieldOf(held, kind[1]).FieldType, one));
+                            row.SetActive(true);
+                        }
                         break;
                     case "rows":
                         Rows(c, f, arg);
@@ -98,6 +115,17 @@ namespace SellaTroStart
                 }
             }
         }
+
+        /// <summary>A plain object of the scene under the component, named so (no field refers to it), made active on first use.</summary>
+        static GameObject PlainObject(Component c, string name)
+        {
+            if (c.transform.Find(name) is Transform t) return t.gameObject;
+            GameObject g = Engine.BlankObject(name, c.transform);
+            g.SetActive(true);
+            return g;
+        }
+
+        static object Value(Type t, string v) => t.IsEnum ? Enum.Parse(t, v) : Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type), or N blank assets.</summary>
         static void Rows(Component c, FieldInfo f, string arg)
