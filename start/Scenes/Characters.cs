@@ -140,13 +140,8 @@ namespace SellaTroStart
             ("CS_DiceTray", "NonPhysicalDicePrefab", "prefab:Dice.CS_Dice"),
             ("CS_DiceTray", "Materials", "rows:1"),
 
-            // the global canvas's busy overlay and progress box (loading a game set, checking a character): their texts sit in them
+            // the global canvas's busy overlay (loading a game set or a character) starts closed (its texts: the bundle manager's table)
             ("CS_OverlayAnimationsModule", "BusyCanvas", "hidden"),
-            ("CS_OverlayAnimationsModule", "BusyRotator", "in:BusyCanvas"),
-            ("CS_OverlayAnimationsModule", "BusyMessage", "in:BusyCanvas"),
-            ("CS_OverlayAnimationsModule", "ProgressBoxGameObject", "hidden"),
-            ("CS_OverlayAnimationsModule", "ProgressBoxTitle", "in:ProgressBoxGameObject"),
-            ("CS_OverlayAnimationsModule", "ProgressBoxDetail", "in:ProgressBoxGameObject"),
         };
     }
 }
