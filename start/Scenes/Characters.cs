@@ -22,7 +22,6 @@ namespace SellaTroStart
             ("CS_GameSetSelectionController", "ShowHiddenGameSetsToggle", "hidden"),
             ("CS_GameSetSelectionController", "GameSetPrefab", "prefab:CS_GameSetPortrait"),
             ("CS_GameSetSelectionController", "AddNewDialogPrefab", "prefab:CS_AddNewWithID"),
-            ("CS_GameSetPortrait", "Title", "in:SelectButton"),
             ("CS_GameSetPortrait", "BottomTitle", "in:ViewLicenceButton"),
             ("CS_GameSetViewer", "ID", "in:ViewerCanvasGroup"),
             ("CS_GameSetViewer", "BaseID", "in:ViewerCanvasGroup"),

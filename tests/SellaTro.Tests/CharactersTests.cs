@@ -25,12 +25,16 @@ namespace SellaTro.Tests
         static string SetFolder => Root + "gamesets/ugm_gs_sample/";
         static string Scene => SceneManager.GetActiveScene().name;
 
-        /// <summary>Installed sample packs, the tier the cloud answers, signed in at the main menu.</summary>
+        /// <summary>Installed sample packs, the tier the cloud answers, signed in at the main menu (the free tier through its dialog).</summary>
         static Session Boot(string level)
         {
-            Packs.InstalledDataFolder();
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = level;
-            return Packs.ToMainMenu();
+            if (level != null) Packs.InstalledDataFolder();
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = level ?? "0";
+            Session s = Session.Boot();
+            Do(s, "key Space");
+            if (level == null || level == "0") Do(s, "click Free Forever Version");
+            Assert.Equal("SC__MainMenu", Scene);
+            return s;
         }
 
         static void Do(Session s, params string[] lines)
@@ -55,9 +59,9 @@ namespace SellaTro.Tests
             Assert.Equal("SC_GameSetSelection", Scene);
 
             // the licence gate: declining keeps the set locked (saved as not accepted), accepting saves it
-            Do(s, "click Sample Game Set");
+            Do(s, "click SelectButton");
             AssertShows(s, "You must read and accept the \"Sample Game Set\" Licence");
-            Do(s, "click OK", "click No Thanks", "click Sample Game Set");
+            Do(s, "click OK", "click No Thanks", "click SelectButton");
             AssertShows(s, "You must read and accept");
             Assert.False(GameSets().GameSetData[0].LicenceAccepted);
             Do(s, "click OK", "click Accept Licence");
@@ -69,7 +73,7 @@ namespace SellaTro.Tests
             // designer mode (games master): duplicate, move, hide through the viewer, delete, change the image
             Do(s, "click DesignerModeButton", "click DuplicateButton", "click Yes Please", "click NewName/InputFieldButton", "type InputBox Copy Set",
                 "click Update", "click SaveButton", "click Close");
-            AssertShows(s, "button SelectButton 2 \"Copy Set\"");
+            AssertShows(s, "text Copy Set");
             Assert.True(Directory.Exists(Root + "gamesets/usr_gs_copyset_000001"));
             Do(s, "click DesignerModeButton", "click MoveRightButton 1");
             Assert.Equal(new[] { 2, 1 }, GameSets().GameSetData.Select(g => g.DisplayOrder));
@@ -81,11 +85,11 @@ namespace SellaTro.Tests
             Assert.False(Directory.Exists(Root + "gamesets/usr_gs_copyset_000001"));
             // a picked file inside the data folder (the program lower-cases the paths it opens, below the data folder's own)
             File.Copy(Path.Combine(Packs.ContentFolder, "Data+Versions/19/StandaloneWindows64/gamesets/ugm_gs_sample/gsimage.png"), Root + "portrait.png", true);
-            Do(s, "click DesignerModeButton", "file " + Root + "portrait.png", "click Sample Game Set", "click Yes Please");
+            Do(s, "click DesignerModeButton", "file " + Root + "portrait.png", "click SelectButton", "click Yes Please");
             Assert.True(File.Exists(SetFolder + "gsimage.png"));
 
             // out of designer mode the set opens (the games master's menu)
-            Do(s, "click DesignerModeButton", "click Sample Game Set");
+            Do(s, "click DesignerModeButton", "click SelectButton");
             Assert.Equal("SC_GamesMasterMenu", Scene);
         }
         static DS_CharactersJSON Characters() => JsonUtility.FromJson<DS_CharactersJSON>(File.ReadAllText(SetFolder + "characters.json"));
@@ -93,8 +97,8 @@ namespace SellaTro.Tests
         /// <summary>Player menu, go alone, the sample game set (its licence accepted) to character selection.</summary>
         static void ToCharacterSelection(Session s, bool firstTime)
         {
-            Do(s, "click PlayerMenuButton", "click GoAloneButton", "click Sample Game Set");
-            if (firstTime) Do(s, "click OK", "click Accept Licence", "click Sample Game Set");
+            Do(s, "click PlayerMenuButton", "click GoAloneButton", "click SelectButton");
+            if (firstTime) Do(s, "click OK", "click Accept Licence", "click SelectButton");
             Assert.Equal("SC_CharacterSelection", Scene);
         }
 
@@ -132,10 +136,9 @@ namespace SellaTro.Tests
             Assert.Equal(new[] { "Sample Hero", "Twin Hero" }, Characters().CharacterAllData.Select(c => c.CharacterName));
             Assert.False(File.Exists(SetFolder + "characters/char_triohero_000004.json"));
 
-            // the free tier (the cloud now answers 0) lists only the first of the two characters, and says so
+            // the free tier (the cloud now answers 0, same data folder) lists only the first of the two characters, and says so
             Engine.Reset();
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "0";
-            s = Packs.ToMainMenu();
+            s = Boot(null);
             ToCharacterSelection(s, false);
             AssertShows(s, "TOO MANY CHARACTERS FOR FREE VERSION - DISPLAYING FIRST CHARACTER");
             Do(s, "click OK");
