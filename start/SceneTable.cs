@@ -46,7 +46,7 @@ namespace SellaTroStart
             ["SC_CampaignAreaSelection"] = new[] { "CS_CampaignAreaSelectionController" },
             ["SC_CampaignAreaMapSelect"] = new[] { "CS_CampaignAreaMapController" },
             ["SC_CampaignPlayer"] = new[] { "CS_CampaignPlayerController", "CS_CampaignPlayerFunctions", "CS_CampaignQuickControls" },
-            ["SC_GamesMasterLobby"] = new[] { "CS_GamesMasterLobby" },
+            ["SC_GamesMasterLobby"] = new[] { "CS_GamesMasterLobby", "CS_CampaignQuickControls" },
             ["SC_GamesMasterNoHostLobby"] = new[] { "CS_GamesMasterNoHostLobby" },
             ["SC_PlayerLobby"] = new[] { "CS_PlayerLobby" },
             ["SC_SpectatorLobby"] = new[] { "CS_SpectatorLobby" },
@@ -181,6 +181,7 @@ namespace SellaTroStart
             root.transform.SetParent(shelf, false);
             root.AddComponent<CS_GlobalControllers>();
             foreach (string part in ControllerParts) Part(root, part);
+            root.GetComponentInChildren<CS_GlobalNetworking>(true).gameObject.AddComponent<TNet.TNUdpLobbyClient>();    // the LAN lobby client beside it
             var server = new GameObject("ServerFunctions");
             server.transform.SetParent(root.transform, false);
             Type tno = typeof(Engine).Assembly.GetType("TNet.TNObject");    // the RFC target the TNBehaviours sit on

@@ -1,6 +1,4 @@
-// Stand-in for TNet.TNServerInstance (Tasharen Network game server): the server runs inside this process, reachable from this machine only (no sockets are opened).
-using System.Collections.Generic;
-using System.Linq;
+// Stand-in for TNet.TNServerInstance (Tasharen Network game and lobby server inside the program): listens on 127.0.0.1 only; the "go alone" server opens no socket.
 using System.Net;
 
 namespace TNet
@@ -9,76 +7,28 @@ namespace TNet
     {
         public enum Type { Lan, Udp, Tcp }
 
-        internal class GameServer
-        {
-            internal int tcpPort, udpPort, lobbyPort;
-            internal bool local;
-            internal string fileName;
-            internal int nextPlayerId = 1;
-            internal readonly List<Player> players = new List<Player>();
-            internal readonly Dictionary<int, Channel> channels = new Dictionary<int, Channel>();
-            internal readonly Dictionary<string, DataNode> playerSaves = new Dictionary<string, DataNode>();
-
-            internal void AddPlayer(Player p)
-            {
-                p.id = nextPlayerId++;
-                players.Add(p);
-            }
-
-            /// <summary>Takes the player out of the server and its channels; answers the channels it left.</summary>
-            internal int[] RemovePlayer(Player p)
-            {
-                int[] left = channels.Values.Where(c => c.players.Contains(p)).Select(c => c.id).ToArray();
-                foreach (int id in left) Leave(p, channels[id]);
-                players.Remove(p);
-                return left;
-            }
-
-            /// <summary>Null when joined, else the reason.</summary>
-            internal string Join(Player p, int channelID, bool persistent, int playerLimit, string password)
-            {
-                if (!channels.TryGetValue(channelID, out Channel ch))
-                    channels[channelID] = ch = new Channel { id = channelID, persistent = persistent, playerLimit = playerLimit, password = password ?? "" };
-                else if (!ch.players.Contains(p))
-                {
-                    if (!string.IsNullOrEmpty(ch.password) && ch.password != (password ?? "")) return "Wrong password";
-                    if (ch.players.Count >= ch.playerLimit) return "The channel is full";
-                }
-                if (!ch.players.Contains(p)) ch.players.Add(p);
-                if (ch.host == null) ch.host = p;
-                return null;
-            }
-
-            void Leave(Player p, Channel ch)
-            {
-                ch.players.Remove(p);
-                if (ch.host == p) ch.host = ch.players.FirstOrDefault();
-                if (ch.players.Count == 0 && !ch.persistent) channels.Remove(ch.id);
-            }
-        }
-
         internal static GameServer server;
+        static LobbyServer lobby;
 
-        static TNServerInstance() { StandIns.NextFrame.EngineReset += Reset; }
+        static TNServerInstance() { StandIns.NextFrame.EngineReset += Stop; }
 
         public static string serverName = "Game Server";
         public static bool isActive => server != null;
-        /// <summary>True for the "go alone" server, which takes no connections from other machines.</summary>
+        /// <summary>True for the "go alone" server, which takes no connections from other programs.</summary>
         public static bool isLocal => server != null && server.local;
 
         public static bool Start(int tcpPort, int udpPort, string fileName, bool openPort = false) => Start(tcpPort, udpPort, 0, fileName, Type.Udp, openPort);
 
-        /// <summary>Starts the server on this machine; with a lobby port it shows in the lobby's list of known servers.</summary>
+        /// <summary>Starts the game server on 127.0.0.1 at the TCP port; with a lobby port (UDP lobby) it also answers the lobby clients of this
+        /// machine with itself. False when a server runs already or a port is taken. (Nothing is opened beyond loopback, so openPort is kept only.)</summary>
         public static bool Start(int tcpPort, int udpPort, int lobbyPort, string fileName, Type type, bool openPort = false)
         {
             StandIns.NextFrame.Sync();
             if (server != null || tcpPort <= 0) return false;
-            server = new GameServer { tcpPort = tcpPort, udpPort = udpPort, lobbyPort = lobbyPort, fileName = fileName };
-            if (lobbyPort > 0)
-            {
-                var at = new IPEndPoint(IPAddress.Loopback, tcpPort);
-                LobbyClient.knownServers.list.Add(new ServerList.Entry { name = serverName, internalAddress = at, externalAddress = at });
-            }
+            GameServer s = GameServer.Listen(tcpPort);
+            if (s == null) return false;
+            if (lobbyPort > 0 && type == Type.Udp && (lobby = LobbyServer.Start(lobbyPort, s)) == null) { s.Stop(); return false; }
+            server = s;
             return true;
         }
 
@@ -87,23 +37,17 @@ namespace TNet
         {
             StandIns.NextFrame.Sync();
             if (server != null) return false;
-            server = new GameServer { local = true, fileName = fileName };
+            server = GameServer.Local();
             return true;
         }
 
-        /// <summary>Stops the server; a client still connected is dropped.</summary>
+        /// <summary>Stops the server: its lobby entry goes, and every client still connected (this program's own too) sees the connection drop.</summary>
         public static void Stop()
         {
-            if (server == null) return;
-            TNManager.Disconnect();
-            LobbyClient.knownServers.list.RemoveAll(e => e.internalAddress.Port == server.tcpPort && server.lobbyPort > 0);
+            lobby?.Stop();
+            lobby = null;
+            server?.Stop();
             server = null;
-        }
-
-        static void Reset()
-        {
-            server = null;
-            LobbyClient.knownServers.list.Clear();
         }
     }
 
@@ -116,21 +60,12 @@ namespace TNet
             public IPEndPoint internalAddress, externalAddress;
         }
 
-        public readonly List<Entry> list = new List<Entry>();
+        public readonly System.Collections.Generic.List<Entry> list = new System.Collections.Generic.List<Entry>();
     }
-
-    /// <summary>Finds game servers on the local network: here the ones this process runs.</summary>
-    public class LobbyClient : UnityEngine.MonoBehaviour
-    {
-        public static readonly ServerList knownServers = new ServerList();
-        public int remotePort = 5129;
-    }
-
-    public class TNUdpLobbyClient : LobbyClient { }
 
     public static class TcpProtocol
     {
-        /// <summary>The interface a listening server would bind to; the in-process server opens no socket, so it is only kept.</summary>
+        /// <summary>The interface a listening server would bind to; the stand-in's servers listen on 127.0.0.1 only, so it is only kept.</summary>
         public static IPAddress defaultListenerInterface = IPAddress.Any;
     }
 

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using PlayFab;
+
+namespace SellaTro.Tests
+{
+    /// <summary>A second device for the network tests: this test assembly started as a program on its own data folder. Its entry sets the
+    /// cloud's answers that the test asks for (the test's own call) and runs the start, which takes typed lines on standard input.</summary>
+    public sealed class Device : IDisposable
+    {
+        /// <summary>dotnet SellaTro.Tests.dll device LEVEL [GMCHANNEL]: GetLevel answers LEVEL, GetGMDetails the GM channel (10 players).</summary>
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2 || args[0] != "device") return 2;
+            PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = args[1];
+            if (args.Length > 2) PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = args[2], ["GMMaxPlayers"] = "10" };
+            return SellaTroStart.Program.Main(new string[0]);
+        }
+
+        readonly Process process;
+        readonly BlockingCollection<string> output = new BlockingCollection<string>();
+        readonly ConcurrentQueue<string> errors = new ConcurrentQueue<string>();
+        /// <summary>The screen printed after the last line (or the "! ..." answer when the line did nothing).</summary>
+        public List<string> Screen { get; private set; } = new List<string>();
+
+        public Device(string level, string gmChannel = null)
+        {
+            var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            foreach (string a in new[] { typeof(Device).Assembly.Location, "device", level, gmChannel }.Where(a => a != null)) psi.ArgumentList.Add(a);
+            psi.Environment["SELLATRO_DATA"] = Directory.CreateTempSubdirectory("device").FullName;
+            process = Process.Start(psi);
+            process.OutputDataReceived += (s, e) => output.Add(e.Data ?? "\u0004");
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) errors.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            Screen = Read();
+        }
+
+        /// <summary>Lines up to the blank line that ends a screen.</summary>
+        List<string> Read(bool answer = false)
+        {
+            var lines = new List<string>();
+            for (;;)
+            {
+                if (!output.TryTake(out string l, TimeSpan.FromSeconds(180))) throw new TimeoutException("device: no screen\n" + Log());
+                if (l == "\u0004") throw new InvalidOperationException("device ended\n" + string.Join("\n", lines) + "\n" + Log());
+                if (answer && l.StartsWith("! ")) return new List<string> { l };
+                answer = false;
+                if (l.Length == 0) return lines;
+                lines.Add(l);
+            }
+        }
+
+        /// <summary>Types one line and waits for the screen it leads to.</summary>
+        public List<string> Do(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+            for (string echo; (echo = output.Take()) != "> " + line;) if (echo == "\u0004") throw new InvalidOperationException("device ended\n" + Log());
+            return Screen = Read(true);
+        }
+
+        public bool Shows(string text) => Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>Waits (a second of the device's time per try, up to a minute of real time) until the screen shows the text.</summary>
+        public bool Until(string text)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Shows(text) && clock.Elapsed < TimeSpan.FromMinutes(1)) Do("wait 1");
+            return Shows(text);
+        }
+
+        public string Log() => string.Join("\n", Screen) + "\n--- stderr:\n" + string.Join("\n", errors.TakeLast(30));
+
+        public void Dispose()
+        {
+            try { process.StandardInput.WriteLine("quit"); process.StandardInput.Close(); } catch (IOException) { }
+            if (!process.WaitForExit(10000)) process.Kill(true);
+            process.Dispose();
+        }
+    }
+}
