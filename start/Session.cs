@@ -50,7 +50,8 @@ namespace SellaTroStart
                     Input.PressKey(k);
                     break;
                 case "click":
-                    Button b = ScreenText.Buttons().FirstOrDefault(x => Same(x.name, rest)) ?? ScreenText.Buttons().FirstOrDefault(x => Same(ScreenText.LabelText(x), rest));
+                    Button b = ScreenText.Buttons().FirstOrDefault(x => Same(x.name, rest)) ?? ScreenText.Buttons().FirstOrDefault(x => Same(ScreenText.LabelText(x), rest))
+                        ?? ScreenText.Buttons().FirstOrDefault(x => x.transform.parent != null && Same(x.transform.parent.name + "/" + x.name, rest));   // Parent/Name
                     if (b == null && ScreenText.Find<Toggle>(rest) is Toggle toggle) { toggle.OnPointerClick(null); break; }
                     if (b == null) { Error = "no button " + rest; return true; }
                     if (!b.IsInteractable()) { Error = "button " + rest + " is disabled"; return true; }

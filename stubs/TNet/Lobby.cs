@@ -50,7 +50,8 @@ namespace TNet
                     w.Write(game.tcpPort);
                     w.Write(game.PlayerCount);
                 }
-                try { udp.Send(ms.ToArray(), (int)ms.Length, from); } catch (SocketException) { } catch (ObjectDisposedException) { break; }
+                byte[] answer = ms.ToArray();
+                try { udp.Send(answer, answer.Length, from); } catch (SocketException) { } catch (ObjectDisposedException) { break; }
             }
         }
 

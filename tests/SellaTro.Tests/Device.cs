@@ -27,7 +27,8 @@ namespace SellaTro.Tests
         /// <summary>The screen printed after the last line (or the "! ..." answer when the line did nothing).</summary>
         public List<string> Screen { get; private set; } = new List<string>();
 
-        public Device(string level, string gmChannel = null)
+        /// <summary>Starts the device and, in the background, types the first lines (Do and Until wait for them).</summary>
+        public Device(string level, string gmChannel, params string[] first)
         {
             var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (string a in new[] { typeof(Device).Assembly.Location, "device", level, gmChannel }.Where(a => a != null)) psi.ArgumentList.Add(a);
@@ -37,8 +38,16 @@ namespace SellaTro.Tests
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) errors.Enqueue(e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            Screen = Read();
+            start = System.Threading.Tasks.Task.Run(() =>
+            {
+                Screen = Read();
+                foreach (string l in first) if (Type(l)[0].StartsWith("! ")) { Failed = l + ": " + Screen[0]; break; }
+            });
         }
+
+        readonly System.Threading.Tasks.Task start;
+        /// <summary>The first of the first lines that did nothing (null when all did what they said).</summary>
+        public string Failed { get; private set; }
 
         /// <summary>Lines up to the blank line that ends a screen.</summary>
         List<string> Read(bool answer = false)
@@ -58,6 +67,12 @@ namespace SellaTro.Tests
         /// <summary>Types one line and waits for the screen it leads to.</summary>
         public List<string> Do(string line)
         {
+            start.Wait();
+            return Type(line);
+        }
+
+        List<string> Type(string line)
+        {
             process.StandardInput.WriteLine(line);
             process.StandardInput.Flush();
             for (string echo; (echo = output.Take()) != "> " + line;) if (echo == "\u0004") throw new InvalidOperationException("device ended\n" + Log());
@@ -69,12 +84,13 @@ namespace SellaTro.Tests
         /// <summary>Waits (a second of the device's time per try, up to a minute of real time) until the screen shows the text.</summary>
         public bool Until(string text)
         {
+            start.Wait();
             var clock = Stopwatch.StartNew();
             while (!Shows(text) && clock.Elapsed < TimeSpan.FromMinutes(1)) Do("wait 1");
             return Shows(text);
         }
 
-        public string Log() => string.Join("\n", Screen) + "\n--- stderr:\n" + string.Join("\n", errors.TakeLast(30));
+        public string Log() => (Failed == null ? "" : "failed: " + Failed + "\n") + string.Join("\n", Screen) + "\n--- stderr:\n" + string.Join("\n", errors.TakeLast(30));
 
         public void Dispose()
         {
