@@ -16,6 +16,16 @@ namespace SuperScrollView
         readonly HashSet<GameObject> made = new HashSet<GameObject>();
         int itemCount;
         bool building, again;
+        /// <summary>An item's callback threw: the view has an index in sight without its item, so it asks again on the next frame (as the view's update does).</summary>
+        bool retry;
+        LoopListViewItem2 handedOut;
+
+        void Update()
+        {
+            if (!retry) return;
+            retry = false;
+            RefreshAllShownItem();
+        }
 
         public int ItemTotalCount => itemCount;
         public int ShownItemCount => shown.Count;
@@ -49,7 +59,14 @@ namespace SuperScrollView
                     shown.Clear();
                     for (int i = 0; itemCount < 0 ? i < 100000 : i < itemCount; i++)
                     {
-                        LoopListViewItem2 item = mOnGetItemByIndex(this, i);
+                        LoopListViewItem2 item;
+                        try { item = mOnGetItemByIndex(this, i); }
+                        catch (Exception)
+                        {
+                            retry = true;
+                            if (handedOut != null && !shown.Contains(handedOut)) { Recycle(handedOut); handedOut.gameObject.SetActive(false); }
+                            throw;
+                        }
                         if (item == null) break;
                         item.ItemIndex = i;
                         item.transform.SetAsLastSibling();
@@ -84,7 +101,7 @@ namespace SuperScrollView
                     LoopListViewItem2 reused = free.Pop();
                     if (reused == null) continue;
                     reused.gameObject.SetActive(true);
-                    return reused;
+                    return handedOut = reused;
                 }
             Transform template = Templates().FirstOrDefault(t => t.name == itemPrefabName);
             GameObject go;
@@ -104,7 +121,7 @@ namespace SuperScrollView
             LoopListViewItem2 item = go.GetComponent<LoopListViewItem2>() ?? go.AddComponent<LoopListViewItem2>();
             item.ItemPrefabName = itemPrefabName;
             item.ParentListView = this;
-            return item;
+            return handedOut = item;
         }
 
         IEnumerable<Transform> Templates() => Below(transform);

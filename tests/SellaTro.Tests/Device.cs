@@ -27,12 +27,12 @@ namespace SellaTro.Tests
         /// <summary>The screen printed after the last line (or the "! ..." answer when the line did nothing).</summary>
         public List<string> Screen { get; private set; } = new List<string>();
 
-        /// <summary>Starts the device and, in the background, types the first lines (Do and Until wait for them).</summary>
-        public Device(string level, string gmChannel, params string[] first)
+        /// <summary>Starts the device on the data folder and, in the background, types the first lines (Do and Until wait for them).</summary>
+        public Device(string data, string level, string gmChannel, params string[] first)
         {
             var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (string a in new[] { typeof(Device).Assembly.Location, "device", level, gmChannel }.Where(a => a != null)) psi.ArgumentList.Add(a);
-            psi.Environment["SELLATRO_DATA"] = Directory.CreateTempSubdirectory("device").FullName;
+            psi.Environment["SELLATRO_DATA"] = data;
             process = Process.Start(psi);
             process.OutputDataReceived += (s, e) => output.Add(e.Data ?? "\u0004");
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) errors.Enqueue(e.Data); };

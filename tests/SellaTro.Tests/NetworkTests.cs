@@ -15,31 +15,28 @@ using Xunit;
 namespace SellaTro.Tests
 {
     /// <summary>Network play (issue 17): this process is one device, driven through the start's session; the other is a second process
-    /// of the start (Device). Each signs up through the real screens; the tier each needs is the cloud answer the test sets.</summary>
+    /// of the start (Device) on a copy of the data folder. Both start signed in with the sample game set and campaign installed (Packs);
+    /// the tier each needs is the cloud answer the test sets for it.</summary>
     [Collection("Engine")]
     public class NetworkTests : IDisposable
     {
         const string Channel = "6";
-        static readonly string[] SignUp = { "key space", "click Register/Login", "type BroadcastNameInput {0}", "click RegistrationButton", "click PLAYER",
-            "type Username {1}", "type EmailAddress {1}@example.org", "type Password secret01", "type PasswordConfirm secret01", "click AgreeTerms",
-            "click RegisterButton", "click RESTART UGM", "key space", "click NETWORK PLAY" };
+        /// <summary>From the splash to the main menu: network play on (the prompt the player tier gets), and a broadcast name of its own.</summary>
+        static string[] Start(string name) => new[] { "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput " + name, "click BackToMainMenuButton" };
         static readonly string[] HostGame = { "click GamesMasterMenuButton", "click START GAME", "click Start Local" };
+        static readonly string[] ChooseCampaign = { "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept" };
         Device device;
         /// <summary>Held while the test runs: network tests of other runs on this machine (the same ports) wait for it.</summary>
         readonly FileStream machineLock = Lock();
+        /// <summary>A copy of the installed data folder for the second device.</summary>
+        readonly string deviceData;
 
         public NetworkTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_CONTENT")))
-                Environment.SetEnvironmentVariable("SELLATRO_CONTENT", Path.GetFullPath(Path.Combine(Here(), "..", "..", "stubs", "content")));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_DATA")))
-                Environment.SetEnvironmentVariable("SELLATRO_DATA", Directory.CreateTempSubdirectory("start").FullName);
-            string root = Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, ".."));
-            Environment.SetEnvironmentVariable("SELLATRO_DATA", root);
-            Engine.Reset();
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-            Directory.CreateDirectory(root);
-            CS_GlobalBundles.LoadedAssetBundles.Clear();
+            string data = Packs.InstalledDataFolder();
+            deviceData = Directory.CreateTempSubdirectory("device").FullName;
+            foreach (string d in Directory.GetDirectories(data, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(Path.Combine(deviceData, Path.GetRelativePath(data, d)));
+            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) File.Copy(f, Path.Combine(deviceData, Path.GetRelativePath(data, f)));
             CS_GlobalControllers.AppQuitting = false;   // a fresh program (an earlier test may have quit it)
         }
 
@@ -61,15 +58,13 @@ namespace SellaTro.Tests
                 catch (IOException) when (clock.Elapsed < TimeSpan.FromMinutes(10)) { System.Threading.Thread.Sleep(500); }
         }
 
-        static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
         static string Scene => SceneManager.GetActiveScene().name;
-        static IEnumerable<string> Lines(string name, string user, params string[] more) => SignUp.Select(l => string.Format(l, name, user)).Concat(more);
 
-        static string Tier(string level, bool gm = false)
+        /// <summary>The cloud's answers for this process (the test's own call): the subscription level, and for a GM its channel.</summary>
+        static void Tier(string level, bool gm = false)
         {
             PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = level;
             if (gm) PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = Channel, ["GMMaxPlayers"] = "10" };
-            return level;
         }
 
         /// <summary>This device: boots and types the lines (each must do what it says).</summary>
@@ -119,15 +114,15 @@ namespace SellaTro.Tests
         [Fact]
         public void GamesMaster_HostsLobby_SeesJoiningPlayer_MessagesViewsAndKicks()
         {
-            device = new Device("200", null, Lines("Playa", "player01", "click PlayerMenuButton", "click JoinServerButton").ToArray());
+            device = new Device(deviceData, "200", null, Start("Playa").Concat(new[] { "click PlayerMenuButton", "click JoinServerButton" }).ToArray());
             Tier("300", gm: true);
             PortsFree();
-            Session gm = Boot(Lines("GMaster", "gmaster01", HostGame).Append("click ChannelContinueButton"));
+            Session gm = Boot(Start("Tester").Concat(HostGame).Append("click ChannelContinueButton"));
             Assert.True(Scene == "SC_GamesMasterLobby", string.Join("\n", gm.Screen));
             Assert.True(Shows(gm, "(Your GM Channel: " + Channel + ")"));
 
             foreach (string l in new[] { "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) device.Do(l);
-            DeviceShows("Your Games Master / GMASTER");
+            DeviceShows("Your Games Master / TESTER");
             Until(gm, "PLAYA is joining the game...");
 
             foreach (string l in new[] { "click GlobalMessageButton", "type Message Welcome to the table", "click SendMessageButton" }) Do(gm, l);
@@ -142,21 +137,27 @@ namespace SellaTro.Tests
             DeviceShows("[scene SC__MainMenu]");
             gm.Do("wait 1");
             Assert.False(Shows(gm, "PLAYA"));
-            Assert.Equal(1, TNet.TNManager.GetPlayers(int.Parse(Channel)).Count);
+            Assert.Single(TNet.TNManager.GetPlayers(int.Parse(Channel)));
+
+            // closing the lobby stops the server and goes back to the network menu
+            Do(gm, "click BackToMainMenuButton");
+            Do(gm, "click Disconnect");
+            Assert.Equal("SC__NetworkMenu", Scene);
+            Assert.False(TNet.TNServerInstance.isActive || Shows(gm, "connection has dropped"));
         }
 
         [Fact]
-        public void Player_JoinsByManualIpAndLanList_WithPassPhrase_MessagesTheGm()
+        public void Player_JoinsByManualIpAndLanList_WithPassPhrase_PicksCharacter_MessagesGm_ReachesSheet()
         {
-            device = new Device("300", Channel, Lines("GMaster", "gmaster01", HostGame).Concat(new[] { "click ChannelSecurityButton/InputFieldButton",
+            device = new Device(deviceData, "300", Channel, Start("GMaster").Concat(HostGame).Concat(new[] { "click ChannelSecurityButton/InputFieldButton",
                 "type InputBox opensesame", "click Change" }).ToArray());
             Tier("200");
             var log = new List<string>();
             Application.logMessageReceived += (m, st, t) => log.Add(m);
-            Session pl = Boot(Lines("Playa", "player01", "click PlayerMenuButton"));
+            Session pl = Boot(Start("Tester").Append("click PlayerMenuButton"));
             PortsFree();
-            device.Do("click ChannelContinueButton");
-            Assert.True(device.Shows("[scene SC_GamesMasterLobby]"), device.Log());
+            foreach (string l in ChooseCampaign.Prepend("click ChannelContinueButton")) device.Do(l);
+            Assert.True(device.Shows("Start Campaign / Sample Campaign"), device.Log());
 
             // a wrong pass phrase: the channel refuses, the code logs why and goes back to the main menu
             foreach (string l in new[] { "click ChangeJoinPassPhraseButton", "type InputBox letmein", "click Accept Pass Phrase", "click JoinServerButton",
@@ -174,62 +175,67 @@ namespace SellaTro.Tests
             foreach (string l in new[] { "click SendGMMessageButton", "type Message Ready when you are", "click SendMessageButton" }) Do(pl, l);
             DeviceShows("Ready when you are");
 
-            // leaving is the player's own disconnect: straight to the main menu, no "connection has dropped"
-            Do(pl, "click BackToMainMenuButton");
-            Do(pl, "click Disconnect");
-            Assert.Equal("SC__MainMenu", Scene);
-            Assert.False(Shows(pl, "connection has dropped"));
-            Assert.False(TNet.TNManager.isConnected);
+            // the GM's campaign lists the player's characters of its game set: pick one, ready; the GM starts, the player gets the sheet
+            device.Do("click Close");
+            Until(pl, "Sample Hero (Human)");
+            foreach (string l in new[] { "click CharacterButton", "click IAmReadyButton" }) Do(pl, l);
+            DeviceShows("Player: TESTER *");
+            foreach (string l in new[] { "click StartCampaignButton", "click No Sync" }) device.Do(l);
+            Until(pl, "[scene SC_CharacterSheet]");
+            Assert.True(device.Shows("[scene SC_CampaignChapterSelection]"), device.Log());
         }
 
         [Fact]
-        public void Spectator_LivingTableAndStreaming_JoinTheSpectatorLobby()
+        public void Spectator_LivingTableAndStreaming_JoinTheSpectatorLobby_SpectatorReachesEngine()
         {
-            device = new Device("300", Channel, Lines("GMaster", "gmaster01", HostGame).ToArray());
+            device = new Device(deviceData, "300", Channel, Start("GMaster").Concat(HostGame).ToArray());
             Tier("200");
-            Session sp = Boot(Lines("Watcher", "watcher01"));
+            Session sp = Boot(Start("Tester"));
             PortsFree();
-            device.Do("click ChannelContinueButton");
-            foreach (string mode in new[] { "Spectator", "Living Table", "Streaming" })
+            foreach (string l in ChooseCampaign.Prepend("click ChannelContinueButton")) device.Do(l);
+            foreach (string mode in new[] { "Living Table", "Streaming", "Spectator" })
             {
                 // the channel prompt offers the last channel joined (1 at first)
                 foreach (string l in new[] { "click SpectatorMenuButton", "click " + mode, "click JoinServerButton", "type ManualConnectInput 127.0.0.1",
-                    mode == "Spectator" ? "click Plus5Button" : "", "click Join Channel" }) Do(sp, l);
+                    mode == "Living Table" ? "click Plus5Button" : "", "click Join Channel" }) Do(sp, l);
                 Until(sp, "Your Games Master / GMASTER");
                 Assert.Equal("SC_SpectatorLobby", Scene);
-                DeviceShows("WATCHER is joining the game...");
+                DeviceShows("TESTER is joining the game...");
+                if (mode == "Spectator") break;
                 Do(sp, "click BackToMainMenuButton");
                 Do(sp, "click Disconnect");
                 Assert.Equal("SC__MainMenu", Scene);
             }
+            Do(sp, "click IAmReadyButton");
+            DeviceShows("Spectator: TESTER");
+            foreach (string l in new[] { "click StartCampaignButton", "click No Sync" }) device.Do(l);
+            Until(sp, "[scene SC_SpectatorEngine]");
         }
 
         [Fact]
-        public void SecondGamesMaster_JoinsAsController_NoHostLobby()
+        public void SecondGamesMaster_JoinsAsController_NoHostLobby_ReachesCampaignMenu()
         {
-            device = new Device("300", Channel, Lines("GMaster", "gmaster01", HostGame).ToArray());
+            device = new Device(deviceData, "300", Channel, Start("GMaster").Concat(HostGame).ToArray());
             Tier("300", gm: true);
-            Session gc = Boot(Lines("Helper", "helper01", "click GamesMasterMenuButton"));
+            Session gc = Boot(Start("Tester").Append("click GamesMasterMenuButton"));
             PortsFree();
-            device.Do("click ChannelContinueButton");
+            foreach (string l in ChooseCampaign.Prepend("click ChannelContinueButton")) device.Do(l);
             foreach (string l in new[] { "click GM CONTROLLER", "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) Do(gc, l);
             Until(gc, "Your Games Master / GMASTER");
             Assert.Equal("SC_GamesMasterNoHostLobby", Scene);
-            DeviceShows("HELPER is joining the game...");
+            DeviceShows("TESTER is joining the game...");
 
-            // the host closes its lobby (and server): the controller's connection drops and it is told so
-            foreach (string l in new[] { "click BackToMainMenuButton", "click Disconnect" }) device.Do(l);
-            Assert.True(device.Shows("[scene SC__NetworkMenu]"), device.Log());
-            Until(gc, "your connection has dropped");
-            Do(gc, "click OK");
-            Assert.Equal("SC__MainMenu", Scene);
+            Do(gc, "click IAmReadyButton");
+            DeviceShows("GM Controller: TESTER");
+            foreach (string l in new[] { "click StartCampaignButton", "click No Sync" }) device.Do(l);
+            Until(gc, "[scene SC_CampaignMenu]");
         }
 
         [Fact]
         public void GoAlone_OneProgram_ReachesGameSets_AndBack()
         {
             Tier("200");
-            Session s = Boot(Lines("Loner", "loner001", "click PlayerMenuButton", "click GoAloneButton"));
+            Session s = Boot(Start("Tester").Concat(new[] { "click PlayerMenuButton", "click GoAloneButton" }));
             Assert.Equal("SC_GameSetSelection", Scene);
             Assert.True(TNet.TNServerInstance.isLocal && TNet.TNManager.IsInChannel(3));
             // back: the network menu, which leaves the server and stops it
