@@ -128,6 +128,8 @@ namespace TNet
             link = null;
             old?.Close();
             while (inbox.TryDequeue(out _)) { }
+            pendingTcp?.Close();
+            pendingTcp = null;
             isConnected = connecting = false;
             awaiting = 0;
             channels.Clear();
@@ -288,7 +290,7 @@ namespace TNet
         /// <summary>Handles what arrived (on the engine's frame); while an answer is awaited the frame holds until something comes.</summary>
         internal static void Pump()
         {
-            if (awaiting > 0 && inbox.IsEmpty) arrived.Wait(AnswerWaitMs);
+            if (awaiting > 0 && inbox.IsEmpty && !arrived.Wait(AnswerWaitMs)) awaiting = 0;     // no answer came: the frames go on without waiting
             while (inbox.TryDequeue(out var item))
             {
                 if (item.from != null && item.from != link) continue;    // from a link this client has left

@@ -24,7 +24,7 @@ namespace SellaTro.Tests
         readonly Process process;
         readonly BlockingCollection<string> output = new BlockingCollection<string>();
         readonly ConcurrentQueue<string> errors = new ConcurrentQueue<string>();
-        /// <summary>The screen printed after the last line (or the "! ..." answer when the line did nothing).</summary>
+        /// <summary>The screen printed after the last line that did something (a line that did nothing answers "! ..." and leaves it; the log keeps the answer).</summary>
         public List<string> Screen { get; private set; } = new List<string>();
 
         /// <summary>Starts the device on the data folder and, in the background, types the first lines (Do and Until wait for them).</summary>
@@ -41,7 +41,7 @@ namespace SellaTro.Tests
             start = System.Threading.Tasks.Task.Run(() =>
             {
                 Screen = Read();
-                foreach (string l in first) if (Type(l)[0].StartsWith("! ")) { Failed = l + ": " + Screen[0]; break; }
+                foreach (string l in first) if (Type(l) is var a && a.Count == 1 && a[0].StartsWith("! ")) { Failed = l + ": " + a[0]; break; }
             });
         }
 
@@ -75,8 +75,14 @@ namespace SellaTro.Tests
         {
             process.StandardInput.WriteLine(line);
             process.StandardInput.Flush();
-            for (string echo; (echo = output.Take()) != "> " + line;) if (echo == "\u0004") throw new InvalidOperationException("device ended\n" + Log());
-            return Screen = Read(true);
+            for (string echo; (echo = output.Take()) != "> " + line;)
+            {
+                if (echo == "\u0004") throw new InvalidOperationException("device ended\n" + Log());
+                if (echo.StartsWith("! ")) errors.Enqueue(echo);
+            }
+            List<string> answer = Read(true);
+            if (answer.Count == 1 && answer[0].StartsWith("! ")) { errors.Enqueue(line + ": " + answer[0]); return answer; }
+            return Screen = answer;
         }
 
         public bool Shows(string text) => Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase));
@@ -88,6 +94,31 @@ namespace SellaTro.Tests
             var clock = Stopwatch.StartNew();
             while (!Shows(text) && clock.Elapsed < TimeSpan.FromMinutes(1)) Do("wait 1");
             return Shows(text);
+        }
+
+        /// <summary>A test with a second device holds this machine-wide lock while it runs: the two-device tests of other runs wait for it.</summary>
+        public static FileStream MachineLock()
+        {
+            var clock = Stopwatch.StartNew();
+            for (;;)
+                try { return new FileStream(Path.Combine(Path.GetTempPath(), "sellatro-network-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) when (clock.Elapsed < TimeSpan.FromMinutes(10)) { System.Threading.Thread.Sleep(500); }
+        }
+
+        /// <summary>Waits until the game server's and the lobby's ports (TCP 5127, UDP 5129 on 127.0.0.1) are free (another program may hold them).</summary>
+        public static void PortsFree()
+        {
+            var clock = Stopwatch.StartNew();
+            for (;;)
+                try
+                {
+                    var tcp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 5127);
+                    tcp.Start();
+                    tcp.Stop();
+                    new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 5129)).Close();
+                    return;
+                }
+                catch (System.Net.Sockets.SocketException) when (clock.Elapsed < TimeSpan.FromMinutes(5)) { System.Threading.Thread.Sleep(1000); }
         }
 
         public string Log() => (Failed == null ? "" : "failed: " + Failed + "\n") + string.Join("\n", Screen) + "\n--- stderr:\n" + string.Join("\n", errors.TakeLast(30));

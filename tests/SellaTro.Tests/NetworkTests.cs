@@ -26,8 +26,8 @@ namespace SellaTro.Tests
         static readonly string[] HostGame = { "click GamesMasterMenuButton", "click START GAME", "click Start Local" };
         static readonly string[] ChooseCampaign = { "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept" };
         Device device;
-        /// <summary>Held while the test runs: network tests of other runs on this machine (the same ports) wait for it.</summary>
-        readonly FileStream machineLock = Lock();
+        /// <summary>Held while the test runs (two-device tests of other runs on this machine use the same ports).</summary>
+        readonly FileStream machineLock = Device.MachineLock();
         /// <summary>A copy of the installed data folder for the second device.</summary>
         readonly string deviceData;
 
@@ -48,14 +48,6 @@ namespace SellaTro.Tests
             PlayFabClientAPI.CloudScriptAnswers.Clear();
             Engine.Reset();
             machineLock.Dispose();
-        }
-
-        static FileStream Lock()
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            for (;;)
-                try { return new FileStream(Path.Combine(Path.GetTempPath(), "sellatro-network-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
-                catch (IOException) when (clock.Elapsed < TimeSpan.FromMinutes(10)) { System.Threading.Thread.Sleep(500); }
         }
 
         static string Scene => SceneManager.GetActiveScene().name;
@@ -93,30 +85,12 @@ namespace SellaTro.Tests
 
         void DeviceShows(string text) => Assert.True(device.Until(text), "device lacks \"" + text + "\":\n" + device.Log());
 
-        /// <summary>Other test runs on this machine may hold the game and lobby ports: wait until both are free.</summary>
-        static void PortsFree()
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            for (;;)
-            {
-                try
-                {
-                    var tcp = new TcpListener(IPAddress.Loopback, 5127);
-                    tcp.Start();
-                    tcp.Stop();
-                    new UdpClient(new IPEndPoint(IPAddress.Loopback, 5129)).Close();
-                    return;
-                }
-                catch (SocketException) when (clock.Elapsed < TimeSpan.FromMinutes(5)) { System.Threading.Thread.Sleep(1000); }
-            }
-        }
-
         [Fact]
         public void GamesMaster_HostsLobby_SeesJoiningPlayer_MessagesViewsAndKicks()
         {
             device = new Device(deviceData, "200", null, Start("Playa").Concat(new[] { "click PlayerMenuButton", "click JoinServerButton" }).ToArray());
             Tier("300", gm: true);
-            PortsFree();
+            Device.PortsFree();
             Session gm = Boot(Start("Tester").Concat(HostGame).Append("click ChannelContinueButton"));
             Assert.True(Scene == "SC_GamesMasterLobby", string.Join("\n", gm.Screen));
             Assert.True(Shows(gm, "(Your GM Channel: " + Channel + ")"));
@@ -155,18 +129,18 @@ namespace SellaTro.Tests
             var log = new List<string>();
             Application.logMessageReceived += (m, st, t) => log.Add(m);
             Session pl = Boot(Start("Tester").Append("click PlayerMenuButton"));
-            PortsFree();
+            Device.PortsFree();
             foreach (string l in ChooseCampaign.Prepend("click ChannelContinueButton")) device.Do(l);
             Assert.True(device.Shows("Start Campaign / Sample Campaign"), device.Log());
 
             // a wrong pass phrase: the channel refuses, the code logs why and goes back to the main menu
-            foreach (string l in new[] { "click ChangeJoinPassPhraseButton", "type InputBox letmein", "click Accept Pass Phrase", "click JoinServerButton",
+            foreach (string l in new[] { "click JoinServerButton", "click ChangeJoinPassPhraseButton", "type InputBox letmein", "click Accept Pass Phrase",
                 "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) Do(pl, l);
             Until(pl, "[scene SC__MainMenu]");
             Assert.Contains(log, m => m.Contains("There was a problem connecting to the server.") && m.Contains("Wrong password"));
 
             // the right one, through the LAN list
-            foreach (string l in new[] { "click PlayerMenuButton", "click ChangeJoinPassPhraseButton", "type InputBox opensesame", "click Accept Pass Phrase", "click JoinServerButton" }) Do(pl, l);
+            foreach (string l in new[] { "click PlayerMenuButton", "click JoinServerButton", "click ChangeJoinPassPhraseButton", "type InputBox opensesame", "click Accept Pass Phrase" }) Do(pl, l);
             Until(pl, "127.0.0.1:5127 / (lan)");
             foreach (string l in new[] { "click 127.0.0.1:5127 / (lan)", "click Plus5Button", "click Join Channel" }) Do(pl, l);
             Until(pl, "Your Games Master / GMASTER");
@@ -191,7 +165,7 @@ namespace SellaTro.Tests
             device = new Device(deviceData, "300", Channel, Start("GMaster").Concat(HostGame).ToArray());
             Tier("200");
             Session sp = Boot(Start("Tester"));
-            PortsFree();
+            Device.PortsFree();
             foreach (string l in ChooseCampaign.Prepend("click ChannelContinueButton")) device.Do(l);
             foreach (string mode in new[] { "Living Table", "Streaming", "Spectator" })
             {
@@ -218,7 +192,7 @@ namespace SellaTro.Tests
             device = new Device(deviceData, "300", Channel, Start("GMaster").Concat(HostGame).ToArray());
             Tier("300", gm: true);
             Session gc = Boot(Start("Tester").Append("click GamesMasterMenuButton"));
-            PortsFree();
+            Device.PortsFree();
             foreach (string l in ChooseCampaign.Prepend("click ChannelContinueButton")) device.Do(l);
             foreach (string l in new[] { "click GM CONTROLLER", "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) Do(gc, l);
             Until(gc, "Your Games Master / GMASTER");
