@@ -294,13 +294,13 @@ namespace TNet
             while (inbox.TryDequeue(out var item))
             {
                 if (item.from != null && item.from != link) continue;    // from a link this client has left
-                try { Handle(item.from, item.packet); }
+                try { Handle(item.packet); }
                 catch (Exception ex) when (ex is EndOfStreamException || ex is IOException) { onError?.Invoke("Bad packet: " + ex.Message); }
             }
             while (arrived.CurrentCount > 0) arrived.Wait(0);
         }
 
-        static void Handle(Link from, byte[] packet)
+        static void Handle(byte[] packet)
         {
             if (packet == null) { Dropped(); return; }
             var r = new BinaryReader(new MemoryStream(packet));

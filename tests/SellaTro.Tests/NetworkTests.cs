@@ -101,6 +101,7 @@ namespace SellaTro.Tests
 
             foreach (string l in new[] { "click GlobalMessageButton", "type Message Welcome to the table", "click SendMessageButton" }) Do(gm, l);
             DeviceShows("Global Message from GM: / Welcome to the table");
+            device.Do("click Close");
 
             Do(gm, "click ViewButton");
             Assert.True(Shows(gm, "PLAYA's Details"), string.Join("\n", gm.Screen));
@@ -113,11 +114,15 @@ namespace SellaTro.Tests
             Assert.False(Shows(gm, "PLAYA"));
             Assert.Single(TNet.TNManager.GetPlayers(int.Parse(Channel)));
 
-            // closing the lobby stops the server and goes back to the network menu
+            // the player comes back (the prompt offers the last channel); closing the lobby stops the server and goes back to the
+            // network menu, and the player's connection drops
+            foreach (string l in new[] { "click PlayerMenuButton", "click JoinServerButton", "type ManualConnectInput 127.0.0.1", "click Join Channel" }) device.Do(l);
+            Until(gm, "PLAYA is joining the game...");
             Do(gm, "click BackToMainMenuButton");
             Do(gm, "click Disconnect");
             Assert.Equal("SC__NetworkMenu", Scene);
             Assert.False(TNet.TNServerInstance.isActive || Shows(gm, "connection has dropped"));
+            DeviceShows("You have been disconnected from the server because your connection has dropped.");
         }
 
         [Fact]
@@ -179,6 +184,7 @@ namespace SellaTro.Tests
                 Do(sp, "click BackToMainMenuButton");
                 Do(sp, "click Disconnect");
                 Assert.Equal("SC__MainMenu", Scene);
+                Assert.False(Shows(sp, "connection has dropped"));
             }
             Do(sp, "click IAmReadyButton");
             DeviceShows("Spectator: TESTER");
