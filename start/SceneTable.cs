@@ -27,6 +27,7 @@ namespace SellaTroStart
             ["SC__About"] = new[] { "CS_AboutController" },
             ["SC__NetworkMenu"] = new[] { "CS_NetworkController", "CS_HelpScreenHelperNetworkMenu" },
             ["SC__SyncDevices"] = new[] { "CS_SyncDevicesController" },
+            [CloudTestsScene] = new[] { "Cloud.CS_PlayFabTests" },
             ["SC_GameSetSelection"] = new[] { "CS_GameSetSelectionController" },
             ["SC_GamesMasterMenu"] = new[] { "CS_GamesMasterMenuController" },
             ["SC_GameSetEditors"] = new[] { "CS_GameSetEditorController" },
@@ -46,7 +47,7 @@ namespace SellaTroStart
             ["SC_CampaignAreaSelection"] = new[] { "CS_CampaignAreaSelectionController" },
             ["SC_CampaignAreaMapSelect"] = new[] { "CS_CampaignAreaMapController" },
             ["SC_CampaignPlayer"] = new[] { "CS_CampaignPlayerController", "CS_CampaignPlayerFunctions", "CS_CampaignQuickControls" },
-            ["SC_GamesMasterLobby"] = new[] { "CS_GamesMasterLobby" },
+            ["SC_GamesMasterLobby"] = new[] { "CS_GamesMasterLobby", "CS_CampaignQuickControls" },
             ["SC_GamesMasterNoHostLobby"] = new[] { "CS_GamesMasterNoHostLobby" },
             ["SC_PlayerLobby"] = new[] { "CS_PlayerLobby" },
             ["SC_SpectatorLobby"] = new[] { "CS_SpectatorLobby" },
@@ -63,7 +64,7 @@ namespace SellaTroStart
             ("CS_StartUpController", "SecondaryUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
             ("CS_MainMenuController", "LoadingAndUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
             ("CS_MainMenuController", "SecondaryUpgradeMessage", "in:LoadingAndUpgradeCanvas"),
-            ("CS_HelpScreen", "BackgroundCloseButton", "in:HelpScreenCanvas"),
+            ("CS_HelpScreen", "BackgroundCloseButton", "same:HelpScreenCanvas"),     // not a child: AssignHelpPrefab destroys the canvas's children
         };
 
         /// <summary>Singletons of the GlobalControllersPrefab (logic) and the GlobalCanvasPrefab (UI), one child object each. The canvas draws its
@@ -176,6 +177,7 @@ namespace SellaTroStart
             root.transform.SetParent(shelf, false);
             root.AddComponent<CS_GlobalControllers>();
             foreach (string part in ControllerParts) Part(root, part);
+            root.GetComponentInChildren<CS_GlobalNetworking>(true).gameObject.AddComponent<TNet.TNUdpLobbyClient>();    // the LAN lobby client beside it
             var server = new GameObject("ServerFunctions");
             server.transform.SetParent(root.transform, false);
             Type tno = typeof(Engine).Assembly.GetType("TNet.TNObject");    // the RFC target the TNBehaviours sit on
@@ -231,9 +233,9 @@ namespace SellaTroStart
                 var asset = f.GetValue(data) as BC_JSONLists;
                 if (asset == null) { asset = (BC_JSONLists)ScriptableObject.CreateInstance(f.FieldType); f.SetValue(data, asset); }
                 asset.name = field;
-                JsonUtility.FromJsonOverwrite("{}", asset);     // as the asset file holds it: no list or nested class left null
                 resourceFile.SetValue(asset, file);
                 fileType.SetValue(asset, Enum.Parse(fileType.FieldType, type));
+                JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(asset), asset);    // as its asset file holds it: no list or nested class left null
                 if (!lists.TryGetValue(list, out var l)) lists[list] = l = new List<BC_JSONLists>();
                 l.Add(asset);
             }
