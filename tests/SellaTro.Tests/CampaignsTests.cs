@@ -20,6 +20,9 @@ namespace SellaTro.Tests
         {
             PlayFab.PlayFabClientAPI.CloudScriptAnswers.Remove("GetLevel");
             Engine.Reset();
+            // the program's own statics outlive the engine's reset (one run of the program per test)
+            CS_CampaignPlayerController.DesignerMode = false;
+            BC_CampaignPlayerElement.IsDirty = false;
         }
 
         static string Scene => SceneManager.GetActiveScene().name;
@@ -43,8 +46,8 @@ namespace SellaTro.Tests
         static Session ToCampaigns(string level = "300")
         {
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = level;
-            Session s = Packs.ToMainMenu();
-            Do(s, "click NO THANKS", "click GamesMasterMenuButton", "click GoAloneButton", "click SelectButton", "click OK", "click Accept Licence",
+            Session s = Session.Boot();
+            Do(s, "key Space", "click NO THANKS", "click GamesMasterMenuButton", "click GoAloneButton", "click SelectButton", "click OK", "click Accept Licence",
                 "click SelectButton", "click RunCampaignButton");
             Assert.Equal("SC_CampaignSelection", Scene);
             return s;
