@@ -28,7 +28,7 @@ namespace SellaTro.Data
 
             [TextArea(1, 10)]
             public string Description;
-            public List<DS_PoisonDataItemData> PoisonItem;       
+            public List<DS_PoisonDataItemData> PoisonItem = new List<DS_PoisonDataItemData>();       
         }
         [System.Serializable]
         public class DS_PoisonDataItemData

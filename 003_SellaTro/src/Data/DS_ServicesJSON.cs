@@ -26,7 +26,7 @@ namespace SellaTro.Data
             /// <summary>
             /// Services are grouped by category, and each category holds its priced items.
             /// </summary>
-            public List<DS_ServiceDataItemData> ServiceItem;
+            public List<DS_ServiceDataItemData> ServiceItem = new List<DS_ServiceDataItemData>();
             public BC_DataItemJSON DataItem = new BC_DataItemJSON();
         }
         [Serializable]

@@ -27,7 +27,7 @@ namespace SellaTro.Data
             /// <summary>
             /// Traps are grouped by category, with each category holding its trap entries.
             /// </summary>
-            public List<DS_TrapDataItemData> TrapItem;
+            public List<DS_TrapDataItemData> TrapItem = new List<DS_TrapDataItemData>();
             public BC_DataItemJSON DataItem = new BC_DataItemJSON();
         }
         [Serializable]

@@ -140,7 +140,7 @@ namespace SellaTro.Spectator
             if (MainMenuPanel.gameObject.activeSelf || _ForceClose)
                 gameObject.SetActive(false);
             else if (SaveMenuPanel.gameObject.activeSelf)
-                SaveTemplate(TemplateToLoadDropDown.GetUIntValueByIndex(TemplateToLoadDropDown.DropDownField.value).Value, NameTextBox.GetDBValue(), DescriptionTextBox.GetDBValue());
+                SaveTemplate(TemplateToLoadDropDown.GetUIntValueByIndex(TemplateToLoadDropDown.DropDownField.value) ?? 0, NameTextBox.GetDBValue(), DescriptionTextBox.GetDBValue());
             else if (LoadMenuPanel.gameObject.activeSelf)
                 LoadTemplate(TemplateToLoadDropDown.GetUIntValueByIndex(TemplateToLoadDropDown.DropDownField.value).Value);
         }
