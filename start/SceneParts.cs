@@ -123,17 +123,24 @@ namespace SellaTroStart
 
         static object Value(Type t, string v) => t.IsEnum ? Enum.Parse(t, v) : Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture);
 
-        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type).</summary>
+        /// <summary>A list or array of N rows, each its own object under the component (holding the given class, or the element type), or N blank assets.</summary>
         static void Rows(Component c, FieldInfo f, string arg)
         {
             string[] a = arg.Split(':');
             int n = int.Parse(a[0]);
             Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-            if (f.GetValue(c) is ICollection have && have.Count > 0) return;
+            if (f.GetValue(c) is ICollection have && have.Cast<object>().Any(x => x != null)) return;    // an initialiser's empty slots are the scene's to fill
             Type holds = a.Length > 1 ? ProgramType(a[1]) : element;
             var rows = new List<object>();
             for (int i = 0; i < n; i++)
             {
+                if (!typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject))
+                {   // assets (e.g. materials): blank placeholders
+                    var asset = (UnityEngine.Object)Activator.CreateInstance(element, true);
+                    asset.name = f.Name + i;
+                    rows.Add(asset);
+                    continue;
+                }
                 GameObject g = Engine.BlankObject(f.Name + i, c.transform);
                 if (element != typeof(GameObject)) g.AddComponent(holds);
                 g.SetActive(true);
