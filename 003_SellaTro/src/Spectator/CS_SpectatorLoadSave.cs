@@ -236,10 +236,10 @@ namespace SellaTro.Spectator
 
         public void LoadTemplate(uint _SpectatorID)
         {
-            // Set the live ID before clearing, because ClearTemplate resets it to 0; the lookup
+            // Set the live ID after clearing, because ClearTemplate resets it to 0; the lookup
             // below then reads the reassigned value.
-            CS_SpectatorStreamingEngine.SpectatorID = _SpectatorID;
             ClearTemplate(false);
+            CS_SpectatorStreamingEngine.SpectatorID = _SpectatorID;
 
             DS_SpectatorTemplateData Template = CS_GlobalData.GlobalDataInstance.SpectatorTemplatesData.GetTemplate(CS_SpectatorStreamingEngine.SpectatorID);
             if (Template != null)
