@@ -1,0 +1,199 @@
+using System;
+using System.IO;
+using System.Linq;
+using SellaTroStart;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace SellaTro.Tests
+{
+    /// <summary>Jobs of the game-set editors (issue 15) at the GM tier, on the sample game set installed through the bundle manager:
+    /// main menu -> Games Master -> DESIGNER MODE -> the sample set -> GM menu -> the editors, driven through the start's session.</summary>
+    [Collection("Engine")]
+    public class GameSetEditorsTests : IDisposable
+    {
+        public GameSetEditorsTests()
+        {
+            Packs.InstalledDataFolder();
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
+        }
+
+        public void Dispose()
+        {
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers.Remove("GetLevel");
+            Engine.Reset();
+        }
+
+        static string Scene => SceneManager.GetActiveScene().name;
+        static string SetFile(string name) => File.ReadAllText(CS_GlobalConst.__JSON_ROOT__ + "gamesets/" + Packs.GameSet.ToLowerInvariant() + "/" + name + ".json");
+
+        static void Run(Session s, params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                s.Do(line);
+                Assert.True(s.Error == null, line + ": " + s.Error + "\n" + string.Join("\n", s.Screen));
+            }
+        }
+
+        static void AssertShows(Session s, string text) =>
+            Assert.True(s.Screen.Any(l => l.Contains(text)), "screen lacks \"" + text + "\":\n" + string.Join("\n", s.Screen));
+
+        /// <summary>Signed in at the GM tier: Games Master, designer mode, the sample set (its licence accepted), to the GM menu.</summary>
+        static Session ToGamesMasterMenu()
+        {
+            Session s = Packs.ToMainMenu();
+            Run(s, "click NO THANKS", "click GamesMasterMenuButton", "click DESIGNER MODE", "click DesignerModeButton", "click DesignerModeButton",
+                "click SelectButton", "click OK", "click Accept Licence", "click SelectButton");
+            Assert.Equal("SC_GamesMasterMenu", Scene);
+            return s;
+        }
+
+        static Session ToEditors()
+        {
+            Session s = ToGamesMasterMenu();
+            Run(s, "click CompendiumAndRulesEditorButton");
+            Assert.Equal("SC_GameSetEditors", Scene);
+            return s;
+        }
+
+        [Fact]
+        public void GamesMasterMenu_GoesToTheEditorsAndToCampaigns()
+        {
+            Session s = ToEditors();
+            Run(s, "click BackToMainMenuButton");
+            Assert.Equal("SC_GamesMasterMenu", Scene);
+            // the sample set has a character, so running a campaign goes on to campaign selection
+            Run(s, "click RunCampaignButton");
+            Assert.Equal("SC_CampaignSelection", Scene);
+        }
+
+        [Fact]
+        public void CompendiumDataEditor_EachKind_AddEditSaveDelete()
+        {
+            // kind button, its name field, its file, what else a new entry needs
+            var kinds = new (string Button, string Name, string File, string[] More)[]
+            {
+                ("BackgroundsButton", "NameEditor", "backgrounds", null), ("ClassButton", "NameEditor", "classes", null),
+                ("EnhancementButton", "NameEditor", "enhancements", null), ("SpellButton", "NameEditor", "spells", null),
+                ("EquipmentButton", "NameEditor", "equipment", null), ("MonstersButton", "NameEditor", "monsters", null),
+                ("RacesButton", "NameEditor", "races", null), ("SubRacesButton", "NameEditor", "subraces", null),
+                ("ConditionsButton", "NameEditor", "conditions", null), ("ServicesButton", "CategoryEditor", "services", null),
+                ("IllnessButton", "CategoryEditor", "illness", null),
+                ("GeneratorsButton", "CategoryEditor", "generators", new[] { "pick DropDownField First Names" }),
+                ("LanguagesButton", "NameEditor", "languages", null), ("LocationsButton", "NameEditor", "locations", null),
+                ("LoreButton", "CategoryEditor", "lore", null), ("OrganisationsButton", "OrganisationNameEditor", "organisations", null),
+                ("PoisonsButton", "CategoryEditor", "poisons", null), ("ProficiencyButton", "NameEditor", "proficiency", null),
+                ("SchoolsButton", "NameEditor", "schools", null),
+                ("SubClassesButton", "SubClassNameEditor", "subclasses", new[] { "click ClassNameEditor/InputFieldButton", "click Save Classes" }),
+                ("TrapsButton", "CategoryEditor", "traps", null), ("ShapeChangeButton", "NameEditor", "shapechanges", null),
+            };
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton");
+            // an entry without a name is refused
+            Run(s, "click AddButton", "click button2", "click SaveButton");
+            AssertShows(s, "text Invalid Background / Background Name cannot be blank.");
+            Run(s, "click OK", "click CancelButton");
+            foreach (var k in kinds)
+            {
+                string name = "Zed " + k.File;
+                Run(s, "click " + k.Button, "click AddButton", "click button2", "click " + k.Name + "/InputFieldButton", "type InputBox " + name, "click button2");
+                Run(s, k.More ?? new string[0]);
+                Run(s, "click SaveButton");
+                Assert.Contains(name, SetFile(k.File));
+                AssertShows(s, "text " + name);
+                Run(s, "click EditButton", "click DescriptionEditor/InputFieldButton", "type InputBox Edited " + k.File, "click button2", "click SaveButton");
+                Assert.Contains("Edited " + k.File, SetFile(k.File));
+                Run(s, "click DeleteButton", "click button2");
+                Assert.DoesNotContain(name, SetFile(k.File));
+                Assert.DoesNotContain("Edited " + k.File, SetFile(k.File));
+            }
+        }
+
+        [Fact]
+        public void CompendiumRulesEditor_SettingsAndRules_AddEditSave()
+        {
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumRulesButton");
+            // game-set settings: rename the set (its own file and the list of sets)
+            Run(s, "click EditButton", "click GameSetNameEditor/InputFieldButton", "type InputBox Renamed Set", "click button2", "click SaveButton");
+            Assert.Contains("Renamed Set", SetFile("gamesetsingle"));
+            Assert.Contains("Renamed Set", File.ReadAllText(CS_GlobalConst.__JSON_ROOT__ + "gamesets.json"));
+            Run(s, "click AbilitiesButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Luck", "click button2",
+                "click AbbrEditor/InputFieldButton", "type InputBox LCK", "click button2", "click SaveButton");
+            // a new skill, then edited to use an ability
+            Run(s, "click SkillsButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Luckiness", "click button2",
+                "click AbbrEditor/InputFieldButton", "type InputBox LKN", "click button2", "click SaveButton",
+                "click EditButton", "pick DropDownField Wisdom", "click SaveButton");
+            // a default roll's value, and a special roll added to it (its tab's button shares the editor menu's name)
+            Run(s, "click DefaultRollsButton", "click EditButton", "click ValueEditor/InputFieldButton", "type InputBox 2d10", "click button2",
+                "click SpecialRollsButton 1", "click SpecialRollsScrollList/AddButton", "type GenericMultiSelect(Clone)/SearchInput Disadvantage",
+                "click Choose Special Roll", "click SaveButton");
+            Run(s, "click SpecialRollsButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Lucky Roll", "click button2",
+                "click ValueEditor/InputFieldButton", "type InputBox 3d6", "click button2", "click SaveButton");
+            Run(s, "click AvailableSourcesButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Homebrew", "click button2",
+                "click LookupEditor/InputFieldButton", "type InputBox HB", "click button2", "click SaveButton");
+            string rules = SetFile("rulesreferences");
+            Assert.Matches("\"Name\": \"Luck\",[^}]*\"Abbr\": \"LCK\"", rules);
+            Assert.Matches("\"Name\": \"Luckiness\",[^}]*\"BaseAbility\": \"WIS\"", rules);
+            Assert.Matches("\"Value\": \"2d10\",[^\\]]*\"Disadvantage\"", rules);
+            Assert.Matches("\"Name\": \"Lucky Roll\",[^}]*\"3d6\"", rules);
+            Assert.Matches("\"Name\": \"Homebrew\",[^}]*\"HB\"", rules);
+        }
+
+        [Fact]
+        public void TableEditors_AddATableAndAnEntry_Save()
+        {
+            Session s = ToEditors();
+            Run(s, "click DiceAndCardsButton", "click HeaderAddItemButton", "type HeaderNameText Coin", "type HeaderAbbrText CN", "click HeaderChangeDetailsButton",
+                "click ButtonChange", "click FaceAddItemButton", "type FaceNameText Heads", "type FaceValueText 1", "click FaceChangeDetailsButton", "click Save Changes");
+            Assert.Matches("\"Name\": \"Coin\",[^\\]]*\"FaceName\": \"Heads\"", SetFile("drawrolltypes"));
+            // the random tables: a table (rolled on a draw/roll type), then its entries
+            string[] table(string name) => new[] { "click HeaderAddItemButton", "type HeaderNameText " + name, "click HeaderDiceText/InputFieldButton",
+                "type SearchInput d6", "click Use Draw/Roll", "click HeaderChangeDetailsButton", "click ButtonChange" };
+            Run(s, "click RandomRollAndDrawButton");
+            Run(s, table("Weather"));
+            Run(s, "click ItemAddItemButton", "type ItemMinText 1", "type ItemMaxText 3", "type ItemDescriptionText Rain", "click ItemChangeDetailsButton",
+                "click Save Changes");
+            Assert.Matches("\"Name\": \"Weather\",[^\\]]*\"Description\": \"Rain\"", SetFile("randomrolltables"));
+            string[] range(string name) => new[] { "click RangeAddItemButton", "type RangeFromText 1", "type RangeToText 6", "type RangeNameText " + name,
+                "click RangeChangeDetailsButton", "click ButtonChange", "click ItemAddItemButton", "click ItemName/InputFieldButton" };
+            Run(s, "click RandomLootButton");
+            Run(s, table("Goblin Loot").Concat(range("Coins")).ToArray());
+            Run(s, "click Use Equipment", "type ItemQtyMin 1", "type ItemQtyMax 2", "click ItemChangeDetailsButton", "click Save Changes");
+            Assert.Matches("\"TableName\": \"Goblin Loot\",[^\\]]*\"RangeName\": \"Coins\",[^\\]]*\"ItemName\": \"Dagger\"", SetFile("randomloot"));
+            Run(s, "click RandomEncountersButton");
+            Run(s, table("Cave").Concat(range("Goblins")).ToArray());
+            Run(s, "click Use Monster", "type ItemQtyMin 1", "type ItemQtyMax 4", "click ItemChangeDetailsButton", "click Save Changes");
+            Assert.Matches("\"TableName\": \"Cave\",[^\\]]*\"RangeName\": \"Goblins\",[^\\]]*\"ItemName\": \"Goblin\"", SetFile("randomencounters"));
+        }
+
+        [Fact]
+        public void ActionScriptBrowser_ListsTheSetsScripts()
+        {
+            Session s = ToEditors();
+            Run(s, "click ActionScriptsSelectorButton");
+            AssertShows(s, "text Second Wind");
+            AssertShows(s, "text Regain hit points equal to 1d10 plus your level.");
+            Run(s, "click Close");
+        }
+
+        [Fact]
+        public void SpectatorDesigner_SavesLoadsAndClearsAFirstTemplate()
+        {
+            Session s = ToEditors();
+            Run(s, "click SpectatorDesignerButton", "click SaveButton", "click CloseButton");
+            AssertShows(s, "text Template Name cannot be blank.");
+            Run(s, "click OK", "click NameTextBox/InputFieldButton", "type InputBox First", "click Accept", "click CloseButton");
+            Assert.Matches("\"Name\": \"First\",\\s*\"ID\": 1,", SetFile("spectatortemplates"));
+            // the load menu lists the templates as the designer opens
+            Run(s, "click BackToMainMenuButton", "click SpectatorDesignerButton", "click LoadButton");
+            AssertShows(s, "dropdown DropDownField = \"First\" [First]");
+            Run(s, "click CloseButton");
+            Assert.Equal(1u, CS_SpectatorStreamingEngine.SpectatorID);
+            Run(s, "click ReloadButton", "click ClearButton");
+            Assert.Equal(0u, CS_SpectatorStreamingEngine.SpectatorID);
+        }
+    }
+}
