@@ -33,18 +33,18 @@ namespace SellaTro.Tests
             foreach (string line in lines)
             {
                 s.Do(line);
-                Assert.True(s.Error == null, line + ": " + s.Error + "\n" + string.Join("\n", s.Screen));
+                Assert.True(s.Error == null && s.Exceptions.Count == 0, line + ": " + s.Error + string.Join("\n", s.Exceptions) + "\n" + string.Join("\n", s.Screen));
             }
         }
 
         static void AssertShows(Session s, string text) =>
             Assert.True(s.Screen.Any(l => l.Contains(text)), "screen lacks \"" + text + "\":\n" + string.Join("\n", s.Screen));
 
-        /// <summary>Signed in at the GM tier: Games Master, designer mode, the sample set (its licence accepted), to the GM menu.</summary>
+        /// <summary>Signed in at the GM tier (no free-version dialog): Games Master, designer mode, the sample set (its licence accepted), to the GM menu.</summary>
         static Session ToGamesMasterMenu()
         {
-            Session s = Packs.ToMainMenu();
-            Run(s, "click NO THANKS", "click GamesMasterMenuButton", "click DESIGNER MODE", "click DesignerModeButton", "click DesignerModeButton",
+            Session s = Session.Boot();
+            Run(s, "key Space", "click NO THANKS", "click GamesMasterMenuButton", "click DESIGNER MODE", "click DesignerModeButton", "click DesignerModeButton",
                 "click SelectButton", "click OK", "click Accept Licence", "click SelectButton");
             Assert.Equal("SC_GamesMasterMenu", Scene);
             return s;
@@ -120,8 +120,14 @@ namespace SellaTro.Tests
             Run(s, "click EditButton", "click GameSetNameEditor/InputFieldButton", "type InputBox Renamed Set", "click button2", "click SaveButton");
             Assert.Contains("Renamed Set", SetFile("gamesetsingle"));
             Assert.Contains("Renamed Set", File.ReadAllText(CS_GlobalConst.__JSON_ROOT__ + "gamesets.json"));
-            Run(s, "click AbilitiesButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Luck", "click button2",
-                "click AbbrEditor/InputFieldButton", "type InputBox LCK", "click button2", "click SaveButton");
+            // abilities, special rolls and sources: a new rule (its name and the field it needs), then its description edited
+            string[] rule(string button, string name, string field, string value) => new[] { "click " + button, "click AddButton", "click button2",
+                "click NameEditor/InputFieldButton", "type InputBox " + name, "click button2", "click " + field + "/InputFieldButton", "type InputBox " + value,
+                "click button2", "click SaveButton", "click EditButton", "click DescriptionEditor/InputFieldButton", "type InputBox About " + name,
+                "click button2", "click SaveButton" };
+            Run(s, rule("AbilitiesButton", "Luck", "AbbrEditor", "LCK"));
+            Run(s, rule("SpecialRollsButton", "Lucky Roll", "ValueEditor", "3d6"));
+            Run(s, rule("AvailableSourcesButton", "Homebrew", "LookupEditor", "HB"));
             // a new skill, then edited to use an ability
             Run(s, "click SkillsButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Luckiness", "click button2",
                 "click AbbrEditor/InputFieldButton", "type InputBox LKN", "click button2", "click SaveButton",
@@ -130,16 +136,12 @@ namespace SellaTro.Tests
             Run(s, "click DefaultRollsButton", "click EditButton", "click ValueEditor/InputFieldButton", "type InputBox 2d10", "click button2",
                 "click SpecialRollsButton 1", "click SpecialRollsScrollList/AddButton", "type GenericMultiSelect(Clone)/SearchInput Disadvantage",
                 "click Choose Special Roll", "click SaveButton");
-            Run(s, "click SpecialRollsButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Lucky Roll", "click button2",
-                "click ValueEditor/InputFieldButton", "type InputBox 3d6", "click button2", "click SaveButton");
-            Run(s, "click AvailableSourcesButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Homebrew", "click button2",
-                "click LookupEditor/InputFieldButton", "type InputBox HB", "click button2", "click SaveButton");
             string rules = SetFile("rulesreferences");
-            Assert.Matches("\"Name\": \"Luck\",[^}]*\"Abbr\": \"LCK\"", rules);
+            Assert.Matches("\"Name\": \"Luck\",\\s*\"Description\": \"About Luck\",\\s*\"Abbr\": \"LCK\"", rules);
             Assert.Matches("\"Name\": \"Luckiness\",[^}]*\"BaseAbility\": \"WIS\"", rules);
             Assert.Matches("\"Value\": \"2d10\",[^\\]]*\"Disadvantage\"", rules);
-            Assert.Matches("\"Name\": \"Lucky Roll\",[^}]*\"3d6\"", rules);
-            Assert.Matches("\"Name\": \"Homebrew\",[^}]*\"HB\"", rules);
+            Assert.Matches("\"Name\": \"Lucky Roll\",[^}]*\"Description\": \"About Lucky Roll\",\\s*\"Value\": \"3d6\"", rules);
+            Assert.Matches("\"Name\": \"Homebrew\",\\s*\"Description\": \"About Homebrew\",\\s*\"Lookup\": \"HB\"", rules);
         }
 
         [Fact]
