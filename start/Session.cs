@@ -245,15 +245,18 @@ namespace SellaTroStart
             return Enum.TryParse(s, true, out k) && Enum.IsDefined(typeof(KeyCode), k);
         }
 
-        /// <summary>Runs frames until the screen settles (and a freshly loaded start-up scene has shown its splash), the program quits, or max seconds pass.</summary>
+        /// <summary>Runs frames until the screen settles (and a freshly loaded start-up scene has shown its splash), the program quits, or max seconds pass.
+        /// The screen is read every third frame (a tenth of a second).</summary>
         void Settle(float maxSeconds)
         {
-            int w = (int)Math.Round(Window / Engine.FrameTime);
+            const int every = 3;
+            int w = (int)Math.Round(Window / Engine.FrameTime / every);
             var snaps = new List<List<string>>();
             float until = Time.time + maxSeconds;
-            while (!Engine.QuitRequested && Time.time < until)
+            for (int frame = 1; !Engine.QuitRequested && Time.time < until; frame++)
             {
                 try { Engine.Step(); } catch (Exception ex) { Debug.LogException(ex); }
+                if (frame % every != 0) continue;
                 snaps.Add(ScreenText.Describe());
                 if (snaps.Count > 2 * w) snaps.RemoveAt(0);
                 bool splash = SceneManager.GetActiveScene().name == SceneTable.StartUpScene && Time.timeSinceLevelLoad < SplashSeconds;
