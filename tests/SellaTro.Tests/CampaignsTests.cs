@@ -180,7 +180,9 @@ namespace SellaTro.Tests
             Assert.Equal("SC_CampaignChapterMapSelect", Scene);
             Do(s, "click DesignerModeButton", "file " + picture, "click ChangeImage", "click Select Image");
             Assert.True(File.Exists(CampaignFolder + "maps/wld_world_map.png"));
-            Do(s, "pick DropDownField Chapter One (1)", "click DropDownFieldButton", "point MapImage 100 50", "click DesignerModeButton", "click ChangeViewButton", "click Yes Please");
+            Do(s, "pick DropDownField Chapter One (1)", "click CampaignAreaViewerButton");
+            AssertShows(s, "text The road to the cave.");
+            Do(s, "click CloseButton", "click DropDownFieldButton", "point MapImage 100 50", "click DesignerModeButton", "click ChangeViewButton", "click Yes Please");
             Assert.Equal("SC_CampaignChapterSelection", Scene);
             Assert.Matches("\"Name\": \"Chapter One\",[^}]*\"CoordInfo\": \\{\\s*\"x\": 100,\\s*\"y\": 50", Text(CampaignFolder + "campaignchapters.json"));
             // chapter one's locations: add one, see both on the map

@@ -14,7 +14,7 @@ namespace UnityEngine
         /// <summary>Game time that every frame advances (fixed, so runs are repeatable).</summary>
         public const float FrameTime = 1f / 30f;
         /// <summary>How deep serialized-reference placeholders are filled in one go (deeper ones fill when the code asks a placeholder object).</summary>
-        public static int PlaceholderDepth = 4;
+        public static int PlaceholderDepth = 5;
         public static bool QuitRequested { get; internal set; }
         /// <summary>Runs once per frame after Update (for stand-ins that advance on their own, e.g. audio, tweens, web requests).</summary>
         public static event Action FrameUpdate;
