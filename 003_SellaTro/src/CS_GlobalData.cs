@@ -184,6 +184,7 @@ namespace SellaTro {
                 yield return DataUpgrader.CheckForDataUpgrade(true, _FeedbackHeaderText, _FeedbackDetailText, delegate () { _UpgradeReboot = true; });
             }
 
+            if (!CS_UtilitiesFileIO.DirectoryExists(CS_GlobalConst.__BACKUPRESTORE_ROOT__)) CS_UtilitiesFileIO.DirectoryCreate(CS_GlobalConst.__BACKUPRESTORE_ROOT__);
             UpdateStartUpDisplay(null, "(GENERATING CACHE)", null, _FeedbackDetailText);
 
             CS_DebugModule.Debug("CACHE SECTION - START");
