@@ -3,7 +3,8 @@
 // Rules: hidden | shown | in:Field | prefab:Class | holds:Class | rows:N[:Class] | options:A|B | same:Field | empty | value:V
 // | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
 // Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
-// holds:Class: the object holds that class too). same:Field.Other reaches through a field to another component's field.
+// holds:Class: the object holds that class too; into:Class.Field: the live object of Class refers to this component in its Field).
+// same:Field.Other reaches through a field to another component's field.
 // A Field (or an in: target) that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
@@ -70,6 +71,8 @@ namespace SellaTroStart
                 {
                     if (rule == "hidden" || rule == "shown") c.gameObject.SetActive(rule == "shown");
                     else if (rule.StartsWith("holds:") && c.GetComponent(ProgramType(rule.Substring(6))) == null) c.gameObject.AddComponent(ProgramType(rule.Substring(6)));
+                    else if (rule.StartsWith("into:") && UnityEngine.Object.FindObjectOfType(ProgramType(rule.Substring(5).Split('.')[0])) is Component holder)
+                        FieldOf(holder, rule.Split('.')[1]).SetValue(holder, c);
                     continue;
                 }
                 FieldInfo f = FieldOf(c, name);
