@@ -21,7 +21,7 @@ namespace SellaTroStart
         static Dictionary<string, List<(string Field, string Rule)>> parts;
 
         static Dictionary<string, List<(string Field, string Rule)>> Parts => parts ??=
-            new[] { CoreParts, SettingsParts, BundleParts, CharacterParts, EditorParts, CampaignParts, LobbyParts }.SelectMany(x => x)
+            new[] { CoreParts, SettingsParts, BundleParts, CharacterParts, EditorParts, CampaignParts, LobbyParts, SyncParts }.SelectMany(x => x)
                 .GroupBy(p => p.Class).ToDictionary(g => g.Key, g => g.Select(p => (p.Field, p.Rule)).ToList());
 
         /// <summary>The rules for a component's class and its base classes.</summary>

@@ -1,0 +1,17 @@
+// The scene files' part: device sync, SC__SyncDevices (rules: start/SceneParts.cs).
+namespace SellaTroStart
+{
+    public static partial class SceneTable
+    {
+        static readonly (string Class, string Field, string Rule)[] SyncParts =
+        {
+            // the scene's server functions refer to its sync controller (the RFCs of CS_ServerSyncFunctions hand on to it)
+            ("CS_SyncDevicesController", "", "into:CS_ServerSyncFunctions.SyncDevicesController"),
+            // the sync options sit in the right panel, shown on the master and on a slave when the master toggles slave-sync
+            ("CS_SyncDevicesController", "SyncSettingsButton", "in:RightSyncControlPanel"),
+            ("CS_SyncDevicesController", "SyncGameSetButton", "in:RightSyncControlPanel"),
+            ("CS_SyncDevicesController", "SyncBackupFileButton", "in:RightSyncControlPanel"),
+            ("CS_SyncDevicesController", "RestoresAvailable", "in:RightSyncControlPanel"),
+        };
+    }
+}
