@@ -296,6 +296,7 @@ namespace SellaTro
             CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.EncounterHideDeadBadGuys= _NewSettingsData.EncounterHideDeadBadGuys;
             CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.EncounterAutoRollBadGuys= _NewSettingsData.EncounterAutoRollBadGuys;
             CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.EncounterAlwaysRerollTies = _NewSettingsData.EncounterAlwaysRerollTies;
+            CS_GlobalData.GlobalDataInstance.SettingsData.SaveJSON();
 
             CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.HideProgressBox();
             CS_DialogModule.DialogController.DisplayInformationBox("SETTING SYNCHRONISED<br>The host has sync'ed the settings with this device.", 0f);
