@@ -49,7 +49,7 @@ namespace SellaTro.Utilities.FileIO
         {
             //Read the file name.
             byte[] bytes = new byte[sizeof(int)];
-            int Readed = zipStream.Read(bytes, 0, sizeof(int));
+            int Readed = zipStream.ReadAtLeast(bytes, sizeof(int), false);
             if (Readed < sizeof(int))
                 return false;
 
@@ -59,7 +59,7 @@ namespace SellaTro.Utilities.FileIO
             StringBuilder FileName = new StringBuilder();
             for (int i = 0; i < FileNameLength; i++)
             {
-                zipStream.Read(bytes, 0, sizeof(char));
+                zipStream.ReadExactly(bytes, 0, sizeof(char));
                 char c = BitConverter.ToChar(bytes, 0);
                 if (c == '\\' || c == '/')
                     c = CS_UtilitiesFileIO.FolderSeparator;
@@ -70,10 +70,10 @@ namespace SellaTro.Utilities.FileIO
 
             //Read in the length of the file.
             bytes = new byte[sizeof(int)];
-            zipStream.Read(bytes, 0, sizeof(int));
+            zipStream.ReadExactly(bytes, 0, sizeof(int));
             int FileLength = BitConverter.ToInt32(bytes, 0);
             bytes = new byte[FileLength];
-            zipStream.Read(bytes, 0, bytes.Length);
+            zipStream.ReadExactly(bytes, 0, bytes.Length);
 
             string sFinalPath = CS_UtilitiesFileIO.FilePathCombine(sDir, sRelativePath);
 
