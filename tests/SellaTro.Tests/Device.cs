@@ -26,12 +26,14 @@ namespace SellaTro.Tests
         readonly ConcurrentQueue<string> errors = new ConcurrentQueue<string>();
         /// <summary>The screen printed after the last line (or the "! ..." answer when the line did nothing).</summary>
         public List<string> Screen { get; private set; } = new List<string>();
+        /// <summary>The device's data folder.</summary>
+        public string Data { get; }
 
         public Device(string level, string gmChannel = null)
         {
             var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (string a in new[] { typeof(Device).Assembly.Location, "device", level, gmChannel }.Where(a => a != null)) psi.ArgumentList.Add(a);
-            psi.Environment["SELLATRO_DATA"] = Directory.CreateTempSubdirectory("device").FullName;
+            psi.Environment["SELLATRO_DATA"] = Data = Directory.CreateTempSubdirectory("device").FullName;
             process = Process.Start(psi);
             process.OutputDataReceived += (s, e) => output.Add(e.Data ?? "\u0004");
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) errors.Enqueue(e.Data); };
