@@ -39,15 +39,19 @@ namespace SellaTro.Tests
             foreach (string line in lines) { s.Do(line); Assert.True(s.Error == null, line + ": " + s.Error); }
         }
 
-        /// <summary>A player-tier user registers through the settings screen, restarts, enables network play and opens the sync room as MASTER.</summary>
+        /// <summary>A player-tier user's first run: registers on the settings screen, restarts and enables network play.</summary>
+        static readonly string[] FirstRun = { "key space", "click Register/Login", "type BroadcastNameInput Slave", "click RegistrationButton", "click PLAYER",
+            "type Username tester02", "type EmailAddress tester02@example.org", "type Password secret02", "type PasswordConfirm secret02",
+            "click AgreeTerms", "click RegisterButton", "click RESTART UGM", "key space", "click NETWORK PLAY", "click No Thanks" };
+        static readonly string[] ToSyncRoom = { "click SystemOptionsButton", "click DeviceSyncButton", "click StartServerButton", "click Continue As MASTER" };
+
+        /// <summary>A player-tier user on an empty data folder opens the sync room as MASTER.</summary>
         static Session ToSyncRoomAsMaster()
         {
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
             Session s = Session.Boot();
-            Lines(s, "key space", "click Register/Login", "type BroadcastNameInput Master", "click RegistrationButton", "click PLAYER",
-                "type Username tester01", "type EmailAddress tester01@example.org", "type Password secret01", "type PasswordConfirm secret01",
-                "click AgreeTerms", "click RegisterButton", "click RESTART UGM", "key space", "click NETWORK PLAY", "click No Thanks",
-                "click SystemOptionsButton", "click DeviceSyncButton", "click StartServerButton", "click Continue As MASTER");
+            Lines(s, FirstRun);
+            Lines(s, ToSyncRoom);
             Assert.Equal("SC__SyncDevices", SceneManager.GetActiveScene().name);
             return s;
         }
@@ -64,6 +68,53 @@ namespace SellaTro.Tests
                 AssertShows(s, "NO DEVICES CONNECTED");
                 Lines(s, "click OK");
             }
+        }
+    
+        [Fact]
+        public void DeviceSync_MasterSendsSettingsGameSetAndBackup_TheSlaveHasThem()
+        {
+            Packs.InstalledDataFolder();
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
+            Session s = Session.Boot();
+            Lines(s, "key space", "click NETWORK PLAY", "click SystemOptionsButton", "click BackupRestoreButton", "click InputFieldButton", "type InputBox nightly",
+                "click Set Name", "click BackupNowButton", "click Yes Please", "click Just Data", "click OK", "click BackToMainMenuButton");
+            Lines(s, ToSyncRoom.Skip(1).ToArray());
+            using var slave = new Device("200");
+            foreach (string line in FirstRun.Concat(ToSyncRoom.Take(2)).Concat(new[] { "click JoinServerButton", "click Continue As SLAVE", "type ManualConnectInput 127.0.0.1" }))
+                Assert.False(slave.Do(line)[0].StartsWith("! "), line + ": " + slave.Log());
+            Assert.True(slave.Shows("SLAVE (RECEIVER) SYNC ROOM"), slave.Log());
+
+            // the slave appears on the master; a refresh sends the list to the slave, the toggle shows the slave its sync options
+            Lines(s, "wait 2");
+            AssertShows(s, "SLAVE is connected");
+            Lines(s, "click RefreshDeviceListButton");
+            Assert.True(slave.Until("TESTER is connected"), slave.Log());
+            Assert.False(slave.Shows("SyncSettingsButton"));
+            Lines(s, "click ToggleSlaveSyncButton");
+            Assert.True(slave.Until("SyncSettingsButton"), slave.Log());
+
+            // the settings (a track size the GM changed) reach the slave's settings.json
+            CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.Track1Percentage = 55;
+            Lines(s, "click SyncSettingsButton", "click Sync Settings");
+            Assert.True(slave.Until("SETTING SYNCHRONISED"), slave.Log());
+            Assert.Contains("\"Track1Percentage\": 55", File.ReadAllText(Path.Combine(slave.Data, "ugm_data", "settings.json")));
+            slave.Do("click OK");
+
+            // the game set with its characters and campaigns
+            Lines(s, "click SyncGameSetButton", "click Include Characters", "click ButtonClick", "click Accept", "click All", "click Sync GameSet");
+            Assert.True(slave.Until("Do you want to import it?"), slave.Log());
+            slave.Do("click Import It");
+            Assert.True(slave.Until("GAMESET SYNCHRONISED"), slave.Log());
+            string gameSet = Path.Combine(slave.Data, "ugm_data", "gamesets", "ugm_gs_sample");
+            Assert.Contains(Packs.GameSet, File.ReadAllText(Path.Combine(slave.Data, "ugm_data", "gamesets.json")));
+            Assert.True(File.Exists(Path.Combine(gameSet, "characters", "char_sample_hero.json")));
+            Assert.True(File.Exists(Path.Combine(gameSet, "campaigns", "ugm_cp_sample", "campaignsingle.json")));
+            slave.Do("click OK");
+
+            // the backup file made on the master's backup screen
+            Lines(s, "pick DropDownField 1", "click SyncBackupFileButton", "click Send");
+            Assert.True(slave.Until("BACKUP FILE SYNCHRONISED"), slave.Log());
+            Assert.True(File.Exists(Path.Combine(slave.Data, "ugm_backups", "nightly.n3")));
         }
     }
 }
