@@ -116,5 +116,35 @@ namespace SellaTro.Tests
             Assert.True(slave.Until("BACKUP FILE SYNCHRONISED"), slave.Log());
             Assert.True(File.Exists(Path.Combine(slave.Data, "ugm_backups", "nightly.n3")));
         }
+    
+        /// <summary>A GM (GM tier, channel 5 from the cloud) on the installed sample packs hosts a local game, chooses the sample game set
+        /// and campaign, adds the sample hero as a traditional player and starts the campaign; ends at the chapter list.</summary>
+        static Session ToRunningCampaign()
+        {
+            Packs.InstalledDataFolder();
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "5", ["GMMaxPlayers"] = "10" };
+            Session s = Session.Boot();
+            Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
+                "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept",
+                "click AddUnconnectedPlayerButton", "click ToggleBox", "click OK", "click StartCampaignButton", "click No Sync");
+            Assert.Equal("SC_CampaignChapterSelection", SceneManager.GetActiveScene().name);
+            return s;
+        }
+
+        [Fact]
+        public void SaveCampaignPosition_ReturnToLobby_StartAgainLandsWhereItLeft()
+        {
+            Session s = ToRunningCampaign();
+            Lines(s, "click SelectButton", "click SelectButton", "click SelectButton");
+            Assert.Equal("SC_CampaignPlayer", SceneManager.GetActiveScene().name);
+            Lines(s, "click ReturnToMainMenu", "click YES PLEASE");
+            Assert.Equal("SC_GamesMasterLobby", SceneManager.GetActiveScene().name);
+            Assert.True(File.Exists(Path.Combine(CS_GlobalConst.__JSON_ROOT__, "gamesets", "ugm_gs_sample", "campaigns", "ugm_cp_sample", "gamestate.bytes")));
+            AssertShows(s, "Continue Campaign");
+            Lines(s, "click StartCampaignButton", "click No Sync");
+            Assert.Equal("SC_CampaignPlayer", SceneManager.GetActiveScene().name);
+            AssertShows(s, "Cave Mouth");
+        }
     }
 }
