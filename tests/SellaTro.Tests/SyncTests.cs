@@ -27,7 +27,25 @@ namespace SellaTro.Tests
             CS_GlobalBundles.LoadedAssetBundles.Clear();
         }
 
-        public void Dispose() { PlayFab.PlayFabClientAPI.CloudScriptAnswers.Clear(); Engine.Reset(); }
+        public void Dispose()
+        {
+            TNet.TNManager.Disconnect();
+            TNet.TNServerInstance.Stop();
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers.Clear();
+            Engine.Reset();
+            machineLock.Dispose();
+        }
+
+        /// <summary>Held while the test runs: the network tests of other runs on this machine (the same ports) wait for it (as NetworkTests).</summary>
+        readonly FileStream machineLock = Lock();
+
+        static FileStream Lock()
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (;;)
+                try { return new FileStream(Path.Combine(Path.GetTempPath(), "sellatro-network-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) when (clock.Elapsed < TimeSpan.FromMinutes(10)) { System.Threading.Thread.Sleep(500); }
+        }
 
         static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
@@ -79,7 +97,7 @@ namespace SellaTro.Tests
             Lines(s, "key space", "click NETWORK PLAY", "click SystemOptionsButton", "click BackupRestoreButton", "click InputFieldButton", "type InputBox nightly",
                 "click Set Name", "click BackupNowButton", "click Yes Please", "click Just Data", "click OK", "click BackToMainMenuButton");
             Lines(s, ToSyncRoom.Skip(1).ToArray());
-            using var slave = new Device("200");
+            using var slave = new Device(Directory.CreateTempSubdirectory("device").FullName, "200", null);
             foreach (string line in FirstRun.Concat(ToSyncRoom.Take(2)).Concat(new[] { "click JoinServerButton", "click Continue As SLAVE", "type ManualConnectInput 127.0.0.1" }))
                 Assert.False(slave.Do(line)[0].StartsWith("! "), line + ": " + slave.Log());
             Assert.True(slave.Shows("SLAVE (RECEIVER) SYNC ROOM"), slave.Log());
@@ -123,7 +141,7 @@ namespace SellaTro.Tests
         {
             Packs.InstalledDataFolder();
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "5", ["GMMaxPlayers"] = "10" };
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
             Session s = Session.Boot();
             Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
                 "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept",
@@ -145,6 +163,67 @@ namespace SellaTro.Tests
             Lines(s, "click StartCampaignButton", "click No Sync");
             Assert.Equal("SC_CampaignPlayer", SceneManager.GetActiveScene().name);
             AssertShows(s, "Cave Mouth");
+        }
+    
+        /// <summary>A player device (player tier, a copy of the installed packs, broadcast name PLAYA) joins this GM's game with the
+        /// sample hero; the GM starts the campaign and opens the sample area; the player is on the character sheet.</summary>
+        static Session ToCampaignWithPlayer(out Device player)
+        {
+            string data = Packs.InstalledDataFolder(), copy = Directory.CreateTempSubdirectory("device").FullName;
+            foreach (string d in Directory.GetDirectories(data, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(Path.Combine(copy, Path.GetRelativePath(data, d)));
+            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) File.Copy(f, Path.Combine(copy, Path.GetRelativePath(data, f)));
+            player = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa",
+                "click BackToMainMenuButton", "click PlayerMenuButton", "click JoinServerButton");
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
+            Session s = Session.Boot();
+            Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
+                "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept");
+            foreach (string l in new[] { "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) player.Do(l);
+            Until(s, "PLAYA is joining the game...");
+            Assert.True(player.Until("Sample Hero (Human)"), player.Log());
+            player.Do("click CharacterButton");
+            player.Do("click IAmReadyButton");
+            Until(s, "Player: PLAYA");
+            Lines(s, "click StartCampaignButton", "click No Sync", "click SelectButton", "click SelectButton", "click SelectButton");
+            Assert.Equal("SC_CampaignPlayer", SceneManager.GetActiveScene().name);
+            Assert.True(player.Until("[scene SC_CharacterSheet]"), player.Log());
+            return s;
+        }
+
+        static void Until(Session s, string text)
+        {
+            for (int i = 0; i < 30 && !s.Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase)); i++) s.Do("wait 1");
+            AssertShows(s, text);
+        }
+
+        [Fact]
+        public void RunningCampaign_GmSendsNoteQuestMessageQuestionAndXp_ThePlayersSheetShowsThem()
+        {
+            Session s = ToCampaignWithPlayer(out Device player);
+            using (player)
+            {
+                Lines(s, "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
+                Assert.True(player.Until("XP: 100"), player.Log());
+
+                Lines(s, "click CluePrefab(Clone)/SendToPlayersButton", "click ToggleBox", "click Send Clue");
+                Assert.True(player.Until("New Note Received"), player.Log());
+                player.Do("click OK");
+                Lines(s, "click QuestPrefab(Clone)/SendToPlayersButton", "click ToggleBox", "click Send Quest");
+                Assert.True(player.Until("New Quest Received"), player.Log());
+                player.Do("click OK");
+                Lines(s, "click SendPreparedMessage", "click Yes", "click ToggleBox", "click OK");
+                Assert.True(player.Until("Campaign Message from GM: / Sample Hero: You feel a cold draft"), player.Log());
+                player.Do("click DialogBackgroundButton");
+                Lines(s, "click SendPreparedQuestion", "click Yes", "click ToggleBox", "click OK");
+                Assert.True(player.Until("Do you take the east or the west tunnel?"), player.Log());
+                player.Do("click West");
+                Until(s, "I am answering with / West");
+
+                // the sheet's quest and notes
+                foreach (string shown in new[] { "Rescue the Miller", "From GM: / Small footprints lead deeper into the cave.", "A Cold Draft", "I answered with: / \"West\"" })
+                    Assert.True(player.Shows(shown), shown + "\n" + player.Log());
+            }
         }
     }
 }
