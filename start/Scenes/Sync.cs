@@ -1,4 +1,4 @@
-// The scene files' part: device sync, SC__SyncDevices (rules: start/SceneParts.cs).
+// The scene files' part: device sync (SC__SyncDevices) and the server functions' scene links (rules: start/SceneParts.cs).
 namespace SellaTroStart
 {
     public static partial class SceneTable
@@ -12,6 +12,10 @@ namespace SellaTroStart
             ("CS_SyncDevicesController", "SyncGameSetButton", "in:RightSyncControlPanel"),
             ("CS_SyncDevicesController", "SyncBackupFileButton", "in:RightSyncControlPanel"),
             ("CS_SyncDevicesController", "RestoresAvailable", "in:RightSyncControlPanel"),
+            // the server functions (in the global prefab) hold no spectator layout until the spectator engine's scene gives them its own
+            ("CS_ServerGeneralFunctions", "SpectatorLayout", "empty"),
+            ("CS_ServerCharacterFunctions", "SpectatorLayout", "empty"),
+            ("CS_ServerSpectatorFunctions", "SpectatorLayout", "empty"),
         };
     }
 }
