@@ -225,5 +225,34 @@ namespace SellaTro.Tests
                     Assert.True(player.Shows(shown), shown + "\n" + player.Log());
             }
         }
+    
+        [Fact]
+        public void Trading_PlayerAsksFromTheSheet_GmsLootDistributionGivesTheDagger()
+        {
+            Session s = ToCampaignWithPlayer(out Device player);
+            using (player)
+            {
+                // the player asks for a trading session: the GM's trading engine opens, and the player's
+                foreach (string l in new[] { "click PopupButtonPanel", "click TradeButton", "click ToggleBox", "click Open Trade" }) player.Do(l);
+                Until(s, "Trading: Character Trading");
+                Assert.True(player.Until("Character Inventories"), player.Log());
+                Lines(s, "click Cancel", "click OK");
+                Assert.True(player.Until("The trade session has been cancelled."), player.Log());
+                player.Do("click OK");
+
+                // the GM shares the guards' loot with the player, who takes the dagger; when the GM finishes, the sheet holds two
+                Assert.True(player.Shows("text 1 lb"), player.Log());
+                Lines(s, "click AwardLootButton", "click ToggleBox", "click Choose");
+                AssertShows(s, "Looting: Guard Loot");
+                Assert.True(player.Until("ListItemTradingAvailableLoot/ButtonClick"), player.Log());
+                player.Do("click ListItemTradingAvailableLoot/ButtonClick");
+                player.Do("click AddTransaction");
+                Until(s, "Blade / Dagger (Sample Hero)");
+                Lines(s, "click Finish Looting");
+                AssertShows(s, "LOOTING SAVED!");
+                Assert.True(player.Until("The trade session has ended and all trades are final."), player.Log());
+                Assert.True(player.Until("text 2 lb"), player.Log());
+            }
+        }
     }
 }
