@@ -254,5 +254,51 @@ namespace SellaTro.Tests
                 Assert.True(player.Until("text 2 lb"), player.Log());
             }
         }
+    
+        static bool Playing(params Crosstales.DJ.Turntable[] tables) => tables.Any(t => t != null && t.isAudioPlaying);
+
+        [Fact]
+        public void RunningCampaign_GmsMusicSfxAndStop_PlayAndStopOnThePlayersDevice()
+        {
+            // both devices hold the sample mood pack (its tune is the area's music and sound effect)
+            string data = Packs.InstalledDataFolder(), copy = Directory.CreateTempSubdirectory("device").FullName;
+            Packs.Install(Packs.ToMainMenu(), Packs.MoodID);
+            Engine.Reset();
+            foreach (string d in Directory.GetDirectories(data, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(Path.Combine(copy, Path.GetRelativePath(data, d)));
+            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) File.Copy(f, Path.Combine(copy, Path.GetRelativePath(data, f)));
+            // the GM (total immersion) is the second device; this one is the player, who receives the network sound cues
+            using var gm = new Device(copy, "400", "6", "key Space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local",
+                "click ChannelContinueButton", "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept");
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
+            Session pl = Session.Boot();
+            Lines(pl, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa", "click ReceiveNetworkSoundCues", "click BackToMainMenuButton",
+                "click PlayerMenuButton", "click JoinServerButton");
+            Assert.True(gm.Until("Start Campaign / Sample Campaign"), gm.Log());
+            Lines(pl, "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel");
+            Assert.True(gm.Until("PLAYA is joining the game..."), gm.Log());
+            Until(pl, "Sample Hero (Human)");
+            Lines(pl, "click CharacterButton", "click IAmReadyButton");
+            Assert.True(gm.Until("Player: PLAYA"), gm.Log());
+            foreach (string l in new[] { "click StartCampaignButton", "click No Sync", "click SelectButton", "click SelectButton", "click SelectButton", "click ToggleTrack3Button" })
+                Assert.False(gm.Do(l)[0].StartsWith("! "), l + ": " + gm.Log());
+            Until(pl, "[scene SC_CharacterSheet]");
+
+            CS_GlobalAudio audio = CS_GlobalAudio.GlobalAudioInstance;
+            Assert.False(Playing(audio.TurntableMusic1, audio.TurntableMusic2, audio.TurntableSFX1, audio.TurntableSFX2));
+            gm.Do("click PlayMusic");
+            Lines(pl, "wait 2");
+            Assert.True(Playing(audio.TurntableMusic1, audio.TurntableMusic2, audio.TurntableMusic3, audio.TurntableMusic4));
+            gm.Do("click PlaySFX");
+            Lines(pl, "wait 2");
+            Assert.True(Playing(audio.TurntableSFX1, audio.TurntableSFX2, audio.TurntableSFX3, audio.TurntableSFX4, audio.TurntableSFX5, audio.TurntableSFX6));
+
+            // the GM's stop (the quick audio panel's preview stop) stops music and sound effects here too
+            foreach (string l in new[] { "click OpenQuickControlsButton", "click AddQuickAudioButton", "click Campaign", "pick AudioTypeDropDown/DropDownField Music",
+                "pick BundleDropDown/DropDownField Sample Mood Pack", "pick BundleItemDropDown/DropDownField Sample Tune", "click PreviewStopButton" })
+                Assert.False(gm.Do(l)[0].StartsWith("! "), l + ": " + gm.Log());
+            Lines(pl, "wait 2");
+            Assert.False(Playing(audio.TurntableMusic1, audio.TurntableMusic2, audio.TurntableMusic3, audio.TurntableMusic4, audio.TurntableSFX1, audio.TurntableSFX2,
+                audio.TurntableSFX3, audio.TurntableSFX4, audio.TurntableSFX5, audio.TurntableSFX6));
+        }
     }
 }
