@@ -12,10 +12,20 @@ namespace SellaTroStart
             ("CS_SyncDevicesController", "SyncGameSetButton", "in:RightSyncControlPanel"),
             ("CS_SyncDevicesController", "SyncBackupFileButton", "in:RightSyncControlPanel"),
             ("CS_SyncDevicesController", "RestoresAvailable", "in:RightSyncControlPanel"),
-            // the server functions (in the global prefab) hold no spectator layout until the spectator engine's scene gives them its own
+            // the server functions (in the global prefab) hold no spectator layout until the spectator engine's scene gives them its own:
+            // its layout of character panels (one per player, and the enlarged one of InfoDisplay)
             ("CS_ServerGeneralFunctions", "SpectatorLayout", "empty"),
             ("CS_ServerCharacterFunctions", "SpectatorLayout", "empty"),
             ("CS_ServerSpectatorFunctions", "SpectatorLayout", "empty"),
+            ("CS_SpectatorStreamingEngine", "", "holds:CS_SpectatorLayout"),
+            ("CS_SpectatorLayout", "", "into:CS_ServerGeneralFunctions.SpectatorLayout"),
+            ("CS_SpectatorLayout", "", "into:CS_ServerCharacterFunctions.SpectatorLayout"),
+            ("CS_SpectatorLayout", "", "into:CS_ServerSpectatorFunctions.SpectatorLayout"),
+            ("CS_SpectatorLayout", "LargeCharacterPanel", "prefab:CS_SpectatorCharacterPanel"),
+            ("CS_SpectatorLayout", "SmallCharacterPanel", "prefab:CS_SpectatorCharacterPanel"),
+            ("CS_SpectatorLayout", "WideCharacterPanel", "prefab:CS_SpectatorCharacterPanel"),
+            ("CS_SpectatorLayout", "InfoDisplay", "holds:CS_SpectatorCharacterPanel"),
+            ("CS_SpectatorLayout", "InfoDisplay", "hidden"),
         };
     }
 }
