@@ -169,9 +169,7 @@ namespace SellaTro.Tests
         /// sample hero; the GM starts the campaign and opens the sample area; the player is on the character sheet.</summary>
         static Session ToCampaignWithPlayer(out Device player)
         {
-            string data = Packs.InstalledDataFolder(), copy = Directory.CreateTempSubdirectory("device").FullName;
-            foreach (string d in Directory.GetDirectories(data, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(Path.Combine(copy, Path.GetRelativePath(data, d)));
-            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) File.Copy(f, Path.Combine(copy, Path.GetRelativePath(data, f)));
+            string copy = CopyOf(Packs.InstalledDataFolder());
             player = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa",
                 "click BackToMainMenuButton", "click PlayerMenuButton", "click JoinServerButton");
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
@@ -189,6 +187,15 @@ namespace SellaTro.Tests
             Assert.Equal("SC_CampaignPlayer", SceneManager.GetActiveScene().name);
             Assert.True(player.Until("[scene SC_CharacterSheet]"), player.Log());
             return s;
+        }
+
+        /// <summary>A copy of the data folder for the second device.</summary>
+        static string CopyOf(string data)
+        {
+            string copy = Directory.CreateTempSubdirectory("device").FullName;
+            foreach (string d in Directory.GetDirectories(data, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(Path.Combine(copy, Path.GetRelativePath(data, d)));
+            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) File.Copy(f, Path.Combine(copy, Path.GetRelativePath(data, f)));
+            return copy;
         }
 
         static void Until(Session s, string text)
@@ -261,11 +268,10 @@ namespace SellaTro.Tests
         public void RunningCampaign_GmsMusicSfxAndStop_PlayAndStopOnThePlayersDevice()
         {
             // both devices hold the sample mood pack (its tune is the area's music and sound effect)
-            string data = Packs.InstalledDataFolder(), copy = Directory.CreateTempSubdirectory("device").FullName;
+            string data = Packs.InstalledDataFolder();
             Packs.Install(Packs.ToMainMenu(), Packs.MoodID);
             Engine.Reset();
-            foreach (string d in Directory.GetDirectories(data, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(Path.Combine(copy, Path.GetRelativePath(data, d)));
-            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories)) File.Copy(f, Path.Combine(copy, Path.GetRelativePath(data, f)));
+            string copy = CopyOf(data);
             // the GM (total immersion) is the second device; this one is the player, who receives the network sound cues
             using var gm = new Device(copy, "400", "6", "key Space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local",
                 "click ChannelContinueButton", "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept");
@@ -299,6 +305,31 @@ namespace SellaTro.Tests
             Lines(pl, "wait 2");
             Assert.False(Playing(audio.TurntableMusic1, audio.TurntableMusic2, audio.TurntableMusic3, audio.TurntableMusic4, audio.TurntableSFX1, audio.TurntableSFX2,
                 audio.TurntableSFX3, audio.TurntableSFX4, audio.TurntableSFX5, audio.TurntableSFX6));
+        }
+    
+        [Fact]
+        public void SpectatorEngine_LayoutShowsThePartyAndFollowsTheGmsXpAward()
+        {
+            string copy = CopyOf(Packs.InstalledDataFolder());
+            using var spectator = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Specta",
+                "click BackToMainMenuButton", "click SpectatorMenuButton", "click Spectator", "click JoinServerButton");
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
+            Session s = Session.Boot();
+            Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
+                "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept",
+                "click AddUnconnectedPlayerButton", "click ToggleBox", "click OK");
+            foreach (string l in new[] { "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) spectator.Do(l);
+            Until(s, "SPECTA is joining the game...");
+            Assert.True(spectator.Until("IAmReadyButton"), spectator.Log());
+            spectator.Do("click IAmReadyButton");
+            Until(s, "Spectator: SPECTA");
+            Lines(s, "click StartCampaignButton", "click No Sync");
+            // the spectator engine lays out the party's character panel
+            Assert.True(spectator.Until("[scene SC_SpectatorEngine]"), spectator.Log());
+            Assert.True(spectator.Until("text 0 xp") && spectator.Shows("Sample Hero"), spectator.Log());
+            Lines(s, "click SelectButton", "click SelectButton", "click SelectButton", "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
+            Assert.True(spectator.Until("text 100 xp"), spectator.Log());
         }
     }
 }
