@@ -232,7 +232,6 @@ namespace SellaTroStart
                 var asset = f.GetValue(data) as BC_JSONLists;
                 if (asset == null) { asset = (BC_JSONLists)ScriptableObject.CreateInstance(f.FieldType); f.SetValue(data, asset); }
                 asset.name = field;
-                JsonUtility.FromJsonOverwrite("{}", asset);     // as the asset file holds it: no list or nested class left null
                 resourceFile.SetValue(asset, file);
                 fileType.SetValue(asset, Enum.Parse(fileType.FieldType, type));
                 JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(asset), asset);    // as its asset file holds it: no list or nested class left null

@@ -22,7 +22,6 @@ namespace SellaTroStart
             ("CS_GameSetSelectionController", "ShowHiddenGameSetsToggle", "hidden"),
             ("CS_GameSetSelectionController", "GameSetPrefab", "prefab:CS_GameSetPortrait"),
             ("CS_GameSetSelectionController", "AddNewDialogPrefab", "prefab:CS_AddNewWithID"),
-            ("CS_GameSetPortrait", "Title", "in:SelectButton"),
             ("CS_GameSetPortrait", "BottomTitle", "in:ViewLicenceButton"),
             ("CS_GameSetViewer", "ID", "in:ViewerCanvasGroup"),
             ("CS_GameSetViewer", "BaseID", "in:ViewerCanvasGroup"),
@@ -116,6 +115,7 @@ namespace SellaTroStart
             ("CS_MainStatPanel", "DeathCountText", "in:DeathCountBox"),
             ("CS_MainStatPanel", "SuccessCountText", "in:SuccessCountBox"),
             ("CS_CharacterSheetFunctions", "AbilityStats", "rows:12"),
+            ("CS_SpectatorCharacterPanel", "AbilityStats", "rows:6"),
             ("CS_CharacterSheetFunctions", "CombatStats", "rows:6"),
             ("CS_CharacterSheetFunctions", "TrackerStats", "rows:6"),
             ("CS_CharacterSheetFunctions", "SkillPrefab", "prefab:CS_SkillPanel"),
@@ -135,13 +135,12 @@ namespace SellaTroStart
             ("CS_CharacterSheetFunctions", "NoteViewer", "prefab:CS_NoteViewer"),
             ("CS_CharacterSheetFunctions", "QuestViewer", "prefab:CS_QuestViewer"),
 
-            // the global canvas's busy overlay and progress box (loading a game set, checking a character): their texts sit in them
+            // the global canvas's dice tray: the non-physical die it rolls with, and the material it indexes (blank)
+            ("CS_DiceTray", "NonPhysicalDicePrefab", "prefab:Dice.CS_Dice"),
+            ("CS_DiceTray", "Materials", "rows:1"),
+
+            // the global canvas's busy overlay (loading a game set or a character) starts closed (its texts: the bundle manager's table)
             ("CS_OverlayAnimationsModule", "BusyCanvas", "hidden"),
-            ("CS_OverlayAnimationsModule", "BusyRotator", "in:BusyCanvas"),
-            ("CS_OverlayAnimationsModule", "BusyMessage", "in:BusyCanvas"),
-            ("CS_OverlayAnimationsModule", "ProgressBoxGameObject", "hidden"),
-            ("CS_OverlayAnimationsModule", "ProgressBoxTitle", "in:ProgressBoxGameObject"),
-            ("CS_OverlayAnimationsModule", "ProgressBoxDetail", "in:ProgressBoxGameObject"),
         };
     }
 }
