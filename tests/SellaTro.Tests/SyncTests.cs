@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using SellaTroStart;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,16 +14,9 @@ namespace SellaTro.Tests
     {
         public SyncTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_CONTENT")))
-                Environment.SetEnvironmentVariable("SELLATRO_CONTENT", Path.GetFullPath(Path.Combine(Here(), "..", "..", "stubs", "content")));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_DATA")))
-                Environment.SetEnvironmentVariable("SELLATRO_DATA", Directory.CreateTempSubdirectory("start").FullName);
-            string root = Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, ".."));
-            Engine.Reset();
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-            Directory.CreateDirectory(root);
-            Engine.Reset();
-            CS_GlobalBundles.LoadedAssetBundles.Clear();
+            Packs.EmptyDataFolder();
+            CS_GlobalControllers.AppQuitting = false;   // a fresh program (an earlier test may have quit it)
+            Device.PortsFree();
         }
 
         public void Dispose()
@@ -36,18 +28,8 @@ namespace SellaTro.Tests
             machineLock.Dispose();
         }
 
-        /// <summary>Held while the test runs: the network tests of other runs on this machine (the same ports) wait for it (as NetworkTests).</summary>
-        readonly FileStream machineLock = Lock();
-
-        static FileStream Lock()
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            for (;;)
-                try { return new FileStream(Path.Combine(Path.GetTempPath(), "sellatro-network-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
-                catch (IOException) when (clock.Elapsed < TimeSpan.FromMinutes(10)) { System.Threading.Thread.Sleep(500); }
-        }
-
-        static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+        /// <summary>Held while the test runs (two-device tests of other runs on this machine use the same ports).</summary>
+        readonly FileStream machineLock = Device.MachineLock();
 
         static void AssertShows(Session s, string text) =>
             Assert.True(s.Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase)), "screen lacks \"" + text + "\":\n" + string.Join("\n", s.Screen));
@@ -205,13 +187,28 @@ namespace SellaTro.Tests
         }
 
         [Fact]
-        public void RunningCampaign_GmSendsNoteQuestMessageQuestionAndXp_ThePlayersSheetShowsThem()
+        public void RunningCampaign_GmSendsNoteQuestMessageQuestionXpAndHitPoints_ThePlayersSheetShowsThem()
         {
             Session s = ToCampaignWithPlayer(out Device player);
             using (player)
             {
                 Lines(s, "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
                 Assert.True(player.Until("XP: 100"), player.Log());
+
+                // an encounter: the player is told to roll, the GM enters the roll, then takes 5 hit points from the player's character
+                Lines(s, "click StartEncounterButton", "click Yes Send It");
+                Assert.True(player.Until("ROLL FOR / INITIATIVE"), player.Log());
+                player.Do("click Close");
+                Lines(s, "click Plus10Button", "click Enter Result");
+                for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
+                    Lines(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+                int row = 0, hero = 0;
+                foreach (string line in s.Screen)
+                    if (line.Contains("button ButtonRightClick")) row++;
+                    else if (hero == 0 && System.Text.RegularExpressions.Regex.IsMatch(line, @"text \d+ Sample Hero")) hero = row + 1;
+                Lines(s, "click ButtonRightClick " + hero, "click Hit Points", "click Sub5Button", "click Save Hit Points");
+                Assert.True(player.Until("HP / 1/ 6"), player.Log());
+                Lines(s, "click Close");
 
                 Lines(s, "click CluePrefab(Clone)/SendToPlayersButton", "click ToggleBox", "click Send Clue");
                 Assert.True(player.Until("New Note Received"), player.Log());
@@ -308,7 +305,7 @@ namespace SellaTro.Tests
         }
     
         [Fact]
-        public void SpectatorEngine_LayoutShowsThePartyAndFollowsTheGmsXpAward()
+        public void SpectatorEngine_LayoutAndEncounterView_FollowTheGm()
         {
             string copy = CopyOf(Packs.InstalledDataFolder());
             using var spectator = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Specta",
@@ -329,7 +326,22 @@ namespace SellaTro.Tests
             Assert.True(spectator.Until("[scene SC_SpectatorEngine]"), spectator.Log());
             Assert.True(spectator.Until("text 0 xp") && spectator.Shows("Sample Hero"), spectator.Log());
             Lines(s, "click SelectButton", "click SelectButton", "click SelectButton", "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
-            Assert.True(spectator.Until("text 100 xp"), spectator.Log());
+            Assert.True(spectator.Until("text 100 xp") && !Enlarged(spectator), spectator.Log());
+
+            // the encounter engine: on the hero's turn the spectator's view enlarges the hero's panel, on a goblin's turn it closes it
+            Lines(s, "click StartEncounterButton", "click No", "click Plus10Button", "click Enter Result");
+            for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
+                Lines(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+            var order = s.Screen.Where(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ (Goblin|Sample Hero)")).Take(3).ToList();
+            for (int i = 0; i < order.FindIndex(l => l.Contains("Sample Hero")); i++) Lines(s, "click InitNextButton");
+            for (int i = 0; i < 10 && !Enlarged(spectator); i++) spectator.Do("wait 1");
+            Assert.True(Enlarged(spectator), string.Join("\n", s.Screen) + "\n====\n" + spectator.Log());
+            Lines(s, "click InitNextButton");
+            for (int i = 0; i < 10 && Enlarged(spectator); i++) spectator.Do("wait 1");
+            Assert.False(Enlarged(spectator), spectator.Log());
         }
+
+        /// <summary>The spectator's enlarged panel (InfoDisplay) shows the hero a second time.</summary>
+        static bool Enlarged(Device spectator) => spectator.Screen.Count(l => l.EndsWith("text Sample Hero")) > 1;
     }
 }
