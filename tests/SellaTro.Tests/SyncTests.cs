@@ -76,7 +76,8 @@ namespace SellaTro.Tests
             Packs.InstalledDataFolder();
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
             Session s = Session.Boot();
-            Lines(s, "key space", "click NETWORK PLAY", "click SystemOptionsButton", "click BackupRestoreButton", "click InputFieldButton", "type InputBox nightly",
+            Lines(s, "key space", "click NETWORK PLAY", "click OpenSettingsMenu", "slide MusicVolumeSlider -10", "click BackToMainMenuButton",
+                "click SystemOptionsButton", "click BackupRestoreButton", "click InputFieldButton", "type InputBox nightly",
                 "click Set Name", "click BackupNowButton", "click Yes Please", "click Just Data", "click OK", "click BackToMainMenuButton");
             Lines(s, ToSyncRoom.Skip(1).ToArray());
             using var slave = new Device(Directory.CreateTempSubdirectory("device").FullName, "200", null);
@@ -93,11 +94,11 @@ namespace SellaTro.Tests
             Lines(s, "click ToggleSlaveSyncButton");
             Assert.True(slave.Until("SyncSettingsButton"), slave.Log());
 
-            // the settings (a track size the GM changed) reach the slave's settings.json
-            CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.Track1Percentage = 55;
+            // the settings (the music volume set on the master's settings screen) reach the slave's settings.json
+            Assert.DoesNotContain("\"MusicVolume\": -10000", File.ReadAllText(Path.Combine(slave.Data, "ugm_data", "settings.json")));
             Lines(s, "click SyncSettingsButton", "click Sync Settings");
             Assert.True(slave.Until("SETTING SYNCHRONISED"), slave.Log());
-            Assert.Contains("\"Track1Percentage\": 55", File.ReadAllText(Path.Combine(slave.Data, "ugm_data", "settings.json")));
+            Assert.Contains("\"MusicVolume\": -10000", File.ReadAllText(Path.Combine(slave.Data, "ugm_data", "settings.json")));
             slave.Do("click OK");
 
             // the game set with its characters and campaigns
