@@ -69,7 +69,7 @@ namespace SellaTro.Tests
                 Lines(s, "click OK");
             }
         }
-    
+
         [Fact]
         public void DeviceSync_MasterSendsSettingsGameSetAndBackup_TheSlaveHasThem()
         {
@@ -117,18 +117,27 @@ namespace SellaTro.Tests
             Assert.True(slave.Until("BACKUP FILE SYNCHRONISED"), slave.Log());
             Assert.True(File.Exists(Path.Combine(slave.Data, "ugm_backups", "nightly.n3")));
         }
-    
-        /// <summary>A GM (GM tier, channel 5 from the cloud) on the installed sample packs hosts a local game, chooses the sample game set
-        /// and campaign, adds the sample hero as a traditional player and starts the campaign; ends at the chapter list.</summary>
+
+        /// <summary>The GM's lines: host a local game (its channel from the cloud), choose the sample game set and campaign.</summary>
+        static readonly string[] HostCampaign = { "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
+            "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept" };
+
+        /// <summary>The cloud's answers for a GM (the test's own call): GM tier and channel 6.</summary>
+        static void GmTier()
+        {
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
+            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
+        }
+
+        /// <summary>A GM on the installed sample packs hosts the sample campaign, adds the sample hero as a traditional player and starts
+        /// the campaign; ends at the chapter list.</summary>
         static Session ToRunningCampaign()
         {
             Packs.InstalledDataFolder();
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
+            GmTier();
             Session s = Session.Boot();
-            Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
-                "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept",
-                "click AddUnconnectedPlayerButton", "click ToggleBox", "click OK", "click StartCampaignButton", "click No Sync");
+            Lines(s, HostCampaign);
+            Lines(s, "click AddUnconnectedPlayerButton", "click ToggleBox", "click OK", "click StartCampaignButton", "click No Sync");
             Assert.Equal("SC_CampaignChapterSelection", SceneManager.GetActiveScene().name);
             return s;
         }
@@ -147,7 +156,7 @@ namespace SellaTro.Tests
             Assert.Equal("SC_CampaignPlayer", SceneManager.GetActiveScene().name);
             AssertShows(s, "Cave Mouth");
         }
-    
+
         /// <summary>A player device (player tier, a copy of the installed packs, broadcast name PLAYA) joins this GM's game with the
         /// sample hero; the GM starts the campaign and opens the sample area; the player is on the character sheet.</summary>
         static Session ToCampaignWithPlayer(out Device player)
@@ -155,11 +164,9 @@ namespace SellaTro.Tests
             string copy = CopyOf(Packs.InstalledDataFolder());
             player = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa",
                 "click BackToMainMenuButton", "click PlayerMenuButton", "click JoinServerButton");
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
+            GmTier();
             Session s = Session.Boot();
-            Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
-                "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept");
+            Lines(s, HostCampaign);
             foreach (string l in new[] { "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) player.Do(l);
             Until(s, "PLAYA is joining the game...");
             Assert.True(player.Until("Sample Hero (Human)"), player.Log());
@@ -230,7 +237,7 @@ namespace SellaTro.Tests
                     Assert.True(player.Shows(shown), shown + "\n" + player.Log());
             }
         }
-    
+
         [Fact]
         public void Trading_PlayerAsksFromTheSheet_GmsLootDistributionGivesTheDagger()
         {
@@ -259,7 +266,7 @@ namespace SellaTro.Tests
                 Assert.True(player.Until("text 2 lb"), player.Log());
             }
         }
-    
+
         static bool Playing(params Crosstales.DJ.Turntable[] tables) => tables.Any(t => t != null && t.isAudioPlaying);
 
         [Fact]
@@ -271,8 +278,7 @@ namespace SellaTro.Tests
             Engine.Reset();
             string copy = CopyOf(data);
             // the GM (total immersion) is the second device; this one is the player, who receives the network sound cues
-            using var gm = new Device(copy, "400", "6", "key Space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local",
-                "click ChannelContinueButton", "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept");
+            using var gm = new Device(copy, "400", "6", HostCampaign);
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
             Session pl = Session.Boot();
             Lines(pl, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa", "click ReceiveNetworkSoundCues", "click BackToMainMenuButton",
@@ -304,19 +310,17 @@ namespace SellaTro.Tests
             Assert.False(Playing(audio.TurntableMusic1, audio.TurntableMusic2, audio.TurntableMusic3, audio.TurntableMusic4, audio.TurntableSFX1, audio.TurntableSFX2,
                 audio.TurntableSFX3, audio.TurntableSFX4, audio.TurntableSFX5, audio.TurntableSFX6));
         }
-    
+
         [Fact]
         public void SpectatorEngine_LayoutAndEncounterView_FollowTheGm()
         {
             string copy = CopyOf(Packs.InstalledDataFolder());
             using var spectator = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Specta",
                 "click BackToMainMenuButton", "click SpectatorMenuButton", "click Spectator", "click JoinServerButton");
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "300";
-            PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetGMDetails"] = new PlayFab.Json.JsonObject { ["GMChannel"] = "6", ["GMMaxPlayers"] = "10" };
+            GmTier();
             Session s = Session.Boot();
-            Lines(s, "key space", "click NETWORK PLAY", "click GamesMasterMenuButton", "click StartServerButton", "click Start Local", "click ChannelContinueButton",
-                "wait 2", "click ChooseGameSetButton", "click ButtonClick", "click Accept", "click ChooseCampaignButton", "click ButtonClick", "click Accept",
-                "click AddUnconnectedPlayerButton", "click ToggleBox", "click OK");
+            Lines(s, HostCampaign);
+            Lines(s, "click AddUnconnectedPlayerButton", "click ToggleBox", "click OK");
             foreach (string l in new[] { "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel" }) spectator.Do(l);
             Until(s, "SPECTA is joining the game...");
             Assert.True(spectator.Until("IAmReadyButton"), spectator.Log());
