@@ -26,13 +26,15 @@ namespace SellaTro.Tests
         readonly ConcurrentQueue<string> errors = new ConcurrentQueue<string>();
         /// <summary>The screen printed after the last line that did something (a line that did nothing answers "! ..." and leaves it; the log keeps the answer).</summary>
         public List<string> Screen { get; private set; } = new List<string>();
+        /// <summary>The device's data folder.</summary>
+        public string Data { get; }
 
         /// <summary>Starts the device on the data folder and, in the background, types the first lines (Do and Until wait for them).</summary>
         public Device(string data, string level, string gmChannel, params string[] first)
         {
             var psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (string a in new[] { typeof(Device).Assembly.Location, "device", level, gmChannel }.Where(a => a != null)) psi.ArgumentList.Add(a);
-            psi.Environment["SELLATRO_DATA"] = data;
+            psi.Environment["SELLATRO_DATA"] = Data = data;
             process = Process.Start(psi);
             process.OutputDataReceived += (s, e) => output.Add(e.Data ?? "\u0004");
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) errors.Enqueue(e.Data); };
