@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using SellaTro.Cloud;
 using SellaTroStart;
 using UnityEngine;
@@ -17,26 +16,10 @@ namespace SellaTro.Tests
     [Collection("Engine")]
     public class StartTests : IDisposable
     {
-        public StartTests()
-        {
-            // the content server stand-in: the repository's stubs/content (tests run from their build folder)
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_CONTENT")))
-                Environment.SetEnvironmentVariable("SELLATRO_CONTENT", Path.GetFullPath(Path.Combine(Here(), "..", "..", "stubs", "content")));
-            // CS_GlobalConst fixes its folders on first use, so every test of the process works in that one folder, emptied here.
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELLATRO_DATA")))
-                Environment.SetEnvironmentVariable("SELLATRO_DATA", Directory.CreateTempSubdirectory("start").FullName);
-            string root = Path.GetFullPath(Path.Combine(CS_GlobalConst.__JSON_ROOT__, ".."));
-            Environment.SetEnvironmentVariable("SELLATRO_DATA", root);
-            Engine.Reset();
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-            Directory.CreateDirectory(root);
-            Engine.Reset();
-            CS_GlobalBundles.LoadedAssetBundles.Clear();
-        }
+        // CS_GlobalConst fixes its folders on first use, so every test of the process works in that one folder, emptied here.
+        public StartTests() => Packs.EmptyDataFolder();
 
         public void Dispose() => Engine.Reset();
-
-        static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
         static string Scene => SceneManager.GetActiveScene().name;
         static bool Shows(Session s, string text) => s.Screen.Any(l => l.Contains(text, StringComparison.OrdinalIgnoreCase));
