@@ -303,7 +303,7 @@ namespace SellaTro
         }
         public static IEnumerator ReindexThemePacksFileSystem()
         {
-            yield return null;
+            yield return CS_GlobalTheme.GlobalThemeInstance.GenerateAvailableThemes();
         }
         public static IEnumerator ReindexContentPacksFileSystem()
         {

@@ -34,6 +34,26 @@ namespace SellaTro.Tests
         static string GameSetFile(string file) => CS_GlobalConst.__JSON_ROOT__ + "gamesets/ugm_gs_sample/" + file;
         static bool Installed(string id) => CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.BundleData.Any(b => b.BundleID == id);
 
+        /// <summary>The user's own background "Hermit" added to the installed game set, and the content server (a copy of it) serving
+        /// version 2 of the game set, whose <paramref name="file"/> has <paramref name="from"/> replaced by <paramref name="into"/>.</summary>
+        static void UsersBackgroundAndVersion2(string file, string from, string into)
+        {
+            var backgrounds = JsonUtility.FromJson<DS_BackgroundsJSON>(File.ReadAllText(GameSetFile("backgrounds.json")));
+            backgrounds.BackgroundData.Add(new DS_BackgroundsJSON.DS_BackgroundData { Name = "Hermit" });
+            File.WriteAllText(GameSetFile("backgrounds.json"), JsonUtility.ToJson(backgrounds, true));
+            string content = Directory.CreateTempSubdirectory("content").FullName;
+            foreach (string f in Directory.GetFiles(Packs.ContentFolder, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(content, Path.GetRelativePath(Packs.ContentFolder, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            File.WriteAllText(Path.Combine(content, "PackIndex"), File.ReadAllText(Path.Combine(content, "PackIndex")).Replace("{\"Lookup\":\"UGM_GS_SAMPLE\",\"Version\":1", "{\"Lookup\":\"UGM_GS_SAMPLE\",\"Version\":2"));
+            string changed = Path.Combine(content, "Data+Versions/19/StandaloneWindows64/gamesets/ugm_gs_sample/" + file);
+            File.WriteAllText(changed, File.ReadAllText(changed).Replace(from, into));
+            Environment.SetEnvironmentVariable("SELLATRO_CONTENT", content);
+        }
+
         static Session ToBundleManager(Session s)
         {
             Do(s, "click SystemOptionsButton", "click BundleManagerButton");
@@ -108,22 +128,8 @@ namespace SellaTro.Tests
         public void Update_ToANewerVersion_KeepsTheUsersEdit()
         {
             Packs.InstalledDataFolder();
-            // the user's own background in the installed game set
-            var backgrounds = JsonUtility.FromJson<DS_BackgroundsJSON>(File.ReadAllText(GameSetFile("backgrounds.json")));
-            backgrounds.BackgroundData.Add(new DS_BackgroundsJSON.DS_BackgroundData { Name = "Hermit" });
-            File.WriteAllText(GameSetFile("backgrounds.json"), JsonUtility.ToJson(backgrounds, true));
-            // the content server now serves version 2 of the game set, with one more spell
-            string content = Directory.CreateTempSubdirectory("content").FullName;
-            foreach (string f in Directory.GetFiles(Packs.ContentFolder, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(content, Path.GetRelativePath(Packs.ContentFolder, f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-            File.WriteAllText(Path.Combine(content, "PackIndex"), File.ReadAllText(Path.Combine(content, "PackIndex")).Replace("{\"Lookup\":\"UGM_GS_SAMPLE\",\"Version\":1", "{\"Lookup\":\"UGM_GS_SAMPLE\",\"Version\":2"));
-            string spells = Path.Combine(content, "Data+Versions/19/StandaloneWindows64/gamesets/ugm_gs_sample/spells.json");
-            File.WriteAllText(spells, File.ReadAllText(spells).Replace("Magic Missile", "Fire Bolt"));
-            Environment.SetEnvironmentVariable("SELLATRO_CONTENT", content);
+            // the user's own background, and the content server now serves version 2 of the game set, with one more spell
+            UsersBackgroundAndVersion2("spells.json", "Magic Missile", "Fire Bolt");
 
             Session s = Packs.ToMainMenu();
             AssertShows(s, "Bundle updates available");
@@ -137,6 +143,27 @@ namespace SellaTro.Tests
             Assert.Contains("Fire Bolt", File.ReadAllText(GameSetFile("spells.json")));
             Assert.Contains("Hermit", File.ReadAllText(GameSetFile("backgrounds.json")));
             Assert.False(Shows(s, "(Update Available)"));
+        }
+
+        [Fact]
+        public void Update_ToAVersionAddingABackground_MergesItWithTheUsersOwn()
+        {
+            Packs.InstalledDataFolder();
+            UsersBackgroundAndVersion2("backgrounds.json", "\"BackgroundData\": []", "\"BackgroundData\": [{ \"Name\": \"Acolyte\" }]");
+            Do(Packs.ToMainMenu(), "click Yes Please", "click UpdateButton", "click Yes Please");
+            var backgrounds = JsonUtility.FromJson<DS_BackgroundsJSON>(File.ReadAllText(GameSetFile("backgrounds.json")));
+            Assert.Contains(backgrounds.BackgroundData, b => b.Name == "Acolyte");
+            Assert.Contains(backgrounds.BackgroundData, b => b.Name == "Hermit");
+        }
+
+        [Fact]
+        public void InstallThemePack_OfferedInSettingsInTheSameRun()
+        {
+            Packs.InstalledDataFolder();
+            Session s = ToBundleManager(Packs.ToMainMenu());
+            Packs.InstallFromBundleManager(s, "Themes");
+            Do(s, "click BackToMainMenuButton", "click OpenSettingsMenu", "pick ThemeDropdown/DropDownField Sample Theme", "click BackToMainMenuButton");
+            Assert.Matches("\"CurrentTheme\":\\s*\"UGM_TP_SAMPLE\"", File.ReadAllText(CS_GlobalConst.__JSON_ROOT__ + "themes.json"));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace SellaTro.Data
         /// </summary>
         void DoTheUpdate(DS_BackgroundsJSON _NewJSON, string _ExistingFilename)
         {
-            if (CS_UtilitiesFileIO.DirectoryExists(CS_UtilitiesFileIO.FileGetFullPath(_ExistingFilename)) && CS_UtilitiesFileIO.FileExists(_ExistingFilename))
+            if (CS_UtilitiesFileIO.DirectoryExists(CS_UtilitiesFileIO.FileGetFolderName(_ExistingFilename)) && CS_UtilitiesFileIO.FileExists(_ExistingFilename))
             {
                 var _ExistingJSON = JsonUtility.FromJson<DS_BackgroundsJSON>(CS_UtilitiesFileIO.FileReadAllText(_ExistingFilename));
                 if (_ExistingJSON != null)
