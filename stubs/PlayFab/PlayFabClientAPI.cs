@@ -15,8 +15,15 @@ namespace PlayFab
     public static class PlayFabClientAPI
     {
         /// <summary>What a cloud script answers, by function name: empty unless a test sets it, so by default no script returns anything
-        /// (no subscription level, no GM details, no servers) but GetBundles, which lists the content server's pack index.</summary>
+        /// (no subscription level, no GM details) but those that list a content folder's file (ContentFiles).</summary>
         public static readonly Dictionary<string, object> CloudScriptAnswers = new Dictionary<string, object>();
+
+        /// <summary>The cloud scripts that list the rows of a file of the content folder: the pack index, and the remote hosting servers
+        /// (for GMs) and game servers (for players and spectators).</summary>
+        static readonly Dictionary<string, string> ContentFiles = new Dictionary<string, string>
+        {
+            ["GetBundles"] = "PackIndex", ["GetRemoteServers"] = "RemoteServers", ["GetRemotePlayerServers"] = "RemotePlayerServers"
+        };
 
         class Account
         {
@@ -137,15 +144,15 @@ namespace PlayFab
             Answer(() =>
             {
                 LoggedIn();
-                if (!CloudScriptAnswers.TryGetValue(request.FunctionName ?? "", out object answer) && request.FunctionName == "GetBundles") answer = Bundles();
+                if (!CloudScriptAnswers.TryGetValue(request.FunctionName ?? "", out object answer) && ContentFiles.TryGetValue(request.FunctionName ?? "", out string file)) answer = Rows(file);
                 return new ExecuteCloudScriptResult { FunctionName = request.FunctionName, FunctionResult = answer };
             }, resultCallback, errorCallback);
 
-        /// <summary>The cloud script GetBundles: the rows of the content folder's PackIndex file (a JSON array of objects, read on each call)
-        /// keyed "0", "1", ... as the cloud answers them; nothing when the folder has no index.</summary>
-        static Json.JsonObject Bundles()
+        /// <summary>A cloud script of ContentFiles: the rows of the content folder's file (a JSON array of objects, read on each call)
+        /// keyed "0", "1", ... as the cloud answers them; nothing when the folder has no such file.</summary>
+        static Json.JsonObject Rows(string name)
         {
-            string file = Path.Combine(UnityEngine.Networking.UnityWebRequest.ContentFolder, "PackIndex");
+            string file = Path.Combine(UnityEngine.Networking.UnityWebRequest.ContentFolder, name);
             if (!File.Exists(file)) return null;
             var answer = new Json.JsonObject();
             foreach (Dictionary<string, object> row in JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(File.ReadAllText(file)))

@@ -208,6 +208,28 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void RemoteServerEntries_PlayerJoinsTheHost_GmStartsRemoteOnIt()
+        {
+            // this process hosts channel 6; the cloud's remote entries (stubs/content/RemotePlayerServers, RemoteServers) point at it
+            Tier("300", gm: true);
+            Device.PortsFree();
+            Session host = Boot(Start("Tester").Concat(HostGame).Append("click ChannelContinueButton"));
+            device = new Device(deviceData, "200", null, Start("Playa").Concat(new[] { "click PlayerMenuButton", "click JoinServerButton" }).ToArray());
+            DeviceShows("This Machine / (ugm remote)");
+            foreach (string l in new[] { "click This Machine / (ugm remote)", "click Plus5Button", "click Join Channel" }) device.Do(l);
+            DeviceShows("[scene SC_PlayerLobby]");
+            Until(host, "PLAYA is joining the game...");
+
+            // a GM of channel 7 (on the same data folder, network play on): Start Remote and the remote entry open its channel on this host's server
+            device.Dispose();
+            device = new Device(deviceData, "300", "7", "key Space", "click GamesMasterMenuButton", "click START GAME", "click Start Remote");
+            DeviceShows("This Machine / (ugm remote)");
+            foreach (string l in new[] { "click This Machine / (ugm remote)", "click ChannelContinueButton" }) device.Do(l);
+            DeviceShows("(Your GM Channel: 7)");
+            Assert.True(device.Shows("[scene SC_GamesMasterLobby]"), device.Log());
+        }
+
+        [Fact]
         public void GoAlone_OneProgram_ReachesGameSets_AndBack()
         {
             Tier("200");

@@ -97,6 +97,7 @@ namespace SellaTro.Tests
             {
                 Do(s, "click Test" + button + "Button");
                 Assert.True(s.Screen.Any(l => l.StartsWith("dialog ")), button + " showed no dialog");
+                Assert.True(button != "GetRemoteServers" || s.Screen.Any(l => l.Contains("SERVER LIST RETURNED 1 SERVERS")), string.Join("\n", s.Screen));
                 Do(s, "click DialogBackgroundButton");
             }
         }
