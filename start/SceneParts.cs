@@ -4,7 +4,7 @@
 // | each:Class.Field:A|B (the field's object holds one child per value, named after it, holding Class with Field = the value).
 // Class is the program's class name (base classes apply to subclasses); Field "" is the component's own object (hidden, shown,
 // holds:Class: the object holds that class too; into:Class.Field: the live object of Class refers to this component in its Field).
-// same:Field.Other reaches through a field to another component's field.
+// same:Field.Other reaches through a field to another component's field. Class@Name: the class on an object of that name only (a list's row prefab).
 // A Field (or an in: target) that the class has no field of names a plain object of the scene under the component (a row or box), made on first use.
 using System;
 using System.Collections;
@@ -28,8 +28,9 @@ namespace SellaTroStart
         static IEnumerable<(string Field, string Rule)> RulesOf(Component c)
         {
             for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                if (Parts.TryGetValue(t.Name, out var list))
-                    foreach (var p in list) yield return p;
+                foreach (string key in new[] { t.Name + "@" + c.gameObject.name, t.Name })
+                    if (Parts.TryGetValue(key, out var list))
+                        foreach (var p in list) yield return p;
         }
 
         static FieldInfo FieldOf(Component c, string name)

@@ -788,7 +788,7 @@ namespace SellaTro
 					if (_Player.ConnectedPlayerData.ClientType == 5) {
 						yield return CS_GlobalData.GlobalDataInstance.LoadCharacterData(_Player.CharacterID, _Player.CharacterName);
 						if (MilestoneLevelUp == -1)
-							CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Experience += _Player.XPAwarded;
+							CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Experience = _Player.CharacterXP + _Player.XPAwarded;
 						else
 							GetMilestoneLevelUpXP (CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails, true);
 						

@@ -91,6 +91,12 @@ namespace SellaTroStart
             // the dice polling engine's rows: a roll and a button per DC column (four)
             ("CS_ListItemDicePolling", "CharacterDC", "rows:4"),
             ("CS_ListItemDicePolling", "DCClick", "rows:4"),
+            // the XP award's and the encounter editor's rows: only the Selected row prefab holds the change buttons (their callbacks act on the selected row)
+            ("CS_ListItemExperienceAward@ListItemExperienceAward", "ButtonChangeXP", "empty"),
+            ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonUp", "empty"),
+            ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonDelete", "empty"),
+            ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonDown", "empty"),
+            ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonChangeQty", "empty"),
             // the character panel of the test-character pick (CharacterAllMultiSelect) and of the big view shows six abilities
             ("CS_SpectatorCharacterPanel", "AbilityStats", "rows:6"),
             // the monster panel of the encounter engine and of the big view shows six abilities too

@@ -388,5 +388,23 @@ namespace SellaTro.Tests
             AssertShows(s, "Upgrade for Total Immersion / Mood, Music and SFX are only available for the Total Immersion Tier.");
             Assert.Null(Playing("Music"));
         }
+
+        [Fact]
+        public void XPAward_AfterAnEncounter_CountsOnceInCharactersAndTheHerosFile_WhichKeepsItsHitPoints()
+        {
+            Session s = ToCampaignPlayer();
+            // the hero loses 5 of its 6 hit points in the encounter, closed with its state saved
+            Do(s, "click StartEncounterButton", "click Roll");
+            for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
+                Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+            int hero = s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ Sample Hero")).Count(l => l.Contains("button ButtonRightClick")) + 1;
+            Do(s, "click ButtonRightClick " + hero, "click Hit Points", "click Sub5Button", "click Save Hit Points", "click Close");
+            // the XP element's 100 xp, all to the hero: counted once in characters.json and in the hero's file, which keeps its hit points
+            Do(s, "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
+            string file = Text(GameSetFolder + "characters/char_sample_hero.json");
+            Assert.Contains("\"Experience\": 100,", Text(GameSetFolder + "characters.json"));
+            Assert.Contains("\"Experience\": 100,", file);
+            Assert.Contains("\"HitPointsLeft\": 1,", file);
+        }
     }
 }

@@ -255,8 +255,8 @@ namespace SellaTro.Logic
  			foreach (EncounterEngineData _EncounterItem in FullEncounterList)
  			{
  				// Characters are saved only for ClientType 5. Any other entry that has an NPC
- 				// sheet is saved as an NPC. The Load call must finish before the active sheet is
- 				// replaced, because SaveJSON writes whatever sheet is currently active.
+ 				// sheet is saved as an NPC. The Load call must finish first: it picks the file, and
+ 				// SaveJSON writes the sheet that file's list holds, not the active one.
  				if (_EncounterItem.CharacterSheet != null && _EncounterItem.ConnectedPlayerData != null && _EncounterItem.ConnectedPlayerData.ClientType == 5)
  				{
 					yield return CS_GlobalData.GlobalDataInstance.LoadCharacterData(_EncounterItem.CharacterSheet.CharacterID, _EncounterItem.CharacterSheet.CharacterName);
@@ -264,7 +264,7 @@ namespace SellaTro.Logic
 					CS_DebugModule.Debug("Character: " + _EncounterItem.CharacterSheet.CharacterName);
 
 					CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList = _EncounterItem.ConnectedPlayerData.CharacterSheet;
-					CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle = _EncounterItem.ConnectedPlayerData.CharacterSheet;
+					CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle = CS_GlobalData.GlobalDataInstance.CharacterSingleData.CharacterSingleJSON.CharacterSingleData = _EncounterItem.ConnectedPlayerData.CharacterSheet;
 
 					CS_GlobalData.GlobalDataInstance.CharacterALLList.SaveJSON();
 					CS_GlobalData.GlobalDataInstance.CharacterSheetList.SaveJSON();
