@@ -406,5 +406,25 @@ namespace SellaTro.Tests
             Assert.Contains("\"Experience\": 100,", file);
             Assert.Contains("\"HitPointsLeft\": 1,", file);
         }
+
+        [Fact]
+        public void Encounter_PartyOneJoins_EachNPCsHitPointsReachItsFileAtClose()
+        {
+            Session s = ToCampaignPlayer();
+            void CloseFooters()    // the rolls' footers
+            {
+                for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)
+                    Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+            }
+            int Row(string name) => s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ " + name)).Count(l => l.Contains("ButtonRightClick")) + 1;
+            Do(s, "click StartEncounterButton", "click Roll");
+            CloseFooters();
+            Do(s, "click AddPartyToEncounterButton", "click Party 1", "click Accept Round", "click Accept Round");
+            CloseFooters();
+            Do(s, "click ButtonRightClick " + Row("Brother Ansel"), "click Hit Points", "click Sub5Button", "click Save Hit Points");
+            Do(s, "click ButtonRightClick " + Row("Sister Mora"), "click Hit Points", "click Sub1Button", "click Save Hit Points", "click Close");
+            Assert.Contains("\"HitPointsLeft\": 3,", Text(CampaignFolder + "npcs/npc_brother_ansel.json"));
+            Assert.Contains("\"HitPointsLeft\": 7,", Text(CampaignFolder + "npcs/npc_sister_mora.json"));
+        }
     }
 }

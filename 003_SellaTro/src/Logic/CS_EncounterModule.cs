@@ -276,7 +276,7 @@ namespace SellaTro.Logic
 					CS_DebugModule.Debug("Character: " + _EncounterItem.NPCSheet.CharacterName);
 
 					CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList = _EncounterItem.NPCSheet;
-					CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle = _EncounterItem.NPCSheet;
+					CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle = CS_GlobalData.GlobalDataInstance.NPCSingleData.NPCSingleJSON.NPCSingleData = _EncounterItem.NPCSheet;
 
 					CS_GlobalData.GlobalDataInstance.CharacterALLList.SaveJSON();
 					CS_GlobalData.GlobalDataInstance.CharacterSheetList.SaveJSON();
