@@ -84,6 +84,7 @@ namespace SuperScrollView
             if (at < 0 || building) return;
             Recycle(shown[at]);
             LoopListViewItem2 item = mOnGetItemByIndex(this, itemIndex);
+            if (item != shown[at]) shown[at].gameObject.SetActive(false);
             if (item == null) { shown.RemoveAt(at); return; }
             item.ItemIndex = itemIndex;
             shown[at] = item;
