@@ -97,6 +97,8 @@ namespace SellaTroStart
             ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonDelete", "empty"),
             ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonDown", "empty"),
             ("CS_ListItemEncounterElement@ListItemEncounterElement", "ButtonChangeQty", "empty"),
+            // a picker's single-select row ("ListItem", as the NPC picker's add NPC) has no toggle; its multi-select row ("ListItemWithBool") keeps it
+            ("CS_ListItem@ListItem", "ToggleBox", "empty"),
             // the character panel of the test-character pick (CharacterAllMultiSelect) and of the big view shows six abilities
             ("CS_SpectatorCharacterPanel", "AbilityStats", "rows:6"),
             // the monster panel of the encounter engine and of the big view shows six abilities too

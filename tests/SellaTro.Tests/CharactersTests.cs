@@ -115,7 +115,7 @@ namespace SellaTro.Tests
             AssertShows(s, "button SelectButton \"Sample Hero\"");
 
             // search: the compendium of the set's characters opens the chosen one's sheet
-            Do(s, "click SearchButton", "click ToggleBox", "click Select Character");
+            Do(s, "click SearchButton", "click Select Character");
             Assert.Equal("SC_CharacterSheet", Scene);
             Do(s, "click BackToMainMenuButton");
 
@@ -178,7 +178,7 @@ namespace SellaTro.Tests
             Do(s, "click CharacterName/InputFieldButton", "type InputBox", "click Update Name");
             AssertShows(s, "You cannot have a blank name");
             Do(s, "click OK", "click CharacterName/InputFieldButton", "type InputBox Nova Star", "click Update Name",
-                "click Race/InputFieldButton", "click ToggleBox 1", "click Choose Race",
+                "click Race/InputFieldButton", "click Choose Race",
                 "click ClassesScrollList/AddButton", "click ToggleBox 2", "click Save Classes",
                 "click CreatorButton 4", "click ChangeAbilityStatButton 1", "click buttonUp", "click Change Ability",
                 "click CreatorButton 7", "click ArmourClass/InputFieldButton", "click buttonUp", "click Change AC",
@@ -239,7 +239,7 @@ namespace SellaTro.Tests
             Assert.Equal("SC_CharacterSheet", Scene);
 
             // shape change (a polymorph into the set's monster, then back) and a switch to the other character
-            Do(s, "click PopupButtonPanel", "click ChangeCharacterShapeButton", "click Polymorph", "click ToggleBox", "click OK");
+            Do(s, "click PopupButtonPanel", "click ChangeCharacterShapeButton", "click Polymorph", "click OK");
             AssertShows(s, "text Sample Hero (Goblin)");
             Do(s, "click ChangeCharacterShapeButton", "click Revert");
             AssertShows(s, "text Wizard L2");

@@ -218,16 +218,16 @@ namespace SellaTro.Tests
                 Assert.True(player.Until("HP / 1/ 6"), player.Log());
                 Lines(s, "click Close");
 
-                Lines(s, "click CluePrefab(Clone)/SendToPlayersButton", "click ToggleBox", "click Send Clue");
+                Lines(s, "click CluePrefab(Clone)/SendToPlayersButton", "click Send Clue");
                 Assert.True(player.Until("New Note Received"), player.Log());
                 player.Do("click OK");
                 Lines(s, "click QuestPrefab(Clone)/SendToPlayersButton", "click ToggleBox", "click Send Quest");
                 Assert.True(player.Until("New Quest Received"), player.Log());
                 player.Do("click OK");
-                Lines(s, "click SendPreparedMessage", "click Yes", "click ToggleBox", "click OK");
+                Lines(s, "click SendPreparedMessage", "click Yes", "click OK");
                 Assert.True(player.Until("Campaign Message from GM: / Sample Hero: You feel a cold draft"), player.Log());
                 player.Do("click DialogBackgroundButton");
-                Lines(s, "click SendPreparedQuestion", "click Yes", "click ToggleBox", "click OK");
+                Lines(s, "click SendPreparedQuestion", "click Yes", "click OK");
                 Assert.True(player.Until("Do you take the east or the west tunnel?"), player.Log());
                 player.Do("click West");
                 Until(s, "I am answering with / West");
