@@ -84,7 +84,7 @@ namespace SuperScrollView
             if (at < 0 || building) return;
             Recycle(shown[at]);
             LoopListViewItem2 item = mOnGetItemByIndex(this, itemIndex);
-            if (item != shown[at]) shown[at].gameObject.SetActive(false);
+            if (item != shown[at]) { shown[at].gameObject.SetActive(false); item?.transform.SetSiblingIndex(shown[at].transform.GetSiblingIndex()); }
             if (item == null) { shown.RemoveAt(at); return; }
             item.ItemIndex = itemIndex;
             shown[at] = item;

@@ -132,17 +132,17 @@ namespace SellaTro.Tests
             Do(s, "click Close");
             AssertShows(s, "text Grak");
             Assert.Single(Directory.GetFiles(npcs, "npc_grak_*.json"));
-            Do(s, "click DesignerModeButton", "click DeleteButton 2", "click Yes Please", "click Yes Please");
+            Do(s, "click DesignerModeButton", "click DeleteButton 4", "click Yes Please", "click Yes Please");
             Assert.False(Shows(s, "text Grak"));
             Assert.Empty(Directory.GetFiles(npcs, "npc_grak_*.json"));
-            // the NPC's sheet, through the GM quick controls, and back
-            Do(s, "click SelectButton");
+            // the NPC's sheet (after the sample campaign's two), through the GM quick controls, and back
+            Do(s, "click SelectButton 3");
             Assert.Equal("SC_CharacterSheet", Scene);
             AssertShows(s, "text Grik the Goblin");
             Do(s, "click BackToMainMenuButton");
             Assert.Equal("SC_NPCSelection", Scene);
             // edited in the creator and saved to its file
-            Do(s, "click DesignerModeButton", "click ChangeButton");
+            Do(s, "click DesignerModeButton", "click ChangeButton 3");
             Assert.Equal("SC_CharacterCreator", Scene);
             Do(s, "click RoleplayNotes/InputFieldButton", "type InputBox Sneaky and greedy.", "click Update Notes", "click SaveButton");
             Assert.Equal("SC_NPCSelection", Scene);
@@ -307,7 +307,7 @@ namespace SellaTro.Tests
             int row = 0, goblin = 0;
             foreach (string line in s.Screen)
             {
-                if (line.Contains("button ButtonRightClick")) row++;
+                if (line.Contains("ButtonRightClick")) row++;
                 else if (goblin == 0 && System.Text.RegularExpressions.Regex.IsMatch(line, @"text \d+ Goblin")) goblin = row + 1;
             }
             Do(s, "click ButtonRightClick " + goblin, "click Hit Points", "click Sub5Button", "click Save Hit Points");
@@ -397,7 +397,7 @@ namespace SellaTro.Tests
             Do(s, "click StartEncounterButton", "click Roll");
             for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
                 Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
-            int hero = s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ Sample Hero")).Count(l => l.Contains("button ButtonRightClick")) + 1;
+            int hero = s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ Sample Hero")).Count(l => l.Contains("ButtonRightClick")) + 1;
             Do(s, "click ButtonRightClick " + hero, "click Hit Points", "click Sub5Button", "click Save Hit Points", "click Close");
             // the XP element's 100 xp, all to the hero: counted once in characters.json and in the hero's file, which keeps its hit points
             Do(s, "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");

@@ -212,7 +212,7 @@ namespace SellaTro.Tests
                     Lines(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
                 int row = 0, hero = 0;
                 foreach (string line in s.Screen)
-                    if (line.Contains("button ButtonRightClick")) row++;
+                    if (line.Contains("ButtonRightClick")) row++;
                     else if (hero == 0 && System.Text.RegularExpressions.Regex.IsMatch(line, @"text \d+ Sample Hero")) hero = row + 1;
                 Lines(s, "click ButtonRightClick " + hero, "click Hit Points", "click Sub5Button", "click Save Hit Points");
                 Assert.True(player.Until("HP / 1/ 6"), player.Log());
