@@ -42,6 +42,17 @@ namespace SellaTro.Tests
             }
         }
 
+        /// <summary>Closes the footers the initiative rolls leave open.</summary>
+        static void CloseFooters(Session s)
+        {
+            for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)
+                Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+        }
+
+        /// <summary>The N of "click ButtonRightClick N" for the first initiative row of that name (the rolls decide where it is).</summary>
+        static int Row(Session s, string name) =>
+            s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ " + name)).Count(l => l.Contains("ButtonRightClick")) + 1;
+
         /// <summary>Main menu (GM tier) -> Games Master -> designer mode -> the sample game set (licence accepted) -> campaign selection.</summary>
         static Session ToCampaigns(string level = "300")
         {
@@ -299,18 +310,11 @@ namespace SellaTro.Tests
             // encounter: initiative (monsters rolled, the test character's roll asked), turns, hit points, closed with its state saved
             Do(s, "click StartEncounterButton", "click Roll");
             AssertShows(s, "Round 1 : Turn 1");
-            for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
-                Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
+            CloseFooters(s);
             Do(s, "click InitNextButton");
             AssertShows(s, "Round 1 : Turn 2");
             // the first goblin's row in the initiative order (the rolls decide where it is)
-            int row = 0, goblin = 0;
-            foreach (string line in s.Screen)
-            {
-                if (line.Contains("ButtonRightClick")) row++;
-                else if (goblin == 0 && System.Text.RegularExpressions.Regex.IsMatch(line, @"text \d+ Goblin")) goblin = row + 1;
-            }
-            Do(s, "click ButtonRightClick " + goblin, "click Hit Points", "click Sub5Button", "click Save Hit Points");
+            Do(s, "click ButtonRightClick " + Row(s, "Goblin"), "click Hit Points", "click Sub5Button", "click Save Hit Points");
             AssertShows(s, "HP / 2/ 7");
             Do(s, "click Close");
             AssertShows(s, "Goblin Guards (STARTED)");
@@ -395,10 +399,8 @@ namespace SellaTro.Tests
             Session s = ToCampaignPlayer();
             // the hero loses 5 of its 6 hit points in the encounter, closed with its state saved
             Do(s, "click StartEncounterButton", "click Roll");
-            for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)    // the rolls' footers
-                Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
-            int hero = s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ Sample Hero")).Count(l => l.Contains("ButtonRightClick")) + 1;
-            Do(s, "click ButtonRightClick " + hero, "click Hit Points", "click Sub5Button", "click Save Hit Points", "click Close");
+            CloseFooters(s);
+            Do(s, "click ButtonRightClick " + Row(s, "Sample Hero"), "click Hit Points", "click Sub5Button", "click Save Hit Points", "click Close");
             // the XP element's 100 xp, all to the hero: counted once in characters.json and in the hero's file, which keeps its hit points
             Do(s, "click AwardXPButton", "click BalanceXPTotalButton", "click Save Awards");
             string file = Text(GameSetFolder + "characters/char_sample_hero.json");
@@ -411,18 +413,12 @@ namespace SellaTro.Tests
         public void Encounter_PartyOneJoins_EachNPCsHitPointsReachItsFileAtClose()
         {
             Session s = ToCampaignPlayer();
-            void CloseFooters()    // the rolls' footers
-            {
-                for (int n; (n = s.Screen.Count(l => l.Contains("button DialogBackgroundButton"))) > 0;)
-                    Do(s, "click DialogBackgroundButton" + (n > 1 ? " " + n : ""));
-            }
-            int Row(string name) => s.Screen.TakeWhile(l => !System.Text.RegularExpressions.Regex.IsMatch(l, @"text \d+ " + name)).Count(l => l.Contains("ButtonRightClick")) + 1;
             Do(s, "click StartEncounterButton", "click Roll");
-            CloseFooters();
+            CloseFooters(s);
             Do(s, "click AddPartyToEncounterButton", "click Party 1", "click Accept Round", "click Accept Round");
-            CloseFooters();
-            Do(s, "click ButtonRightClick " + Row("Brother Ansel"), "click Hit Points", "click Sub5Button", "click Save Hit Points");
-            Do(s, "click ButtonRightClick " + Row("Sister Mora"), "click Hit Points", "click Sub1Button", "click Save Hit Points", "click Close");
+            CloseFooters(s);
+            Do(s, "click ButtonRightClick " + Row(s, "Brother Ansel"), "click Hit Points", "click Sub5Button", "click Save Hit Points");
+            Do(s, "click ButtonRightClick " + Row(s, "Sister Mora"), "click Hit Points", "click Sub1Button", "click Save Hit Points", "click Close");
             Assert.Contains("\"HitPointsLeft\": 3,", Text(CampaignFolder + "npcs/npc_brother_ansel.json"));
             Assert.Contains("\"HitPointsLeft\": 7,", Text(CampaignFolder + "npcs/npc_sister_mora.json"));
         }
