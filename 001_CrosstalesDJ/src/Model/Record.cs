@@ -1188,7 +1188,7 @@ namespace Crosstales.DJ.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return FilePath?.GetHashCode() ?? 0;
         }
 
         public override string ToString()
