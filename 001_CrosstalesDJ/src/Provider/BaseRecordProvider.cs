@@ -171,10 +171,11 @@ namespace Crosstales.DJ.Provider
             // isReady false until onRecordsChange.
             Records.Clear();
 
-            // In Editor mode nothing is scheduled, so loading stays true and later unforced calls
-            // are ignored until a forced reload.
+            // In Editor mode the load runs directly inside the caller, since Invoke is not
+            // scheduled there.
             if (BaseHelper.isEditorMode)
             {
+               load();
             }
             else
             {
