@@ -186,6 +186,9 @@ namespace Crosstales.DJ.Provider
          CTPlayerPrefs.SetString(KEY_PATH, Path);
          CTPlayerPrefs.Save();
 
+         watcher?.Dispose();
+         watcher = null;
+
          if (scanProcess != null && scanProcess.HasExited == false)
          {
             if (BaseConstants.DEV_DEBUG)
@@ -314,7 +317,7 @@ namespace Crosstales.DJ.Provider
             yield return null;
          } while (worker.IsAlive);
 
-         // Each completed scan creates a new watcher without disposing the previous one.
+         // Each completed scan creates a new watcher and disposes the previous one.
          if (WatchDog)
             watch();
 
@@ -342,8 +345,8 @@ namespace Crosstales.DJ.Provider
          using (scanProcess = new Process())
          {
             // cmd runs "dir *.mp3 /b" in Path; with /s it prints full paths, without it bare
-            // names, which scanOutputHandler resolves relative to the current directory.
-            string args = "/c dir *." + Extension + " /b";
+            // names, which scanOutputHandler resolves against Path.
+            string args = "/u /c dir *." + Extension + " /b";
             if (Recursive)
                args += " /s";
 
@@ -356,12 +359,11 @@ namespace Crosstales.DJ.Provider
             scanProcess.StartInfo.CreateNoWindow = true;
             scanProcess.StartInfo.RedirectStandardOutput = true;
             scanProcess.StartInfo.RedirectStandardError = true;
-            // Output is decoded with the default system encoding, so names that encoding cannot
-            // represent may fail the File.Exists check.
-            scanProcess.StartInfo.StandardOutputEncoding = Encoding.Default;
+            // With /u cmd writes its output as UTF-16, so it is decoded as Unicode.
+            scanProcess.StartInfo.StandardOutputEncoding = Encoding.Unicode;
             scanProcess.StartInfo.UseShellExecute = false;
 
-            scanProcess.OutputDataReceived += scanOutputHandler;
+            scanProcess.OutputDataReceived += (s, e) => scanOutputHandler(e, Path);
 
             bool success = true;
             try
@@ -369,6 +371,7 @@ namespace Crosstales.DJ.Provider
                scanProcess.Start();
 
                scanProcess.BeginOutputReadLine();
+               scanProcess.BeginErrorReadLine();
             }
             catch (Exception ex)
             {
@@ -384,6 +387,8 @@ namespace Crosstales.DJ.Provider
                {
                   yield return null;
                } while (!scanProcess.HasExited);
+
+               scanProcess.WaitForExit();
 
                // A non-zero exit code is not reported here; the records found so far are kept.
                if (scanProcess.ExitCode == 0)
@@ -436,7 +441,14 @@ namespace Crosstales.DJ.Provider
             scanProcess.StartInfo.StandardOutputEncoding = Encoding.Default;
             scanProcess.StartInfo.UseShellExecute = false;
 
-            scanProcess.OutputDataReceived += scanOutputHandler;
+            scanProcess.OutputDataReceived += (s, e) => scanOutputHandler(e, string.Empty);
+
+            StringBuilder errors = new StringBuilder();
+            scanProcess.ErrorDataReceived += (s, e) =>
+            {
+               if (e.Data != null)
+                  lock (errors) errors.AppendLine(e.Data);
+            };
 
             bool success = true;
             try
@@ -444,6 +456,7 @@ namespace Crosstales.DJ.Provider
                scanProcess.Start();
 
                scanProcess.BeginOutputReadLine();
+               scanProcess.BeginErrorReadLine();
             }
             catch (Exception ex)
             {
@@ -460,6 +473,8 @@ namespace Crosstales.DJ.Provider
                   yield return null;
                } while (!scanProcess.HasExited);
 
+               scanProcess.WaitForExit();
+
                if (scanProcess.ExitCode == 0)
                {
                   if (Config.DEBUG)
@@ -467,11 +482,9 @@ namespace Crosstales.DJ.Provider
                }
                else
                {
-                  // stderr is read only after exit; a large error stream could fill the pipe while
-                  // the process is still waiting.
-                  using (StreamReader sr = scanProcess.StandardError)
+                  // stderr is collected asynchronously while the process runs.
                   {
-                     errorMessage = "Could not scan the path: " + scanProcess.ExitCode + Environment.NewLine + sr.ReadToEnd();
+                     errorMessage = "Could not scan the path: " + scanProcess.ExitCode + Environment.NewLine + errors;
                      Debug.LogError(errorMessage, this);
                      onErrorProvider(errorMessage);
                   }
@@ -516,6 +529,8 @@ namespace Crosstales.DJ.Provider
       private void watch()
       {
          // Subdirectories are always watched, even when Recursive is false.
+         watcher?.Dispose();
+
          watcher = new FileSystemWatcher
          {
             Path = path,
@@ -571,12 +586,13 @@ namespace Crosstales.DJ.Provider
       /// Runs on a process thread and appends to Records with no locking. Blank lines and paths
       /// that do not exist are ignored.
       /// </summary>
-      private void scanOutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
+      private void scanOutputHandler(DataReceivedEventArgs outLine, string directory)
       {
          if (!string.IsNullOrEmpty(outLine?.Data))
          {
-            if (File.Exists(outLine.Data.Trim()))
-               Records.Add(new Model.Record(outLine.Data.Trim(), LoadTag, ReadFileSize));
+            string file = System.IO.Path.Combine(directory, outLine.Data.Trim());
+            if (File.Exists(file))
+               Records.Add(new Model.Record(file, LoadTag, ReadFileSize));
          }
       }
 
