@@ -190,13 +190,14 @@ namespace Crosstales.DJ.Provider
                 {
                     try
                     {
-                        if (!url.StartsWith("http://") && !url.StartsWith("https://") && !url.StartsWith("file://"))
+                        if (!url.StartsWith("http://") && !url.StartsWith("https://"))
                         {
                             // playlistPath only serves as a flag that resolution succeeded;
-                            // relative entries are combined with the directory of the URL as
-                            // given, not the full path.
-                            playlistPath      = Path.GetFullPath(url);
-                            playlistDirectory = Path.GetDirectoryName(url);
+                            // relative entries are combined with the directory of the local
+                            // path (a file URL is converted first), not the full path.
+                            string localPath = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+                            playlistPath      = Path.GetFullPath(localPath);
+                            playlistDirectory = Path.GetDirectoryName(localPath);
                         }
                     }
                     catch (Exception ex)
@@ -385,9 +386,9 @@ namespace Crosstales.DJ.Provider
                         {
                             PLSEntry entry = new PLSEntry();
 
-                            // Only the text between the first and second '=' is kept, so a path or
-                            // URL containing '=' is cut off there.
-                            string[] infos = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
+                            // Only the first '=' separates key and value, so a path or URL
+                            // containing '=' is kept whole.
+                            string[] infos = line.Split(splitCharEquals, 2, StringSplitOptions.RemoveEmptyEntries);
 
                             if (infos.Length > 1)
                             {
