@@ -73,7 +73,7 @@ namespace Crosstales.DJ.Set
 
                List<Record> result = new List<Record>();
 
-               foreach (BaseSet rs in sets.Where(rs => rs != null))
+               foreach (BaseSet rs in (sets ?? new BaseSet[0]).Where(rs => rs != null))
                {
                   // Contains makes duplicates across child sets appear once. It is a linear scan
                   // per record, so the cost grows quadratically with the total count.
@@ -107,7 +107,7 @@ namespace Crosstales.DJ.Set
             {
                List<Record> result = new List<Record>();
 
-               foreach (BaseSet rs in sets.Where(rs => rs != null))
+               foreach (BaseSet rs in (sets ?? new BaseSet[0]).Where(rs => rs != null))
                {
                   foreach (Record record in rs.Records.Where(record => !result.Contains(record)))
                   {
