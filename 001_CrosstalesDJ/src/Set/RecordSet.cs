@@ -72,7 +72,7 @@ namespace Crosstales.DJ.Set
 
                // Providers whose Records is null are skipped, so a provider that is not loaded yet
                // adds nothing instead of throwing.
-               foreach (BaseRecordProvider rp in recordProviders.Where(rp => rp != null && rp.Records != null))
+               foreach (BaseRecordProvider rp in (recordProviders ?? Enumerable.Empty<BaseRecordProvider>()).Where(rp => rp != null && rp.Records != null))
                {
                   // Contains removes records that several providers share. Each check scans the
                   // list built so far.
@@ -105,7 +105,7 @@ namespace Crosstales.DJ.Set
             {
                List<Model.Record> result = new List<Model.Record>();
 
-               foreach (BaseRecordProvider rp in recordProviders.Where(rp => rp != null && rp.Records != null))
+               foreach (BaseRecordProvider rp in (recordProviders ?? Enumerable.Empty<BaseRecordProvider>()).Where(rp => rp != null && rp.Records != null))
                {
                   foreach (Model.Record record in rp.Records.Where(record => !result.Contains(record)))
                   {
