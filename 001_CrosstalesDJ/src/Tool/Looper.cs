@@ -204,7 +204,7 @@ namespace Crosstales.DJ.Tool
         /// </summary>
         private void FixedUpdate()
         {
-            if (loop != null && player.isPlayback)
+            if (loop != null && player != null && player.isPlayback)
             {
                 switch (Mode)
                 {
