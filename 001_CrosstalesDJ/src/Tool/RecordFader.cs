@@ -234,6 +234,7 @@ namespace Crosstales.DJ.Tool
         public void FadeA()
         {
             fadeA = true;
+            fadeB = false;
 
             // Only one fade runs at a time; starting one cancels any fade already running on this
             // component.
@@ -245,6 +246,7 @@ namespace Crosstales.DJ.Tool
         public void FadeB()
         {
             fadeB = true;
+            fadeA = false;
 
             StopAllCoroutines();
             StartCoroutine(faderB());
