@@ -128,7 +128,7 @@ namespace Crosstales.DJ.Tool
 
         private void Update()
         {
-            if (Player.isAudioPlaying)
+            if (Player != null && Player.isAudioPlaying)
             {
                 if (stopped)
                 {
