@@ -1783,7 +1783,9 @@ namespace Crosstales.DJ
                         }
                         else
                         {
-                           Debug.Log($"Error while getting file size: {www.error}");
+                           error = true;
+                           errorMessage = $"{_record}{Environment.NewLine}Could not download the file: {www.error}";
+                           Debug.LogError(errorMessage, this);
                         }
                      }
                   }
@@ -1794,6 +1796,15 @@ namespace Crosstales.DJ
 
                      float bufferCurrentProgress = 0f;
                      bool buffered = false;
+
+                     // FileSize is read only after it has finished loading; the first read
+                     // starts the load unless another thread is already loading it.
+                     _ = _record.FileSize;
+
+                     do
+                     {
+                        yield return null;
+                     } while (!_record.isFileSizeLoaded);
 
                      int fileSize = (int)_record.FileSize;
                      int bufferSize = BufferSize;
@@ -1809,12 +1820,6 @@ namespace Crosstales.DJ
 
                      using (ms = new MemoryCacheStream(CacheStreamSize, Config.MAX_CACHESTREAMSIZE * 1024))
                      {
-                        // FileSize is read above, before this wait for it to load completes.
-                        do
-                        {
-                           yield return null;
-                        } while (!_record.isFileSizeLoaded);
-
                         if (bufferSize <= 0)
                         {
                            errorMessage = "File has an invalid size: " + _record;
@@ -1999,7 +2004,7 @@ namespace Crosstales.DJ
 
                               if (success && !error)
                               {
-                                 if (Caching)
+                                 if (Caching && (fileSize <= 0 || ms.Length >= fileSize))
                                  {
                                     if (!GlobalCache.AudioDatas.ContainsKey(_record.FilePath))
                                     {
