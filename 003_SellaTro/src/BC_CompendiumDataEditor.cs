@@ -79,7 +79,9 @@ namespace SellaTro
             SetWhatIsAvailableForThisGameSet();
 
             // Setup to Save or Cancel
+            SaveButton.onClick.RemoveAllListeners();
             SaveButton.onClick.AddListener(() => { SaveData(); });
+            CancelButton.onClick.RemoveAllListeners();
             CancelButton.onClick.AddListener(() => { CancelData(); });
 
             // Show the dialog
