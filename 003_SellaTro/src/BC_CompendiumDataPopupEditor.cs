@@ -61,6 +61,8 @@ namespace SellaTro
             SetWhatIsAvailableForThisGameSet();
 
             // Setup to Save or Cancel
+            SaveButton.onClick.RemoveAllListeners();
+            CancelButton.onClick.RemoveAllListeners();
             SaveButton.onClick.AddListener(() => { SaveData(); });
             CancelButton.onClick.AddListener(() => { CancelData(); });
 
