@@ -56,6 +56,11 @@ namespace SellaTro
                                 CS_GlobalData.GlobalDataInstance.CampaignLootData.SaveJSON();
                                 CS_GlobalData.GlobalDataInstance.CampaignEncountersData.SaveJSON();
                                 BC_CampaignPlayerElement.IsDirty = false;
+                                if (CS_EncounterEngine.EncounterEngineInstance != null)
+                                {
+                                    CS_GlobalTimers.GlobalTimersInstance.PauseTimeSplicedTimers(false);
+                                    CS_EncounterEngine.EncounterEngineInstance = null;
+                                }
                                 CS_CurrentGameState.CurrentGameStateInstance.SaveGameStateAndReturnToLobby();
                             });
                             mp2.Button3Details = new EventButtonDetails("Lose Changes", () => {
@@ -63,6 +68,11 @@ namespace SellaTro
                                 CS_GlobalData.GlobalDataInstance.CampaignLootData.LoadJSON();
                                 CS_GlobalData.GlobalDataInstance.CampaignEncountersData.LoadJSON();
                                 BC_CampaignPlayerElement.IsDirty = false;
+                                if (CS_EncounterEngine.EncounterEngineInstance != null)
+                                {
+                                    CS_GlobalTimers.GlobalTimersInstance.PauseTimeSplicedTimers(false);
+                                    CS_EncounterEngine.EncounterEngineInstance = null;
+                                }
                                 CS_CurrentGameState.CurrentGameStateInstance.SaveGameStateAndReturnToLobby();
                             });
                             CS_DialogModule.DialogController.AskQuestion(mp2, true);
