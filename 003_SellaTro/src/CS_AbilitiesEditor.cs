@@ -273,7 +273,7 @@ namespace SellaTro
             _UpdateData.UpperLimit = UpperLimitEditor.GetDBValueInt();
 
             //check for downstream updates
-            DrillDownSave(_UpdateData);
+            if (EditMode == ENUM_EditMode.Edit) DrillDownSave(_UpdateData);
         }
 
         /// <summary>
