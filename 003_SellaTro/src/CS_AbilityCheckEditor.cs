@@ -179,9 +179,15 @@ namespace SellaTro
             if(_IsAbility)
             {
                 SkillCheckDropDown[_Index].DropDownField.value = 0;
+                int AbilityValue = AbilityCheckDropDown[_Index].DropDownField.value;
+                CurrentAbilityCheck[_Index] = AbilityValue > 0 ? CS_GlobalData.GlobalDataInstance.RulesReferenceData.LookupAbility(AvailableAbilityIDs[AbilityValue]) : null;
+                CurrentSkillCheck[_Index] = null;
             } else
             {
                 AbilityCheckDropDown[_Index].DropDownField.value = 0;
+                int SkillValue = SkillCheckDropDown[_Index].DropDownField.value;
+                CurrentSkillCheck[_Index] = SkillValue > 0 ? CS_GlobalData.GlobalDataInstance.RulesReferenceData.LookupSkill(AvailableSkillIDs[SkillValue]) : null;
+                CurrentAbilityCheck[_Index] = null;
             }
             Updating = false;
         }
