@@ -188,7 +188,10 @@ namespace SellaTro
                 PeformSearch(TempList[0].Name); // Perform search on the first item
             }
             else
+            {
                 ClearDisplay(); // Clear display as nothing is found
+                ReturnValue = null;
+            }
 
         }
 

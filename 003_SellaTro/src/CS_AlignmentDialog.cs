@@ -196,6 +196,7 @@ namespace SellaTro
             else
             {
                 ClearDisplay();
+                ReturnValue = null;
             }
         }
 

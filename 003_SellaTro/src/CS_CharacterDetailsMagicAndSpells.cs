@@ -52,6 +52,7 @@ namespace SellaTro {
                 modalPanelDetails.Button1Details = new EventButtonDetails<UnityEngine.Events.UnityAction<DS_RulesReferencesJSON.DS_RulesReferenceBasicNameDescAbbrLimitsWithStrLookupData>>("Close", (x) => {
                 });
                 modalPanelDetails.Button2Details = new EventButtonDetails<UnityEngine.Events.UnityAction<DS_RulesReferencesJSON.DS_RulesReferenceBasicNameDescAbbrLimitsWithStrLookupData>>("Choose Ability", (x) => {
+                    if (x == null) return;
                     CS_DebugModule.Debug("Ability Chosen: " + x.Name);
                     // The ability's name is shown, and its abbreviation is what gets stored.
                     SpellCastingAbility.AssignValues(x.Name, x.Abbr);

@@ -115,7 +115,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
             //  Aligmnments   DS_RulesReferenceJSON.DS_RulesReferenceBasicNameDescAbbrWithStrLookupData
             ModalPanelDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>> _ModalPanelDetails = new ModalPanelDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Alignment Selection", "Alignments");
             _ModalPanelDetails.Button1Details = new EventButtonDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Close", x => { });
-            _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Choose Alignment", x => { Alignment.AssignValues(x.Name, x.Abbr); });
+            _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Choose Alignment", x => { if (x != null) Alignment.AssignValues(x.Name, x.Abbr); });
             CS_DialogGameModule.DialogController.AlignmentBuilderDialog(_ModalPanelDetails, false, Alignment.GetDisplayText());
         });
 
@@ -135,6 +135,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
             _ModalPanelDetails.Button1Details = new EventButtonDetails<UnityAction<DS_RaceData>>("Close", x => { });
             _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_RaceData>>("Choose Race", x =>
             {
+                if (x == null) return;
                 // Changing to a different race clears the sub-race, since a sub-race belongs to a
                 // race. Choosing the same race again keeps it.
                 if (x.Name != Race.GetDisplayText()) SubRace.AssignValues("");
@@ -148,7 +149,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
             //  Sub Races   DS_SubRacesJSON.DS_SubRaceData
             ModalPanelDetails<UnityAction<DS_SubRaceData>> _ModalPanelDetails = new ModalPanelDetails<UnityAction<DS_SubRaceData>>("Sub-Race Selection", "Sub-Races");
             _ModalPanelDetails.Button1Details = new EventButtonDetails<UnityAction<DS_SubRaceData>>("Close", x => { });
-            _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_SubRaceData>>("Choose Sub-Race", x => { SubRace.AssignValues(x.Name); });
+            _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_SubRaceData>>("Choose Sub-Race", x => { if (x != null) SubRace.AssignValues(x.Name); });
             CS_DialogGameModule.DialogController.SubRaceBuilderDialog(_ModalPanelDetails, false, SubRace.GetDisplayText(), Race.GetDisplayText());
         });
 

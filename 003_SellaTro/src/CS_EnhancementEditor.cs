@@ -119,6 +119,7 @@ namespace SellaTro
 
                 lPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_RacesJSON.DS_RaceData>>("Choose Race", (x) =>
                 {
+                    if (x == null) return;
                     // The race dropdown only changes when the chosen race differs from the current
                     // one. This avoids a sub-race rebuild that would reset the sub-race to index
                     // 0. A name that is not in the list falls back to index 0, no requirement.
@@ -143,6 +144,7 @@ namespace SellaTro
 
                 lPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_SubRacesJSON.DS_SubRaceData>>("Choose Sub-Race", (x) =>
                 {
+                    if (x == null) return;
                     // Same rule as for races. A sub-race name that is not in the current list
                     // selects index 0, no requirement.
                     if (x.Name != SubRaceEditor.GetStringValueByIndex(SubRaceEditor.DropDownField.value))

@@ -241,6 +241,7 @@ namespace SellaTro
 			else
 			{
 				ClearDisplay();
+				ReturnValue = null;
 			}
 		}
 		

@@ -353,6 +353,7 @@ namespace SellaTro
                 _ModelDetails.Button1Details = new EventButtonDetails<UnityAction<DS_GameSetData>>("Cancel", (DS_GameSetData x) => { });
                 _ModelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_GameSetData>>("Accept", (DS_GameSetData x) =>
                 {
+                    if (x == null) return;
                     ConnectedCampaignModule.BaseGameSetID = x.BaseGameSetID;
                     ConnectedCampaignModule.GameSetID     = x.ID;
                     ConnectedCampaignModule.GameSetName   = x.Name;

@@ -174,7 +174,10 @@ namespace SellaTro
                 PeformSearch(TempList[0].Name);
             }
             else
+            {
                 ClearDisplay();
+                ReturnValue = null;
+            }
         }
         /*---------------------------------------------------*/
         public void CheckForCR(string _InputSearch)

@@ -1258,7 +1258,7 @@ namespace SellaTro
                 }
                 else
                 {
-                    CS_DialogGameModule.DialogController.GameSetBuilderDialog(new ModalPanelDetails<UnityAction<SellaTro.Data.DS_GameSetsJSON.DS_GameSetData>>("Game Set Selection", "Game Sets") { Button1Details = new EventButtonDetails<UnityAction<SellaTro.Data.DS_GameSetsJSON.DS_GameSetData>>("Cancel", (x) => { }), Button2Details = new EventButtonDetails<UnityAction<SellaTro.Data.DS_GameSetsJSON.DS_GameSetData>>("Accept", (x) => { StartCoroutine(_ImportCharacterFiles(_CharacterDetails, _CharacterFilesData, _CharacterNoteImagesData, x)); }) }, false, "");
+                    CS_DialogGameModule.DialogController.GameSetBuilderDialog(new ModalPanelDetails<UnityAction<SellaTro.Data.DS_GameSetsJSON.DS_GameSetData>>("Game Set Selection", "Game Sets") { Button1Details = new EventButtonDetails<UnityAction<SellaTro.Data.DS_GameSetsJSON.DS_GameSetData>>("Cancel", (x) => { }), Button2Details = new EventButtonDetails<UnityAction<SellaTro.Data.DS_GameSetsJSON.DS_GameSetData>>("Accept", (x) => { if (x != null) StartCoroutine(_ImportCharacterFiles(_CharacterDetails, _CharacterFilesData, _CharacterNoteImagesData, x)); }) }, false, "");
                 }
             });
             _ModalPanelDetails.Button2Details = new EventButtonDetails("NO THANKS", () =>

@@ -187,7 +187,10 @@ namespace SellaTro
 				PeformSearch(TempList[0].Name);
 			}
 			else
+			{
 				ClearDisplay();
+				ReturnValue = null;
+			}
 
 		}
 

@@ -185,7 +185,10 @@ namespace SellaTro
 				PeformSearch(TempList[0].Name);
 			}
 			else
+			{
 				ClearDisplay();
+				ReturnValue = null;
+			}
 		}
 
 		/// <summary>

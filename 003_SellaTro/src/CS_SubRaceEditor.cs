@@ -76,6 +76,7 @@ namespace SellaTro
 				details.Button1Details = new EventButtonDetails<UnityAction<DS_RacesJSON.DS_RaceData>>("Close", (DS_RacesJSON.DS_RaceData _) => { });
 				details.Button2Details = new EventButtonDetails<UnityAction<DS_RacesJSON.DS_RaceData>>("Choose Race", (DS_RacesJSON.DS_RaceData x) =>
 				{
+					if (x == null) return;
 					// Skips the update when the chosen race is already selected, so the dropdown
 					// is not set again without need.
 					if (x.Name != RaceEditor.GetStringValueByIndex(RaceEditor.DropDownField.value))
