@@ -14,6 +14,8 @@ namespace SellaTro
         [SerializeField]
         private CS_ThemeMusicModule AboutMusic = null;
 
+        private bool isLeaving = false;
+
         private void Awake()
         {
             ScrollCanvas.GetComponent<RectMask2D>().enabled = true;
@@ -42,11 +44,13 @@ namespace SellaTro
         }
 
         /// <summary>
-        /// Escape can call this again while a fade is running; each call starts two more tweens and
-        /// another scene change.
+        /// Only the first call starts the fade and scene change; later calls while it runs do
+        /// nothing.
         /// </summary>
         public void SelectBackToMainMenu()
         {
+            if (isLeaving) return;
+            isLeaving = true;
             AboutMusic.IgnoreDestroy = true;
             AboutCanvas.interactable = false;
             ScrollCanvas.interactable = false;
