@@ -119,13 +119,15 @@ namespace SellaTro {
                 button4.gameObject.SetActive(true);
             }
 
-            // These listeners are added on every call without removing earlier ones, so opening
-            // the dialog again adds another handler to each of these buttons.
+            // Earlier listeners are removed before these are added, so opening the dialog again
+            // leaves a single handler on each of these buttons.
+            HeaderAddItemButton.onClick.RemoveAllListeners();
             HeaderAddItemButton.onClick.AddListener(delegate {
                 IsAdding = true;
                 RefreshHeaderPanel();
                 EditHeaderDetails (!HeaderEditorMask.enabled);
             });
+            HeaderChangeDetailsButton.onClick.RemoveAllListeners();
             HeaderChangeDetailsButton.onClick.AddListener(delegate {
                 // The mask being enabled means the fields are in editing mode, so this press is
                 // the "Save" step; otherwise it only switches into editing.
@@ -139,14 +141,17 @@ namespace SellaTro {
                 }
                 EditHeaderDetails (!HeaderEditorMask.enabled);
             });
+            FaceGoBackButton.onClick.RemoveAllListeners();
             FaceGoBackButton.onClick.AddListener(delegate {
                 OpenPanelLevel(1);
             });
+            FaceAddItemButton.onClick.RemoveAllListeners();
             FaceAddItemButton.onClick.AddListener(delegate {
                 IsAdding = true;
                 RefreshFacePanel();
                 EditFaceDetails (!FaceEditorMask.enabled);
             });
+            FaceChangeDetailsButton.onClick.RemoveAllListeners();
             FaceChangeDetailsButton.onClick.AddListener(delegate {
                 // Face input is validated first; on an invalid value the fields stay in editing
                 // mode so the user can correct it.
@@ -212,6 +217,7 @@ namespace SellaTro {
                         CurrentlySelectedHeader.FaceData = new List<DS_DrawRollTypeFaceData>();
                     }
                     FaceList = CurrentlySelectedHeader.FaceData;
+                    CurrentlySelectedFace = null;
                     // The view is reused from the previously shown type, so its item count must be
                     // reset to the new list before refreshing.
                     FaceScrollListView.SetListItemCount(FaceList.Count, false);
@@ -331,6 +337,9 @@ namespace SellaTro {
             // HeaderList is the stored list itself, not a copy, so every Add, RemoveAt and Insert
             // here changes the data that SaveJSON writes out.
             HeaderList = GlobalDataInstance.DrawRollTypesData.DrawRollTypesJSON.DrawRollTypeData;
+            if (HeaderList == null || !HeaderList.Contains(CurrentlySelectedHeader)) {
+                CurrentlySelectedHeader = null;
+            }
             int ShowingPosition = 0;
             HeaderScrollListView.enabled = true;
             HeaderScrollListView.InitListView(HeaderList != null ? HeaderList.Count : 0, OnHeaderGetItemByIndex);

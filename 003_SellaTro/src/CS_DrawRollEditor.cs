@@ -264,6 +264,7 @@ namespace SellaTro
                     // FaceList aliases the header's own list, so every add, remove or move below
                     // changes the header's data directly.
                     FaceList = CurrentlySelectedHeader.FaceData;
+                    CurrentlySelectedFace = null;
                     FaceScrollListView.SetListItemCount((FaceList != null) ? FaceList.Count : 0, false);
                     FaceScrollListView.RefreshAllShownItem();
 
