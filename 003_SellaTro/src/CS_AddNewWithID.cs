@@ -25,6 +25,8 @@ namespace SellaTro
 
         private UnityAction<string, string, string>                     ReturnAction                = null;
         private UnityAction                                             CancelAction                = null;
+        private ENUM_EntryType                                          EntryType;
+        private bool                                                    ListenersAdded              = false;
 
         /// <summary>
         /// IDs keep only digits and letters. The check ignores case, so upper-case letters pass and
@@ -45,13 +47,14 @@ namespace SellaTro
         }
 
         /// <summary>
-        /// Each call adds one more listener to every button, so calling this twice on the same
-        /// instance makes each click fire twice.
+        /// Listeners are added to the buttons on the first call only; later calls on the same
+        /// instance update the title, entry type and actions.
         /// </summary>
         public void GetNewEntry(string _Title, ENUM_EntryType _EntryType, UnityAction<string, string, string> _ReturnAction, UnityAction _CancelAction)
         {
             ReturnAction                                                = _ReturnAction;
             CancelAction                                                = _CancelAction;
+            EntryType                                                   = _EntryType;
 
             Title.text                                                  = _Title;
             // The ID starts locked. While it is locked, it follows every name edit.
@@ -80,6 +83,10 @@ namespace SellaTro
                     NewNotes.SetTitleText("Campaign Description");
                     break;
             }
+
+            if (ListenersAdded)
+                return;
+            ListenersAdded                                              = true;
 
             NewName.InputFieldButton.onClick.AddListener(delegate
             {
@@ -165,7 +172,7 @@ namespace SellaTro
                 // entry.
                 uint _IncrementalID;
 
-                switch (_EntryType)
+                switch (EntryType)
                 {
                     case ENUM_EntryType.GameSet:
                         Data.DS_GameSetsJSON    _GameSetsJSON           = CS_GlobalData.GlobalDataInstance.GameSetsData.GameSetsJSON;
