@@ -268,6 +268,7 @@ namespace SellaTro
             // The whole panel is hidden rather than emptied, and the selection is dropped with it.
             BackgroundPanel.gameObject.SetActive(false);
             CurrentlySelectedItem = null;
+            ReturnValue = null;
         }
 
         private void PopulateItemDetails()

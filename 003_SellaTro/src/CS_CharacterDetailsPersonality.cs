@@ -82,6 +82,7 @@ namespace SellaTro
                 _Details.Button3Details =
                     new EventButtonDetails<UnityAction<DS_BackgroundsJSON.DS_BackgroundData>>("Choose Background Type", delegate (DS_BackgroundsJSON.DS_BackgroundData x)
                     {
+                        if (x == null) return;
                         // Picking a listed background overwrites both the name and the
                         // description; the free-type path changes only the name.
                         BackgroundName.AssignValues(x.Name);
