@@ -129,6 +129,7 @@ namespace SellaTro
                 _Details.Button1Details = new EventButtonDetails("Cancel", () =>
                 {
                     BackupFileName.AssignValues("None", "");
+                    BackupNowButton.interactable = false;
                 });
 
                 _Details.Button2Details = new EventButtonDetails("Set Name", () => { },
@@ -225,7 +226,8 @@ namespace SellaTro
             // While help is open, Escape closes help instead of leaving the screen.
             if (Input.GetKeyDown(KeyCode.Escape) && !CS_HelpScreen.HelpScreenInstance.IsHelpOpen)
             {
-                SelectBackToMainMenu();
+                if (CS_GlobalData.GlobalDataInstance.ForceRestoreResetScreen) { CS_ApplicationModule.Reboot(); }
+                else { SelectBackToMainMenu(); }
             }
             else if (Input.GetKeyDown(KeyCode.Escape) && CS_HelpScreen.HelpScreenInstance.IsHelpOpen) { CS_HelpScreen.HelpScreenInstance.CloseHelpScreen(); }
         }
@@ -257,6 +259,7 @@ namespace SellaTro
             RestoresAvailable.DropDownField.AddOptions(AvailableRestoresDisplayList);
             RestoresAvailable.SetUpControl();
             RestoresAvailable.DropDownField.value = 0;
+            RestoresAvailable.DropDownField.onValueChanged.Invoke(0);
         }
 
         //Backup Functions
@@ -532,7 +535,7 @@ namespace SellaTro
                 );
                 }
             }
-            else { yield break; }
+            else { CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.HideProgressBox(); yield break; }
 
 
             //Reindex the bundles
