@@ -28,6 +28,7 @@ namespace SellaTro
         [SerializeField] private CS_BundlePreview BundlePreview = null;
 
         private string CurrentFilter = "";
+        private bool ListViewInited = false;
 
         /// <summary>
         /// The coming-soon toggle is only visible while this table is enabled, so it cannot change
@@ -89,7 +90,16 @@ namespace SellaTro
             ScrollListView.enabled = true;
             // InitListView is called before the empty check, so an empty list still sets up the
             // view with zero items.
-            ScrollListView.InitListView(AvailableBundles.Count, OnGetItemByIndex);
+            if (!ListViewInited)
+            {
+                ListViewInited = true;
+                ScrollListView.InitListView(AvailableBundles.Count, OnGetItemByIndex);
+            }
+            else
+            {
+                ScrollListView.SetListItemCount(AvailableBundles.Count, true);
+                ScrollListView.RefreshAllShownItem();
+            }
 
             if (AvailableBundles is not null && AvailableBundles.Count > 0)
             {

@@ -37,6 +37,7 @@ namespace SellaTro
         /// FolderID, so "ugm_tp_" limits the list to theme packs.
         /// </summary>
         private string CurrentFilter = "";
+        private bool ListViewInited = false;
 
         // CURRENT SELECTION
         private CS_BundleManagerCampaign CurrentlySelectedItem;
@@ -100,7 +101,16 @@ namespace SellaTro
             ScrollListView.enabled = true;
 
             // Initialise the list with the number of installed bundles
-            ScrollListView.InitListView(InstalledBundles.Count, OnGetItemByIndex);
+            if (!ListViewInited)
+            {
+                ListViewInited = true;
+                ScrollListView.InitListView(InstalledBundles.Count, OnGetItemByIndex);
+            }
+            else
+            {
+                ScrollListView.SetListItemCount(InstalledBundles.Count, true);
+                ScrollListView.RefreshAllShownItem();
+            }
 
             // Position the list if there are bundles to show
             if (InstalledBundles != null && InstalledBundles.Count > 0)
