@@ -289,7 +289,7 @@ namespace SellaTro
             // destroy all the existing map icons
             if (_DestroyExisting)
             {
-                CS_MapCoordinate[] _ExistingMapCoords = ImageRectTransform.transform.GetComponentsInChildren<CS_MapCoordinate>();
+                CS_MapCoordinate[] _ExistingMapCoords = ImageRectTransform.transform.GetComponentsInChildren<CS_MapCoordinate>(true);
                 // Children are destroyed from the end backwards; Destroy is deferred to the end of
                 // the frame, so the old icons still exist while the new ones are instantiated
                 // below.

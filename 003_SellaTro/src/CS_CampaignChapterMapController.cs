@@ -162,7 +162,7 @@ namespace SellaTro
             // Destroy the existing
             if (_DestroyExisting)
             {
-                CS_MapCoordinate[] _ExistingMapCoords = ImageRectTransform.transform.GetComponentsInChildren<CS_MapCoordinate>();
+                CS_MapCoordinate[] _ExistingMapCoords = ImageRectTransform.transform.GetComponentsInChildren<CS_MapCoordinate>(true);
 
                 // Destroy is deferred to the end of the frame, so the old markers still exist
                 // while the new ones are created below.

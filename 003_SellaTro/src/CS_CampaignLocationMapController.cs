@@ -205,7 +205,7 @@ namespace SellaTro
             {
                 // Destroy is deferred to the end of the frame, so these old markers stay in the
                 // hierarchy for the rest of this frame.
-                CS_MapCoordinate[] _ExistingMapCoords = ImageRectTransform.transform.GetComponentsInChildren<CS_MapCoordinate>();
+                CS_MapCoordinate[] _ExistingMapCoords = ImageRectTransform.transform.GetComponentsInChildren<CS_MapCoordinate>(true);
                 for (int i = _ExistingMapCoords.Length - 1; i >= 0; i--)
                     Destroy(_ExistingMapCoords[i].gameObject);
             }
