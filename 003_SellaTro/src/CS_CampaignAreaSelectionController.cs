@@ -312,7 +312,7 @@ namespace SellaTro
             float CumulativeWidth = 0;
             float CumulativeHeight = 0;
 
-            foreach (BC_Portrait _Portrait in CampaignAreaRootScroller.GetComponentsInChildren<BC_Portrait>())
+            foreach (BC_Portrait _Portrait in CampaignAreaRootScroller.GetComponentsInChildren<BC_Portrait>(true))
             {
                 CumulativeWidth += _Portrait.PortraitRectTransform.rect.width;
 
@@ -346,7 +346,7 @@ namespace SellaTro
 
         private void _SetDesignerModeDisplay()
         {
-            foreach (BC_Portrait _Portrait in CampaignAreaRootScroller.GetComponentsInChildren<BC_Portrait>())
+            foreach (BC_Portrait _Portrait in CampaignAreaRootScroller.GetComponentsInChildren<BC_Portrait>(true))
             {
                 _Portrait.MoveLeftButton.gameObject.SetActive(IsDesignerMode);
                 _Portrait.DeleteButton.gameObject.SetActive(IsDesignerMode);

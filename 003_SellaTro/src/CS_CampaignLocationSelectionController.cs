@@ -203,7 +203,7 @@ namespace SellaTro
             float _HorizontalSize = 0f;
             float _Total = 0f;
 
-            foreach( BC_Portrait _TF in CampaignLocationRootScroller.GetComponentsInChildren<BC_Portrait>() )
+            foreach( BC_Portrait _TF in CampaignLocationRootScroller.GetComponentsInChildren<BC_Portrait>(true) )
             {
                 _HorizontalSize += _TF.PortraitRectTransform.rect.width;
 
@@ -229,7 +229,7 @@ namespace SellaTro
         }
         private void _SetDesignerModeDisplay()
         {
-            foreach( BC_Portrait _Portrait in CampaignLocationRootScroller.GetComponentsInChildren<BC_Portrait>() )
+            foreach( BC_Portrait _Portrait in CampaignLocationRootScroller.GetComponentsInChildren<BC_Portrait>(true) )
             {
                 _Portrait.MoveLeftButton.gameObject.SetActive( IsDesignerMode );
                 _Portrait.DeleteButton.gameObject.SetActive( IsDesignerMode );

@@ -291,7 +291,7 @@ namespace SellaTro
             Single _HorizontalPosition = 0.0f;
             // GetComponentsInChildren returns the portraits in hierarchy order, which is creation
             // order, so they are laid out left to right in display order.
-            BC_Portrait[] _Portraits = CharacterRootScroller.GetComponentsInChildren<BC_Portrait>();
+            BC_Portrait[] _Portraits = CharacterRootScroller.GetComponentsInChildren<BC_Portrait>(true);
             foreach (BC_Portrait _TempPortrait in _Portraits)
             {
                 _ScrollerSize += _TempPortrait.PortraitRectTransform.rect.width;
@@ -337,7 +337,7 @@ namespace SellaTro
         {
             // Only CS_CharacterPortrait components get buttons here. Other BC_Portrait children
             // are laid out but left untouched.
-            CS_CharacterPortrait[] _AllPortraits = CharacterRootScroller.GetComponentsInChildren<CS_CharacterPortrait>();
+            CS_CharacterPortrait[] _AllPortraits = CharacterRootScroller.GetComponentsInChildren<CS_CharacterPortrait>(true);
             foreach (CS_CharacterPortrait _Portrait in _AllPortraits)
             {
                 _Portrait.MoveLeftButton.gameObject.SetActive(IsDesignerMode);

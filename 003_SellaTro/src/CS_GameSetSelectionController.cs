@@ -228,7 +228,7 @@ namespace SellaTro
             float _X = 0;
 
             // Get All the Track objects in the scroller (not the Spacer Models)
-            BC_Portrait[] _Portraits = GameSetRootScroller.GetComponentsInChildren<BC_Portrait>();
+            BC_Portrait[] _Portraits = GameSetRootScroller.GetComponentsInChildren<BC_Portrait>(true);
 
             foreach (BC_Portrait _Portrait in _Portraits)
             {
@@ -262,7 +262,7 @@ namespace SellaTro
         // ########################################################################
         void _SetDesignerModeDisplay()
         {
-            BC_Portrait[] _Portraits = GameSetRootScroller.GetComponentsInChildren<BC_Portrait>();
+            BC_Portrait[] _Portraits = GameSetRootScroller.GetComponentsInChildren<BC_Portrait>(true);
 
             foreach (BC_Portrait _Portrait in _Portraits)
             {
