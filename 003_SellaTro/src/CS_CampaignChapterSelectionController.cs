@@ -337,7 +337,7 @@ namespace SellaTro
             float _NewAnchorPos = 0f;
             // The widths are summed in hierarchy order, which matches display order because the
             // portraits are instantiated in sorted order.
-            foreach (BC_Portrait _UpdatedPortrait in CampaignChapterRootScroller.GetComponentsInChildren<BC_Portrait>())
+            foreach (BC_Portrait _UpdatedPortrait in CampaignChapterRootScroller.GetComponentsInChildren<BC_Portrait>(true))
             {
                 _SizeCounter += _UpdatedPortrait.PortraitRectTransform.rect.width;
                 if (_ReOrder)
@@ -368,10 +368,9 @@ namespace SellaTro
         
         private void _SetDesignerModeDisplay()
         {
-            // GetComponentsInChildren without true skips inactive objects, and the root must be
-            // active at this point. SetUpSelection calls this while the root is hidden, so the
-            // portraits just built get their buttons set only by a later toggle.
-            foreach (BC_Portrait _UpdatedPortrait in CampaignChapterRootScroller.GetComponentsInChildren<BC_Portrait>())
+            // GetComponentsInChildren with true includes inactive objects, so the portraits just
+            // built get their buttons set even while SetUpSelection has the root hidden.
+            foreach (BC_Portrait _UpdatedPortrait in CampaignChapterRootScroller.GetComponentsInChildren<BC_Portrait>(true))
             {
                 _UpdatedPortrait.MoveLeftButton.gameObject.SetActive(IsDesignerMode);
                 _UpdatedPortrait.DeleteButton.gameObject.SetActive(IsDesignerMode);
