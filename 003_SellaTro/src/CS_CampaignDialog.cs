@@ -366,6 +366,7 @@ namespace SellaTro
             Detail.ClearText();
 
             CurrentlySelectedItem = null;
+            ReturnValue = null;
         }
 
 

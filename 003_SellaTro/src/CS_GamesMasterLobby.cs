@@ -400,6 +400,7 @@ namespace SellaTro
                 _ModelDetails.Button1Details = new EventButtonDetails<UnityAction<DS_CampaignData>>("Cancel", (DS_CampaignData _) => { });
                 _ModelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_CampaignData>>("Accept", (DS_CampaignData x) =>
                 {
+                    if (x == null) return;
                     ConnectedCampaignModule.CampaignID   = x.CampaignID;
                     ConnectedCampaignModule.CampaignName = x.Name;
                     StartCoroutine(LoadCampaign());
