@@ -238,9 +238,9 @@ namespace SellaTro
                 _PreviousElement = _ThisElement;
 
                 // Waits for each element's own bundle-dependent setup before the next one is
-                // created, so creation stays in order. This line runs even when _ThisElement is
-                // null.
-                yield return _ThisElement.AfterAssetBundleIsLoaded();
+                // created, so creation stays in order. It is skipped when _ThisElement is null.
+                if (_ThisElement != null)
+                    yield return _ThisElement.AfterAssetBundleIsLoaded();
             }
 
             yield return null;
