@@ -165,8 +165,9 @@ namespace SellaTro
 
             SetUpDisplay();
 
-            // Listeners are added on every open and never removed here, so opening the panel again
-            // on the same object adds a second set of handlers.
+            // Save and Cancel handlers are cleared first; the other listeners are added on every
+            // open and never removed here, so opening the panel again adds a second set of them.
+            SaveCampaignQuickAudioPanel.onClick.RemoveAllListeners();
             SaveCampaignQuickAudioPanel.onClick.AddListener(() =>
             {
                 SaveQuickButtonAndInvoke();
@@ -175,6 +176,7 @@ namespace SellaTro
                 ReturnAction(true);
             });
 
+            CancelCampaignQuickAudioPanel.onClick.RemoveAllListeners();
             CancelCampaignQuickAudioPanel.onClick.AddListener(() =>
             {
                 ReturnAction(false);
