@@ -42,6 +42,7 @@ namespace SellaTro {
 		private CS_CampaignQuickControlsQuickControls.QuickControlButton QuickButton;
 
 		private string SoundFileName;
+		private bool ListenersAdded = false;
 
 		public IEnumerator OpenCampaignQuickControlsPanel (CS_CampaignQuickControlsQuickControls.QuickControlButton _QuickButton, UnityAction<bool> _Return) {
 			ReturnAction = _Return;
@@ -135,8 +136,10 @@ namespace SellaTro {
 			// loading does not fire the change handlers.
 			SetUpDisplay ();
 
-			// Listeners are added each time the panel opens; opening it again on the same object
-			// adds them a second time.
+			// Listeners are added only the first time the panel opens on this object; they read
+			// the current fields, so later openings reuse them.
+			if (ListenersAdded) yield break;
+			ListenersAdded = true;
 			SaveCampaignQuickControlPanel.onClick.AddListener (() => {
 				SaveQuickButtonAndInvoke ();
 				// Save writes the edited values back into the shared button object before
