@@ -128,7 +128,7 @@ namespace SellaTro
                     _PortraitSprite = null;
                     // The bundle is loaded only when its entry is registered but not yet loaded. A
                     // BundleID missing from LoadedAssetBundles skips this, and the image lookup
-                    // below then indexes the dictionary with that ID.
+                    // below then falls back to the default icon.
                     if (!string.IsNullOrEmpty(_Campaign.BundleID) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_Campaign.BundleID) && CS_GlobalBundles.LoadedAssetBundles[_Campaign.BundleID].LoadedAssetBundle == null)
                         yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.JustLoadTheAssetBundle(_Campaign.BundleID);
 
@@ -180,7 +180,7 @@ namespace SellaTro
                 _TempPortrait.ImageFileName = _ImageFileName;
                 _TempPortrait.IsImageRotatable = true;
             }
-            else if (!string.IsNullOrEmpty(_Campaign.BundleID))
+            else if (!string.IsNullOrEmpty(_Campaign.BundleID) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_Campaign.BundleID))
             {
                 // load it from the ApplicationBundle, from it's preferred gameset
                 _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[_Campaign.BundleID].LoadedAssetBundle.LoadAssetAsync<Sprite>(CS_UtilitiesFileIO.FileGetFileNameWithoutExtension(_ImageFileName));
@@ -252,7 +252,7 @@ namespace SellaTro
         {
             _ScrollerSize = 0;
             float _CurrentY = 0;
-            BC_Portrait[] _Portraits = CampaignRootScroller.GetComponentsInChildren<BC_Portrait>();
+            BC_Portrait[] _Portraits = CampaignRootScroller.GetComponentsInChildren<BC_Portrait>(true);
             foreach (BC_Portrait _Portrait in _Portraits)
             {
                 _ScrollerSize += _Portrait.PortraitRectTransform.rect.width;
@@ -288,7 +288,7 @@ namespace SellaTro
         /// </summary>
         private void _SetDesignerModeDisplay()
         {
-            BC_Portrait[] _Portraits = CampaignRootScroller.GetComponentsInChildren<BC_Portrait>();
+            BC_Portrait[] _Portraits = CampaignRootScroller.GetComponentsInChildren<BC_Portrait>(true);
             foreach (BC_Portrait _Portrait in _Portraits)
             {
                 _Portrait.MoveLeftButton.gameObject.SetActive(IsDesignerMode);
