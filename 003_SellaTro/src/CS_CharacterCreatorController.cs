@@ -85,6 +85,9 @@ namespace SellaTro
         //----
         #endregion
 
+        // Result of the last SaveCharacterOrNPC run
+        private bool SaveSucceeded = false;
+
         // UNITY FUNCTIONS ****
         #region UNITY FUNCTIONS
 
@@ -189,6 +192,9 @@ namespace SellaTro
             // Have to save first
             yield return SaveCharacterOrNPC();
 
+            if (!SaveSucceeded)
+                yield break;
+
             // Depending on this flag, the screen goes back to the character sheet or to the
             // previous level. The main menu is the fallback.
             if (CS_CampaignQuickControls.ReturnCharSheetToPreviousScreen)
@@ -213,7 +219,7 @@ namespace SellaTro
 
         /// <summary>
         /// Every panel must pass validation before any panel writes its data. A single failure ends
-        /// the save with nothing written, and callers still go on as if it had saved.
+        /// the save with nothing written, and SaveSucceeded tells callers whether it saved.
         /// </summary>
         private IEnumerator SaveCharacterOrNPC()
         {
@@ -234,8 +240,12 @@ namespace SellaTro
                 !CreatorQuests.ValidateDataTable() ||
                 !CreatorNotes.ValidateDataTable()
                )
+            {
+                SaveSucceeded = false;
                 yield break;
+            }
 
+            SaveSucceeded = true;
             CreatorPersonal.SaveToDataTable();
             CreatorPersonality.SaveToDataTable();
             CreatorAppearance.SaveToDataTable();
