@@ -121,8 +121,9 @@ namespace SellaTro
             Initative.AssignValues(CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.CombatStats.Initiative.ToString());
 
             // Each stored speed goes to the first visible row whose FieldID equals its Lookup;
-            // stored speeds with no visible row are not shown, and rows with no stored speed keep
-            // whatever value they already hold.
+            // stored speeds with no visible row are not shown, and rows with no stored speed are
+            // set to 0.
+            foreach (CS_EditWithButton _SpeedRow in SpeedData) _SpeedRow.AssignValues("0");
             foreach (DS_CharacterSingleJSON.DS_SpeedData DS_SpeedData in CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.CombatStats.SpeedData)
             {
                 foreach (CS_EditWithButton _CS_EditWithButton in SpeedData)
