@@ -120,7 +120,13 @@ namespace SellaTro {
                 // Removal uses CurrentMagicDataIndex as an index into the additional list. The
                 // remove button is only shown while ViewingCustomMagic is true.
                 CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicAdditionalData.RemoveAt(CurrentMagicDataIndex);
-                MoveMagicClassAndUpdateDisplay(false);
+                if (CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicData.Count + CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicAdditionalData.Count <= 1) {
+                    CurrentMagicDataIndex = 0;
+                    ViewingCustomMagic = false;
+                    foreach (Transform child in SpellLevelLayout.transform) Destroy(child.gameObject);
+                    PopulateAndResize();
+                }
+                else MoveMagicClassAndUpdateDisplay(false);
             });
 
             // The button is green when linking is on and grey when it is off. It is set once here
@@ -187,7 +193,8 @@ namespace SellaTro {
             CanUseMagic.isOn = CurrentMagicData.UsesMagic;
 
             // The ability name is looked up by its stored abbreviation. If nothing matches, the
-            // ability field keeps whatever it showed for the previously viewed entry.
+            // ability field shows no name and keeps this entry's stored value.
+            SpellCastingAbility.AssignValues("", CurrentMagicData.Ability);
             for (int abilityIterator = 0; abilityIterator < CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AbilityStatData.Count; abilityIterator++) {
                 if (CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AbilityStatData[abilityIterator].Abbr == CurrentMagicData.Ability) {
                     SpellCastingAbility.AssignValues(CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AbilityStatData[abilityIterator].Name, CurrentMagicData.Ability);
