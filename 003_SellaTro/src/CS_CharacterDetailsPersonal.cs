@@ -381,9 +381,8 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
         CharacterID.text = CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.CharacterID;
         CharacterName.AssignValues(CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.CharacterName);
 
-        // If the stored alignment is not in the lookup, the index becomes -1. The Alignments
-        // indexer is then called with -1.
-        Alignment.AssignValues(CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.Alignments[CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.LookUpAlignments.TryGetValue(CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Alignment, out int _Value1) ? _Value1 : -1].Name, CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Alignment);
+        // If the stored alignment is not in the lookup, the displayed name is left empty.
+        Alignment.AssignValues(CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.LookUpAlignments.TryGetValue(CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Alignment, out int _Value1) ? CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.Alignments[_Value1].Name : "", CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Alignment);
 
         // Gender is stored by its abbreviation. The control is left unchanged when no gender data
         // has a matching Abbr.
@@ -629,9 +628,9 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Organisations.Clear();
         if (OrganisationsScrollList.ListItemData.Count > 0) { foreach (CS_ListScrollerItem _ListItem in OrganisationsScrollList.ListItemData) CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Organisations.Add((DS_OrganisationsData)_ListItem.ItemData.Data); }
 
-        // The list field itself is assigned, so the single record and the list entry share the
-        // same List<string> instance as this panel.
-        CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.ProficiencyData = ProficiencyDBValue;
+        // A copy of the list is assigned, so the single record and the list entry do not share
+        // the List<string> instance of this panel.
+        CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.ProficiencyData = new List<string>(ProficiencyDBValue);
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.RoleplayNotes = RoleplayNotes.GetDBValue();
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.IsCanBePlayableCharacter = CanBePlayerCharacter.isOn;
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.IsPreRolledOnlyCharacter = IsPreRolledOnlyCharacter.isOn;
@@ -649,7 +648,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.PersonalDetails.Organisations.Clear();
         if (OrganisationsScrollList.ListItemData.Count > 0) { foreach (CS_ListScrollerItem _ListItem in OrganisationsScrollList.ListItemData) CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.PersonalDetails.Organisations.Add((DS_OrganisationsData)_ListItem.ItemData.Data); }
 
-        CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.PersonalDetails.ProficiencyData = ProficiencyDBValue;
+        CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.PersonalDetails.ProficiencyData = new List<string>(ProficiencyDBValue);
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.PersonalDetails.RoleplayNotes = RoleplayNotes.GetDBValue();
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.IsCanBePlayableCharacter = CanBePlayerCharacter.isOn;
         CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCInList.IsPreRolledOnlyCharacter = IsPreRolledOnlyCharacter.isOn;
@@ -763,6 +762,8 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
             }
             else if ((CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.Monster || CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerMonster) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle))
             {
+                if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle) && CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle].LoadedAssetBundle == null)
+                    yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.JustLoadTheAssetBundle(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle);
                 AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(_ImageFileName.FileGetFileNameWithoutExtension());
                 yield return _BundleRequest;
                 if (_BundleRequest != null) _PortraitSprite = _BundleRequest.asset as Sprite;
