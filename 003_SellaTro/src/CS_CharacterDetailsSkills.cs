@@ -129,7 +129,7 @@ namespace SellaTro
             {
                 foreach (var _CurrentSkillsData in CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.SkillData)
                 {
-                    if (_CurrentSkillsData.Name == _CurrentRulesSkill.Lookup)
+                    if (string.Equals(_CurrentSkillsData.Name, _CurrentRulesSkill.Lookup, StringComparison.OrdinalIgnoreCase))
                     {
                         _Found = true;
 
