@@ -219,7 +219,7 @@ namespace SellaTro
                 _TempPortrait.ImageFileThumbnailName = _ImageFileName.Replace("img_", "imgtn_");
                 _TempPortrait.IsImageRotatable = true;
             }
-            else if (!String.IsNullOrEmpty(GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle))
+            else if (!String.IsNullOrEmpty(GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle))
             {
                 AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(_ImageFileName.FileGetFileNameWithoutExtension());
                 yield return _BundleRequest;
@@ -416,7 +416,7 @@ namespace SellaTro
                                     CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID)))
             {
                 foreach (String _TempFile in CS_UtilitiesFileIO.FileGetAll(string.Format(__JSON_GAMESET_CHARACTERS__,
-                                    CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), "*_" + _CharacterData.CharacterID.ReplaceIgnoreCase("char_", "") + ".*")) _FilesToDelete.Add(_TempFile);
+                                    CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), "*_" + _CharacterData.CharacterID.ReplaceIgnoreCase("char_", "") + ".*")) if (!_IsOtherCharacterFile(_TempFile)) _FilesToDelete.Add(_TempFile);
                 foreach (String _TempFile in CS_UtilitiesFileIO.FileGetAll(string.Format(__JSON_GAMESET_CHARACTERS__,
                                     CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), "*_" + _CharacterData.CharacterID.ReplaceIgnoreCase("char_", "") + "_(SHAPE)_*.*")) _FilesToDelete.Add(_TempFile);
                 foreach (String _TempFile in CS_UtilitiesFileIO.FileGetAll(string.Format(__JSON_GAMESET_CHARACTERS__,
@@ -445,6 +445,19 @@ namespace SellaTro
             // Refresh
             RefreshCharacters();
             yield return null;
+        }
+
+        //<summary>
+        // Is the file the main file or portrait of a remaining character
+        // 
+        //</summary>
+        private static Boolean _IsOtherCharacterFile(String _FileName)
+        {
+            String _Name = Path.GetFileNameWithoutExtension(_FileName);
+            return GlobalDataInstance.CharactersData.CharactersAllJSON.CharacterAllData.Any(c =>
+                _Name.Equals(c.CharacterID, StringComparison.OrdinalIgnoreCase) ||
+                _Name.Equals(c.CharacterID.ReplaceIgnoreCase("char_", "img_"), StringComparison.OrdinalIgnoreCase) ||
+                _Name.Equals(c.CharacterID.ReplaceIgnoreCase("char_", "imgtn_"), StringComparison.OrdinalIgnoreCase));
         }
 
         //<summary>
