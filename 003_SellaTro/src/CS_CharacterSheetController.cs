@@ -439,6 +439,7 @@ namespace SellaTro
                 }
             }
 
+            CurrentMagicDataIndex = 0;
             if (HasCustomMagic || HasClassMagic)
             {
                 if (!ViewingCustomMagic)
@@ -2035,6 +2036,9 @@ namespace SellaTro
             // <summary>
             // Magic
             // </summary>
+            if (CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicAdditionalData == null)
+                CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicAdditionalData = new List<DS_MagicData>();
+
             if ((CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicData.Count > 0) || (CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.MagicAdditionalData.Count > 0))
             {
                 ModalPanelDetails _ModelDetails = new ModalPanelDetails("", "Replenish Slots?");
