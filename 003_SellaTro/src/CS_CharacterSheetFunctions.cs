@@ -771,7 +771,7 @@ namespace SellaTro {
                         _TempEquipmentGameObject = Instantiate(EquipmentItemPrefab, EquipmentItemScrollParent.transform);
                         _TempEquipmentPanel = _TempEquipmentGameObject.GetComponent<CS_EquipmentPanel>();
                         _TempEquipmentPanel.PopulatePanelMissingFromGameSet(_CurrentStorage.StorageItems, _CurrentItemLookup, CurrentLoad.StatValue);
-                        _TempEquipmentGameObject.SetActive(!CurrentEquipmentLookup.HideFromEquList);
+                        _TempEquipmentGameObject.SetActive(true);
                     }
                 }
             }
