@@ -201,6 +201,13 @@ namespace SellaTro
                 CS_DialogModule.DialogController.GetInput(dialogDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
             });
 
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate {
+                ModalPanelDetails dialogDetails = new ModalPanelDetails("Change Class Action Script", ActionScriptEditor.GetDisplayText());
+                dialogDetails.Button1Details = new EventButtonDetails("Cancel", delegate { });
+                dialogDetails.Button2Details = new EventButtonDetails("Update Action Script", delegate { }, delegate (string x) { ActionScriptEditor.AssignValues(x); });
+                CS_DialogModule.DialogController.GetInput(dialogDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
+            });
+
             // The dropdown shows "Level N" while its int values hold the raw level numbers.
             // GetIntValueByIndex therefore yields the level stored in cache entries.
             EnhancementLevelDropDown.SetUpDropdown(CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.XPLevelData.Select(_LevelDescs => "Level " + _LevelDescs.Level).ToList(), null, null, CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.XPLevelData.Select(_Levels => _Levels.Level).ToList());
@@ -267,8 +274,8 @@ namespace SellaTro
             DescriptionEditor.AssignValues(OriginalData.Description);
             ActionScriptEditor.AssignValues(OriginalData.ActionScript);
 
-            // This must run after NameEditor is assigned, because GenerateCache looks up stored
-            // entries by the editor's current name.
+            // GenerateCache looks up stored entries by the original record's name, so a
+            // duplicate starts with the original's enhancements and spells.
             GenerateCache();
 
             // The visible list shows only cached entries at the level selected in the dropdown.
@@ -289,10 +296,9 @@ namespace SellaTro
             EnhancementCache.Clear();
             foreach (DS_ClassEnhancementsJSON.DS_ClassEnhancementsData _Class in CS_GlobalData.GlobalDataInstance.ClassEnhancementListData.ClassEnhancementsJSON.ClassEnhancementsData)
             {
-                // Cache entries are matched by the name currently in NameEditor. When duplicating,
-                // PopulateDisplay has already assigned the "(Copy)" name before calling this, so
-                // only entries stored under that new name are loaded.
-                if (_Class.Name == NameEditor.GetDBValue())
+                // Cache entries are matched by the original record's name, so a duplicate loads
+                // the entries stored under the class it was copied from.
+                if (_Class.Name == OriginalData.Name)
                 {
                     foreach (DS_ClassEnhancementsJSON.DS_ClassEnhancementsByLevel _EnhancementsAtLevels in _Class.ClassEnhancements)
                     {
@@ -311,7 +317,7 @@ namespace SellaTro
             SpellCache.Clear();
             foreach (DS_ClassSpellsJSON.DS_ClassSpellData _Class in CS_GlobalData.GlobalDataInstance.ClassSpellListData.ClassSpellsJSON.ClassSpellData)
             {
-                if (_Class.Name == NameEditor.GetDBValue())
+                if (_Class.Name == OriginalData.Name)
                 {
                     foreach (DS_ClassSpellsJSON.DS_ClassSpellsByLevel _SpellAtLevel in _Class.ClassSpells)
                     {
