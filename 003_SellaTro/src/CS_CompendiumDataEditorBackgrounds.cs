@@ -193,9 +193,9 @@ namespace SellaTro
 		internal override void RefreshSearch(String _GotoRecord)
         {
 	        // The name is captured before IncrementSearch, because IncrementSearch reselects the
-	        // first row. With no _GotoRecord, this reads the current selection's Name, so a
-	        // selection must exist.
-	        var returnRecord = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+	        // first row. With no _GotoRecord, this reads the current selection's Name, if a
+	        // selection exists.
+	        var returnRecord = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
 	        IncrementSearch(CurrentSearch);
 

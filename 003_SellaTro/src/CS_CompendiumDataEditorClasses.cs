@@ -191,8 +191,8 @@ namespace SellaTro
 		internal override void RefreshSearch(String _GotoRecord)
         {
 	        // The name is captured before IncrementSearch reselects the first row. With no
-	        // _GotoRecord, a current selection must exist.
-	        var returnRecord = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+	        // _GotoRecord, the current selection is used, if any.
+	        var returnRecord = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
 	        IncrementSearch(CurrentSearch);
 

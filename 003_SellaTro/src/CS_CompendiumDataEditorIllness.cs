@@ -189,9 +189,9 @@ namespace SellaTro
         internal override void RefreshSearch(string _GotoRecord)
         {
             // Captured before IncrementSearch, because that call reselects the first entry and
-            // would overwrite CurrentlySelectedItem. With an empty argument, a current selection
-            // must exist.
-            string gotrecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Category : _GotoRecord;
+            // would overwrite CurrentlySelectedItem. With an empty argument, the current selection
+            // is used, if any.
+            string gotrecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Category : _GotoRecord;
             IncrementSearch(CurrentSearch);
             // Reselects the earlier record if it survives the rebuilt filter. Otherwise the
             // display is cleared.

@@ -137,8 +137,8 @@ namespace SellaTro
         internal override void RefreshSearch(String _GotoRecord)
         {
             // The name is captured before IncrementSearch, because that call reselects the first
-            // row. With an empty _GotoRecord, an item must be selected or this throws.
-            var _SearchString = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            // row. With an empty _GotoRecord, the selected item's name is used, if any.
+            var _SearchString = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             IncrementSearch(CurrentSearch);
             if (!String.IsNullOrEmpty(_SearchString))
             {

@@ -142,8 +142,7 @@ namespace SellaTro
         /// </summary>
         internal override void RefreshSearch(string _GotoRecord)
         {
-            // With no record given, CurrentlySelectedItem must be non-null or this line throws.
-            string _RecordToFind = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            string _RecordToFind = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             IncrementSearch(CurrentSearch);
 
             if (string.IsNullOrEmpty(_RecordToFind) == false)

@@ -164,8 +164,8 @@ namespace SellaTro
 
         internal override void RefreshSearch(string _GotoRecord)
         {
-            // An empty _GotoRecord needs a current selection, because its Name is read here.
-            var _SearchName = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            // An empty _GotoRecord uses the current selection's Name, if anything is selected.
+            var _SearchName = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
             // The search is reapplied before the lookup so the record is found in the rebuilt
             // list.

@@ -168,8 +168,8 @@ namespace SellaTro
         internal override void RefreshSearch(string _GotoRecord)
         {
             // The target name is captured before IncrementSearch reselects the first row; with no
-            // argument this needs a selected sub class.
-            var SelectRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.SubClassName : _GotoRecord;
+            // argument this uses the selected sub class, if any.
+            var SelectRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.SubClassName : _GotoRecord;
             IncrementSearch(CurrentSearch);
             // Reapplies the previous selection only if it survives the re-run filter; otherwise
             // the display is cleared.

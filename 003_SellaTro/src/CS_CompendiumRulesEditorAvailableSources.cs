@@ -142,9 +142,9 @@ namespace SellaTro
 
         internal override void RefreshSearch(string _GotoRecord)
         {
-            // An empty argument keeps the current selection, which must not be null then. The name
+            // An empty argument keeps the current selection, if there is one. The name
             // is saved before IncrementSearch replaces TempList and moves the selection to row 0.
-            string GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            string GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             IncrementSearch(CurrentSearch);
             if (!string.IsNullOrEmpty(GotoRecord)) PeformSearch(GotoRecord);
         }

@@ -140,8 +140,8 @@ namespace SellaTro
         internal override void RefreshSearch(string _GotoRecord)
         {
             // The current name is saved before IncrementSearch resets the selection to row 0. An
-            // empty argument needs a non-null selection.
-            string GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            // empty argument uses the current selection, if any.
+            string GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             IncrementSearch(CurrentSearch);
             if (!string.IsNullOrEmpty(GotoRecord)) PeformSearch(GotoRecord);
         }

@@ -180,7 +180,7 @@ namespace SellaTro
 		/// </summary>
 		internal override void RefreshSearch(string _GotoRecord)
 		{
-			string _SearchString = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Detail : _GotoRecord;
+			string _SearchString = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Detail : _GotoRecord;
 
 			//PerformSearch
 			IncrementSearch(CurrentSearch);

@@ -202,7 +202,7 @@ namespace SellaTro
 		/// </summary>
 		internal override void RefreshSearch(string _GotoRecord)
 		{
-			string _SearchString = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+			string _SearchString = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
 			//PerformSearch
 			IncrementSearch(CurrentSearch);

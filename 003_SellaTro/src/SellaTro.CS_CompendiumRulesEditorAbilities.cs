@@ -148,7 +148,7 @@ namespace SellaTro
         /// </summary>
         internal override void RefreshSearch(string _GotoRecord)
         {
-            string _RecordToGoto = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            string _RecordToGoto = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
             IncrementSearch(CurrentSearch);
 
