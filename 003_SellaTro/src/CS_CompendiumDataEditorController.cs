@@ -156,6 +156,7 @@ namespace SellaTro
             if (!String.IsNullOrEmpty(_CurrentlySelected))
                 PeformSearch(_CurrentlySelected);
 
+            ChangeFilterButton.onClick.RemoveListener(ChangeFilter);
             ChangeFilterButton.onClick.AddListener(ChangeFilter);
 
             // Set the placeholder
@@ -163,10 +164,8 @@ namespace SellaTro
 
             // Select-all acts on the items the current editor has in view, which may be the
             // filtered list.
-            SelectAllInView.onClick.AddListener(() =>
-            {
-                SelectAllItemsInView();
-            });
+            SelectAllInView.onClick.RemoveListener(SelectAllItemsInView);
+            SelectAllInView.onClick.AddListener(SelectAllItemsInView);
         }
 
         /// <summary>

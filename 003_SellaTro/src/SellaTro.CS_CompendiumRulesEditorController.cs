@@ -114,7 +114,7 @@ namespace SellaTro
 
         /// <summary>
         /// Called after every editor switch, so each call adds another set of listeners to
-        /// SearchInput, ChangeFilterButton and SelectAllInView alongside the earlier ones.
+        /// SearchInput alongside the earlier ones; the button listeners are replaced.
         /// </summary>
         private void SetupScrollSelect(string _CurrentlySelected)
         {
@@ -129,13 +129,12 @@ namespace SellaTro
             // from the shown calls.
             if (!string.IsNullOrEmpty(_CurrentlySelected)) PeformSearch(_CurrentlySelected);
 
+            ChangeFilterButton.onClick.RemoveListener(ChangeFilter);
             ChangeFilterButton.onClick.AddListener(ChangeFilter);
 
             SearchPlaceholderText.text = "Filter by name...";
-            SelectAllInView.onClick.AddListener(() =>
-            {
-                SelectAllItemsInView();
-            });
+            SelectAllInView.onClick.RemoveListener(SelectAllItemsInView);
+            SelectAllInView.onClick.AddListener(SelectAllItemsInView);
         }
 
         // Update is called once per frame
