@@ -94,6 +94,7 @@ namespace SellaTro
             {
                 CompendiumEditorController.ScrollListView.mOnGetItemByIndex = onGetItemByIndexFunction;
                 CompendiumEditorController.ScrollListView.SetListItemCount(TempList.Count, false);
+                CompendiumEditorController.ScrollListView.RefreshAllShownItem();
             }
 
 
@@ -173,9 +174,9 @@ namespace SellaTro
 
         internal override void RefreshSearch(string _GotoRecord)
         {
-            // With no target this uses the current selection's name, so something must be selected
-            // at this point. The name is captured before IncrementSearch reselects the first row.
-            string CurrentSelectionName = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            // With no target this uses the current selection's name, if anything is selected.
+            // The name is captured before IncrementSearch reselects the first row.
+            string CurrentSelectionName = String.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
             // Rebuilds the list from live data so added, renamed or removed enhancements show up
             // under the same filter.
