@@ -185,7 +185,7 @@ namespace SellaTro
         internal override void RefreshSearch(string _GotoRecord)
         {
             // Get the current search string, if none supplied
-            string _LastSearched = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            string _LastSearched = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
             // Do the search, to refresh the data
             IncrementSearch(CurrentSearch);
