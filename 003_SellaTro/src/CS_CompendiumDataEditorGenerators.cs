@@ -307,7 +307,7 @@ namespace SellaTro
             }
 
             // Create the unity action to select the item
-            UnityAction _Event = () => { PeformSearch(_ItemData.Category); };
+            UnityAction _Event = () => { CurrentlySelectedItem = _ItemData; PopulateDataDisplay(); };
 
             // Create the bool event if applicable
             if (MultiSelect)
