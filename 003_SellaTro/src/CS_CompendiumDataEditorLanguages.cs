@@ -188,7 +188,7 @@ namespace SellaTro
             // If the string is valid we can use it to preform a secondary search to display. This is useful if you have already
             // searched once and selected a data item to change with the goal of restoring the searched list and going back to the
             // data element to evaluate, else no item gets selected
-            string gotrecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            string gotrecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             // gotrecord is read before this call, because IncrementSearch reselects the first
             // entry and overwrites CurrentlySelectedItem.
             IncrementSearch(CurrentSearch);
