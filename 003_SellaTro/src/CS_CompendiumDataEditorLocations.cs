@@ -155,7 +155,7 @@ namespace SellaTro {
         internal override void RefreshSearch(string _GotoRecord) {
             // Read the current name before IncrementSearch runs, because it reselects the first
             // row. An empty argument means "stay on the current item".
-            var GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            var GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             // Rebuilds the list with the last filter, then moves the selection back to the wanted
             // record if it is still listed.
             IncrementSearch(CurrentSearch);
