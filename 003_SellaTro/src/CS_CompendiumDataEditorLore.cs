@@ -153,7 +153,7 @@ namespace SellaTro {
         internal override void RefreshSearch(string _GotoRecord) {
             // Read the current category before IncrementSearch reselects the first row. An empty
             // argument keeps the current item.
-            var GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Category : _GotoRecord;
+            var GotoRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Category : _GotoRecord;
             IncrementSearch(CurrentSearch);
             if (!string.IsNullOrEmpty(GotoRecord)) PeformSearch(GotoRecord);
         }
