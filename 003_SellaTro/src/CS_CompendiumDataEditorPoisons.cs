@@ -165,7 +165,7 @@ namespace SellaTro
 		internal override void RefreshSearch(string _GotoRecord)
 		{
 			//If we have a last known selection we will refresh back to that record, if not then we just refresh what the current search is.
-			string _CurrentRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Category : _GotoRecord;
+			string _CurrentRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Category : _GotoRecord;
 
 			// Re-running the search selects row 0, so the saved record is looked up again
 			// afterwards to restore the previous selection.
