@@ -157,7 +157,7 @@ namespace SellaTro
 		internal override void RefreshSearch(string _GotoRecord)
 		{
 			//If we have a last known selection we will refresh back to that record, if not then we just refresh what the current search is.
-			string _CurrentRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+			string _CurrentRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
 			// This re-selects row 0, so the remembered record is searched again afterwards to
 			// restore it.
