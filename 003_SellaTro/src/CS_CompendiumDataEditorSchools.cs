@@ -139,8 +139,8 @@ namespace SellaTro
         /// </summary>
         internal override void RefreshSearch(string _GotoRecord)
         {
-            // With no record given, CurrentlySelectedItem must be non-null or this line throws.
-            string _RecordToFind = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            // With no record given and nothing selected, no record is reselected after the rebuild.
+            string _RecordToFind = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             IncrementSearch(CurrentSearch);
 
             if (string.IsNullOrEmpty(_RecordToFind) == false)
