@@ -171,9 +171,9 @@ namespace SellaTro
 
         internal override void RefreshSearch(string _GotoRecord)
         {
-            // With no record given, this reads CurrentlySelectedItem before it is reset, so a
-            // selection must exist when _GotoRecord is empty.
-            var _SearchName = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Category : _GotoRecord;
+            // With no record given, this reads CurrentlySelectedItem before it is reset; with no
+            // selection, the first row stays selected.
+            var _SearchName = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Category : _GotoRecord;
 
             // Reapplies the current search first so the target is looked up in the refreshed list.
             IncrementSearch(CurrentSearch);
@@ -298,7 +298,8 @@ namespace SellaTro
             // after scrolling.
             UnityAction _ChangeToItem = () =>
             {
-                PeformSearch(_ItemData.Category);
+                CurrentlySelectedItem = _ItemData;
+                PopulateDataDisplay();
             };
 
             if (MultiSelect)
