@@ -171,9 +171,9 @@ namespace SellaTro
         internal override void RefreshSearch(string _GotoRecord)
         {
             // The target name is captured before IncrementSearch, because that call reselects the
-            // first row and would lose the current selection; with no argument this needs a
-            // selected spell.
-            var SelectRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            // first row and would lose the current selection; with no argument and no selected
+            // spell the first row stays selected.
+            var SelectRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
             IncrementSearch(CurrentSearch);
             // Reapplies the previous selection only if it survives the re-run filter; otherwise
             // PeformSearch finds nothing and the display is cleared.
