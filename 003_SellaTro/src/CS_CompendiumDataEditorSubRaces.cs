@@ -69,6 +69,7 @@ namespace SellaTro {
             } else {
                 CompendiumEditorController.ScrollListView.mOnGetItemByIndex = onGetItemByIndexFunction;
                 CompendiumEditorController.ScrollListView.SetListItemCount(TempList.Count, false);
+                CompendiumEditorController.ScrollListView.RefreshAllShownItem();
             }
 
             // TempList always holds at least one entry here, so this branch always runs and the
@@ -133,7 +134,7 @@ namespace SellaTro {
         internal override void RefreshSearch(string _GotoRecord) {
             // The target is read before re-filtering, because IncrementSearch replaces the
             // selection with the first row.
-            var _RecordToUse = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            var _RecordToUse = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
             //MAKE SURE OUR LIST ITEM GETS UPDATED
             IncrementSearch(CurrentSearch);
