@@ -333,7 +333,7 @@ namespace SellaTro
 
             // Each rebinding captures this index's entry, replacing the handlers left from the
             // row's previous use.
-            UnityAction ButtonEvent = () => { PeformSearch(ItemData.Category); };
+            UnityAction ButtonEvent = () => { CurrentlySelectedItem = ItemData; PopulateDataDisplay(); };
 
             if (MultiSelect)
             {

@@ -256,7 +256,7 @@ namespace SellaTro {
 
             // The closure captures this row's entry. A reused row gets a new handler each time it
             // is bound.
-            UnityAction ShowEntityInfoEvent = delegate { PeformSearch(_ItemData.Category); };
+            UnityAction ShowEntityInfoEvent = delegate { CurrentlySelectedItem = _ItemData; PopulateDataDisplay(); };
             if (MultiSelect) {
                 UnityAction<bool> SelectItemsForMulti = delegate (bool x) {
                     PeformSearch(_ItemData.Category);

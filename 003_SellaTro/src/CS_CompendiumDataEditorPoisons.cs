@@ -315,7 +315,8 @@ namespace SellaTro
 			{
 				itemScript.SetItemData(_ItemData.Category, _Index, () =>
 				{
-					PeformSearch(_ItemData.Category);
+					CurrentlySelectedItem = _ItemData;
+					PopulateDataDisplay();
 				},
 				(x) =>
 				{
@@ -329,7 +330,8 @@ namespace SellaTro
 			else
 				itemScript.SetItemData(_ItemData.Category, _Index, () =>
 				{
-					PeformSearch(_ItemData.Category);
+					CurrentlySelectedItem = _ItemData;
+					PopulateDataDisplay();
 				});
 
 			return _ListItem;

@@ -129,7 +129,7 @@ namespace SellaTro {
         internal override void RefreshSearch(string _GotoRecord) {
             // The target is read before re-filtering, because IncrementSearch replaces the
             // selection with the first row.
-            var _RecordToUse = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Category : _GotoRecord;
+            var _RecordToUse = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Category : _GotoRecord;
 
             //MAKE SURE OUR LIST ITEM GETS UPDATED
             IncrementSearch(CurrentSearch);
@@ -231,7 +231,8 @@ namespace SellaTro {
             }
 
             UnityAction _PeformSearchFromListing = delegate {
-                PeformSearch(_ItemData.Category);
+                CurrentlySelectedItem = _ItemData;
+                PopulateDataDisplay();
             };
             if (MultiSelect) {
                 // Toggling also selects the entry, and only updates keys already present.
