@@ -170,7 +170,7 @@ namespace SellaTro
         /// </summary>
         internal override void RefreshSearch(string _GotoRecord)
         {
-            string RefreshRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem.Name : _GotoRecord;
+            string RefreshRecord = string.IsNullOrEmpty(_GotoRecord) ? CurrentlySelectedItem?.Name : _GotoRecord;
 
             IncrementSearch(CurrentSearch);
             if (!string.IsNullOrEmpty(RefreshRecord))
