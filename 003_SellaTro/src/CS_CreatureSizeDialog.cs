@@ -347,6 +347,7 @@ namespace SellaTro
             Description.ClearText();
 
             CurrentlySelectedItem = null;
+            ReturnValue = null;
         }
 
 
