@@ -25,7 +25,7 @@ namespace SellaTro {
         }
 
         static void DisplayError(string _Message, string _LogEntry, bool _DisplayPopUp, bool _PopUpAutoClose) {
-            UnityEngine.Debug.LogWarning(_Message);
+            UnityEngine.Debug.LogError(_Message);
             if (_DisplayPopUp && _PopUpAutoClose == false) {
                 CS_DialogModule.DialogController.DisplayInformationBox(_LogEntry, 0f);
             } else if (_DisplayPopUp && _PopUpAutoClose == true) {
