@@ -233,6 +233,7 @@ namespace SellaTro
 			else
 			{
 				ClearDisplay();
+				ReturnValue = null;
 			}
 		}
 		
