@@ -93,7 +93,7 @@ namespace SellaTro
                 }
                 else
                 {
-                    InputFieldImage.gameObject.SetActive(false);
+                    if (InputFieldImage != null) InputFieldImage.gameObject.SetActive(false);
                     // Start setting up the control
                     TextFieldRect.anchorMin = new Vector2(0f, 0f);
                     TextFieldRect.anchorMax = new Vector2(0f, 1f);
