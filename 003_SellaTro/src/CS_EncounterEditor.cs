@@ -789,16 +789,16 @@ namespace SellaTro
                         {
                             bool _LinkDuplicate = false;
                             // An entry linked to an existing item (Link > 0) is a duplicate when a
-                            // listed ID equals that link number. An unlinked entry (Link 0) is a
-                            // duplicate when a listed ID equals its name.
+                            // listed entry has that link number. Any entry is a duplicate when a
+                            // listed ID equals its name.
                             foreach (CS_ListScrollerItem item in _ListScroller.ListItemData)
                             {
-                                if ((_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Link > 0 && item.ItemData.ID == (_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Link.ToString())
+                                if ((_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Link > 0 && item.ItemData.Data is Data.DS_MonstersJSON.DS_MonsterLoot _ListedLoot && _ListedLoot.Link == (_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Link)
                                 {
                                     _LinkDuplicate = true;
                                     break;
                                 }
-                                else if ((_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Link == 0 && item.ItemData.ID == (_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Name)
+                                else if (item.ItemData.ID == (_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Name)
                                 {
                                     _LinkDuplicate = true;
                                     break;
@@ -808,9 +808,9 @@ namespace SellaTro
                             {
                                 _ItemData = _Return;
                                 Data.DS_MonstersJSON.DS_MonsterLoot _EditedData = (Data.DS_MonstersJSON.DS_MonsterLoot)(_ItemData.Data);
-                                // A new entry's ID is its Link as text. For an unlinked item that
-                                // ID is "0".
-                                _ItemData.ID = (_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Link.ToString();
+                                // A new entry's ID is its name, matching the IDs built in
+                                // OpenLootChangePanel.
+                                _ItemData.ID = (_Return.Data as Data.DS_MonstersJSON.DS_MonsterLoot).Name;
                                 _ItemData.Title = string.Format(_EditedData.SingleQty == 0 ? "{0}" : _EditedData.RandQty ? "{0}<pos=75%>{1}-{2}" : "{0}<pos=75%>{1}", _EditedData.Name, (_EditedData.RandQty ? _EditedData.MinQty : _EditedData.SingleQty), _EditedData.MaxQty);
                                 _ItemData.Value = _EditedData.SingleQty;
                                 _ListScroller.AddItem(_ItemData);

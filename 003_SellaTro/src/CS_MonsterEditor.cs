@@ -1177,23 +1177,21 @@ namespace SellaTro
 
 						foreach (var _Items in _ListScroller.ListItemData)
 						{
-							// A Link above 0 means the loot points to a catalogue item, and its
-							// number, as a string, is the row ID. Otherwise the Name is compared.
+							// A Link above 0 means the loot points to a catalogue item, and a
+							// listed entry with that link is a duplicate. The Name is compared
+							// with the row IDs in any case.
 							if (_Return.Data as DS_MonsterLoot != null && (_Return.Data as DS_MonsterLoot).Link > 0)
 							{
-								if (_Items.ItemData.ID == (_Return.Data as DS_MonsterLoot).Link.ToString())
+								if (_Items.ItemData.Data is DS_MonsterLoot _ListedLoot && _ListedLoot.Link == (_Return.Data as DS_MonsterLoot).Link)
 								{
 									Duplicate = true;
 									break;
 								}
 							}
-							else
+							if (_Items.ItemData.ID == (_Return.Data as DS_MonsterLoot).Name)
 							{
-								if (_Items.ItemData.ID == (_Return.Data as DS_MonsterLoot).Name)
-								{
-									Duplicate = true;
-									break;
-								}
+								Duplicate = true;
+								break;
 							}
 						}
 
@@ -1201,9 +1199,9 @@ namespace SellaTro
 						{
 							_ItemData = _Return;
 							DS_MonsterLoot _OriginalData = _ItemData.Data as DS_MonsterLoot;
-							// The ID is Link.ToString(), so unlinked loot gets the ID "0". Its
-							// name-based duplicate check compares the Name against existing IDs.
-							_ItemData.ID = (_Return.Data as DS_MonsterLoot).Link.ToString();
+							// The ID is the Name, matching the IDs built when the loot list is
+							// filled.
+							_ItemData.ID = (_Return.Data as DS_MonsterLoot).Name;
 							_ItemData.Title = string.Format(_OriginalData.SingleQty == 0 ? "{0}" : _OriginalData.RandQty ? "{0}<pos=75%>{1}-{2}" : "{0}<pos=75%>{1}", _OriginalData.Name, _OriginalData.RandQty ? _OriginalData.MinQty : _OriginalData.SingleQty, _OriginalData.MaxQty);//set the display text
 							_ItemData.Value = _OriginalData.SingleQty;
 							_ListScroller.AddItem(_ItemData);
