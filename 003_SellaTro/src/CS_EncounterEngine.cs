@@ -2443,7 +2443,8 @@ namespace SellaTro
             }
             else
             {
-                _ExperienceElementGameObject.IsBeingUpdated = true;
+                if (_ExperienceElementGameObject != null)
+                    _ExperienceElementGameObject.IsBeingUpdated = true;
                 _ExperienceElementData.Options = CalculateExperience(_ExperienceElementData);
 
                 //Display
@@ -2452,7 +2453,8 @@ namespace SellaTro
 
                 //Save
                 BC_CampaignPlayerElement.IsDirty = true;
-                _ExperienceElementGameObject.IsBeingUpdated = false;
+                if (_ExperienceElementGameObject != null)
+                    _ExperienceElementGameObject.IsBeingUpdated = false;
             }
         }
 
@@ -2518,7 +2520,8 @@ namespace SellaTro
             else
             {
                 //Update
-                _LootElementGameObject.IsBeingUpdated = true;
+                if (_LootElementGameObject != null)
+                    _LootElementGameObject.IsBeingUpdated = true;
 
                 //Find the loot array in the campaign
                 DS_CampaignLootJSON.DS_CampaignLootData _EncounterLootData = null;
@@ -2558,7 +2561,8 @@ namespace SellaTro
 
                 //Save
                 BC_CampaignPlayerElement.IsDirty = true;
-                _LootElementGameObject.IsBeingUpdated = false;
+                if (_LootElementGameObject != null)
+                    _LootElementGameObject.IsBeingUpdated = false;
             }
         }
 
@@ -2795,7 +2799,7 @@ namespace SellaTro
                         }
                         else
                         {
-                            _ItemQty = _MonsterLoot.SingleQty;
+                            _ItemQty = _MonsterLoot.SingleQty * _Qty;
                         }
 
                         //Add a temp item 
@@ -2876,7 +2880,7 @@ namespace SellaTro
                         }
                         else
                         {
-                            _ItemQty = _MonsterLoot.SingleQty;
+                            _ItemQty = _MonsterLoot.SingleQty * _Qty;
                         }
 
                         //Add to temp array
