@@ -436,6 +436,7 @@ namespace SellaTro
                 // A new record is added to the in-memory list before SaveJSON, so the save
                 // includes it.
                 CS_GlobalData.GlobalDataInstance.EnhancementListData.EnhancementsJSON.EnhancementsData.Add(lRecord);
+                CS_GlobalData.GlobalDataInstance.ClassEnhancementListData.RebuildClassEnhancements();
                 CS_GlobalData.GlobalDataInstance.EnhancementListData.SaveJSON();
                 CS_GlobalData.GlobalDataInstance.ClassEnhancementListData.SaveJSON();
             }
