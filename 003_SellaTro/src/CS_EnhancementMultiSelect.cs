@@ -193,10 +193,11 @@ namespace SellaTro
         private void PopulateScrollSelect()
         {
             //Gets the temporary values for this class and level
+            ClassEnhancementsByLevel = null;
             foreach (DS_ClassEnhancementsData _ClassEnhancement in CS_GlobalData.GlobalDataInstance.ClassEnhancementListData.ClassEnhancementsJSON.ClassEnhancementsData)
             {
                 // Only the first class whose name matches is used, and within it the first level
-                // entry that matches. If nothing matches, the field keeps its previous value.
+                // entry that matches. If nothing matches, the field stays null and the list is empty.
                 if (_ClassEnhancement.Name == FilterClass)
                 {
                     foreach (DS_ClassEnhancementsByLevel _ClassByLevel in _ClassEnhancement.ClassEnhancements)
@@ -214,7 +215,11 @@ namespace SellaTro
 
             // A sub-race only filters when a race is also given. With a race but no sub-race, only
             // enhancements with no sub-race requirement are shown.
-            if (string.IsNullOrEmpty(FilterRace) == false && string.IsNullOrEmpty(FilterSubRace) == false)
+            if (ClassEnhancementsByLevel == null)
+            {
+                TempList = new List<DS_EnhancementsData>();
+            }
+            else if (string.IsNullOrEmpty(FilterRace) == false && string.IsNullOrEmpty(FilterSubRace) == false)
             {
                 TempList = CS_GlobalData.GlobalDataInstance.EnhancementListData.EnhancementsJSON.EnhancementsData.Where(_Enhancement =>
                                 ClassEnhancementsByLevel.EnhancementDetails.Any(_ClassEnhancements =>
@@ -256,7 +261,7 @@ namespace SellaTro
             //Populate the list
             if (string.IsNullOrEmpty(_InputSearch))
             {
-                if (FilterRace != null && FilterSubRace != null)
+                if (string.IsNullOrEmpty(FilterRace) == false && string.IsNullOrEmpty(FilterSubRace) == false)
                 {
                     TempList = CS_GlobalData.GlobalDataInstance.EnhancementListData.EnhancementsJSON.EnhancementsData.Where(_Enhancement =>
                         ClassEnhancementsByLevel.EnhancementDetails.Any(_ClassEnhancements =>
@@ -265,7 +270,7 @@ namespace SellaTro
                         _Enhancement.SubRaceRequirements == FilterSubRace &&
                         _Enhancement.EnhancementType == FilterType).ToList();
                 }
-                else if (FilterRace != null)
+                else if (string.IsNullOrEmpty(FilterRace) == false)
                 {
                     TempList = CS_GlobalData.GlobalDataInstance.EnhancementListData.EnhancementsJSON.EnhancementsData.Where(_Enhancement =>
                         ClassEnhancementsByLevel.EnhancementDetails.Any(_ClassEnhancements =>
@@ -284,7 +289,7 @@ namespace SellaTro
             }
             else
             {
-                if (FilterRace != null && FilterSubRace != null)
+                if (string.IsNullOrEmpty(FilterRace) == false && string.IsNullOrEmpty(FilterSubRace) == false)
                 {
                     TempList = CS_GlobalData.GlobalDataInstance.EnhancementListData.EnhancementsJSON.EnhancementsData.Where(_Enhancement =>
                         ClassEnhancementsByLevel.EnhancementDetails.Any(_ClassEnhancements =>
@@ -294,7 +299,7 @@ namespace SellaTro
                         _Enhancement.EnhancementType == FilterType &&
                         _Enhancement.Name.ContainsIgnoreCase(_InputSearch)).ToList();
                 }
-                else if (FilterRace != null)
+                else if (string.IsNullOrEmpty(FilterRace) == false)
                 {
                     TempList = CS_GlobalData.GlobalDataInstance.EnhancementListData.EnhancementsJSON.EnhancementsData.Where(_Enhancement =>
                         ClassEnhancementsByLevel.EnhancementDetails.Any(_ClassEnhancements =>
