@@ -275,33 +275,33 @@ namespace SellaTro
 					Data = _SkillList
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditSkill(y.ItemData, SkillsScrollList, "Skill", "Skills", true); });
-			// This is an inner Join on Link against damage-type Abbr. A link with no matching
+			// This is an inner Join on Link against damage-type Lookup. A link with no matching
 			// damage type does not appear, and is not written back on save.
 			ImmunitiesScrollList.GenerateListView(OriginalData.ImmuneData.Join(
-				CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DamageTypes, _ImmunitiesList => _ImmunitiesList.Link, _ImmunityLookup => _ImmunityLookup.Abbr,
+				CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DamageTypes, _ImmunitiesList => _ImmunitiesList.Link, _ImmunityLookup => _ImmunityLookup.Lookup,
 				(_ImmunitiesList, _ImmunityLookup) => new GenericMultiSelect()
 				{
-					ID = _ImmunityLookup.Abbr,
+					ID = _ImmunityLookup.Lookup,
 					Title = _ImmunityLookup.Name,
 					Description = _ImmunityLookup.Description,
 					Data = _ImmunitiesList
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditDamage(y.ItemData, ImmunitiesScrollList, "Immunity", "Immunities", false); });
 			ResistancesScrollList.GenerateListView(OriginalData.ResistData.Join(
-				CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DamageTypes, _ResistancesList => _ResistancesList.Link, _ResistanceLookup => _ResistanceLookup.Abbr,
+				CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DamageTypes, _ResistancesList => _ResistancesList.Link, _ResistanceLookup => _ResistanceLookup.Lookup,
 				(_ResistancesList, _ResistanceLookup) => new GenericMultiSelect()
 				{
-					ID = _ResistanceLookup.Abbr,
+					ID = _ResistanceLookup.Lookup,
 					Title = _ResistanceLookup.Name,
 					Description = _ResistanceLookup.Description,
 					Data = _ResistancesList
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditDamage(y.ItemData, ResistancesScrollList, "Resistance", "Resistances", false); });
 			VulnerabilitiesScrollList.GenerateListView(OriginalData.VulnerableData.Join(
-				CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DamageTypes, _VulnerabilitiesList => _VulnerabilitiesList.Link, _VulnerabilityLookup => _VulnerabilityLookup.Abbr,
+				CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.DamageTypes, _VulnerabilitiesList => _VulnerabilitiesList.Link, _VulnerabilityLookup => _VulnerabilityLookup.Lookup,
 				(_VulnerabilitiesList, _VulnerabilityLookup) => new GenericMultiSelect()
 				{
-					ID = _VulnerabilityLookup.Abbr,
+					ID = _VulnerabilityLookup.Lookup,
 					Title = _VulnerabilityLookup.Name,
 					Description = _VulnerabilityLookup.Description,
 					Data = _VulnerabilitiesList
