@@ -74,6 +74,7 @@ namespace SellaTro
 
             // The value dialog limits input to 0..500 and starts at the current value. The field
             // changes only when the user confirms with OK.
+            ModValueEditor.InputFieldButton.onClick.RemoveAllListeners();
             ModValueEditor.InputFieldButton.onClick.AddListener(() => {
                     ModalPanelDetails<UnityEngine.Events.UnityAction<int>> YesNoDetails = 
                         new ModalPanelDetails<UnityEngine.Events.UnityAction<int>>("", "Change the modifier value?<br>New Modifier Value: {0}");
@@ -107,6 +108,7 @@ namespace SellaTro
                 );
 
             // Uses the same 0..500 range and OK-only update as the modifier value editor.
+            ModAbilitySkillToAddMaxEditor.InputFieldButton.onClick.RemoveAllListeners();
             ModAbilitySkillToAddMaxEditor.InputFieldButton.onClick.AddListener(() => {
                     ModalPanelDetails<UnityEngine.Events.UnityAction<int>> YesNoDetails = 
                         new ModalPanelDetails<UnityEngine.Events.UnityAction<int>>("", "Change the maximum mod value to add?<br>New Max Mod Value: {0}");
