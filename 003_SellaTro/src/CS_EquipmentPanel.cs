@@ -495,7 +495,14 @@ namespace SellaTro
                         {
                             // This removes by position, so SpecialIndex must still match the
                             // entry's place in Storage when Remove is clicked.
-                            CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.Storage.RemoveAt(CharacterItemLookup.SpecialIndex);
+                            int _RemovedIndex = CharacterItemLookup.SpecialIndex;
+                            CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.Storage.RemoveAt(_RemovedIndex);
+                            // Later entries move down one place, so their items' indexes follow.
+                            foreach (DS_CharacterSingleJSON.DS_StorageData _Storage in CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.Storage)
+                                if (_Storage.StorageItems != null)
+                                    foreach (DS_CharacterSingleJSON.DS_StorageItemData _Item in _Storage.StorageItems)
+                                        if (_Item.SpecialIndex > _RemovedIndex)
+                                            _Item.SpecialIndex--;
                             CharacterItemLookup.IsEquiped = false;
                             CharacterItemLookup.SpecialIndex = -1;
                         }
@@ -651,8 +658,8 @@ namespace SellaTro
                 });
             }
 
-            // The picker starts at the current buff, and its bounds run from 0 to int.MaxValue.
-            CS_DialogModule.DialogController.GetQuickIntAdv(_Details, _MinRange ? RangeMinBuff : RangeMaxBuff, 0, int.MaxValue);
+            // The picker starts at the current buff, and its bounds run from -int.MaxValue to int.MaxValue.
+            CS_DialogModule.DialogController.GetQuickIntAdv(_Details, _MinRange ? RangeMinBuff : RangeMaxBuff, -int.MaxValue, int.MaxValue);
         }
 
         /// <summary>
