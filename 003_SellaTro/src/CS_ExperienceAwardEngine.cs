@@ -699,6 +699,8 @@ namespace SellaTro
 
 			foreach (XPDistributionData _Player in TempList) {
 				CS_DebugModule.Debug(string.Format("XP: {0:n0} XP Awarded to {1}", _Player.XPAwarded, _Player.CharacterName), false, false);
+				if (MilestoneLevelUp != -1 && _Player.XPAwarded == 0)
+					continue;
 				if (_Player.IsNPC) {
 					// NPC Update
 					yield return CS_GlobalData.GlobalDataInstance.LoadNPCData(_Player.CharacterID, _Player.CharacterName);
@@ -888,6 +890,8 @@ namespace SellaTro
 					// Update in case it has changed over to a different connected player
 					_XPData.CharacterImage = _NewConnectedPlayer.CharacterImage;
 					_XPData.CharacterName = _NewConnectedPlayer.CharacterSheet.CharacterName;
+					_XPData.CharacterID = _NewConnectedPlayer.CharacterSheet.CharacterID;
+					_XPData.CharacterXP = _NewConnectedPlayer.CharacterSheet.PersonalDetails.Experience;
 					_XPData.ConnectedPlayerData = _NewConnectedPlayer;
 					break;
 				}
