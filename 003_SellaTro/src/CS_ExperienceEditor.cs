@@ -94,10 +94,11 @@ public class CS_ExperienceEditor : BC_CampaignEditor
          DCBasedXPText.text = string.Format("{0} DC<br><size=14>Based Experience</size>", CurrentDCName);
 
       // Setting isOn here fires the toggle listener added above, which overwrites XPAmountInput
-      // and ButtonNameInput; the level is written after, so it survives.
+      // and ButtonNameInput; the title and level are written after, so they survive.
       if (CS_CampaignPlayerFunctions.GetOption(AllOptions, "MILESTONE:", ref _TempOption))
       {
          AllowMilestoneToggle.isOn = true;
+         ButtonNameInput.text = ElementData.Title;
          XPMilestoneLevel.text = _TempOption == "0" ? "" : _TempOption;
       }
       else
@@ -148,6 +149,8 @@ public class CS_ExperienceEditor : BC_CampaignEditor
          "Choose DC",
          (SellaTro.Data.DS_RulesReferencesJSON.DS_RulesReferenceBasicNameDescAbbrWithIntLookupDataWithInt x) =>
          {
+            // A search that matched nothing hands back null, and then nothing changes.
+            if (x == null) return;
             // Choosing a DC fills the amount with that DC's number and records its name.
             DCBasedXPText.text = string.Format("{0} DC<br><size=14>Based Experience</size>", x.Name);
             CurrentDCName = x.Name;
