@@ -110,6 +110,7 @@ namespace SellaTro
             // The caller's field object is kept and overwritten in place when a button is pressed,
             // so the caller sees the edits even without using the action's argument.
             _OutputField = _InputField;
+            DescriptionTextBox.text = _OutputField.Description;
 
             FieldNameTextBox.contentType = _ContentType;
             FieldNameTextBox.onFocusSelectAll = _AutoSelectAll;
