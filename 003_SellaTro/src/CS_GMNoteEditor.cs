@@ -96,7 +96,8 @@ public class CS_GMNoteEditor : BC_CampaignEditor
             ));
          // Picking a bundle item removes this element's local image files, as the bundle image
          // replaces them.
-         CS_UtilitiesModule.UtilitiesModuleInstance.RemoveElementFiles(ElementData.ElementID);
+         if (BundleDropDown.DropDownField.value > 0 && BundleItemDropDown.DropDownField.value > 0)
+            CS_UtilitiesModule.UtilitiesModuleInstance.RemoveElementFiles(ElementData.ElementID);
       });
 
       //Handling for manually changing the icon button
