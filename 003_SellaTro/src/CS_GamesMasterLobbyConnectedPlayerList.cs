@@ -252,7 +252,7 @@ namespace SellaTro
         {
             // Clears the local copy before leaving the scene, so no stale rows survive the
             // disconnect.
-            ConnectedPlayers.Clear();
+            ConnectedPlayers?.Clear();
             CS_GlobalNetworking.YouHaveBeenDisconnected("SC__MainMenu", null);
         }
 
