@@ -124,7 +124,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
             //  Genders   DS_RulesReferenceJSON.DS_RulesReferenceBasicNameDescAbbrWithStrLookupData
             ModalPanelDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>> _ModalPanelDetails = new ModalPanelDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Gender Selection", "Genders");
             _ModalPanelDetails.Button1Details = new EventButtonDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Close", x => { });
-            _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Choose Gender", x => { Gender.AssignValues(x.Name, x.Abbr); });
+            _ModalPanelDetails.Button2Details = new EventButtonDetails<UnityAction<DS_RulesReferenceBasicNameDescAbbrWithStrLookupData>>("Choose Gender", x => { if (x != null) Gender.AssignValues(x.Name, x.Abbr); });
             CS_DialogGameModule.DialogController.GenderBuilderDialog(_ModalPanelDetails, false, Gender.GetDisplayText());
         });
 

@@ -168,6 +168,7 @@ namespace SellaTro
             else
             {
                 ClearDisplay();
+                ReturnValue = null;
             }
         }
 
