@@ -14,10 +14,10 @@ namespace SellaTro
     {
         public static void ResetTransformation(this Transform _ThisTransform)
         {
-            // Position is set in world space, while rotation and scale are set in local space.
-            // Under a parent, this places the object at the world origin, not at the parent's
+            // Position, rotation and scale are all set in local space.
+            // Under a parent, this places the object at the parent's
             // origin.
-            _ThisTransform.position = Vector3.zero;
+            _ThisTransform.localPosition = Vector3.zero;
             _ThisTransform.localRotation = Quaternion.identity;
             _ThisTransform.localScale = new Vector3(1, 1, 1);
         }
