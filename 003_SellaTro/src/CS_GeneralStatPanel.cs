@@ -388,11 +388,11 @@ namespace SellaTro
                 RemoveFromStack(GlobalDataInstance.ActiveCharacterNPCSingle.StackData, GlobalDataInstance.CharacterSheetList, ENUM_StackType.Inspiration);
 
             // send message to the server - character or player character
-            if (CharacterSheetMode == ENUM_CharacterSheetMode.Character)
+            if (CharacterSheetMode == ENUM_CharacterSheetMode.Character || CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerCharacter)
                 if (CS_ServerCharacterFunctions.ServerCharacterFunctionsInstance != null)
                     if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count > 0)
                     {
-                        // The message is sent only in Character mode, when the server functions
+                        // The message is sent only in Character or CampaignPlayerCharacter mode, when the server functions
                         // instance exists and at least one player is connected. Otherwise the
                         // change stays local.
                         CS_ConnectedInstructionData _ConnectedData = new CS_ConnectedInstructionData();
@@ -432,7 +432,7 @@ namespace SellaTro
                 RemoveFromStack(GlobalDataInstance.ActiveCharacterNPCSingle.StackData, GlobalDataInstance.CharacterSheetList, ENUM_StackType.ACChange);
 
             // send message to the server - character or player character
-            if (CharacterSheetMode == ENUM_CharacterSheetMode.Character)
+            if (CharacterSheetMode == ENUM_CharacterSheetMode.Character || CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerCharacter)
                 if (CS_ServerCharacterFunctions.ServerCharacterFunctionsInstance != null)
                     if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count > 0)
                     {
@@ -472,7 +472,7 @@ namespace SellaTro
                 RemoveFromStack(GlobalDataInstance.ActiveCharacterNPCSingle.StackData, GlobalDataInstance.CharacterSheetList, ENUM_StackType.Initiative);
 
             // send message to the server - character or player character
-            if (CharacterSheetMode == ENUM_CharacterSheetMode.Character)
+            if (CharacterSheetMode == ENUM_CharacterSheetMode.Character || CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerCharacter)
                 if (CS_ServerCharacterFunctions.ServerCharacterFunctionsInstance != null)
                     if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count > 0)
                     {
