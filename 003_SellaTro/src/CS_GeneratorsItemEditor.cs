@@ -113,9 +113,10 @@ namespace SellaTro {
 		private bool ValidateData() {
 			bool retVal = true;
 
-			// Only the name is checked, so for PlaceDescription, where the name field is disabled
-			// and left empty, saving always fails this check.
-			if (string.IsNullOrEmpty(NameEditor.GetDBValue())) {
+			// PlaceDescription keeps its text only in the description field, so that field is
+			// checked for it instead of the name.
+			CS_EditWithButton checkedEditor = (CategoryType == CS_GlobalCollections.ENUM_GeneratorType.PlaceDescription) ? DescriptionEditor : NameEditor;
+			if (string.IsNullOrEmpty(checkedEditor.GetDBValue())) {
 				return false;
 			}
 
