@@ -349,7 +349,8 @@ namespace SellaTro
 
             UnityAction ClickAction = () =>
             {
-                PeformSearch(itemData.Title);
+                CurrentlySelectedItem = itemData;
+                PopulateGameSetDisplay();
             };
 
             if (MultiSelect)
