@@ -251,11 +251,14 @@ namespace SellaTro
                 if (TurntableMusic3.isAudioPlaying) StopTurntableWithFade(ref Music3Tween, TurntableMusic3, _FadeTime);
                 if (TurntableMusic4.isAudioPlaying) StopTurntableWithFade(ref Music4Tween, TurntableMusic4, _FadeTime);
 
-                // Only turntable 1 is considered here, and only if it is not playing, which is
-                // rare because its fade-out above was only just started. When it does start, the
-                // fade-in is delayed by the fade time plus half a second, so with the default 2
-                // second fade the new track rises from 2.5 seconds to 4.5 seconds.
+                // The new track goes on the first turntable that was idle to begin with, as in the
+                // cross fade mode. Its fade-in is delayed by the fade time plus half a second, so
+                // with the default 2 second fade the new track rises from 2.5 seconds to 4.5 seconds.
                 if (!TurntableMusic1.isAudioPlaying) StartTurntableWithFade(ref Music1Tween, _Clip, _ClipFileName, TurntableMusic1, _FadeTime, _Loop, _Volume, _FadeTime + 0.5f);
+                else if (!TurntableMusic2.isAudioPlaying) StartTurntableWithFade(ref Music2Tween, _Clip, _ClipFileName, TurntableMusic2, _FadeTime, _Loop, _Volume, _FadeTime + 0.5f);
+                else if (!TurntableMusic3.isAudioPlaying) StartTurntableWithFade(ref Music3Tween, _Clip, _ClipFileName, TurntableMusic3, _FadeTime, _Loop, _Volume, _FadeTime + 0.5f);
+                else if (!TurntableMusic4.isAudioPlaying) StartTurntableWithFade(ref Music4Tween, _Clip, _ClipFileName, TurntableMusic4, _FadeTime, _Loop, _Volume, _FadeTime + 0.5f);
+                else StartTurntableWithFade(ref Music1Tween, _Clip, _ClipFileName, TurntableMusic1, _FadeTime, _Loop, _Volume, _FadeTime + 0.5f);
             }
 
             //Any other mode, fade out the music if it is playing, otherwise set the new song and fade it in
