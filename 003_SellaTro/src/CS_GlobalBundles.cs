@@ -129,7 +129,7 @@ namespace SellaTro
             }
 
             //IF ONLINE FAILED, LOAD CACHED VERSION
-            if (!_IsLoaded || !_TryRemote)
+            if (!_IsLoaded)
             {
                 _URL = String.Format("{0}{1}", CS_GlobalConst.__BUNDLE_ROOT__, _PackIndexItem.ID);
                 // This only reads from the cache, so a version that was never downloaded ends here
@@ -189,7 +189,11 @@ namespace SellaTro
                     CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.LookupBundleID.Add(_PackIndexItem.ID, CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.BundleData.Count - 1);
                     // Dictionary keys cannot be null, so a pack with no FolderID is filed under a
                     // fixed placeholder key.
-                    CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.LookupFolderID.Add(_PackIndexItem.FolderID == null ? "____FRESH____" : _PackIndexItem.FolderID, CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.BundleData.Count - 1);
+                    String _FolderKey = _PackIndexItem.FolderID == null ? "____FRESH____" : _PackIndexItem.FolderID;
+                    if (!CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.LookupFolderID.ContainsKey(_FolderKey))
+                    {
+                        CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.LookupFolderID.Add(_FolderKey, CS_GlobalData.GlobalDataInstance.BundlesData.BundlesJSON.BundleData.Count - 1);
+                    }
                 }
                 else
                 {
@@ -210,7 +214,10 @@ namespace SellaTro
                 // reused rather than added twice.
                 if (LoadedAssetBundles.TryGetValue(_PackIndexItem.ID, out _AssetBundleReference))
                 {
-                    _AssetBundleReference.LoadedAssetBundle = _AssetBundle;
+                    if (_AssetBundle != null)
+                    {
+                        _AssetBundleReference.LoadedAssetBundle = _AssetBundle;
+                    }
                     _AssetBundleReference.IsLoaded = true;
                 }
                 else

@@ -25,8 +25,9 @@ namespace SellaTro.Data
 
 		#region Lookup Functions
 		/// <summary>
-		/// Both lookups ignore case, so IDs differing only in case count as duplicates and make Add
-		/// throw. An entry with a null BundleID or FolderID is left out of that lookup only.
+		/// Both lookups ignore case, so IDs differing only in case count as duplicates. A duplicate
+		/// BundleID makes Add throw; a duplicate FolderID keeps the first entry. An entry with a
+		/// null BundleID or FolderID is left out of that lookup only.
 		/// </summary>
 		public void RebuildLookup ()
 		{
@@ -41,7 +42,7 @@ namespace SellaTro.Data
 			else LookupFolderID.Clear();
 			for (int i = 0; i < BundleData.Count; i++)
 			{
-				if (BundleData [i].FolderID != null) LookupFolderID.Add (BundleData [i].FolderID, i);
+				if (BundleData [i].FolderID != null && !LookupFolderID.ContainsKey (BundleData [i].FolderID)) LookupFolderID.Add (BundleData [i].FolderID, i);
 			}
 		}
 		#endregion
