@@ -31,6 +31,7 @@ namespace SellaTro
             else if (GlobalCanvasInstance != this)
             {
                 Destroy(gameObject);
+                return;
             }
 
             // Keeps the canvas alive across scene loads, so the overlay and dice tray persist.
