@@ -451,11 +451,11 @@ namespace SellaTro {
 
             CS_GlobalControllers.CharacterSheetMode = CS_GlobalCollections.ENUM_CharacterSheetMode.Character;
 
-            // This lookup skips the LoadedAssetBundles.ContainsKey check used for game sets and
-            // campaigns, so the indexer throws if the bundle is listed but not loaded.
+            // This lookup uses the same LoadedAssetBundles.ContainsKey check as game sets and
+            // campaigns, so a bundle that is listed but not loaded falls back to a null reference.
             string _LookupID = BundlesData.BundlesJSON.LookupFolderID.ContainsKey(GameStatesData.GameStatesJSON.CurrentGameSetID) ? BundlesData.BundlesJSON.BundleData[BundlesData.BundlesJSON.LookupFolderID[GameStatesData.GameStatesJSON.CurrentGameSetID]].BundleID : "";
             Coroutine _LoadCharacterData;
-            if (!string.IsNullOrEmpty(_LookupID)) {
+            if (!string.IsNullOrEmpty(_LookupID) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_LookupID)) {
                 _LoadCharacterData = StartCoroutine(CheckAndReloadAssetFromBundle(ResourceCharacterFiles, CS_GlobalBundles.LoadedAssetBundles[_LookupID], false));
             } else {
                 _LoadCharacterData = StartCoroutine(CheckAndReloadAssetFromBundle(ResourceCharacterFiles, null, false));
@@ -577,7 +577,7 @@ namespace SellaTro {
 
             string _LookupID = BundlesData.BundlesJSON.LookupFolderID.ContainsKey(GameStatesData.GameStatesJSON.CurrentCampaignID) ? BundlesData.BundlesJSON.BundleData[BundlesData.BundlesJSON.LookupFolderID[GameStatesData.GameStatesJSON.CurrentCampaignID]].BundleID : "";
             Coroutine _LoadAreaElementsData;
-            if (!string.IsNullOrEmpty(_LookupID))
+            if (!string.IsNullOrEmpty(_LookupID) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_LookupID))
             {
                 _LoadAreaElementsData = StartCoroutine(CheckAndReloadAssetFromBundle(ResourceCampaignAreaElementFiles, CS_GlobalBundles.LoadedAssetBundles[_LookupID], false));
             }
@@ -628,7 +628,7 @@ namespace SellaTro {
 
             string _LookupID = BundlesData.BundlesJSON.LookupFolderID.ContainsKey(GameStatesData.GameStatesJSON.CurrentCampaignID) ? BundlesData.BundlesJSON.BundleData[BundlesData.BundlesJSON.LookupFolderID[GameStatesData.GameStatesJSON.CurrentCampaignID]].BundleID : "";
             Coroutine _LoadNPCData;
-            if (!string.IsNullOrEmpty(_LookupID))
+            if (!string.IsNullOrEmpty(_LookupID) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_LookupID))
             {
                 _LoadNPCData = StartCoroutine(CheckAndReloadAssetFromBundle(ResourceNPCFiles, CS_GlobalBundles.LoadedAssetBundles[_LookupID], false));
             }
