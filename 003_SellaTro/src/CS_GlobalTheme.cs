@@ -191,7 +191,7 @@ namespace SellaTro
                 Description = "Default UGM Fantasy Default Theme",
 
                 CanRemove = true,
-                BundleTheme = true,
+                BundleTheme = false,
 
                 ThemeDetails = new ThemeDetails
                 {
@@ -272,7 +272,7 @@ namespace SellaTro
                 if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_BundleID) && CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle == null)
                     yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.JustLoadTheAssetBundle(_BundleID);
 
-                if (CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle != null)
+                if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_BundleID) && CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle != null)
                 {
                     AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle.LoadAssetAsync<TextAsset>(_BundleFilename);
 
@@ -299,7 +299,7 @@ namespace SellaTro
                 if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_BundleID) && CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle == null)
                     yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.JustLoadTheAssetBundle(_BundleID);
 
-                if (CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle != null)
+                if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_BundleID) && CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle != null)
                 {
                     AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[_BundleID].LoadedAssetBundle.LoadAssetAsync<Sprite>(_BundleFilename);
 
@@ -350,7 +350,7 @@ namespace SellaTro
             }
             else if (!string.IsNullOrEmpty(CurrentTheme.FolderID) && CurrentTheme.BundleTheme)
             {
-                yield return GetBundleImage(CurrentTheme.FolderID, "SS_Doors",
+                yield return GetBundleImage(CurrentTheme.FolderID, "SplashScreen",
                                                                         new UnityAction<Sprite>(_ReturnJson =>
                                                                         {
                                                                             Texture2D _Return = _ReturnJson.texture;
@@ -371,15 +371,14 @@ namespace SellaTro
 
             bool _FoundEnd = false;
 
-            // The loop stops at one less than the column count, so with 4 columns only columns 0
-            // to 2 are visited.
-            for (int _Col = 0; _Col < _Columns - 1; _Col++)
+            // The loop visits every column, so with 4 columns columns 0 to 3 are visited.
+            for (int _Col = 0; _Col < _Columns; _Col++)
             {
-                for (int _Row = 0; _Row < _Rows - 1; _Row++)
+                for (int _Row = 0; _Row < _Rows; _Row++)
                 {
                     // Each cell is the texture size split by the grid; for a 1024 by 512 sheet
                     // with 4 columns and 2 rows a cell is 256 by 256.
-                    Sprite _Sprite = Sprite.Create(_Texture, new Rect((_Texture.width / _Columns) * 0, (_Texture.height / _Rows) * 0, _Texture.width / _Columns, _Texture.height / _Rows), new Vector2(0.5f, 0.5f), 100);
+                    Sprite _Sprite = Sprite.Create(_Texture, new Rect((_Texture.width / _Columns) * _Col, (_Texture.height / _Rows) * _Row, _Texture.width / _Columns, _Texture.height / _Rows), new Vector2(0.5f, 0.5f), 100);
 
                     if (_Sprite.texture == null || _Sprite.texture.IsEmpty())
                     {
@@ -415,9 +414,9 @@ namespace SellaTro
 
                 ThemeImages.DoorSprites = new Sprite[_NumberOfSprites];
 
-                for (int _Col = 0; _Col < _Columns - 1; _Col++)
+                for (int _Col = 0; _Col < _Columns; _Col++)
                 {
-                    for (int _Row = 0; _Row < _Rows - 1; _Row++)
+                    for (int _Row = 0; _Row < _Rows; _Row++)
                     {
                         ThemeImages.DoorSprites[_NumberOfNeededSprites] = Sprite.Create(_Texture, new Rect(_Col * _Width, _Row * _Height, _Width, _Height), new Vector2(0.5f, 0.5f), 100);
                         _NumberOfNeededSprites++;
