@@ -42,7 +42,7 @@ namespace SellaTro
             if (!GlobalTimersActive)
                 return;
 
-            for (int i = 0; i < GlobalTimerList.Count; i++)
+            for (int i = GlobalTimerList.Count - 1; i >= 0; i--)
             {
                 // Rounds timers only move through UpdateRoundsTurns, and spliced timers freeze
                 // while splicing is active and advance in six-second steps through
@@ -203,7 +203,7 @@ namespace SellaTro
                 {
                     // A finished timer restarts from its full length instead of toggling, so
                     // pressing start after time's up begins a fresh run.
-                    if (Entry.MinutesRoundsLeft <= 0f && Entry.SecondsTurnsLeft <= 0f)
+                    if ((Entry.MinutesRoundsLeft <= 0f && Entry.SecondsTurnsLeft <= 0f) || (Entry.MinutesRoundsTotal > 0 && Entry.MinutesRoundsLeft <= 0))
                     {
                         ResetExistingTimer(Entry);
                         Entry.TimerRunning = true;
@@ -382,7 +382,7 @@ namespace SellaTro
         {
             if(_TimerEntry.IsRoundsTimer)
             {
-                if (_TimerEntry.MinutesRoundsLeft <= 0 && _TimerEntry.SecondsTurnsLeft <= 0)
+                if ((_TimerEntry.MinutesRoundsLeft <= 0 && _TimerEntry.SecondsTurnsLeft <= 0) || (_TimerEntry.MinutesRoundsTotal > 0 && _TimerEntry.MinutesRoundsLeft <= 0))
                     return string.Format("\"{0}\" RND Timer: !! TIME\'S UP !!", _TimerEntry.Title);
                 else if (_TimerEntry.TimerRunning)
                     return string.Format("\"{0}\" Timer: {1:0} Rnds {2:0} Turns", _TimerEntry.Title, _TimerEntry.MinutesRoundsLeft, _TimerEntry.SecondsTurnsLeft);
@@ -439,7 +439,7 @@ namespace SellaTro
                 if (Entry.IsRoundsTimer)
                 {
                     string TimerStage = "";
-                    if (Entry.MinutesRoundsLeft <= 0 && Entry.SecondsTurnsLeft <= 0)
+                    if ((Entry.MinutesRoundsLeft <= 0 && Entry.SecondsTurnsLeft <= 0) || (Entry.MinutesRoundsTotal > 0 && Entry.MinutesRoundsLeft <= 0))
                         TimerStage = " (Time's Up)";
                     else if (Entry.TimerRunning)
                         TimerStage = " (Running)";
@@ -537,7 +537,7 @@ namespace SellaTro
         /// </summary>
         public void UpdateRoundsTurns(bool _IncreaseTurn = true)
         {
-            for (int i = 0; i < GlobalTimerList.Count; i++)
+            for (int i = GlobalTimerList.Count - 1; i >= 0; i--)
                 if (GlobalTimerList[i].IsRoundsTimer && GlobalTimerList[i].TimerRunning)
                 {
                     if (GlobalTimerList[i].MinutesRoundsTotal > 0)
@@ -563,7 +563,7 @@ namespace SellaTro
         /// </summary>
         public void UpdateTimeSplice(bool _Decrease = true)
         {
-            for (int i = 0; i < GlobalTimerList.Count; i++)
+            for (int i = GlobalTimerList.Count - 1; i >= 0; i--)
                 if (GlobalTimerList[i].TimeSpliced)
                 {
                     GlobalTimerList[i].TimeLeft += (_Decrease) ? -6 : 6;
