@@ -87,9 +87,9 @@ namespace SellaTro
       // REFRESH PORTRAIT
       if (MainStatPanel.CharacterSheetPortrait != null)
         MainStatPanel.CharacterSheetPortrait.SetPortraitStatus();
-      // Only a plain character sheet sends the change, so the flag passed as the second argument
-      // is always false here.
-      if (CS_GlobalControllers.CharacterSheetMode == CS_GlobalCollections.ENUM_CharacterSheetMode.Character)
+      // Plain and campaign player character sheets send the change; the second argument flags
+      // the campaign case.
+      if (CS_GlobalControllers.CharacterSheetMode == CS_GlobalCollections.ENUM_CharacterSheetMode.Character || CS_GlobalControllers.CharacterSheetMode == CS_GlobalCollections.ENUM_CharacterSheetMode.CampaignPlayerCharacter)
         if (CS_ServerCharacterFunctions.ServerCharacterFunctionsInstance != null && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count > 0)
         {
           CS_ConnectedInstructionData ToSend = new CS_ConnectedInstructionData();
