@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 using TMPro;
 
@@ -109,9 +110,8 @@ namespace SellaTro
 
             Title.text = _Title;
 
-            // The image loads in a coroutine, so the sprite may not be set yet when ChangeZoom
-            // runs below.
-            StartCoroutine(CS_UtilitiesModule.UtilitiesModuleInstance.GetCurrentImage(PreviewImage, _ImageFileName, _BundleID, _BundleIDItem, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle, "newcampaignicon"));
+            // The image loads in a coroutine, so the fit to screen runs once the load has finished.
+            StartCoroutine(LoadImageThenFit(CS_UtilitiesModule.UtilitiesModuleInstance.GetCurrentImage(PreviewImage, _ImageFileName, _BundleID, _BundleIDItem, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetAssetBundle, "newcampaignicon")));
 
             BackgroundImageButton.onClick.AddListener(() =>
             {
@@ -138,9 +138,14 @@ namespace SellaTro
 
             SaveImageButton.gameObject.SetActive(false);
 
-            ChangeZoom(0, true);
-
             LeanTween.alphaCanvas(PreviewerCanvas, 1.0f, 0.5f);
+        }
+
+        private IEnumerator LoadImageThenFit(IEnumerator _LoadImage)
+        {
+            yield return StartCoroutine(_LoadImage);
+            OriginalSize = Vector2.zero;
+            ChangeZoom(0, true);
         }
 
         private void CloseImagePreviewer()
