@@ -95,7 +95,9 @@ namespace SellaTro
                 SaveAllButton.gameObject.SetActive(true);
             }
 
-            // These listeners are added on every open without being removed beforehand.
+            // These listeners are removed before being added so reopening does not stack them.
+            SearchInput.onValueChanged.RemoveListener(IncrementSearch);
+            SearchInput.onEndEdit.RemoveListener(CheckForCR);
             SearchInput.onValueChanged.AddListener(IncrementSearch);
             SearchInput.onEndEdit.AddListener(CheckForCR);
 
