@@ -43,6 +43,8 @@ namespace SellaTro
             // SourceID as they were.
             SourceButton.onClick.AddListener(delegate ()
             { CS_DialogGameModule.DialogController.SourceMultiSelectDialog(new ModalPanelDetails<UnityAction<List<DS_RulesReferenceSourceLookupData>>>("Source Compendium", "Source Compendium") { Button1Details = new EventButtonDetails<UnityAction<List<DS_RulesReferenceSourceLookupData>>>("Close", delegate (List<DS_RulesReferenceSourceLookupData> x) { }), Button2Details = new EventButtonDetails<UnityAction<List<DS_RulesReferenceSourceLookupData>>>("Save Source", delegate (List<DS_RulesReferenceSourceLookupData> _Source) { if (_Source.Count > 0) { SourceText.text = _Source[0].DisplayStyle;   SourceID = _Source[0].Lookup; } }) }, false); });
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate ()
+            { DialogController.GetInput(new ModalPanelDetails("Change Language Action Script", ActionScriptEditor.GetDisplayText()) { Button1Details = new EventButtonDetails("Cancel", delegate () { }), Button2Details = new EventButtonDetails("Update Action Script", delegate () { }, delegate (string x) { ActionScriptEditor.AssignValues(x); }) }, true, TMP_InputField.ContentType.Standard); });
             ScriptEditor.InputFieldButton.onClick.AddListener(delegate ()
             { DialogController.GetInput(new ModalPanelDetails("Change Language Script", ScriptEditor.GetDisplayText()) { Button1Details = new EventButtonDetails("Cancel", delegate () { }), Button2Details = new EventButtonDetails("Update Script", delegate () { }, delegate (string x) { ScriptEditor.AssignValues(x); }) }, true, TMP_InputField.ContentType.Standard); });
         }
