@@ -223,17 +223,19 @@ namespace SellaTro
         }
 
         /// <summary>
-        /// This matches on name, ignoring case, not on identity. Only the last matching entry is
+        /// This matches the selected entry itself, or on name, ignoring case, if it is not listed. Only the last matching entry is
         /// removed, because the loop runs backwards and returns after the first hit. If nothing
         /// matches, nothing is saved and the list is not refreshed.
         /// </summary>
         private void DeleteData()
         {
+            int SelectedIndex = CS_GlobalData.GlobalDataInstance.LocationListData.LocationJSON.LocationData.IndexOf(MainData);
+
             //Loop and find the equally displayed data and delete it
             for (int i = CS_GlobalData.GlobalDataInstance.LocationListData.LocationJSON.LocationData.Count - 1; i >= 0; i--)
             {
-                // This match throws if any stored entry has a null Name.
-                if (CS_GlobalData.GlobalDataInstance.LocationListData.LocationJSON.LocationData[i].Name.Equals(MainData.Name, StringComparison.OrdinalIgnoreCase))
+                // The name match throws if any stored entry has a null Name.
+                if (SelectedIndex >= 0 ? i == SelectedIndex : CS_GlobalData.GlobalDataInstance.LocationListData.LocationJSON.LocationData[i].Name.Equals(MainData.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     CS_GlobalData.GlobalDataInstance.LocationListData.LocationJSON.LocationData.RemoveAt(i);
 
