@@ -41,6 +41,8 @@ namespace SellaTro
             { DialogController.GetInput(new ModalPanelDetails("Change Location Name", NameEditor.GetDisplayText()) { Button1Details = new EventButtonDetails("Cancel", delegate () { }), Button2Details = new EventButtonDetails("Update Name", delegate () { }, delegate (string x) { NameEditor.AssignValues(x); }) }, true, TMP_InputField.ContentType.Standard); });
             DescriptionEditor.InputFieldButton.onClick.AddListener(delegate ()
             { DialogController.GetInput(new ModalPanelDetails("Change Location Description", DescriptionEditor.GetDisplayText()) { Button1Details = new EventButtonDetails("Cancel", delegate () { }), Button2Details = new EventButtonDetails("Update Description", delegate () { }, delegate (string x) { DescriptionEditor.AssignValues(x); }) }, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline); });
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate ()
+            { DialogController.GetInput(new ModalPanelDetails("Change Location Action Script", ActionScriptEditor.GetDisplayText()) { Button1Details = new EventButtonDetails("Cancel", delegate () { }), Button2Details = new EventButtonDetails("Update Action Script", delegate () { }, delegate (string x) { ActionScriptEditor.AssignValues(x); }) }, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline); });
             // Only the first selected source is kept. An empty selection leaves SourceText and
             // SourceID as they were.
             SourceButton.onClick.AddListener(delegate ()
