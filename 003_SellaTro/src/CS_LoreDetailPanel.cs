@@ -215,15 +215,14 @@ namespace SellaTro
         }
 
         /// <summary>
-        /// Entries are matched by Category, ignoring case. Only the last match is removed, so other
-        /// entries in the same category stay. A null Category in the list would throw here.
+        /// The selected entry itself is removed, so other entries in the same category stay.
         /// </summary>
         private void DeleteData()
         {
             //Loop and find the equally displayed data and delete it
             for (int i = CS_GlobalData.GlobalDataInstance.LoreData.LoreJSON.LoreData.Count - 1; i >= 0; i--)
             {
-                if (CS_GlobalData.GlobalDataInstance.LoreData.LoreJSON.LoreData[i].Category.Equals(MainData.Category, StringComparison.OrdinalIgnoreCase))
+                if (ReferenceEquals(CS_GlobalData.GlobalDataInstance.LoreData.LoreJSON.LoreData[i], MainData))
                 {
                     CS_GlobalData.GlobalDataInstance.LoreData.LoreJSON.LoreData.RemoveAt(i);
 
