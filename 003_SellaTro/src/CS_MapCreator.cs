@@ -183,10 +183,22 @@ namespace SellaTro
 
             // get out early
             if (AvailableAreasDropDown.DropDownField.value == 0)
+            {
+                // block or un block self even with "None" selected
+                if (CampaignChapterMapController != null)
+                    foreach (KeyValuePair<uint, CS_MapCoordinate> MapCoord in CampaignChapterMapController.MapCoordinates)
+                        MapCoord.Value.SelectButton.enabled = !_TurnOn;
+                else if (CampaignLocationMapController != null)
+                    foreach (KeyValuePair<uint, CS_MapCoordinate> MapCoord in CampaignLocationMapController.MapCoordinates)
+                        MapCoord.Value.SelectButton.enabled = !_TurnOn;
+                else if (CampaignAreaMapController != null)
+                    foreach (KeyValuePair<uint, CS_MapCoordinate> MapCoord in CampaignAreaMapController.MapCoordinates)
+                        MapCoord.Value.SelectButton.enabled = !_TurnOn;
                 return;
+            }
 
-            // Runs only with a real selection, so the early return above skips re-enabling buttons
-            // when "None" is selected.
+            // Runs only with a real selection; the early return above handles the buttons when
+            // "None" is selected.
             if (CampaignChapterMapController != null)
             {
                 // block or un block self
