@@ -70,11 +70,17 @@ namespace SellaTro
         #region Form Controls and Validation //////////////////////////////////////////////////////
 
         /// <summary>
-        /// This adds listeners to the buttons every time it runs, and each open of the editor runs
-        /// it. _Types is not used here.
+        /// This replaces the buttons' runtime listeners every time it runs, and each open of the
+        /// editor runs it. _Types is not used here.
         /// </summary>
         private void SetUpComponents (string _Type, string _Types)
         {
+            NameEditor.InputFieldButton.onClick.RemoveAllListeners ();
+            DescriptionEditor.InputFieldButton.onClick.RemoveAllListeners ();
+            ValueEditor.InputFieldButton.onClick.RemoveAllListeners ();
+            SaveButton.onClick.RemoveAllListeners ();
+            CancelButton.onClick.RemoveAllListeners ();
+
             NameEditor.InputFieldButton.onClick.AddListener (delegate
             {
                 if (UsePicker == true)
