@@ -32,9 +32,15 @@ namespace SellaTro
       private DS_MonstersJSON.DS_MonsterLoot MonsterLoot = null;
       private UnityAction<bool, GenericMultiSelect> SaveAction = null;
       private DS_RandomLootJSON.DS_RandomLootData RandomLootData = null;
+      private string LootType = null;
+      private bool ComponentsSetUp = false;
 
       private void SetUpComponents(string _Type, string _Types)
       {
+         LootType = _Type;
+         if (ComponentsSetUp)
+            return;
+         ComponentsSetUp = true;
          NameEditor.InputFieldButton.onClick.AddListener(() =>
          {
             ModalPanelDetails questionBox = new ModalPanelDetails("Equipment or Random Equipment", "Do you want to include a named item or a random list of equipment?");
@@ -87,7 +93,7 @@ namespace SellaTro
 
          SingleQtyEditor.InputFieldButton.onClick.AddListener(() =>
          {
-            ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the new " + _Type + " value?  Set to {0}.");
+            ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the new " + LootType + " value?  Set to {0}.");
             dialogBox.Button1Details = new EventButtonDetails<UnityAction<int>>("OK", (int _ValueToAssign) =>
             {
                SingleQtyEditor.AssignValuesInt(_ValueToAssign);
@@ -100,7 +106,7 @@ namespace SellaTro
          });
          QtyMinEditor.InputFieldButton.onClick.AddListener(() =>
          {
-            ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the minimum quantity " + _Type + " value?  Set to {0}.");
+            ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the minimum quantity " + LootType + " value?  Set to {0}.");
             dialogBox.Button1Details = new EventButtonDetails<UnityAction<int>>("OK", (int _ValueToAssign) =>
             {
                QtyMinEditor.AssignValuesInt(_ValueToAssign);
@@ -113,7 +119,7 @@ namespace SellaTro
          });
          QtyMaxEditor.InputFieldButton.onClick.AddListener(() =>
          {
-            ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the maximum quantity " + _Type + " value?  Set to {0}.");
+            ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the maximum quantity " + LootType + " value?  Set to {0}.");
             dialogBox.Button1Details = new EventButtonDetails<UnityAction<int>>("OK", (int _ValueToAssign) =>
             {
                QtyMaxEditor.AssignValuesInt(_ValueToAssign);
@@ -152,7 +158,7 @@ namespace SellaTro
             DS_DrawRollTypesJSON.DS_DrawRollTypeData TempDrawRoll = CS_GlobalData.GlobalDataInstance.DrawRollTypesData.GetDrawRoll(RandomLootData.Dice);
             if (TempDrawRoll != null)
             {
-               ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the force roll for this " + _Type + " value?  Set to {0}.");
+               ModalPanelDetails<UnityAction<int>> dialogBox = new ModalPanelDetails<UnityAction<int>>("", "Select the force roll for this " + LootType + " value?  Set to {0}.");
                dialogBox.Button1Details = new EventButtonDetails<UnityAction<int>>("OK", (int _ValueToAssign) =>
                {
                   ForceValEditor.AssignValuesInt(_ValueToAssign);
@@ -188,8 +194,7 @@ namespace SellaTro
          MonsterLoot = new DS_MonstersJSON.DS_MonsterLoot();
          ItemData.Data = MonsterLoot;
          SaveAction = _SaveAction;
-         // Listeners are added on every call and never removed, so repeated use of the same screen
-         // runs each handler once per earlier call.
+         // Listeners are added on the first call only; later calls just update the type text.
          SetUpComponents(_Type, _Types);
 
          TitleText.text = _Header;
