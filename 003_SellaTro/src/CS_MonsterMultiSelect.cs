@@ -100,11 +100,14 @@ namespace SellaTro
                 SaveAllButton.gameObject.SetActive(true);
             }
 
+            SearchInput.onValueChanged.RemoveListener(IncrementSearch);
+            SearchInput.onEndEdit.RemoveListener(CheckForCR);
             SearchInput.onValueChanged.AddListener(IncrementSearch);
             SearchInput.onEndEdit.AddListener(CheckForCR);
 
             if(ChangeFilterButton != null)
             {
+                ChangeFilterButton.onClick.RemoveListener(ChangeFilter);
                 ChangeFilterButton.onClick.AddListener(ChangeFilter);
                 // With a filter button present, this overwrites the caller's prompt to show the
                 // name filter.
