@@ -142,6 +142,7 @@ namespace SellaTro
             // If VAR: does not parse, TryParse leaves NumberOfVariants at 0 and the base item
             // plays without a roll.
             if (CS_CampaignPlayerFunctions.GetOption(_options, "VAR:", ref _option)) { int.TryParse(_option, out NumberOfVariants); }
+            else { NumberOfVariants = 0; }
 
             // Volume is a percentage that Play divides by 100. VOL:40 gives 0.4, and a missing or
             // unparsable value gives 100, which is 1.0.

@@ -142,6 +142,7 @@ namespace SellaTro
             // An unparsable VAR: leaves NumberOfVariants at 0, so the base item plays without a
             // roll.
             if (CS_CampaignPlayerFunctions.GetOption(_options, "VAR:", ref _option)) { int.TryParse(_option, out NumberOfVariants); }
+            else { NumberOfVariants = 0; }
 
             // Volume is a percentage that Play turns into a 0–1 scale. VOL:60 gives 0.6, and a
             // missing or invalid value gives 100.

@@ -143,9 +143,8 @@ namespace SellaTro
             if(string.IsNullOrEmpty(ElementData.Options)) { _Options = new string[]{ "" }; } else if(ElementData.Options.Contains("|")) { _Options = ElementData.Options.Split('|'); } else { _Options = new string[]{ ElementData.Options }; }
 
             LoopAudio = CS_CampaignPlayerFunctions.GetOption(_Options, "LOOP", ref _Option);
-            // An unreadable VAR sets the count to 0, which turns variants off. Without the option
-            // the previous count is kept.
-            if(CS_CampaignPlayerFunctions.GetOption(_Options, "VAR:", ref _Option)) { int.TryParse(_Option, out NumberOfVariants); }
+            // An unreadable or missing VAR sets the count to 0, which turns variants off.
+            if(CS_CampaignPlayerFunctions.GetOption(_Options, "VAR:", ref _Option)) { int.TryParse(_Option, out NumberOfVariants); } else { NumberOfVariants = 0; }
             // VOL defaults to 100 when missing or unreadable.
             if(CS_CampaignPlayerFunctions.GetOption(_Options, "VOL:", ref _Option)) { if(!int.TryParse(_Option, out Volume)) { Volume = 100; } } else { Volume = 100; }
             // AUTOSTART runs only on first setup, after loop, variant and volume are read so it
