@@ -322,10 +322,10 @@ namespace SellaTro
 
             /////////////////////////////////////////////////////////////////////////////
             // if no image yet, look where the campaign is supposed to get it from
-            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignLocationData.BundleMapImageID))
+            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignLocationData.BundleMapImageID))
             {
-                // This indexes LoadedAssetBundles directly, so the bundle name must be present in
-                // the dictionary; the earlier check only loads it when the key exists.
+                // This runs only when the bundle name is present in LoadedAssetBundles, which it
+                // indexes directly; the earlier check only loads it when the key exists.
                 AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignLocationData.BundleMapImageID);
                 yield return _BundleRequest;
 

@@ -241,10 +241,10 @@ namespace SellaTro
                 _TempPortrait.ImageFileName = _ImageFileName;
                 _TempPortrait.IsImageRotatable = true;
             }
-            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
+            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
             {
-                // This assumes the campaign bundle is registered and already loaded; it is not
-                // loaded on demand here as the game set bundle is below.
+                // This assumes the campaign bundle is already loaded; it is not loaded on demand
+                // here as the game set bundle is below.
                 var _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(
                     CS_UtilitiesFileIO.FileGetFileNameWithoutExtension(_ImageFileName));
 

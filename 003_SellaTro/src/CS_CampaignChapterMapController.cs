@@ -183,10 +183,10 @@ namespace SellaTro
             {
                 _PortraitSprite = CS_UtilitiesImages.LoadImageFromFile(_ImageFileName).ConvertToSprite();
             }
-            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignData.BundleMapImageID))
+            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignData.BundleMapImageID))
             {
-                // This branch indexes LoadedAssetBundles directly, so the campaign bundle name
-                // must be registered there.
+                // This branch runs only when the campaign bundle name is registered in
+                // LoadedAssetBundles, which it indexes directly.
                 AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignData.BundleMapImageID);
                 yield return _BundleRequest;
                 _PortraitSprite = _BundleRequest.asset as Sprite;

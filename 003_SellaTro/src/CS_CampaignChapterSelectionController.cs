@@ -265,7 +265,7 @@ namespace SellaTro
                 // the flag as the prefab set it.
                 _TempPortrait.IsImageRotatable = true;
             }
-            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
+            else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
             {
                 //
                 // Ok, no file, but it might be in our Campaign bundle if there is one...

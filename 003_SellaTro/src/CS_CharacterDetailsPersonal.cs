@@ -754,7 +754,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
                 yield return _BundleRequest;
                 if (_BundleRequest != null) _PortraitSprite = _BundleRequest.asset as Sprite;
             }
-            else if ((CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.NPC || CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerNPC) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
+            else if ((CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.NPC || CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerNPC) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
             {
                 AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(_ImageFileName.FileGetFileNameWithoutExtension());
                 yield return _BundleRequest;

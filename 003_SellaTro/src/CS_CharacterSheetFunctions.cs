@@ -213,7 +213,7 @@ namespace SellaTro {
 
                 if(_BundleRequest != null && _BundleRequest.asset is Sprite) _PortraitSprite = _BundleRequest.asset as Sprite;
             }
-            else if((CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.NPC || CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerNPC) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle)) {
+            else if((CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.NPC || CS_GlobalControllers.CharacterSheetMode == ENUM_CharacterSheetMode.CampaignPlayerNPC) && !string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle)) {
                 _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(CS_UtilitiesFileIO.FileGetFileNameWithoutExtension(_ImageFileName));
                 yield return _BundleRequest;
 
