@@ -413,7 +413,7 @@ namespace SellaTro
                     {
                         _PortraitSprite = Utilities.ImageUtils.CS_UtilitiesImages.LoadImageFromFile(_ImageFileName).ConvertToSprite();
                     }
-                    else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
+                    else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
                     {
                         // Inside the campaign bundle, the asset is looked up by the file name
                         // without its extension, for example "img_guard".
@@ -488,7 +488,7 @@ namespace SellaTro
                         _PortraitSprite = Utilities.ImageUtils.CS_UtilitiesImages.LoadImageFromFile(_ImageFileName).ConvertToSprite();
 
                     }
-                    else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
+                    else if (!string.IsNullOrEmpty(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle) && CS_GlobalBundles.LoadedAssetBundles.ContainsKey(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle))
                     {
                         AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignAssetBundle].LoadedAssetBundle.LoadAssetAsync<Sprite>(Utilities.FileIO.CS_UtilitiesFileIO.FileGetFileNameWithoutExtension(_ImageFileName));
                         yield return _BundleRequest;
