@@ -152,9 +152,9 @@ namespace SellaTro
                 ActiveItems.Clear();
 
             // This replaces the dictionary made above, so the pre-sized instance and the Clear
-            // call have no lasting effect. Duplicate character names in the campaign would make
-            // ToDictionary throw.
-            ActiveItems = CS_GlobalData.GlobalDataInstance.CampaignNPCsData.CampaignNPCsAllJSON.NPCAllData.ToDictionary(x => x.CharacterName, x => false);
+            // call have no lasting effect. Duplicate character names in the campaign share one
+            // entry.
+            ActiveItems = CS_GlobalData.GlobalDataInstance.CampaignNPCsData.CampaignNPCsAllJSON.NPCAllData.GroupBy(x => x.CharacterName).ToDictionary(g => g.Key, g => false);
 
             // Names in the incoming list that are not in the campaign are ignored; a null list
             // leaves every entry unchecked.
