@@ -27,10 +27,12 @@ namespace SellaTro
         internal override void PopulatePortrait(Sprite _PortraitImage)
         {
             BottomTitle.text = CampaignNPCData.CharacterName;
-            // With more than one class the title shows only "Multi-Class". Otherwise it uses
-            // ClassStats[0], so an NPC with no classes throws here.
+            // With more than one class the title shows only "Multi-Class". With no classes it
+            // shows only the subrace. Otherwise it uses ClassStats[0].
             if (CampaignNPCData.PersonalDetails.ClassStats.Count > 1)
                 Title.text = $"{CampaignNPCData.PersonalDetails.SubRace} Multi-Class";
+            else if (CampaignNPCData.PersonalDetails.ClassStats.Count == 0)
+                Title.text = $"{CampaignNPCData.PersonalDetails.SubRace}";
             else
                 Title.text =
                     $"{CampaignNPCData.PersonalDetails.SubRace} {CampaignNPCData.PersonalDetails.ClassStats[0].Name} L{CampaignNPCData.PersonalDetails.ClassStats[0].Level}";
