@@ -139,15 +139,19 @@ namespace SellaTro
         private GameObject
             AddNewDialogPrefab = null;
 
+        private Coroutine
+            _SelectionBuild = null;
+
         internal void
             ToggleHiddenCampaigns(bool _ShowPreRolledCharacters, bool _ShowAllNPCs)
         {
             // All existing portraits are destroyed before the rebuild coroutine starts. Destroy
             // takes effect at the end of the frame, and the coroutine waits at least a frame
             // before sizing, so the old portraits are not counted.
-            foreach (BC_Portrait _CurrentRitual in NPCRootScroller.GetComponentsInChildren<BC_Portrait>())
+            if (_SelectionBuild != null) StopCoroutine(_SelectionBuild);
+            foreach (BC_Portrait _CurrentRitual in NPCRootScroller.GetComponentsInChildren<BC_Portrait>(true))
                 Object.Destroy(_CurrentRitual.gameObject);
-            StartCoroutine(SetUpSelection(_ShowPreRolledCharacters, _ShowAllNPCs));
+            _SelectionBuild = StartCoroutine(SetUpSelection(_ShowPreRolledCharacters, _ShowAllNPCs));
         }
         internal IEnumerator
             SetUpSelection(bool _ShowPreRolledCharacters, bool _ShowAllNPCs)
@@ -393,7 +397,7 @@ namespace SellaTro
             _ScrollerSize = 0f;
             var _CurrentPositionInScroller = 0f;
 
-            foreach (BC_Portrait _PortraitObject in NPCRootScroller.GetComponentsInChildren<BC_Portrait>())
+            foreach (BC_Portrait _PortraitObject in NPCRootScroller.GetComponentsInChildren<BC_Portrait>(true))
             {
                 _ScrollerSize += _PortraitObject.PortraitRectTransform.rect.width;
 
@@ -427,7 +431,7 @@ namespace SellaTro
         private void
             _SetDesignerModeDisplay()
         {
-            var _NPCList                          = NPCRootScroller.GetComponentsInChildren<CS_NPCPortrait>();
+            var _NPCList                          = NPCRootScroller.GetComponentsInChildren<CS_NPCPortrait>(true);
 
             foreach (var _NPCPortrait in _NPCList)
             {
