@@ -248,13 +248,13 @@ namespace SellaTro
                 _Writer.Write(DataVersion);
 
                 _Writer.Write(NetworkID);
-                // These strings go out unguarded, while their defaults are null, so they must be
-                // set before serialising.
-                _Writer.Write(CharacterID);
-                _Writer.Write(CharacterUniqueID);
+                // These strings default to null, so null is sent as empty because BinaryWriter
+                // rejects null strings.
+                _Writer.Write(string.IsNullOrEmpty(CharacterID) ? "" : CharacterID);
+                _Writer.Write(string.IsNullOrEmpty(CharacterUniqueID) ? "" : CharacterUniqueID);
                 _Writer.Write(TransactionID);
-                _Writer.Write(LookupName);
-                _Writer.Write(OverrideName);
+                _Writer.Write(string.IsNullOrEmpty(LookupName) ? "" : LookupName);
+                _Writer.Write(string.IsNullOrEmpty(OverrideName) ? "" : OverrideName);
                 _Writer.Write(OriginalQty);
                 _Writer.Write(Qty);
                 // Both enums are narrowed to one byte, so their values must stay within 0 to 255.
