@@ -34,6 +34,11 @@ namespace SellaTro
         UnityEngine.Events.UnityAction<bool, string, string, string> ReturnAction = null;
 
         /// <summary>
+        /// The button listeners are added once and read ReturnAction when clicked.
+        /// </summary>
+        bool ListenersAdded = false;
+
+        /// <summary>
         /// _Return receives (accepted, name, description, secret), and Cancel sends false with
         /// three empty strings. _Remote only changes the heading wording.
         /// </summary>
@@ -50,6 +55,10 @@ namespace SellaTro
             ChannelDescButton.AssignValues(ObscuredPrefs.GetString(CS_GlobalConst.__LASTCHANNELDESC__, ""));
             // The secret always starts empty, and per the help text empty lets anyone join.
             ChannelSecurityButton.AssignValues("");
+
+            if (ListenersAdded)
+                return;
+            ListenersAdded = true;
 
             ChannelCancel.onClick.AddListener(() => { ReturnAction(false, "", "", ""); });
             // Values are read at click time, so edits made after opening are the ones returned.
