@@ -814,8 +814,10 @@ namespace SellaTro
 
             int _TweenID;
 
-            // With None the background fade is skipped in both directions. The canvas then keeps
-            // the alpha set above.
+            // With None the background fade is skipped in both directions. The canvas is then
+            // shown at once with the black panel hidden, so only the image appears.
+            BottomBlack.enabled = !(_FadeAmount == ENUM_FadeAmount.None);
+            if (_FadeAmount == ENUM_FadeAmount.None) SceneChangeCanvas.alpha = 1;
             if (!(_FadeAmount == ENUM_FadeAmount.None))
             {
                 _TweenID = LeanTween.alphaCanvas(SceneChangeCanvas, GetFadeAmount(_FadeAmount), 1)
@@ -851,6 +853,7 @@ namespace SellaTro
             // The spin stops only once the roll and fade are over, so the image never stops
             // turning while it is visible.
             RotateTheCustomImage = false;
+            BottomBlack.enabled = true;
             CustomImage.gameObject.SetActive(false);
             SceneChangeCanvas.gameObject.SetActive(false);
             RaycastBlocker.gameObject.SetActive(false);
