@@ -99,10 +99,10 @@ namespace SellaTro {
                 CategoryEditor.AssignValues(OriginalData.Category);
             }
             DescriptionEditor.AssignValues(OriginalData.Description);
-            // Each illness is keyed by its Name, and the same data object is carried in Data.
-            // Editing an entry therefore changes the object that PopulateDataForSaving later
+            // Each illness is keyed by its Name, and a copy of its data object is carried in Data.
+            // Editing an entry therefore changes only the copy, which PopulateDataForSaving later
             // collects.
-            IllnessItemsScrollList.GenerateListView(OriginalData.IllnessItem.Select(_IllnessList => new GenericMultiSelect() { ID = _IllnessList.Name, Title = _IllnessList.Name, Description = _IllnessList.Description, Data = _IllnessList }).ToList(),
+            IllnessItemsScrollList.GenerateListView(OriginalData.IllnessItem.Select(_IllnessList => new GenericMultiSelect() { ID = _IllnessList.Name, Title = _IllnessList.Name, Description = _IllnessList.Description, Data = JsonUtility.FromJson<DS_IllnessJSON.DS_IllnessDataItemData>(JsonUtility.ToJson(_IllnessList)) }).ToList(),
                 delegate (string x, CS_ListScrollerItem y) {
                     AddEditItem(y.ItemData, IllnessItemsScrollList);
                 });

@@ -72,9 +72,9 @@ namespace SellaTro
             if (EditMode == CS_GlobalCollections.ENUM_EditMode.Duplicate) CategoryEditor.AssignValues(OriginalData.Category + " (Copy)");
             else CategoryEditor.AssignValues(OriginalData.Category);
             DescriptionEditor.AssignValues(OriginalData.Description);
-            // Each list item's Data refers to the stored poison object itself, so edits made in
-            // the item editor change that object directly.
-            PoisonItemsScrollList.GenerateListView(OriginalData.PoisonItem.Select(_PoisonList => new GenericMultiSelect() { ID = _PoisonList.Name, Title = _PoisonList.Name, Description = _PoisonList.Description, Data = _PoisonList }).ToList(), (x, y) => AddEditItem(y.ItemData, PoisonItemsScrollList));
+            // Each list item's Data holds a copy of the stored poison object, so edits made in
+            // the item editor only reach the stored data when it is saved.
+            PoisonItemsScrollList.GenerateListView(OriginalData.PoisonItem.Select(_PoisonList => new GenericMultiSelect() { ID = _PoisonList.Name, Title = _PoisonList.Name, Description = _PoisonList.Description, Data = JsonUtility.FromJson<DS_PoisonDataItemData>(JsonUtility.ToJson(_PoisonList)) }).ToList(), (x, y) => AddEditItem(y.ItemData, PoisonItemsScrollList));
         }
 
         protected override void ClearDisplay()
