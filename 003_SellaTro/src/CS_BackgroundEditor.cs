@@ -41,6 +41,14 @@ namespace SellaTro
                 // The description accepts newlines; the name input above is single-line.
                 CS_DialogModule.DialogController.GetInput(selectText, true, TMPro.TMP_InputField.ContentType.Standard, TMPro.TMP_InputField.LineType.MultiLineNewline);
             });
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(() =>
+            {
+                ModalPanelDetails selectText = new ModalPanelDetails("Change Background Action Script", ActionScriptEditor.GetDisplayText());
+                selectText.Button1Details = new EventButtonDetails("Cancel", () => { });
+                selectText.Button2Details = new EventButtonDetails("Update Action Script", () => { },
+                    (string _NewValue) => ActionScriptEditor.AssignValues(_NewValue));
+                CS_DialogModule.DialogController.GetInput(selectText, true, TMPro.TMP_InputField.ContentType.Standard, TMPro.TMP_InputField.LineType.MultiLineNewline);
+            });
             SourceButton.onClick.AddListener(() =>
             {
                 var source = new ModalPanelDetails<UnityAction<List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>>("Source Compendium", "Source Compendium");

@@ -48,6 +48,15 @@ namespace SellaTro
                 CS_DialogModule.DialogController.GetInput(DescriptionPanel, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
             });
 
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(() =>
+            {
+                ModalPanelDetails ActionScriptPanel = new ModalPanelDetails("Change Condition Action Script", ActionScriptEditor.GetDisplayText());
+                ActionScriptPanel.Button1Details = new EventButtonDetails("Cancel", () => { });
+                ActionScriptPanel.Button2Details = new EventButtonDetails("Update Action Script", () => { }, (x) => { ActionScriptEditor.AssignValues(x); });
+
+                CS_DialogModule.DialogController.GetInput(ActionScriptPanel, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
+            });
+
             // Need a special Source dialog for editing 
             SourceButton.onClick.AddListener(() =>
             {

@@ -62,6 +62,15 @@ namespace SellaTro {
 				CS_DialogModule.DialogController.GetInput(modalDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
 			});
 
+			ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate () {
+				ModalPanelDetails modalDetails = new ModalPanelDetails("Change Generator Action Script", ActionScriptEditor.GetDisplayText());
+
+				modalDetails.Button1Details = new EventButtonDetails("Cancel", delegate () { });
+				modalDetails.Button2Details = new EventButtonDetails("Update Action Script", delegate () { }, delegate (string d) { ActionScriptEditor.AssignValues(d); });
+
+				CS_DialogModule.DialogController.GetInput(modalDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
+			});
+
 			SourceButton.onClick.AddListener(delegate () {
 				ModalPanelDetails<UnityEngine.Events.UnityAction<List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>> modalDetails = new ModalPanelDetails<UnityEngine.Events.UnityAction<List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>>("Source Compendium", "Source Compendium");
 

@@ -52,6 +52,14 @@ namespace SellaTro
                 CS_DialogModule.DialogController.GetInput(_TextEditor, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineSubmit);
             });
 
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate
+            {
+                ModalPanelDetails _TextEditor = new ModalPanelDetails("Change Organisation Action Script", ActionScriptEditor.GetDisplayText());
+                _TextEditor.Button1Details = new EventButtonDetails("Cancel", () => { });
+                _TextEditor.Button2Details = new EventButtonDetails("Update Action Script", () => { }, (string x) => { ActionScriptEditor.AssignValues(x); });
+                CS_DialogModule.DialogController.GetInput(_TextEditor, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineSubmit);
+            });
+
             // On Source Clicked
             SourceButton.onClick.AddListener(delegate
             {

@@ -52,6 +52,15 @@ namespace SellaTro
                 CS_DialogModule.DialogController.GetInput(dDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
             });
 
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate {
+                ModalPanelDetails dDetails = new ModalPanelDetails("Change Proficiency Action Script", ActionScriptEditor.GetDisplayText());
+                dDetails.Button1Details = new EventButtonDetails("Cancel", delegate { });
+                dDetails.Button2Details = new EventButtonDetails("Update Action Script", delegate { }, delegate (string x){
+                    ActionScriptEditor.AssignValues(x);
+                });
+                CS_DialogModule.DialogController.GetInput(dDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
+            });
+
             SourceButton.onClick.AddListener(delegate {
                 ModalPanelDetails<UnityAction<List<Data.DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>> dDetails = new ModalPanelDetails<UnityAction<List<Data.DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>>("Source Compendium", "Source Compendium");
                 dDetails.Button1Details = new EventButtonDetails<UnityAction<List<Data.DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>>("Close", delegate (List<Data.DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData> x) { });

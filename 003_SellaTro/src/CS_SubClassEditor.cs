@@ -111,6 +111,18 @@ namespace SellaTro
 				CS_DialogModule.DialogController.GetInput(details, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
 			});
 
+			ActionScriptEditor.InputFieldButton.onClick.AddListener(() =>
+			{
+				ModalPanelDetails details = new ModalPanelDetails("Change Sub Class Action Script", ActionScriptEditor.GetDisplayText());
+				details.Button1Details = new EventButtonDetails("Cancel", () => { });
+				details.Button2Details = new EventButtonDetails("Update Action Script", () => { }, (x) =>
+				{
+					ActionScriptEditor.AssignValues(x);
+				});
+
+				CS_DialogModule.DialogController.GetInput(details, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
+			});
+
 			//Set Up Source Dialogue Box
 			SourceButton.onClick.AddListener(() =>
 			{
