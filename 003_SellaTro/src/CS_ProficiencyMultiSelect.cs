@@ -137,9 +137,8 @@ namespace SellaTro
         }
 
 		/// <summary>
-		/// The assignment further down replaces whatever the lines just before it prepared.
-		/// ToDictionary throws on duplicate names, so proficiency names must be unique for
-		/// multi-select to open.
+		/// The dictionary prepared just before is filled in place further down.
+		/// Proficiencies that share a name share one entry.
 		/// </summary>
 		private void InitSelecteditems (List<string> _CurrentList)
 		{
@@ -149,7 +148,7 @@ namespace SellaTro
 			else ActiveItems.Clear();
 
 			//Add the data with a false bool value
-			ActiveItems = CS_GlobalData.GlobalDataInstance.ProficiencyData.ProficiencyJSON.ProficiencyData.ToDictionary(x => x.Name, x => false);
+			foreach (DS_ProficiencyJSON.DS_ProficiencyData p in CS_GlobalData.GlobalDataInstance.ProficiencyData.ProficiencyJSON.ProficiencyData) ActiveItems[p.Name] = false;
 
 			//switch to true for ones already added
 			if (_CurrentList != null)
