@@ -49,10 +49,11 @@ namespace SellaTro
 
         public void CloseProgress()
         {
-            // Only the alpha fades; the object stays active, so a later OpenAndSetProgress sees it
-            // as active and skips the fade-in.
+            // Fades the alpha out, then hides the object so a later OpenAndSetProgress runs the
+            // fade-in again.
             LeanTween.alphaCanvas(ProgressBoxInstance.ProgressBox, 0.0f, 0.5f).setOnComplete(() =>
             {
+                ProgressBoxInstance.ProgressBox.gameObject.SetActive(false);
             });
         }
     }
