@@ -279,15 +279,16 @@ namespace SellaTro {
             int Wrap1 = (Remainder >= 0) ? Remainder : 0;
             bool Wrap = false;
 
-            // Example: hour 10 + 5 with max 13 gives a remainder of 2, so the value is 2 and it
-            // wraps. Hour 12 + 1 gives a remainder of 0, which is raised to the min of 1.
+            // Example: hour 10 + 5 with max 13 gives a remainder of 2, plus the min of 1, so the
+            // value is 3 and it wraps. Hour 12 + 1 gives a remainder of 0, which becomes the min of 1.
             if (_UpdateValue + _Increment >= _Max) {
-                _UpdateValue = Mathf.Max(Wrap1, _Min);
+                bool PassesMaxHour = _UpdateValue < _Max - 1;
+                _UpdateValue = Wrap1 + _Min;
                 if (_Hour) {
-                    // With the flag on, reaching exactly the min does not wrap, because the
-                    // postfix already changed on the step to max-1. Example: 11 to 12 flips it, so
-                    // 12 to 1 must not flip it again.
-                    if (_UpdateValue == _Min && InternalPostfixChangeOnMaxHour) Wrap = false; else Wrap = true;
+                    // With the flag on, a wrap only flips the postfix when the step passes max-1,
+                    // because the postfix changes on the step to max-1. Example: 11 to 12 flips it,
+                    // so 12 to 1 must not flip it again, while 8 to 1 passes 12 and flips it.
+                    if (InternalPostfixChangeOnMaxHour) Wrap = PassesMaxHour; else Wrap = true;
                 }
                 else Wrap = true;
             }
@@ -308,20 +309,22 @@ namespace SellaTro {
         }
 
         /// <summary>
-        /// Subtracts _Increment and wraps below _Min to the top of the range, then always reports a
-        /// carry on wrap. Example: minute 2 - 5 gives -3, then 60 - 3 = 57. Hour 1 - 1 with min 1
+        /// Subtracts _Increment and wraps below _Min to the top of the range, then reports a carry on
+        /// wrap. With the flag on, an hour carries when it leaves max-1 instead of when it wraps to it.
+        /// Example: minute 2 - 5 gives -3, then 60 - 3 = 57. Hour 1 - 1 with min 1
         /// gives 13 - 1 = 12.
         /// </summary>
         private bool UpdateValueDown(bool _Hour, ref int _UpdateValue, TextMeshProUGUI _UpdateText, int _Min, int _Max, int _Increment) {
-            int Remainder = _UpdateValue - _Increment + _Min;
+            int Remainder = _UpdateValue - _Increment - _Min;
             int Wrap1 = (_UpdateValue - _Increment < _Min) ? Remainder : 0;
             bool Wrap = false;
 
             if (_UpdateValue - _Increment < _Min) {
                 _UpdateValue = (_Max - Mathf.Abs(Wrap1));
-                Wrap = true;
+                if (_Hour && _UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) Wrap = false; else Wrap = true;
             }
             else {
+                if (_Hour && _UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) Wrap = true;
                 _UpdateValue = _UpdateValue - _Increment;
             }
             _UpdateText.text = _UpdateValue.ToString();
