@@ -338,12 +338,13 @@ namespace SellaTro
             // Increment beyond the range?  
             if (_UpdateValue + _Increment >= _Max)
             {
+                bool _PassesMaxHour = _UpdateValue < _Max - 1;
                 _UpdateValue = Mathf.Max(_PostIncrement, _Min);
                 if (_Hour)
                 {
-                    // With change-on-max-hour set, the postfix already flipped on reaching _Max -
-                    // 1, so wrapping back to _Min must not flip it a second time.
-                    if (_UpdateValue == _Min && InternalPostfixChangeOnMaxHour) PostfixNeedsUpdate = false;
+                    // With change-on-max-hour set, the postfix flips on reaching _Max - 1, so a
+                    // wrap only flips it when the step passes _Max - 1 on the way.
+                    if (InternalPostfixChangeOnMaxHour) PostfixNeedsUpdate = _PassesMaxHour;
                     else PostfixNeedsUpdate = true;
                 }
                 else PostfixNeedsUpdate = true;
@@ -381,19 +382,20 @@ namespace SellaTro
         private bool UpdateValueDown(bool _Hour, ref int _UpdateValue, TextMeshProUGUI _UpdateText, int _Min, int _Max, int _Increment)
         {
             // When the step goes below _Min, the value is counted back from _Max, e.g. hours 1..13
-            // at 2 minus 5 gives 13 - |2-5+1| = 11.
-            int _PostIncrement = _UpdateValue - _Increment < _Min ? _UpdateValue - _Increment + _Min : 0;
+            // at 2 minus 5 gives 13 - |2-5-1| = 9.
+            int _PostIncrement = _UpdateValue - _Increment < _Min ? _UpdateValue - _Increment - _Min : 0;
             bool PostfixNeedsUpdate = false;
             // Increment beyond the range?  
             if (_UpdateValue - _Increment < _Min)
             {
-                // Going down always reports a postfix change on wrap, even with change-on-max-hour
-                // set, so stepping down is not a mirror image of stepping up.
+                // With change-on-max-hour set, going down flips the postfix when leaving _Max - 1,
+                // mirroring stepping up.
                 _UpdateValue = _Max - Mathf.Abs(_PostIncrement);
-                PostfixNeedsUpdate = true;
+                PostfixNeedsUpdate = !(_Hour && InternalPostfixChangeOnMaxHour) || _UpdateValue < _Max - 1;
             }
             else
             { 
+                if (_Hour && _UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) PostfixNeedsUpdate = true;
                 _UpdateValue -= _Increment;
             }
             // Update the displayed value.
