@@ -68,9 +68,8 @@ namespace SellaTro
                 UpdateValueDown(ref ReturnValueDec3, ref ValueTextDec3, 0f, 9f);
         }
         /// <summary>
-        /// Sets the start value from _DefaultValue, then shows the dialog. Digit fields are only
-        /// written when the default has that many decimals, so digits from an earlier call stay
-        /// when the new default has fewer.
+        /// Sets the start value from _DefaultValue, then shows the dialog. All three digit fields
+        /// are written on every call, with missing decimals set to 0 and extra ones dropped.
         /// </summary>
         public void GetQuickFloat(ModalPanelDetails<UnityAction<float>> _DialogDetail, float _MinIntValue, float _MaxIntValue, float _MinDecValue, float _MaxDecValue, float _DefaultValue, int _NoOfDecimals = 3)
         {
@@ -84,11 +83,17 @@ namespace SellaTro
             // '.'. For example, 12.34 gives "34", and a whole number gives an empty string.
             string _decValue = _DefaultValue - ReturnValue == 0 ? "" : _DefaultValue.ToString(CultureInfo.InvariantCulture).Split('.')[1];
             int _noDec = _DefaultValue - ReturnValue == 0 ? 0 : _DefaultValue.ToString(CultureInfo.InvariantCulture).Split('.')[1].Length;
+            _decValue = (_decValue + "000").Substring(0, 3);
+            if (_DefaultValue < 0 && _DefaultValue - ReturnValue != 0)
+            {
+                int _complement = 1000 - int.Parse(_decValue);
+                if (_complement == 1000) { ReturnValue += 1; _complement = 0; }
+                _decValue = _complement.ToString("000", CultureInfo.InvariantCulture);
+            }
             if (_decValue.Length > 0) ReturnValueDec1 = int.Parse(_decValue.Substring(0, 1));
             if (_decValue.Length > 1) ReturnValueDec2 = int.Parse(_decValue.Substring(1, 1));
-            // The third digit takes every character left over, so 1.2345 sets it to 45, and the
-            // text field shows more than one digit.
-            if (_decValue.Length > 2) ReturnValueDec3 = int.Parse(_decValue.Substring(2, _decValue.Length - 2));
+            // The third digit takes a single character, so 1.2345 sets it to 4.
+            if (_decValue.Length > 2) ReturnValueDec3 = int.Parse(_decValue.Substring(2, 1));
             DialogDescription.SetText(ThisDialog.Message);
             ValueText.text = ReturnValue.ToString();
             ValueTextDec1.text = ReturnValueDec1.ToString();
