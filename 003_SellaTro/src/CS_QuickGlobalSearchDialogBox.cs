@@ -294,21 +294,21 @@ public class CS_QuickGlobalSearchDialogBox : CS_DialogBox
     // returns whether or not to update the postfix
     private bool UpdateValueUp(bool _Hour, ref int _UpdateValue, TextMeshProUGUI _UpdateText, int _Min, int _Max, int _Increment)
     {
-        // When the step passes _Max, the value wraps to the overshoot, raised to at least _Min.
-        // Example: min 1, max 13, hour 10 plus 5 gives 15, overshoot 2, so the new hour is 2.
+        // When the step passes _Max, the value wraps to _Min plus the overshoot.
+        // Example: min 1, max 13, hour 10 plus 5 gives 15, overshoot 2, so the new hour is 3.
         // Stepping exactly onto _Max gives an overshoot of 0, which becomes _Min.
         int _Delta = _UpdateValue + _Increment >= _Max ? ((_UpdateValue + _Increment) - _Max) : 0;
         bool _UpdatePostfix = false;
 
         if (_UpdateValue + _Increment >= _Max)
         {
-            _UpdateValue = Mathf.Max (_Delta, _Min);
+            _UpdateValue = _Min + _Delta;
             if (_Hour)
             { // It is the hour we are updating
                 // When change-on-max-hour is set, the postfix flips on reaching the last valid
-                // hour, not on the wrap. So a wrap that lands on _Min must not flip it a second
-                // time.
-                if (_UpdateValue == _Min && InternalPostfixChangeOnMaxHour) _UpdatePostfix = false;
+                // hour, not on the wrap. So a wrap that starts from the last valid hour must not
+                // flip it a second time.
+                if (_Delta == _Increment - 1 && InternalPostfixChangeOnMaxHour) _UpdatePostfix = false;
                 else _UpdatePostfix = true;
             } else
             {
@@ -342,21 +342,22 @@ public class CS_QuickGlobalSearchDialogBox : CS_DialogBox
     // returns whether or not to update the postfix
     private bool UpdateValueDown(bool _Hour, ref int _UpdateValue, TextMeshProUGUI _UpdateText, int _Min, int _Max, int _Increment)
     {
-        // The wrap target is _Max minus the absolute value of (new value + _Min). Example: min 0,
+        // The wrap target is _Max minus the absolute value of (new value - _Min). Example: min 0,
         // max 60, minute 2 minus 5 gives -3, so the result is 60 - 3 = 57. With a non-zero _Min
-        // the result differs from a plain modulo wrap.
-        int _Delta = (_UpdateValue - _Increment) < _Min ? ((_UpdateValue - _Increment) + _Min) : 0;
+        // the result stays within _Min to _Max - 1.
+        int _Delta = (_UpdateValue - _Increment) < _Min ? ((_UpdateValue - _Increment) - _Min) : 0;
         bool _UpdatePostfix = false;
 
         if ((_UpdateValue - _Increment) < _Min)
         {
-            // A downward wrap always reports a postfix change, for both hours and minutes. The
-            // change-on-max-hour rule is not applied here, unlike in UpdateValueUp.
+            // A downward wrap reports a postfix change for minutes, and for hours unless
+            // change-on-max-hour is set and the wrap lands on the last valid hour.
             _UpdateValue = _Max - Mathf.Abs (_Delta);
-            _UpdatePostfix = true;
+            _UpdatePostfix = !(_Hour && InternalPostfixChangeOnMaxHour && _UpdateValue == _Max - 1);
         }
         else
         {
+            if (_Hour && _UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _UpdatePostfix = true;
             _UpdateValue = _UpdateValue - _Increment;
         }
 
