@@ -49,42 +49,42 @@ namespace SellaTro
         protected override void Update()
         {
             base.Update();
-            if (Plus1Button.IsLongHolding)
+            if (Plus1Button != null && Plus1Button.IsLongHolding)
                 ChangeValue(1);
-            else if (Plus5Button.IsLongHolding)
+            else if (Plus5Button != null && Plus5Button.IsLongHolding)
                 ChangeValue(5);
-            else if (Plus10Button.IsLongHolding)
+            else if (Plus10Button != null && Plus10Button.IsLongHolding)
                 ChangeValue(10);
-            else if (Plus20Button.IsLongHolding)
+            else if (Plus20Button != null && Plus20Button.IsLongHolding)
                 ChangeValue(20);
-            else if (Plus50Button.IsLongHolding)
+            else if (Plus50Button != null && Plus50Button.IsLongHolding)
                 ChangeValue(50);
-            else if (Plus100Button.IsLongHolding)
+            else if (Plus100Button != null && Plus100Button.IsLongHolding)
                 ChangeValue(100);
-            else if (Plus1000Button.IsLongHolding)
+            else if (Plus1000Button != null && Plus1000Button.IsLongHolding)
                 ChangeValue(1000);
-            else if (Plus10000Button.IsLongHolding)
+            else if (Plus10000Button != null && Plus10000Button.IsLongHolding)
                 ChangeValue(10000);
-            else if (Plus100000Button.IsLongHolding)
+            else if (Plus100000Button != null && Plus100000Button.IsLongHolding)
                 ChangeValue(100000);
 
-            else if (Sub1Button.IsLongHolding)
+            else if (Sub1Button != null && Sub1Button.IsLongHolding)
                 ChangeValue(-1);
-            else if (Sub5Button.IsLongHolding)
+            else if (Sub5Button != null && Sub5Button.IsLongHolding)
                 ChangeValue(-5);
-            else if (Sub10Button.IsLongHolding)
+            else if (Sub10Button != null && Sub10Button.IsLongHolding)
                 ChangeValue(-10);
-            else if (Sub20Button.IsLongHolding)
+            else if (Sub20Button != null && Sub20Button.IsLongHolding)
                 ChangeValue(-20);
-            else if (Sub50Button.IsLongHolding)
+            else if (Sub50Button != null && Sub50Button.IsLongHolding)
                 ChangeValue(-50);
-            else if (Sub100Button.IsLongHolding)
+            else if (Sub100Button != null && Sub100Button.IsLongHolding)
                 ChangeValue(-100);
-            else if (Sub1000Button.IsLongHolding)
+            else if (Sub1000Button != null && Sub1000Button.IsLongHolding)
                 ChangeValue(-1000);
-            else if (Sub10000Button.IsLongHolding)
+            else if (Sub10000Button != null && Sub10000Button.IsLongHolding)
                 ChangeValue(-10000);
-            else if (Sub100000Button.IsLongHolding)
+            else if (Sub100000Button != null && Sub100000Button.IsLongHolding)
                 ChangeValue(-100000);
         }
         /// <summary>
