@@ -318,9 +318,9 @@ namespace SellaTro
         /// </summary>
         private bool UpdateValueUp(bool _Hour, ref int _UpdateValue, TextMeshProUGUI _UpdateText, int _Min, int _Max, int _Increment)
         {
-            // The overshoot becomes the new value. For example, hour 10 plus 5 with max 13 gives
-            // 2.
-            int Carry = (_UpdateValue + _Increment) >= _Max ? (_UpdateValue + _Increment) - _Max : 0;
+            // The overshoot, counted from min, becomes the new value. For example, hour 10 plus 5
+            // with min 1 and max 13 gives 3.
+            int Carry = (_UpdateValue + _Increment) >= _Max ? (_UpdateValue + _Increment) - _Max + _Min : 0;
             bool CarriedOver = false;
 
             if (_UpdateValue + _Increment >= _Max)
@@ -330,9 +330,9 @@ namespace SellaTro
 
                 if (_Hour)
                 {
-                    // With the flip-on-max flag set, landing on min does not change the label,
-                    // because it already flipped on reaching max minus one.
-                    if (_UpdateValue == _Min && InternalPostfixChangeOnMaxHour)
+                    // With the flip-on-max flag set, a wrap that starts from max minus one does not
+                    // change the label, because it already flipped on reaching max minus one.
+                    if (_UpdateValue == _Min + _Increment - 1 && InternalPostfixChangeOnMaxHour)
                         CarriedOver = false;
                     else
                         CarriedOver = true;
@@ -372,9 +372,9 @@ namespace SellaTro
         /// </summary>
         private bool UpdateValueDown(bool _Hour, ref int _UpdateValue, TextMeshProUGUI _UpdateText, int _Min, int _Max, int _Increment)
         {
-            // The value is min plus the negative difference. For example, minute 2 minus 5 with
+            // The value less min is the negative difference. For example, minute 2 minus 5 with
             // min 0 gives minus 3.
-            int Carry = ((_UpdateValue - _Increment) < _Min) ? (_UpdateValue - _Increment) + _Min : 0;
+            int Carry = ((_UpdateValue - _Increment) < _Min) ? (_UpdateValue - _Increment) - _Min : 0;
             bool CarriedOver = false;
 
             if ((_UpdateValue - _Increment) < _Min)
@@ -382,10 +382,11 @@ namespace SellaTro
                 // The value then becomes max minus that magnitude, so 60 minus 3 gives 57. Hour 1
                 // minus 1 with min 1 gives 13 minus 1, which is 12.
                 _UpdateValue = _Max - Mathf.Abs(Carry);
-                CarriedOver = true;
+                CarriedOver = !(_Hour && InternalPostfixChangeOnMaxHour) || _UpdateValue < _Max - 1;
             }
             else
             {
+                CarriedOver = _Hour && InternalPostfixChangeOnMaxHour && _UpdateValue == _Max - 1;
                 _UpdateValue = _UpdateValue - _Increment;
             }
 
