@@ -379,8 +379,8 @@ namespace SellaTro
             // changes the postfix, so 11 to 12 goes from AM to PM. Leaving 12 does not change it
             // again. Any other wrap, where the new value is lower than the old one, asks for a
             // change. For minutes this is what triggers the hour carry.
-            if (_UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = true;
-            else if (_OldValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = false;
+            if (_Hour && _UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = true;
+            else if (_Hour && _OldValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = false;
             else if (_UpdateValue - _OldValue < 0) _NeedsPostfixUpdate = true;
 
             _UpdateText.text = _UpdateValue.ToString();
@@ -434,9 +434,9 @@ namespace SellaTro
             // These checks mirror UpdateValueUp. Falling from 12 to 11 changes the postfix back.
             // Wrapping onto 12 does not change it. Leaving 12 by a larger step changes it, and so
             // does any upward jump caused by a wrap.
-            if (_UpdateValue == _Max - 2 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = true;
-            else if (_UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = false;
-            else if (_OldValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = true;
+            if (_Hour && _UpdateValue == _Max - 2 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = true;
+            else if (_Hour && _UpdateValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = false;
+            else if (_Hour && _OldValue == _Max - 1 && InternalPostfixChangeOnMaxHour) _NeedsPostfixUpdate = true;
             else if (_OldValue - _UpdateValue < 0) _NeedsPostfixUpdate = true;
 
             _UpdateText.text = _UpdateValue.ToString();
