@@ -80,6 +80,7 @@ namespace SellaTro
                 button4.gameObject.SetActive(true);
             }
 
+            HeaderAddItemButton.onClick.RemoveAllListeners();
             HeaderAddItemButton.onClick.AddListener(() =>
             {
                 IsAdding = true;
@@ -89,6 +90,7 @@ namespace SellaTro
                 EditHeaderDetails(!HeaderEditorMask.enabled);
             });
 
+            HeaderCancelDetailsButton.onClick.RemoveAllListeners();
             HeaderCancelDetailsButton.onClick.AddListener(() =>
             {
                 IsAdding = false;
@@ -96,6 +98,7 @@ namespace SellaTro
                 EditHeaderDetails(false);
             });
 
+            HeaderChangeDetailsButton.onClick.RemoveAllListeners();
             HeaderChangeDetailsButton.onClick.AddListener(() =>
             {
                 // The same button both enters edit mode and commits. It only saves or adds when
@@ -108,11 +111,13 @@ namespace SellaTro
                 EditHeaderDetails(!HeaderEditorMask.enabled);
             });
 
+            HeaderDiceText.InputFieldButton.onClick.RemoveAllListeners();
             HeaderDiceText.InputFieldButton.onClick.AddListener(() =>
             {
                 DrawRollSelect();
             });
 
+            ItemGoBackButton.onClick.RemoveAllListeners();
             ItemGoBackButton.onClick.AddListener(() =>
             {
                 // Leaving the item level drops the face selection, so the next table opened starts
@@ -121,6 +126,7 @@ namespace SellaTro
                 OpenPanelLevel(1);
             });
 
+            ItemAddItemButton.onClick.RemoveAllListeners();
             ItemAddItemButton.onClick.AddListener(() =>
             {
                 IsAdding = true;
@@ -128,6 +134,7 @@ namespace SellaTro
                 EditFaceDetails(!ItemEditorMask.enabled);
             });
 
+            ItemCancelDetailsButton.onClick.RemoveAllListeners();
             ItemCancelDetailsButton.onClick.AddListener(() =>
             {
                 IsAdding = false;
@@ -135,6 +142,7 @@ namespace SellaTro
                 EditFaceDetails(false);
             });
 
+            ItemChangeDetailsButton.onClick.RemoveAllListeners();
             ItemChangeDetailsButton.onClick.AddListener(() =>
             {
                 // Edit mode is left only when the save or add succeeded. With invalid input the
