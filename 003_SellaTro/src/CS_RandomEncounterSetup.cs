@@ -74,6 +74,7 @@ namespace SellaTro
         [SerializeField] private CS_DropDownWithButtonNew FriendlyStatusDropdown = null;
         private bool RangeListSetup = false;
         private bool ItemListSetup = false;
+        private bool HeaderListSetup = false;
         private bool IsAdding = false;
 
         private List<DS_RandomEncountersJSON.DS_RandomEncounterData> HeaderList;
@@ -148,6 +149,7 @@ namespace SellaTro
             }
 
             /*****/
+            HeaderAddItemButton.onClick.RemoveAllListeners();
             HeaderAddItemButton.onClick.AddListener(() =>
             {
                 IsAdding = true;
@@ -157,6 +159,7 @@ namespace SellaTro
 
             // Cancel drops the add mode first, so the refresh shows the selected table again
             // instead of blank fields.
+            HeaderCancelDetailsButton.onClick.RemoveAllListeners();
             HeaderCancelDetailsButton.onClick.AddListener(() =>
             {
                 IsAdding = false;
@@ -166,6 +169,7 @@ namespace SellaTro
 
             // The editor mask doubles as the "in edit mode" flag. With it on, this press commits
             // the fields, as an edit or as a new table, before the toggle leaves edit mode.
+            HeaderChangeDetailsButton.onClick.RemoveAllListeners();
             HeaderChangeDetailsButton.onClick.AddListener(() =>
             {
                 if (HeaderEditorMask.enabled)
@@ -176,29 +180,34 @@ namespace SellaTro
                 EditHeaderDetails(!HeaderEditorMask.enabled);
             });
 
+            HeaderDiceText.InputFieldButton.onClick.RemoveAllListeners();
             HeaderDiceText.InputFieldButton.onClick.AddListener(() =>
             {
                 DrawRollSelect();
             });
 
             /*****/
+            ItemName.InputFieldButton.onClick.RemoveAllListeners();
             ItemName.InputFieldButton.onClick.AddListener(() =>
             {
                 ItemSelect();
             });
 
+            ItemNPC.InputFieldButton.onClick.RemoveAllListeners();
             ItemNPC.InputFieldButton.onClick.AddListener(() =>
             {
                 NPCSelect();
             });
 
             /*****/
+            RangeGoBackButton.onClick.RemoveAllListeners();
             RangeGoBackButton.onClick.AddListener(() =>
             {
                 CurrentlySelectedRange = null;
                 OpenPanelLevel(1);
             });
 
+            RangeAddItemButton.onClick.RemoveAllListeners();
             RangeAddItemButton.onClick.AddListener(() =>
             {
                 IsAdding = true;
@@ -206,6 +215,7 @@ namespace SellaTro
                 EditRangeDetails(!RangeEditorMask.enabled);
             });
 
+            RangeCancelDetailsButton.onClick.RemoveAllListeners();
             RangeCancelDetailsButton.onClick.AddListener(() =>
             {
                 IsAdding = false;
@@ -215,6 +225,7 @@ namespace SellaTro
 
             // Unlike the header level, ranges are validated. On failure the panel stays in edit
             // mode so the user can correct the numbers.
+            RangeChangeDetailsButton.onClick.RemoveAllListeners();
             RangeChangeDetailsButton.onClick.AddListener(() =>
             {
                 var success = true;
@@ -227,12 +238,14 @@ namespace SellaTro
             });
 
             /*****/
+            ItemGoBackButton.onClick.RemoveAllListeners();
             ItemGoBackButton.onClick.AddListener(() =>
             {
                 CurrentlySelectedItem = null;
                 OpenPanelLevel(2);
             });
 
+            ItemAddItemButton.onClick.RemoveAllListeners();
             ItemAddItemButton.onClick.AddListener(() =>
             {
                 IsAdding = true;
@@ -240,6 +253,7 @@ namespace SellaTro
                 EditItemDetails(!ItemEditorMask.enabled);
             });
 
+            ItemCancelDetailsButton.onClick.RemoveAllListeners();
             ItemCancelDetailsButton.onClick.AddListener(() =>
             {
                 IsAdding = false;
@@ -249,6 +263,7 @@ namespace SellaTro
 
             // Items follow the same rule as ranges: edit mode is left only after validation and
             // the store succeed.
+            ItemChangeDetailsButton.onClick.RemoveAllListeners();
             ItemChangeDetailsButton.onClick.AddListener(() =>
             {
                 var success = true;
@@ -548,12 +563,19 @@ namespace SellaTro
             // the stored list order too.
             HeaderList = CS_GlobalData.GlobalDataInstance.RandomEncounterTableData.RandomEncountersJSON.RandomEncounterData;
             HeaderList.Sort((x, y) => String.Compare(x.TableName, y.TableName));
+            if (HeaderList == null || !HeaderList.Contains(CurrentlySelectedHeader)) CurrentlySelectedHeader = null;
 
             // The list always opens scrolled to the first row.
             int jumpToItem = 0;
 
             HeaderScrollListView.enabled = true;
-            HeaderScrollListView.InitListView(HeaderList != null ? HeaderList.Count : 0, OnHeaderGetItemByIndex);
+            if (!HeaderListSetup) HeaderScrollListView.InitListView(HeaderList != null ? HeaderList.Count : 0, OnHeaderGetItemByIndex);
+            else
+            {
+                HeaderScrollListView.SetListItemCount(HeaderList != null ? HeaderList.Count : 0, false);
+                HeaderScrollListView.RefreshAllShownItem();
+            }
+            HeaderListSetup = true;
             if (HeaderList != null && HeaderList.Count > 0) HeaderScrollListView.MovePanelToItemIndex(jumpToItem, 0);
             else CurrentlySelectedHeader = null;
         }
