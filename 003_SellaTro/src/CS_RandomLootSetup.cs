@@ -88,6 +88,10 @@ namespace SellaTro
             button3.gameObject.SetActive(false);
             button4.gameObject.SetActive(false);
 
+            CurrentlySelectedHeader = null;
+            CurrentlySelectedRange = null;
+            CurrentlySelectedItem = null;
+            IsAdding = false;
             PopulateHeaderScrollSelect();
 
             if (ThisDialog.Button1Details != null) // Close (Lose Changes)
@@ -135,6 +139,7 @@ namespace SellaTro
                 // closes the editor, and IsAdding stays true until Cancel or a successful add.
                 EditHeaderDetails(!HeaderEditorMask.enabled);
             }
+            HeaderAddItemButton.onClick.RemoveAllListeners();
             HeaderAddItemButton.onClick.AddListener(HeaderAddBtnPress);
             void HeaderCancelBtnPress()
             {
@@ -142,6 +147,7 @@ namespace SellaTro
                 RefreshHeaderPanel();
                 EditHeaderDetails(false);
             }
+            HeaderCancelDetailsButton.onClick.RemoveAllListeners();
             HeaderCancelDetailsButton.onClick.AddListener(HeaderCancelBtnPress);
             void HeaderChangeBtnPress()
             {
@@ -151,14 +157,18 @@ namespace SellaTro
                 if (HeaderEditorMask.enabled) { if (!IsAdding) { SaveHeaderDetails(); } else { AddHeader(); } }
                 EditHeaderDetails(!HeaderEditorMask.enabled);
             }
+            HeaderChangeDetailsButton.onClick.RemoveAllListeners();
             HeaderChangeDetailsButton.onClick.AddListener(HeaderChangeBtnPress);
+            HeaderDiceText.InputFieldButton.onClick.RemoveListener(DrawRollSelect);
             HeaderDiceText.InputFieldButton.onClick.AddListener(DrawRollSelect);
 
             // Range Level Setup
+            ItemName.InputFieldButton.onClick.RemoveListener(ItemSelect);
             ItemName.InputFieldButton.onClick.AddListener(ItemSelect);
             // Going back clears the range selection, so re-entering level 2 from another table
             // does not keep a range that belongs to the old table.
             void RangeOpenHeaderPanel() { CurrentlySelectedRange = null; OpenPanelLevel(1); }
+            RangeGoBackButton.onClick.RemoveAllListeners();
             RangeGoBackButton.onClick.AddListener(RangeOpenHeaderPanel);
             void RangeAddBtnPress()
             {
@@ -166,6 +176,7 @@ namespace SellaTro
                 RefreshRangePanel();
                 EditRangeDetails(!RangeEditorMask.enabled);
             }
+            RangeAddItemButton.onClick.RemoveAllListeners();
             RangeAddItemButton.onClick.AddListener(RangeAddBtnPress);
             void RangeCancelBtnPress()
             {
@@ -173,6 +184,7 @@ namespace SellaTro
                 RefreshRangePanel();
                 EditRangeDetails(false);
             }
+            RangeCancelDetailsButton.onClick.RemoveAllListeners();
             RangeCancelDetailsButton.onClick.AddListener(RangeCancelBtnPress);
             void RangeChangeBtnPress()
             {
@@ -183,10 +195,12 @@ namespace SellaTro
                 if (RangeEditorMask.enabled) { if (!IsAdding) { ContinueExit = SaveRangeDetails(); } else { ContinueExit = AddRange(); } }
                 if (ContinueExit) { EditRangeDetails(!RangeEditorMask.enabled); }
             }
+            RangeChangeDetailsButton.onClick.RemoveAllListeners();
             RangeChangeDetailsButton.onClick.AddListener(RangeChangeBtnPress);
 
             // Item Level Setup
             void ItemOpenRangePanel() { CurrentlySelectedItem = null; OpenPanelLevel(2); }
+            ItemGoBackButton.onClick.RemoveAllListeners();
             ItemGoBackButton.onClick.AddListener(ItemOpenRangePanel);
             void ItemAddBtnPress()
             {
@@ -194,6 +208,7 @@ namespace SellaTro
                 RefreshItemPanel();
                 EditItemDetails(!ItemEditorMask.enabled);
             }
+            ItemAddItemButton.onClick.RemoveAllListeners();
             ItemAddItemButton.onClick.AddListener(ItemAddBtnPress);
             void ItemCancelBtnPress()
             {
@@ -201,6 +216,7 @@ namespace SellaTro
                 RefreshItemPanel();
                 EditItemDetails(false);
             }
+            ItemCancelDetailsButton.onClick.RemoveAllListeners();
             ItemCancelDetailsButton.onClick.AddListener(ItemCancelBtnPress);
             void ItemChangeBtnPress()
             {
@@ -210,6 +226,7 @@ namespace SellaTro
                 if (ItemEditorMask.enabled) { if (!IsAdding) { ContinueExit = SaveItemDetails(); } else { ContinueExit = AddItem(); } }
                 if (ContinueExit) { EditItemDetails(!ItemEditorMask.enabled); }
             }
+            ItemChangeDetailsButton.onClick.RemoveAllListeners();
             ItemChangeDetailsButton.onClick.AddListener(ItemChangeBtnPress);
 
             // Open Base Panels
