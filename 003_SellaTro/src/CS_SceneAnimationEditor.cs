@@ -165,12 +165,15 @@ namespace SellaTro
                 _sb.Append("|");
             }
 
-            // BLK and SEND_P are written on every save, so the Send To Players toggle is restored
-            // on load but has no effect on what is saved.
+            // BLK is written on every save; SEND_P is written only when the Send To Players toggle
+            // is on.
             _sb.Append("BLK");
             _sb.Append("|");
-            _sb.Append("SEND_P");   //Send Player animations to players.
-            _sb.Append("|");
+            if (SendToPlayersTooToggle.isOn)
+            {
+                _sb.Append("SEND_P");   //Send Player animations to players.
+                _sb.Append("|");
+            }
 
             // AUTOSTART can be written twice here, e.g.
             // "AUTOSTART|GAP:2|SCN:1|BLK|SEND_P|AUTOSTART|"; lookup only needs it to be present.
