@@ -64,6 +64,19 @@ namespace SellaTro
                     (NEW_PANEL, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
             });
 
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate
+            {
+                ModalPanelDetails NEW_PANEL =
+                    new ModalPanelDetails("Change School Action Script", ActionScriptEditor.GetDisplayText());
+                NEW_PANEL.Button1Details =
+                    new EventButtonDetails("Cancel", delegate { });
+                NEW_PANEL.Button2Details =
+                    new EventButtonDetails("Update Action Script", delegate { }, delegate (string x) { ActionScriptEditor.AssignValues(x); });
+
+                CS_DialogModule.DialogController.GetInput
+                    (NEW_PANEL, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
+            });
+
             SourceButton.onClick.AddListener(delegate
             {
                 ModalPanelDetails<UnityAction<List<DS_RulesReferenceSourceLookupData>>> NEW_PANEL =
