@@ -32,7 +32,7 @@ namespace SellaTro
 
 
             iconImage.gameObject.SetActive(false);
-            CloseButton?.gameObject.SetActive(false);
+            if (CloseButton != null) CloseButton.gameObject.SetActive(false);
             button1.gameObject.SetActive(false);
             button2.gameObject.SetActive(false);
             button3.gameObject.SetActive(false);

@@ -108,7 +108,7 @@ namespace SellaTro
             ClickToClose = false;
             iconImage.gameObject.SetActive(false);
             // The close button is hidden first and shown again only when a close action exists.
-            CloseButton?.gameObject.SetActive(false);
+            if (CloseButton != null) CloseButton.gameObject.SetActive(false);
             button1.gameObject.SetActive(false);
             button2.gameObject.SetActive(false);
             button3.gameObject.SetActive(false);

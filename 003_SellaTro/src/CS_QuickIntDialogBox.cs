@@ -47,7 +47,7 @@ namespace SellaTro
             ClickToClose = false;
             // The icon is turned on even when no sprite is given.
             iconImage.gameObject.SetActive(true);
-            CloseButton?.gameObject.SetActive(false);
+            if (CloseButton != null) CloseButton.gameObject.SetActive(false);
             button1.gameObject.SetActive(false);
             button2.gameObject.SetActive(false);
             button3.gameObject.SetActive(false);

@@ -41,7 +41,7 @@ namespace SellaTro {
 
             // Every button is hidden first so that buttons from an earlier use of this dialog do
             // not stay visible.
-            CloseButton?.gameObject.SetActive (false);
+            if (CloseButton != null) CloseButton.gameObject.SetActive (false);
             button1.gameObject.SetActive (false);
             button2.gameObject.SetActive (false);
             button3.gameObject.SetActive (false);

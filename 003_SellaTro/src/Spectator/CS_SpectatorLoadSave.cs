@@ -121,7 +121,7 @@ namespace SellaTro.Spectator
         /// </summary>
         public void OpenLoadSaveDialog(RectTransform _RootRT, Canvas _MainCanvas, bool _ShowPanel, uint _ID)
         {
-            MainPanel?.gameObject.SetActive(_ShowPanel);
+            if (MainPanel != null) MainPanel.gameObject.SetActive(_ShowPanel);
             SpectatorRoot = _RootRT;
             SpectatorCanvas = _MainCanvas;
             // Moving to last sibling draws the dialog above the other panels under the same
