@@ -50,6 +50,8 @@ namespace SellaTro {
             DialogBackground.blocksRaycasts = true;
 
             OriginalSpeed = System.Convert.ToSingle (_AutocueSpeed);
+            IsRunning = false;
+            CurrentPosition = 0;
             // In a ScrollRect, 1 is the top, so the text always starts from its beginning.
             TextScrollRect.verticalNormalizedPosition = 1.0f;
 
@@ -76,6 +78,11 @@ namespace SellaTro {
             FastForwardAutoCueButton.gameObject.SetActive (CloseButton.gameObject.activeSelf);
 
             if (OriginalSpeed > 0) {
+
+                CloseButton.onClick.RemoveAllListeners ();
+                PauseAutoCueButton.onClick.RemoveAllListeners ();
+                RewindAutoCueButton.onClick.RemoveAllListeners ();
+                FastForwardAutoCueButton.onClick.RemoveAllListeners ();
 
                 CloseButton.onClick.AddListener (() => {
                     Close ();
