@@ -917,11 +917,8 @@ namespace SellaTro
             {
                 if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].NetworkID == _PlayerID)
                 {
-                    if (_AlreadyFound)
-                    {
-                        CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.RemoveAt(i);
-                    }
-                    else _AlreadyFound = true;
+                    CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsReady = _IsReady;
+                    _AlreadyFound = true;
                 }
             }
 
@@ -1126,17 +1123,17 @@ namespace SellaTro
                 System.Collections.Generic.List<string> _FilesToSend = new System.Collections.Generic.List<string>();
                 System.Collections.Generic.List<string> _FileNotesToSend = new System.Collections.Generic.List<string>();
 
-                if (SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryExists(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID)))
+                if (SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryExists(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID)))
                 {
-                    foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("*_{0}.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", "")))) _FilesToSend.Add(_File);
-                    foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(SHAPE)_"))) _FilesToSend.Add(_File);
-                    foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(POLYMORPH)"))) _FilesToSend.Add(_File);
+                    foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("*_{0}.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", "")))) _FilesToSend.Add(_File);
+                    foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(SHAPE)_"))) _FilesToSend.Add(_File);
+                    foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(POLYMORPH)"))) _FilesToSend.Add(_File);
                 }
 
                 if (_CharacterNoteImagesData != null)
-                    if (SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryExists(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, _CharacterDetails[0])))
+                    if (SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryExists(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, _GameSetData.ID, _CharacterDetails[0])))
                     {
-                        foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, _CharacterDetails[0]))) _FileNotesToSend.Add(_File);
+                        foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, _GameSetData.ID, _CharacterDetails[0]))) _FileNotesToSend.Add(_File);
                     }
 
                 // destroy all these files!
@@ -1147,16 +1144,16 @@ namespace SellaTro
                 }
             }
 
-            if (!SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryExists(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, _CharacterDetails[0]))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryCreate(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, _CharacterDetails[0]));
+            if (!SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryExists(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, _GameSetData.ID, _CharacterDetails[0]))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.DirectoryCreate(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, _GameSetData.ID, _CharacterDetails[0]));
 
-            yield return SellaTro.Utilities.FileIO.CS_LoadSaveCompressionModule.DecompressToDirectory(_CompressedFileName, string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), (_FileName, _Ticker) => { CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox(string.Format("Saving Character {0} Data", _CharacterDetails[1]), string.Format("Decompressing {0}<br><size=16>{1}</size>", _Ticker, _FileName)); });
+            yield return SellaTro.Utilities.FileIO.CS_LoadSaveCompressionModule.DecompressToDirectory(_CompressedFileName, string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), (_FileName, _Ticker) => { CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox(string.Format("Saving Character {0} Data", _CharacterDetails[1]), string.Format("Decompressing {0}<br><size=16>{1}</size>", _Ticker, _FileName)); });
 
-            if (_CharacterNoteImagesData != null) yield return SellaTro.Utilities.FileIO.CS_LoadSaveCompressionModule.DecompressToDirectory(_CompressedNoteImagesFileName, string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, _CharacterDetails[0]), (_FileName, _Ticker) => { CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox(string.Format("Saving Character {0} Data", _CharacterDetails[1]), string.Format("Decompressing {0}<br><size=16>{1}</size>", _Ticker, _FileName)); });
+            if (_CharacterNoteImagesData != null) yield return SellaTro.Utilities.FileIO.CS_LoadSaveCompressionModule.DecompressToDirectory(_CompressedNoteImagesFileName, string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERIMAGES__, _GameSetData.ID, _CharacterDetails[0]), (_FileName, _Ticker) => { CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox(string.Format("Saving Character {0} Data", _CharacterDetails[1]), string.Format("Decompressing {0}<br><size=16>{1}</size>", _Ticker, _FileName)); });
 
             // move off original character files
-            foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("*_{0}.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", "")))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileMove(_File, _File.ReplaceIgnoreCase("npc_", "char_"));
-            foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(SHAPE)_"))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileMove(_File, _File.ReplaceIgnoreCase("npc_", "char_"));
-            foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(POLYMORPH)"))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileMove(_File, _File.ReplaceIgnoreCase("npc_", "char_"));
+            foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("*_{0}.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", "")))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileMove(_File, _File.ReplaceIgnoreCase("npc_", "char_"));
+            foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(SHAPE)_"))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileMove(_File, _File.ReplaceIgnoreCase("npc_", "char_"));
+            foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("*_{0}{1}*.*", _CharacterDetails[0].ReplaceIgnoreCase("char_", ""), "_(POLYMORPH)"))) SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileMove(_File, _File.ReplaceIgnoreCase("npc_", "char_"));
 
             // add this character to the found character list
             SellaTro.Data.DS_CharacterSingleJSON _CharacterSingleJSON;
@@ -1173,7 +1170,7 @@ namespace SellaTro
                 // save out the new JSON
                 SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileWriteAllText(_CharJSONFileName, UnityEngine.JsonUtility.ToJson(_CharacterSingleJSON, true));
 
-                foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("{0}{1}*{2}", _CharacterDetails[0], "_(SHAPE)_", ".json")))
+                foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("{0}{1}*{2}", _CharacterDetails[0], "_(SHAPE)_", ".json")))
                 {
                     // now load in the new json and convert it to a character
                     SellaTro.Data.DS_NPCSingleJSON _NPCSingleShapeJSON = UnityEngine.JsonUtility.FromJson<SellaTro.Data.DS_NPCSingleJSON>(SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileReadAllText(_File));
@@ -1187,7 +1184,7 @@ namespace SellaTro
                     SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileWriteAllText(_File, UnityEngine.JsonUtility.ToJson(_CharacterSingleShapeJSON, true));
                 }
 
-                foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, SellaTro.CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID), string.Format("{0}{1}*{2}", _CharacterDetails[0], "_(POLYMORPH)", ".json")))
+                foreach (string _File in SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileGetAll(string.Format(SellaTro.CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _GameSetData.ID), string.Format("{0}{1}*{2}", _CharacterDetails[0], "_(POLYMORPH)", ".json")))
                 {
                     // now load in the new json and convert it to a character
                     SellaTro.Data.DS_NPCSingleJSON _NPCSinglePolymorphJSON = UnityEngine.JsonUtility.FromJson<SellaTro.Data.DS_NPCSingleJSON>(SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileReadAllText(_File));
@@ -1207,19 +1204,22 @@ namespace SellaTro
                 _CharacterSingleJSON = UnityEngine.JsonUtility.FromJson<SellaTro.Data.DS_CharacterSingleJSON>(SellaTro.Utilities.FileIO.CS_UtilitiesFileIO.FileReadAllText(_CharJSONFileName));
             }
 
-            if (!_AlreadyExists)
+            if (CS_PlayerLobby.PlayerLobbyInstance != null)
             {
-                CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.AddNewCharacterToAvailable(CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.FullAvailableCharacters, _GameSetData, _CharacterSingleJSON, _CharJSONFileName, _CharacterDetails[0]);
-            }
-            else
-            {
-                // update references
-                CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.FullAvailableCharacters.Clear();
-                CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.FullAvailableCharacterShapes.Clear();
+                if (!_AlreadyExists)
+                {
+                    CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.AddNewCharacterToAvailable(CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.FullAvailableCharacters, _GameSetData, _CharacterSingleJSON, _CharJSONFileName, _CharacterDetails[0]);
+                }
+                else
+                {
+                    // update references
+                    CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.FullAvailableCharacters.Clear();
+                    CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.FullAvailableCharacterShapes.Clear();
 
-                CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.ReadInAllAvailableCharacters();
+                    CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.ReadInAllAvailableCharacters();
+                }
+                CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.RefreshFilter();
             }
-            CS_PlayerLobby.PlayerLobbyInstance.PlayerLobbyCharacters.RefreshFilter();
 
             CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox("Reindexing Bundles", "");
             yield return SellaTro.CS_UtilitiesModule.ReindexBundles();
