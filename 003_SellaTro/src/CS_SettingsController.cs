@@ -452,11 +452,14 @@ namespace SellaTro
                 // The broadcast name is stored in upper case, whatever case was typed.
                 CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName = BroadcastNameInput.text.ToUpper();
                 
+                if (CS_Globals.SubMode >= CS_GlobalConst.___SUBMODE_PLAYER__)
+                {
                 CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.AllowedConnections = AllowNetworkPlay.value;
                 CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.ConnectionMethod = AllowNetworkPlay.value;
                 CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.ReceiveNetworkSoundCues = ReceiveNetworkSoundCues.isOn;
 
                 CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.EnableDebugMode = EnableDebugMode.isOn;
+                }
 
                 // Debug mode takes effect at once by switching the main log reporter.
                 CS_UtilitiesModule.UtilitiesModuleInstance.MainLogReporter.enabled = 

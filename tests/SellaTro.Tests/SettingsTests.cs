@@ -40,6 +40,7 @@ namespace SellaTro.Tests
             Assert.Equal("SC__MainMenu", Scene);
             Do(s, "click NETWORK PLAY", "click No Thanks", "click OpenSettingsMenu");
             Shows(s, "dropdown AllowNetworkPlay = \"Enabled\"");
+            Shows(s, "toggle ReceiveNetworkSoundCues [x]");
             Do(s, "click ReceiveNetworkSoundCues", "click EnableDebugMode", "click BackToMainMenuButton");
             Assert.Equal("SC__MainMenu", Scene);
             Assert.Matches("\"AllowedConnections\":\\s*1", SavedSettings);
@@ -47,7 +48,7 @@ namespace SellaTro.Tests
             Engine.Reset();
             s = Do(Session.Boot(), "key Space", "click No Thanks", "click OpenSettingsMenu");
             Shows(s, "dropdown AllowNetworkPlay = \"Enabled\"");
-            Shows(s, "toggle ReceiveNetworkSoundCues [x]");
+            Shows(s, "toggle ReceiveNetworkSoundCues [ ]");
             Shows(s, "toggle EnableDebugMode [x]");
             Do(s, "click BackToMainMenuButton");
             Assert.Matches("\"ConnectionMethod\":\\s*1", SavedSettings);

@@ -281,7 +281,7 @@ namespace SellaTro.Tests
             using var gm = new Device(copy, "400", "6", HostCampaign);
             PlayFab.PlayFabClientAPI.CloudScriptAnswers["GetLevel"] = "200";
             Session pl = Session.Boot();
-            Lines(pl, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa", "click ReceiveNetworkSoundCues", "click BackToMainMenuButton",
+            Lines(pl, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa", "click BackToMainMenuButton",
                 "click PlayerMenuButton", "click JoinServerButton");
             Assert.True(gm.Until("Start Campaign / Sample Campaign"), gm.Log());
             Lines(pl, "type ManualConnectInput 127.0.0.1", "click Plus5Button", "click Join Channel");
