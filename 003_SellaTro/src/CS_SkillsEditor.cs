@@ -287,7 +287,7 @@ namespace SellaTro
         private void DrillDownSave(DS_RulesReferencesJSON.DS_RulesReferenceSkillStatsData _UpdateData)
         {
             //Check if the Name has changed, if it has update the classes.
-            if (OriginalData != null && OriginalName != _UpdateData.Name)
+            if (EditMode == CS_GlobalCollections.ENUM_EditMode.Edit && OriginalData != null && OriginalName != _UpdateData.Name)
             {
                 CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox("Updating Edited Skill", "Updating Classes");
                 //Classes
@@ -303,7 +303,7 @@ namespace SellaTro
                 CS_GlobalData.GlobalDataInstance.ClassListData.SaveJSON();
             }
 
-            if (OriginalData != null && OriginalAbbr != _UpdateData.Abbr)
+            if (EditMode == CS_GlobalCollections.ENUM_EditMode.Edit && OriginalData != null && OriginalAbbr != _UpdateData.Abbr)
             {
                 CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox("Updating Edited Skill", "Updating Equipment");
                 //Equipment
