@@ -83,6 +83,17 @@ namespace SellaTro
                 CS_DialogModule.DialogController.GetInput(_Details, true);
             });
 
+            ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate ()
+            {
+                ModalPanelDetails _Details = new ModalPanelDetails("Change Rule Action Script", ActionScriptEditor.GetDisplayText());
+                _Details.Button1Details = new EventButtonDetails("Cancel", delegate { });
+                _Details.Button2Details = new EventButtonDetails("Update Action Script", delegate { }, delegate (string _Param1)
+                {
+                    ActionScriptEditor.AssignValues(_Param1);
+                });
+                CS_DialogModule.DialogController.GetInput(_Details, true, _LineType: TMPro.TMP_InputField.LineType.MultiLineNewline);
+            });
+
             SourceButton.onClick.AddListener(delegate ()
             {
                 ModalPanelDetails<UnityEngine.Events.UnityAction<List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>> _ModalDetails = new ModalPanelDetails<UnityEngine.Events.UnityAction<List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>>>("Source Compendium", "Source Compendium");
@@ -219,7 +230,7 @@ namespace SellaTro
         private void DrillDownSave(DS_RulesReferencesJSON.DS_RulesReferenceRollsSpecialSetup _UpdateData)
         {
             //Check if the Name has changed, if it has update the main rolls
-            if (OriginalData != null && OriginalName != _UpdateData.Name)
+            if (EditMode == CS_GlobalCollections.ENUM_EditMode.Edit && OriginalData != null && OriginalName != _UpdateData.Name)
             {
                 for (int i = 0; i < CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RollsMain.Count;i++)
                 {
