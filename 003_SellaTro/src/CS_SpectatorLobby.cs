@@ -161,6 +161,7 @@ namespace SellaTro
             // A newly chosen campaign resets the local spectator, which also clears any earlier
             // ready state.
             ResetMySpectator();
+            IAmReadyButton.gameObject.SetActive(true);
             CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedCampaignModule.GetData(_CampaignData);
             GMCampaign.text = CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedCampaignModule.CampaignName;
 
