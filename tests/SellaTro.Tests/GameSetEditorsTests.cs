@@ -145,6 +145,17 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void CompendiumRulesEditor_DuplicatedAbility_LeavesMonstersOnTheOriginal()
+        {
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumRulesButton", "click AbilitiesButton", "type SearchInput Strength", "click DuplicateButton", "click button2",
+                "click AbbrEditor/InputFieldButton", "type InputBox STX", "click button2", "click SaveButton");
+            Assert.Matches("\"Name\": \"Strength \\(Copy\\)\",[^}]*\"Abbr\": \"STX\"", SetFile("rulesreferences"));
+            Assert.Contains("\"Abbr\": \"STR\"", SetFile("monsters"));
+            Assert.DoesNotContain("STX", SetFile("monsters"));
+        }
+
+        [Fact]
         public void TableEditors_AddATableAndAnEntry_Save()
         {
             Session s = ToEditors();
