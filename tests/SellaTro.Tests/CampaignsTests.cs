@@ -274,6 +274,17 @@ namespace SellaTro.Tests
             Assert.Contains("\"Track1Name\": \"Story\"", Text(CampaignFolder + "campaignsingle.json"));
         }
 
+        [Fact]
+        public void AbilityCheckEditor_AnAbilityPickedBeforeTheCheckValueChanges_IsSaved()
+        {
+            Session s = ToCampaignPlayer();
+            // a check value, an ability for it, then the value changed again
+            Do(s, "click ToggleDesignerButton", "drag AbilityCheck Track1NoItemsAdd", "type ButtonNameInput Climb", "click DCCheckButton0", "click Plus10Button", "click Change",
+                "pick AbilityCheckDropDown0/DropDownField Strength", "click DCCheckButton0", "click Plus5Button", "click Change");
+            SaveEditor(s);
+            Assert.Equal("ABILITY0:STR|DCVALUE0:15|", Elements.Single(e => e.Title == "Climb").Options);
+        }
+
         /// <summary>An audio file to pick (in the data folder: the program reads picked paths lower-cased).</summary>
         static string AudioFile(string name)
         {
