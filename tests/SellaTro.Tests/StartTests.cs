@@ -107,6 +107,16 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void UKey_DuringStartUp_EscapeOnBackupRestoreReboots()
+        {
+            Session s = Session.Boot(1f);
+            s.Do("key U");
+            Assert.Equal("SC__BackupRestore", Scene);
+            s.Do("key Escape");
+            Assert.Equal(SceneTable.StartUpScene, Scene);
+        }
+
+        [Fact]
         public void ForceBackupButton_DuringStartUp_GoesToBackupRestore()
         {
             Session s = Session.Boot(1f);
