@@ -247,6 +247,20 @@ namespace SellaTro.Tests
             AssertShows(s, "text Twin Hero");
         }
         [Fact]
+        public void CharacterSheet_ItemsMissingFromTheGameSet_ListedOnTheEquipmentTab()
+        {
+            Session s = Boot("0");
+            ToCharacterSelection(s, true);
+            // every item the sample hero carries gets a name the game set lacks (as once an item is deleted from the set)
+            string file = Directory.GetFiles(SetFolder + "characters", "char_sample_hero*.json").Single();
+            DS_CharacterSingleJSON hero = JsonUtility.FromJson<DS_CharacterSingleJSON>(File.ReadAllText(file));
+            Assert.NotEmpty(hero.CharacterSingleData.Storage[0].StorageItems);
+            foreach (var item in hero.CharacterSingleData.Storage[0].StorageItems) item.LookupName = "Lost Relic";
+            File.WriteAllText(file, JsonUtility.ToJson(hero, true));
+            Do(s, "click Sample Hero", "click EquipmentButton");
+            AssertShows(s, "Lost Relic");
+        }
+        [Fact]
         public void Dice_RollDialogRollsAPhraseAndRefusesOthers_QuickRollInRange()
         {
             Session s = Boot("0");
