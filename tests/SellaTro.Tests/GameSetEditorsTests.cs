@@ -112,6 +112,16 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void CompendiumDataEditor_NewTrait_JoinsTheClassEnhancements()
+        {
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton", "click EnhancementButton", "click AddButton", "click button2",
+                "click NameEditor/InputFieldButton", "type InputBox Zed Trait", "click button2", "pick TypeEditor/DropDownField Trait", "click SaveButton");
+            Assert.Contains("Zed Trait", SetFile("enhancements"));
+            Assert.Contains("Zed Trait", SetFile("classenhancements"));
+        }
+
+        [Fact]
         public void CompendiumRulesEditor_SettingsAndRules_AddEditSave()
         {
             Session s = ToEditors();
