@@ -122,6 +122,18 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void EquipmentEditor_PickedResistance_KeptWhenReopenedAndSavedAgain()
+        {
+            Newtonsoft.Json.Linq.JToken resistances() => Newtonsoft.Json.Linq.JObject.Parse(SetFile("equipment"))["EquipmentData"].First(e => (string)e["Name"] == "Zed Shield")["Resistances"];
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton", "click EquipmentButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Zed Shield",
+                "click button2", "click ResistancesScrollList/AddButton", "click ToggleBox", "click Choose Damage Types", "click SaveButton");
+            string picked = (string)resistances().Single();
+            Run(s, "click EditButton", "click SaveButton");
+            Assert.Equal(picked, (string)resistances().Single());
+        }
+
+        [Fact]
         public void CompendiumRulesEditor_SettingsAndRules_AddEditSave()
         {
             Session s = ToEditors();
