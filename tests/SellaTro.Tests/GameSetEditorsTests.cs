@@ -134,6 +134,19 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void LanguagesAndLocationsEditors_ActionScript_EditedAndSaved()
+        {
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton");
+            foreach (var (button, file) in new[] { ("LanguagesButton", "languages"), ("LocationsButton", "locations") })
+            {
+                Run(s, "click " + button, "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox Zed " + file, "click button2",
+                    "click ActionScriptEditor/InputFieldButton", "type InputBox Zed script " + file, "click button2", "click SaveButton");
+                Assert.Contains("Zed script " + file, SetFile(file));
+            }
+        }
+
+        [Fact]
         public void CompendiumRulesEditor_SettingsAndRules_AddEditSave()
         {
             Session s = ToEditors();
