@@ -180,14 +180,23 @@ namespace SellaTro.Tests
         }
 
         [Fact]
-        public void CompendiumRulesEditor_DuplicatedAbility_LeavesMonstersOnTheOriginal()
+        public void CompendiumRulesEditor_DuplicatedAbilitySkillAndSpecialRoll_LeaveReferencesOnTheOriginals()
         {
             Session s = ToEditors();
             Run(s, "click EditCompendiumRulesButton", "click AbilitiesButton", "type SearchInput Strength", "click DuplicateButton", "click button2",
                 "click AbbrEditor/InputFieldButton", "type InputBox STX", "click button2", "click SaveButton");
-            Assert.Matches("\"Name\": \"Strength \\(Copy\\)\",[^}]*\"Abbr\": \"STX\"", SetFile("rulesreferences"));
+            Run(s, "click SkillsButton", "click DuplicateButton", "click Duplicate Rule",
+                "click AbbrEditor/InputFieldButton", "type InputBox ARC2", "click button2", "click SaveButton");
+            Run(s, "click SpecialRollsButton", "click DuplicateButton", "click Duplicate Rule", "click SaveButton");
+            string rules = SetFile("rulesreferences");
+            Assert.Matches("\"Name\": \"Strength \\(Copy\\)\",[^}]*\"Abbr\": \"STX\"", rules);
+            Assert.Contains("\"Arcana (Copy)\"", rules);
+            Assert.Contains("\"Advantage (Copy)\"", rules);
+            // the monsters keep the original ability, the class the original skill, and Initiative the original special roll
             Assert.Contains("\"Abbr\": \"STR\"", SetFile("monsters"));
             Assert.DoesNotContain("STX", SetFile("monsters"));
+            Assert.Matches("\"ProfSkills\": \"Arcana\"", SetFile("classes"));
+            Assert.Matches("\"Name\": \"Initiative\",[^\\]]*\"SpecialRolls\": \\[\\s*\"Advantage\"\\s*\\]", rules);
         }
 
         [Fact]
