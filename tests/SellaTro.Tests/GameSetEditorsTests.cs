@@ -200,6 +200,22 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void PoisonsEditor_DuplicatedCategory_ItemEditLeavesTheOriginal()
+        {
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton", "click PoisonsButton", "click AddButton", "click button2",
+                "click CategoryEditor/InputFieldButton", "type InputBox Zed Venoms", "click button2",
+                "click PoisonItemsScrollList/AddButton", "click NameEditor/InputFieldButton", "type InputBox Sting", "click button2",
+                "click EffectEditor/InputFieldButton", "type InputBox Sleep", "click button2", "click ItemPopupPrefab(Clone)/SaveButton",
+                "click PoisonEditorPrefab(Clone)/SaveButton");
+            // the copy's poison gets another effect; the original category keeps its own
+            Run(s, "click DuplicateButton", "click Duplicate Poison", "click ItemClickedButton", "click EffectEditor/InputFieldButton",
+                "type InputBox Coma", "click button2", "click ItemPopupPrefab(Clone)/SaveButton", "click PoisonEditorPrefab(Clone)/SaveButton");
+            Assert.Matches("\"Category\": \"Zed Venoms\",((?!\"Category\")[\\s\\S])*\"Effect\": \"Sleep\"", SetFile("poisons"));
+            Assert.Matches("\"Category\": \"Zed Venoms \\(Copy\\)\",((?!\"Category\")[\\s\\S])*\"Effect\": \"Coma\"", SetFile("poisons"));
+        }
+
+        [Fact]
         public void TableEditors_AddATableAndAnEntry_Save()
         {
             Session s = ToEditors();
