@@ -114,7 +114,9 @@ namespace SellaTro
             }
 
             // Add listeners for capturing changed input.
+            SearchInput.onValueChanged.RemoveListener(IncrementSearch);
             SearchInput.onValueChanged.AddListener(IncrementSearch);
+            SearchInput.onEndEdit.RemoveListener(CheckForCR);
             SearchInput.onEndEdit.AddListener(CheckForCR);
 
             // Get the data for the scroll selector.
@@ -127,10 +129,11 @@ namespace SellaTro
             if (!string.IsNullOrEmpty(_CurrentlySelected))
                 PeformSearch(_CurrentlySelected);
             
+            SelectAllInView.onClick.RemoveAllListeners();
             SelectAllInView.onClick.AddListener(() => { SelectAllSpellsInView(); });
             // Select-all only works on a single class and level view; with no class filter it is
             // hidden.
-            SelectAllInView.gameObject.SetActive(FilterLevel >= 0 && FilterClass != null);
+            SelectAllInView.gameObject.SetActive(MultiSelect && FilterLevel >= 0 && FilterClass != null);
             
             Open(false);
 
@@ -249,6 +252,7 @@ namespace SellaTro
         /// </summary>
         private void PopulateScrollSelect()
         {
+            ClassSpellByLevel = null;
             foreach (DS_ClassSpellsJSON.DS_ClassSpellData _ClassSpellData in CS_GlobalData.GlobalDataInstance.ClassSpellListData.ClassSpellsJSON.ClassSpellData)
             {
                 if (_ClassSpellData.Name == FilterClass)
@@ -258,7 +262,7 @@ namespace SellaTro
                         if (_ClassSpellsByLevel.Level == FilterLevel)
                         {
                             // Stays null if the class or level is not found, and the filtered
-                            // queries below then throw on ClassSpellByLevel.SpellName.
+                            // list below is then empty.
                             ClassSpellByLevel = _ClassSpellsByLevel;
                             break;
                         }
@@ -270,7 +274,7 @@ namespace SellaTro
             
             if (FilterLevel >= 0 && FilterClass != null)
                 TempList = CS_GlobalData.GlobalDataInstance.SpellListData.SpellsJSON.SpellData
-                    .Where(_Spell => ClassSpellByLevel.SpellName.Any(_ClassSpells => 
+                    .Where(_Spell => ClassSpellByLevel != null && ClassSpellByLevel.SpellName.Any(_ClassSpells => 
                         _ClassSpells == _Spell.Name))
                     .OrderBy(_Order => _Order.Name).ToList();
             else
