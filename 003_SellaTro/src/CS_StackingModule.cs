@@ -139,10 +139,10 @@ namespace SellaTro {
                     || Reset != _OtherStackData.Reset
                     || TimeLeft != _OtherStackData.TimeLeft
                     ) return false;
-                if (StringValues == null || StringValues.Length != _OtherStackData.StringValues.Length) return false;
-                if (Values == null || Values.Length != _OtherStackData.Values.Length) return false;
-                if (!StringValues.SequenceEqual(_OtherStackData.StringValues)) return false;
-                if (!Values.SequenceEqual(_OtherStackData.Values)) return false;
+                if ((StringValues == null) != (_OtherStackData.StringValues == null) || (StringValues != null && StringValues.Length != _OtherStackData.StringValues.Length)) return false;
+                if ((Values == null) != (_OtherStackData.Values == null) || (Values != null && Values.Length != _OtherStackData.Values.Length)) return false;
+                if (StringValues != null && !StringValues.SequenceEqual(_OtherStackData.StringValues)) return false;
+                if (Values != null && !Values.SequenceEqual(_OtherStackData.Values)) return false;
                 return true;
             }
             #endregion PUBLIC_METHODS
@@ -297,17 +297,18 @@ namespace SellaTro {
                 for (int _StackIndex = 0; _StackIndex < _StackData.Count; _StackIndex++) {
                     //if Matching Stack Type Then Check Current Value Settings
                     if (_StackID == _StackData[_StackIndex].StackID) {
-                        if (_ReturnInt == null) _ReturnInt = new int[_StackData[_StackIndex].Values.Length];
+                        if (_ReturnInt == null) _ReturnInt = new int[_StackData[_StackIndex].Values == null ? 0 : _StackData[_StackIndex].Values.Length];
+                        if (_StackData[_StackIndex].Values != null && _StackData[_StackIndex].Values.Length > _ReturnInt.Length) Array.Resize(ref _ReturnInt, _StackData[_StackIndex].Values.Length);
                         if ((!string.IsNullOrEmpty(_StringValue) && _StringValue == _StackData[_StackIndex].GetStringFromArray(0)) || string.IsNullOrEmpty(_StringValue)) {
                             //If Stacks Add Values
                             if (_StackData[_StackIndex].CanStack) {
-                                for (int _Index = 0; _Index < _StackData[_StackIndex].Values.Length; _Index++) {
+                                for (int _Index = 0; _StackData[_StackIndex].Values != null && _Index < _StackData[_StackIndex].Values.Length; _Index++) {
                                     _ReturnInt[_Index] += _StackData[_StackIndex].Values[_Index];
                                 }
                             }
                             //If Not Stacks Replace Values
                             else {
-                                for (int _Index = 0; _Index < _StackData[_StackIndex].Values.Length; _Index++) {
+                                for (int _Index = 0; _StackData[_StackIndex].Values != null && _Index < _StackData[_StackIndex].Values.Length; _Index++) {
                                     _ReturnInt[_Index] = _StackData[_StackIndex].Values[_Index];
                                 }
                             }
