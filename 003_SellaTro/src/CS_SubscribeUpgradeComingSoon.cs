@@ -220,29 +220,27 @@ namespace SellaTro {
 
             if (_PanelToOpen == CurrentlyOpenPanel) return;
 
-            if (CurrentlyOpenPanel != null) {
+            GameObject _PanelToClose = CurrentlyOpenPanel;
+            CurrentlyOpenPanel = _PanelToOpen;
+
+            if (_PanelToClose != null) {
                 // Fades out for 0.5 s, swaps panels while invisible, then fades in for 0.5 s, so
                 // the swap itself is never seen.
                 LeanTween.alphaCanvas (PanelCanvasRoot, 0.0f, 0.5f).setOnComplete (new System.Action (() => {
                     // The new panel is scrolled to its top before it is shown. This expects every
                     // panel to have a ScrollRect in its children.
-                    _PanelToOpen.GetComponentInChildren<ScrollRect> ().verticalNormalizedPosition = 1.0f;
-                    CurrentlyOpenPanel.SetActive (false);
+                    _PanelToOpen.GetComponentInChildren<ScrollRect> (true).verticalNormalizedPosition = 1.0f;
+                    _PanelToClose.SetActive (false);
                     _PanelToOpen.SetActive (true);
-                    LeanTween.alphaCanvas (PanelCanvasRoot, 1.0f, 0.5f).setOnComplete (new System.Action (() => {
-                        // CurrentlyOpenPanel changes only after the fade-in finishes. Until then,
-                        // a call still sees the previous panel as open.
-                        CurrentlyOpenPanel = _PanelToOpen;
-                    }));
+                    // CurrentlyOpenPanel is already set to the new panel when the fade starts.
+                    LeanTween.alphaCanvas (PanelCanvasRoot, 1.0f, 0.5f);
                 }));
             } else {
                 // With nothing open there is nothing to fade out. Alpha is zeroed so the first
                 // panel fades in from transparent.
                 PanelCanvasRoot.alpha = 0.0f;
                 _PanelToOpen.SetActive (true);
-                LeanTween.alphaCanvas (PanelCanvasRoot, 1.0f, 0.5f).setOnComplete (new System.Action (() => {
-                    CurrentlyOpenPanel = _PanelToOpen;
-                }));
+                LeanTween.alphaCanvas (PanelCanvasRoot, 1.0f, 0.5f);
             }
 
         }
