@@ -562,8 +562,8 @@ namespace SellaTro
                 else if (!_IncludeCharacters)
                 {
                     var _FileList = new List<string>();
-                    _FileList.Add(string.Format(CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _ChosenGameSet.ID));
-                    _FileList.Add(string.Format(CS_GlobalConst.__JSON_GAMESET__ + "characters.json", _ChosenGameSet.ID));
+                    _FileList.Add(CS_UtilitiesFileIO.ReplaceMainFilePath(string.Format(CS_GlobalConst.__JSON_GAMESET_CHARACTERS__, _ChosenGameSet.ID)));
+                    _FileList.Add(CS_UtilitiesFileIO.ReplaceMainFilePath(string.Format(CS_GlobalConst.__JSON_GAMESET__ + "characters.json", _ChosenGameSet.ID)));
                     foreach (var _Exclude in CS_GlobalData.GlobalDataInstance.CampaignData.CampaignsJSON.CampaignData)
                     {
                         if (_IncludedCampaigns.All(x => x.CampaignID != _Exclude.CampaignID))
@@ -680,6 +680,11 @@ namespace SellaTro
         public void PerformSyncGameSet(byte[] _FileData, DS_GameSetsJSON.DS_GameSetData _GameSetData, bool _IncludeCharacters, string[] _IncludedCampaigns)
         {
             CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.HideProgressBox();
+            if (!IsPlainBackupName(_GameSetData.ID))
+            {
+                CS_DialogModule.DialogController.DisplayInformationBox("GAMESET SYNC CANCELLED<br>The received game set ID is not valid.", 0f);
+                return;
+            }
             var _GameSetReadDialog = new ModalPanelDetails("", $"You have received a sync'd GameSet.<br>{_GameSetData.ID}: {_GameSetData.Name}<br>Do you want to import it?");
             _GameSetReadDialog.Button1Details = new EventButtonDetails("Cancel", () => { });
             _GameSetReadDialog.Button2Details = new EventButtonDetails("Import It", () =>
@@ -743,10 +748,10 @@ namespace SellaTro
                 CS_UtilitiesFileIO.DirectoryCreate(_SyncFolder);
             
             FilesAreBeingReceived(2);
-            if (_IncludedCampaigns != null)
+            if (_IncludedCampaigns != null && IsPlainBackupName(_ChosenGameSet.ID))
             {
                 foreach (var _Campaign in _IncludedCampaigns)
-                    if (CS_UtilitiesFileIO.DirectoryExists(string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGNS__, _ChosenGameSet.ID) + _Campaign + "/"))
+                    if (IsPlainBackupName(_Campaign) && CS_UtilitiesFileIO.DirectoryExists(string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGNS__, _ChosenGameSet.ID) + _Campaign + "/"))
                         CS_UtilitiesFileIO.DirectoryDelete(string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGNS__, _ChosenGameSet.ID) + _Campaign + "/", true);
             }
             yield return CS_LoadSaveCompressionModule.DecompressToDirectory(_FileName, _SyncFolder, (_CompressFileName, _Ticker) =>
