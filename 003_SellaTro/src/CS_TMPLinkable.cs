@@ -62,6 +62,7 @@ namespace SellaTro
       else
         SetBaseText(_CurrentTMProUGUI.text);
 
+      OriginalText = text;
       ParseText();
     }
 
@@ -79,7 +80,7 @@ namespace SellaTro
     /// </summary>
     private string ReplaceDiceDefaults(string _LinkCode, out int _LinkAdditional)
     {
-      if (CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RollsMain.Count > 0)
+      if (CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RollsMain.Count > 4)
         if (_LinkCode.IndexOf("ATK", System.StringComparison.OrdinalIgnoreCase) >= 0)
         {
           _LinkAdditional = 4;
@@ -177,8 +178,8 @@ namespace SellaTro
             );
         }
 
-        // The counter advances even when the kind is neither EQUIP nor SPELL. No entry is added
-        // then, so later IDs no longer match their list positions.
+        // The counter advances even when the kind is neither EQUIP nor SPELL. An empty entry is
+        // added then, so later IDs still match their list positions.
         _Counter++;
 
         if (_Split[0].ContainsIgnoreCase("EQUIP"))
@@ -195,6 +196,8 @@ namespace SellaTro
 
             Link = _Split[1]
           });
+        else
+          CachedLinks.Add(null);
       }
 
       int _Tables = text.CountStringOccurrences("<table>");
