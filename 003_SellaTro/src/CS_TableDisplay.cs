@@ -277,6 +277,11 @@ namespace SellaTro
                 DialogDescription.SetText(string.Format("<color=red>The '{0}' table column count exeeds the minimum of 1 column</color>", DialogHeader.text));
                 _Status = false;
             }
+            if (_Status == false)
+            {
+                TempList = InitialList;
+                return _Status;
+            }
 
             // This is used for the column headers
             DS_TableLines _HeaderLine = new DS_TableLines();
