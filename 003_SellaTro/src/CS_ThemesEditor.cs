@@ -238,7 +238,7 @@ namespace SellaTro
             _UpdateData.ActionScript = ActionScriptEditor.GetDBValue();
 
             // UPDATE GROUPS COLLECTION IF NAME CHANGED .  There's no other way to update those groups.
-            if (OriginalData != null && OriginalName != _UpdateData.Name)
+            if (EditMode == CS_GlobalCollections.ENUM_EditMode.Edit && OriginalData != null && OriginalName != _UpdateData.Name)
             {
                 // UPDATE LOCAL
                 for (int j = 0; j < CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RollsMain.Count; j++)
