@@ -157,10 +157,14 @@ namespace SellaTro
 
             GMModeText.SetActive(CS_GlobalControllers.GameMode == CS_GlobalCollections.ENUM_GameMode.GamesMaster);
 
+            MoveItemFromInventoryToAvailable.onClick.RemoveAllListeners();
             MoveItemFromInventoryToAvailable.onClick.AddListener(AddFromInventory);
+            GMCreateItemToAvailableLoot.onClick.RemoveAllListeners();
             GMCreateItemToAvailableLoot.onClick.AddListener(GMCreateLoot);
 
+            AddTransaction.onClick.RemoveAllListeners();
             AddTransaction.onClick.AddListener(TakeLoot);
+            PutBackTransaction.onClick.RemoveAllListeners();
             PutBackTransaction.onClick.AddListener(PutBackLoot);
 
             Open(false);
@@ -770,10 +774,10 @@ namespace SellaTro
                 {
                     for (int i = 0; i < InventoryData.Count; i++)
                     {
-                        // The inventory row is matched on item name plus storage type and name,
+                        // The inventory row is matched on the offered name plus storage type and name,
                         // because the same item can sit in several storage locations. Only the
                         // first match is reduced.
-                        if (InventoryData[i].Item.Name == _ConnectedTradingAuctionData.OverrideName && InventoryData[i].Storage.StorageType == _ConnectedTradingAuctionData.StorageType && InventoryData[i].Storage.StorageName == _ConnectedTradingAuctionData.StorageName)
+                        if ((InventoryData[i].Item.IsKnown ? InventoryData[i].Item.Name : CS_GlobalData.GlobalDataInstance.EquipmentListData.GetEquipmentName(null, InventoryData[i].Item.LookupName)) == _ConnectedTradingAuctionData.OverrideName && InventoryData[i].Storage.StorageType == _ConnectedTradingAuctionData.StorageType && InventoryData[i].Storage.StorageName == _ConnectedTradingAuctionData.StorageName)
                         {
                             InventoryData[i].ItemQtyLeft -= _ConnectedTradingAuctionData.Qty;
                             InventoryItemScrollList.RefreshItemByItemIndex(i);
