@@ -104,6 +104,7 @@ namespace SellaTro
 			SourceText.text = CS_GlobalData.GlobalDataInstance.RulesReferenceData.GetSourceDisplay(null);
 			SourceID = "";
 			DescriptionEditor.Clear();
+			TrapItemsScrollList.GenerateListView(new List<GenericMultiSelect>(), (x,y) => AddEditItem(y.ItemData, TrapItemsScrollList));
 		}
 		
 		protected override void SetWhatIsAvailableForThisGameSet() {		
