@@ -444,7 +444,7 @@ namespace SellaTro
             if (!_PortraitSprite)
             {
                 // Ensure that the AssetBundle is loaded - If it is a reference one and not loaded, it may not have loaded button or style data yet
-                if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey("freshinstall/ugm_core_fresh_install") && CS_GlobalBundles.LoadedAssetBundles["freshinstall/ugm_core_fresh_install"].LoadedAssetBundle == null) yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.JustLoadTheAssetBundle("freshinstall/ugm_core_fresh_install");
+                if (CS_GlobalBundles.LoadedAssetBundles.ContainsKey(_BundleTemplateID) && CS_GlobalBundles.LoadedAssetBundles[_BundleTemplateID].LoadedAssetBundle == null) yield return CS_GlobalBundles.GlobalBundlesInstance.DLCModule.JustLoadTheAssetBundle(_BundleTemplateID);
 
                 AssetBundleRequest _BundleRequest = CS_GlobalBundles.LoadedAssetBundles[_BundleTemplateID].LoadedAssetBundle.LoadAssetAsync<Sprite>(_BundleTemplateIDItem);
                 yield return _BundleRequest;
