@@ -21,11 +21,11 @@ namespace SellaTro.Data
 
         private void SetCreatedAt()
         {
-            this.C_At = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
+            this.C_At = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
         public void SetAmendedAt()
         {
-            this.A_At = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
+            this.A_At = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         public DateTime GetCreatedAt()
