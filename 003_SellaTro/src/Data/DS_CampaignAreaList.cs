@@ -48,6 +48,16 @@ namespace SellaTro.Data
             return null;
         }
 
+        // True when the area key in the file name is not the start of the longer key of another area of the same
+        // location. Audio names follow the key directly, so "..._area_101 theme.ogg" is area 1's unless an area 10 or 101 exists.
+        private bool IsWholeAreaKey(string _FileName, string _Key)
+        {
+            string _Name = System.IO.Path.GetFileName(_FileName);
+            int _Index = _Name.IndexOf(_Key, StringComparison.OrdinalIgnoreCase);
+            return _Index >= 0 && !CampaignAreasJSON.CampaignAreaData.Exists(x => ("chap_" + x.ChapterID + "_loc_" + x.LocationID + "_area_" + x.AreaID).Length > _Key.Length &&
+                _Name.Substring(_Index).StartsWith("chap_" + x.ChapterID + "_loc_" + x.LocationID + "_area_" + x.AreaID, StringComparison.OrdinalIgnoreCase));
+        }
+
         /// <summary>
         /// Copies an area record and all its files to new identifiers. Without a location override,
         /// the copy goes to the current chapter and location with a fresh area ID; with one, the
@@ -100,8 +110,8 @@ namespace SellaTro.Data
             List<string> _FromFilename = new List<string>();
             List<string> _ToFilename = new List<string>();
             string _FolderToCheck = string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_AREA_ELEMENTS__, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID);
-            // The key has no terminator, so area 1 also matches area 10, 11 and so on; for example
-            // "chap_2_loc_3_area_1*" also picks up "chap_2_loc_3_area_12".
+            // The key has no terminator, so the search for area 1 also matches area 10, 11 and so on; for example
+            // "chap_2_loc_3_area_1*" also picks up "chap_2_loc_3_area_12". Such files are skipped below.
             string _FileFormat = "chap_" + _OriginalChapter.ToString() + "_loc_" + _OriginalLocation.ToString() + "_area_" + _OriginalArea.ToString();
                         
             // Check Campaign Element
@@ -129,14 +139,14 @@ namespace SellaTro.Data
 
             // Copy all checked files
             for (int _ElementIndex = 0; _ElementIndex < _FromFilename.Count; _ElementIndex++)
-            { if (CS_UtilitiesFileIO.FileExists(_FromFilename[_ElementIndex])) { CS_UtilitiesFileIO.FileCopy(_FromFilename[_ElementIndex], _ToFilename[_ElementIndex], true); } }
+            { if (IsWholeAreaKey(_FromFilename[_ElementIndex], _FileFormat) && CS_UtilitiesFileIO.FileExists(_FromFilename[_ElementIndex])) { CS_UtilitiesFileIO.FileCopy(_FromFilename[_ElementIndex], _ToFilename[_ElementIndex], true); } }
 
             // Run through checks to make sure it fixes internal file title in Campaign Element
             for (int _ElementIndex = 0; _ElementIndex < _ToFilename.Count; _ElementIndex++)
             {
                 // Compares the first three characters of the stored name with "ae_"; if FileGetAll
                 // returns full paths, this test sees the folder instead.
-                if (_ToFilename[_ElementIndex].Substring(0, 3).Equals("ae_", StringComparison.OrdinalIgnoreCase) && CS_UtilitiesFileIO.FileExists(_ToFilename[_ElementIndex]))
+                if (IsWholeAreaKey(_FromFilename[_ElementIndex], _FileFormat) && _ToFilename[_ElementIndex].Substring(0, 3).Equals("ae_", StringComparison.OrdinalIgnoreCase) && CS_UtilitiesFileIO.FileExists(_ToFilename[_ElementIndex]))
                 {
                     DS_CampaignElementsJSON _UpdatedElementJSON = JsonUtility.FromJson<DS_CampaignElementsJSON>(CS_UtilitiesFileIO.FileReadAllText(_ToFilename[_ElementIndex]));
                     int _ElementIndex2 = 0;
@@ -206,7 +216,7 @@ namespace SellaTro.Data
 
             // Copy all checked files
             for (int _ElementIndex = 0; _ElementIndex < _FromFilename.Count; _ElementIndex++)
-            { if (CS_UtilitiesFileIO.FileExists(_FromFilename[_ElementIndex])) { CS_UtilitiesFileIO.FileCopy(_FromFilename[_ElementIndex], _ToFilename[_ElementIndex], true); } }
+            { if (IsWholeAreaKey(_FromFilename[_ElementIndex], _FileFormat) && CS_UtilitiesFileIO.FileExists(_FromFilename[_ElementIndex])) { CS_UtilitiesFileIO.FileCopy(_FromFilename[_ElementIndex], _ToFilename[_ElementIndex], true); } }
 
             yield return null;
         }
@@ -263,10 +273,10 @@ namespace SellaTro.Data
                 _FileInUse.Add(false);
             }
 
-            // No flag is ever set to true in this method, so every collected file that still
-            // exists is deleted.
+            // No flag is ever set to true in this method, so every collected file of this area
+            // that still exists is deleted.
             for (int _ElementIndex = 0; _ElementIndex < _AllFiles.Count; _ElementIndex++)
-            { if (!_FileInUse[_ElementIndex] && CS_UtilitiesFileIO.FileExists(_AllFiles[_ElementIndex])) { CS_UtilitiesFileIO.FileDelete(_AllFiles[_ElementIndex]); } }
+            { if (!_FileInUse[_ElementIndex] && IsWholeAreaKey(_AllFiles[_ElementIndex], _FileFormat) && CS_UtilitiesFileIO.FileExists(_AllFiles[_ElementIndex])) { CS_UtilitiesFileIO.FileDelete(_AllFiles[_ElementIndex]); } }
 
             yield return null;
 
