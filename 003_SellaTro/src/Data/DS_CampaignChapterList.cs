@@ -107,12 +107,13 @@ namespace SellaTro.Data
             List<string> _ToFilename = new List<string>();
 
             string _FolderToCheck = string.Format(CS_GlobalConst.__JSON_GAMESET_CAMPAIGN_PORTRAITS__, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetID, CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentCampaignID);
-            // The prefix for chapter 1 also matches chapter 10, 12 and so on, because the search
-            // pattern ends in a wildcard. Example: "chap_1*" finds "chap_12_loc_3.png".
+            // The search pattern ends in a wildcard, so "chap_1*" also finds "chap_12_loc_3.png";
+            // such files of other chapters are skipped in the loops.
             string _FileFormat = "chap_" + _OriginalChapter.ToString();
             string[] _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _FromFilename.Add(_FileName);
                 // Replace swaps every occurrence of the prefix in the full path, not only the one
                 // at the start of the file name.
@@ -123,6 +124,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _FromFilename.Add(_FileName);
                 _ToFilename.Add(_FileName.Replace(_FileFormat, "chap_" + _DuplicateChapter));
             }
@@ -131,6 +133,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _FromFilename.Add(_FileName);
                 _ToFilename.Add(_FileName.Replace(_FileFormat, "chap_" + _DuplicateChapter));
             }
@@ -139,6 +142,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _FromFilename.Add(_FileName);
                 _ToFilename.Add(_FileName.Replace(_FileFormat, "chap_" + _DuplicateChapter));
             }
@@ -169,6 +173,7 @@ namespace SellaTro.Data
             string[] _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _AllFiles.Add(_FileName);
                 _FileInUse.Add(false);
             }
@@ -177,6 +182,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _AllFiles.Add(_FileName);
                 _FileInUse.Add(false);
             }
@@ -185,6 +191,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _AllFiles.Add(_FileName);
                 _FileInUse.Add(false);
             }
@@ -193,6 +200,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _AllFiles.Add(_FileName);
                 _FileInUse.Add(false);
             }
@@ -203,6 +211,7 @@ namespace SellaTro.Data
             _FilesToCheck = CS_UtilitiesFileIO.FileGetAll(_FolderToCheck, "*" + _FileFormat + "*");
             foreach (string _FileName in _FilesToCheck)
             {
+                if (!IsChapterFile(_FileName, _FileFormat)) continue;
                 _AllFiles.Add(_FileName);
                 _FileInUse.Add(false);
             }
@@ -221,6 +230,19 @@ namespace SellaTro.Data
             yield return null;
 
             _Completed?.Invoke();
+        }
+
+        private static bool IsChapterFile(string _FilePath, string _FileFormat)
+        {
+            string _Name = System.IO.Path.GetFileName(_FilePath);
+            int _Index = _Name.IndexOf(_FileFormat);
+            while (_Index >= 0)
+            {
+                int _End = _Index + _FileFormat.Length;
+                if (_End >= _Name.Length || !char.IsDigit(_Name[_End])) return true;
+                _Index = _Name.IndexOf(_FileFormat, _Index + 1);
+            }
+            return false;
         }
     }
 }
