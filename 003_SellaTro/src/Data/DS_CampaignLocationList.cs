@@ -157,8 +157,8 @@ namespace SellaTro.Data
 
         /// <summary>
         /// Deletes all media of a location: no entry is ever marked in use, so each found file is
-        /// removed. The trailing wildcard also catches locations whose ID begins with the same
-        /// digits.
+        /// removed. The trailing wildcard would also catch locations whose ID begins with the same
+        /// digits; those files are skipped.
         /// </summary>
         public IEnumerator ValidateAllLocationFilesAndRecords(DS_CampaignLocationsJSON.DS_CampaignLocationData _CampaignLocationData, UnityAction _Completed)
         {
@@ -210,7 +210,7 @@ namespace SellaTro.Data
 
             for (int i = 0; i < _AllFiles.Count; ++i)
             {
-                if (!_FileInUse[i])
+                if (!_FileInUse[i] && HasExactTag(_AllFiles[i], _FileFormat))
                 {
                     if (CS_UtilitiesFileIO.FileExists(_AllFiles[i]))
                     {
@@ -222,6 +222,22 @@ namespace SellaTro.Data
             yield return null;
 
             _Completed?.Invoke();
+        }
+
+        private static bool HasExactTag(string _FilePath, string _Tag)
+        {
+            string _Name = System.IO.Path.GetFileName(_FilePath);
+            int _Index = _Name.IndexOf(_Tag, System.StringComparison.Ordinal);
+            while (_Index >= 0)
+            {
+                int _End = _Index + _Tag.Length;
+                if (_End >= _Name.Length || !char.IsDigit(_Name[_End]))
+                {
+                    return true;
+                }
+                _Index = _Name.IndexOf(_Tag, _Index + 1, System.StringComparison.Ordinal);
+            }
+            return false;
         }
     }
 }
