@@ -44,7 +44,7 @@ namespace SellaTro.Data
         {
             if (_DrawRoll == null)
                 _DrawRoll = GetDrawRoll(_DrawRollAbbr);
-            if (_DrawRoll == null)
+            if (_DrawRoll == null || _DrawRoll.FaceData == null)
                 return null;
             for (int i = 0; i < _DrawRoll.FaceData.Count; i++)
             {
@@ -57,7 +57,7 @@ namespace SellaTro.Data
         {
             if (_DrawRoll == null)
                 _DrawRoll = GetDrawRoll(_DrawRollAbbr);
-            if (_DrawRoll == null)
+            if (_DrawRoll == null || _DrawRoll.FaceData == null)
                 return null;
             for (int i = 0; i < _DrawRoll.FaceData.Count; i++)
             {
