@@ -608,7 +608,7 @@ namespace SellaTro.Data
                 // Firstly break the dice info into the dice type and the bonus
                 chopDice = dice[i].Split(new char[] { '+', '-' });
                 if (chopDice.Length > 1)
-                    int.TryParse(chopDice[1], out intDice);
+                    intDice = int.TryParse(chopDice[1], out intDice) && dice[i].IndexOf('-') >= 0 ? -intDice : intDice;
                 else
                     intDice = 0;
 
