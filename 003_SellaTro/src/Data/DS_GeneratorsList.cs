@@ -109,7 +109,7 @@ namespace SellaTro.Data
             public RandomItems(int _Qty, DS_GeneratorsJSON.DS_GeneratorData _ItemGenerator, UnityEngine.Events.UnityAction<string[]> _Finished)
             {
                 // Subscribes before the request is made so the reply cannot arrive unheard. The
-                // subscription also keeps this object reachable until the finaliser runs.
+                // subscription also keeps this object reachable until its reply arrives.
                 Singleton<TRManager>.Instance.OnGenerateIntegerFinished += RandomReceived;
                 this.ItemGenerator = _ItemGenerator;
                 this.Finished = _Finished;
@@ -127,6 +127,7 @@ namespace SellaTro.Data
                 // Ignores replies that belong to other requests.
                 if (_IDs == Identifier)
                 {
+                    Singleton<TRManager>.Instance.OnGenerateIntegerFinished -= RandomReceived;
                     var ItemsFetched = new string[_Indexes.Count];
                     for (int Index = 0; Index < _Indexes.Count; Index++)
                     {
