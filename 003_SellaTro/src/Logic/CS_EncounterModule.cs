@@ -101,6 +101,8 @@ namespace SellaTro.Logic
 			// which makes every entry roll initiative again during this pass.
 			yield return ResetCurrentEncounter(true);
 
+			FullEncounterList.RemoveAll(x => x.CampaignEncounterDataItemData != null);
+
 			// Walks the list backwards because GenerateThisItem appends new temporary items to
 			// EncounterItems. Those additions land past the current index, so they are never
 			// revisited in this pass.
@@ -123,6 +125,7 @@ namespace SellaTro.Logic
 		{
 			RoundNo = CampaignEncounterData.CurrentRound;
 			TurnNo = CampaignEncounterData.CurrentTurns;
+			TurnInRoundNo = CampaignEncounterData.CurrentTurnInRoundNo;
 
 			CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox("Generating Encounter", "");
 
@@ -460,12 +463,12 @@ namespace SellaTro.Logic
 										{
 											for (int _QtyLineCount = 1; _QtyLineCount <= _RandomQuantity; _QtyLineCount++)
 											{
-												yield return AddToWorkingEncounterTable(_NewItem == true ? _CampaignEncounterItemData.CloneData() : _CampaignEncounterItemData, _RandomEncounterItem.EncounterItems[_EncounterLineCount], 1, GetNextTag(_CampaignEncounterItemData), _CurrentlySelected, _RandomEncounterItem.EncounterItems[_EncounterLineCount].FStatus, true, _NewItem);
+												yield return AddToWorkingEncounterTable(_NewItem == true ? _CampaignEncounterItemData.CloneData() : _CampaignEncounterItemData, _RandomEncounterItem.EncounterItems[_EncounterLineCount], 1, GetNextTag(new DS_CampaignEncountersJSON.DS_CampaignEncounterItemData() { ItemName = _RandomEncounterItem.EncounterItems[_EncounterLineCount].ItemName, NPCName = _RandomEncounterItem.EncounterItems[_EncounterLineCount].NPCName, OverrideName = _CampaignEncounterItemData.OverrideName }), _CurrentlySelected, _RandomEncounterItem.EncounterItems[_EncounterLineCount].FStatus, true, _NewItem);
 											}
 										}
 										else
 										{
-											yield return AddToWorkingEncounterTable(_CampaignEncounterItemData, _RandomEncounterItem.EncounterItems[_EncounterLineCount], _RandomQuantity, 0, _CurrentlySelected, _RandomEncounterItem.EncounterItems[_EncounterLineCount].FStatus, true, _NewItem);
+											yield return AddToWorkingEncounterTable(_NewItem == true ? _CampaignEncounterItemData.CloneData() : _CampaignEncounterItemData, _RandomEncounterItem.EncounterItems[_EncounterLineCount], _RandomQuantity, 0, _CurrentlySelected, _RandomEncounterItem.EncounterItems[_EncounterLineCount].FStatus, true, _NewItem);
 										}
 									}
 
@@ -673,8 +676,8 @@ namespace SellaTro.Logic
 			{
 				DS_CampaignEncountersJSON.DS_CampaignEncounterItemData _NewCampaignEncounterDataItemData;
 
-				// For a new item, the passed data, which the callers hand in cloned for ungrouped
-				// units, is itself marked temporary and stored. Otherwise a fresh record is
+				// For a new item, the passed data, which the callers hand in cloned, is itself
+				// marked temporary and stored. Otherwise a fresh record is
 				// created, so the planned item stays as it is.
 				if (_NewItem == true)
 				{
@@ -704,6 +707,7 @@ namespace SellaTro.Logic
 				_NewCampaignEncounterDataItemData.GroupTogether = _RandomEncounterDataRangeItemData.GroupTogether;
 				_NewCampaignEncounterDataItemData.NPCName = _RandomEncounterDataRangeItemData.NPCName;
 				_NewCampaignEncounterDataItemData.FriendlyStatus = _FriendlyStatus;
+				_NewInitiative.CampaignEncounterDataItemData = _NewCampaignEncounterDataItemData;
 				_NewCampaignEncounterDataItemData.OverrideName = _CampaignEncounterDataItemData.OverrideName;
 				_NewCampaignEncounterDataItemData.ArrivalRound = _NewInitiative.ArrivalRound;
 				_NewCampaignEncounterDataItemData.Initiative = _NewInitiative.Initiative;
