@@ -34,6 +34,7 @@ namespace SellaTro.Spectator
         private RectTransform CloneTextRect = null;
         private RectTransform MainPanelRect = null;
         private float Height;
+        private bool PassFinished = false;
 
         void Awake()
         {
@@ -104,6 +105,7 @@ namespace SellaTro.Spectator
                     // Without repeat, scrolling stops and both copies are parked below the panel
                     // for the next run.
                     ScrollActive = false;
+                    PassFinished = true;
 
                     TextRect.anchoredPosition = new Vector2(0, -TextRect.parent.GetComponent<RectTransform>().rect.height);
 
@@ -145,6 +147,13 @@ namespace SellaTro.Spectator
         {
             RepeatAtEnd = _Repeat;
             ScrollerText.text = _TickerText;
+
+            // A finished non-repeating pass resumes scrolling when new text arrives.
+            if (PassFinished)
+            {
+                PassFinished = false;
+                ScrollActive = true;
+            }
 
             // Adjust Gap Accordingly
             if (GapBetweenRepeats + ScrollerText.preferredHeight * 2 < MainPanelRect.sizeDelta.y)
