@@ -92,7 +92,7 @@ namespace SellaTro.Utilities
         /// <returns></returns>
         public void GetRandomIntegers(int _FromInteger, int _ToInteger, int _NumberOfInts, bool _UseRandomORG, UnityAction<bool, int[]> _Finished)
         {
-            // When the bounds are equal, one value is returned whatever _NumberOfInts asks for.
+            // When the bounds are equal, every requested value is that bound.
             if (_FromInteger < _ToInteger)
             {
                 if (_UseRandomORG)
@@ -109,7 +109,7 @@ namespace SellaTro.Utilities
                 }
             }
             else if (_FromInteger == _ToInteger)
-                _Finished?.Invoke(true, new int[] { _FromInteger });
+                _Finished?.Invoke(true, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(_FromInteger, _NumberOfInts)));
             else
                 _Finished?.Invoke(false, null);
         }
