@@ -211,7 +211,9 @@ namespace SellaTro.Utilities.FileIO
 
         public static string ReplaceMainFilePath(this string _PathToCheckAndReplace)
         {
-            _PathToCheckAndReplace = ReplaceFolderSeparator(_PathToCheckAndReplace.ToLower());
+            // Names below the data folder are stored lower-cased; a path outside it (a picked file) keeps its case.
+            _PathToCheckAndReplace = ReplaceFolderSeparator(_PathToCheckAndReplace);
+            if (!Path.IsPathRooted(_PathToCheckAndReplace) || _PathToCheckAndReplace.StartsWith(ReplaceFolderSeparator(Application.persistentDataPath), StringComparison.OrdinalIgnoreCase)) _PathToCheckAndReplace = _PathToCheckAndReplace.ToLower();
             return CS_GeneralExtensions.ReplaceIgnoreCase(_PathToCheckAndReplace, ReplaceFolderSeparator(Application.persistentDataPath), ReplaceFolderSeparator(Application.persistentDataPath));
         }
 
