@@ -104,6 +104,8 @@ namespace SellaTro
                 PeformSearch(_CurrentlySelected, true);
 
             SelectAllInView.onClick.AddListener(() => { SelectAllCharactersInView(); });
+            if (!MultiSelect)
+                SelectAllInView.gameObject.SetActive(false);
 
             Open(false);
 
