@@ -433,5 +433,19 @@ namespace SellaTro.Tests
             Assert.Contains("\"HitPointsLeft\": 3,", Text(CampaignFolder + "npcs/npc_brother_ansel.json"));
             Assert.Contains("\"HitPointsLeft\": 7,", Text(CampaignFolder + "npcs/npc_sister_mora.json"));
         }
+
+        [Fact]
+        public void StoryText_ATableLinkBesideALookupOfAnotherKind_OpensTheTableAndTellsItsColumnsDoNotMatch()
+        {
+            Session s = ToCampaignPlayer();
+            // the lookup takes link 0 and the table link 1; the table names two columns but one header
+            Do(s, "click ToggleDesignerButton", "click EditElement 1", "type StoryInput <table><title>Loot</title><subtitle></subtitle><linkname></linkname><col>2</col>"
+                + "<colwidth>90|90</colwidth><header>Roll</header><line>1|Rope</line></table> <lu>MONSTER|Goblin</lu>");
+            SaveEditor(s);
+            // "Loot" is on the third line of the 100-wide text (after the wrapped title "Arrival")
+            Do(s, "click ToggleDesignerButton", "point StoryTextPrefab(Clone)/Description -23 -58");
+            Assert.True(s.Exceptions.Count == 0, string.Join("\n", s.Exceptions));
+            AssertShows(s, "The 'Loot' table column count do not match");
+        }
     }
 }
