@@ -159,9 +159,11 @@ namespace SellaTro.Tests
 
         /// <summary>A player device (player tier, a copy of the installed packs, broadcast name PLAYA) joins this GM's game with the
         /// sample hero; the GM starts the campaign and opens the sample area; the player is on the character sheet.</summary>
-        static Session ToCampaignWithPlayer(out Device player)
+        static Session ToCampaignWithPlayer(out Device player, Func<string, string> hero = null)
         {
             string copy = CopyOf(Packs.InstalledDataFolder());
+            if (hero != null)
+                foreach (string f in Directory.GetFiles(copy, "char_sample_hero.json", SearchOption.AllDirectories)) File.WriteAllText(f, hero(File.ReadAllText(f)));
             player = new Device(copy, "200", null, "key Space", "click NETWORK PLAY", "click OpenSettingsMenu", "type BroadcastNameInput Playa",
                 "click BackToMainMenuButton", "click PlayerMenuButton", "click JoinServerButton");
             GmTier();
@@ -264,6 +266,26 @@ namespace SellaTro.Tests
                 AssertShows(s, "LOOTING SAVED!");
                 Assert.True(player.Until("The trade session has ended and all trades are final."), player.Log());
                 Assert.True(player.Until("text 2 lb"), player.Log());
+            }
+        }
+
+        [Fact]
+        public void Trading_PlayerOffersAnUnidentifiedItem_ItLeavesTheInventory()
+        {
+            // the sample hero's dagger is not identified: it is offered as "Blade"
+            Session s = ToCampaignWithPlayer(out Device player, h => h.Replace("\"IsKnown\": true", "\"IsKnown\": false"));
+            using (player)
+            {
+                foreach (string l in new[] { "click PopupButtonPanel", "click TradeButton", "click ToggleBox", "click Open Trade" }) player.Do(l);
+                Until(s, "Trading: Character Trading");
+                Assert.True(player.Until("Character Inventories"), player.Log());
+                player.Do("click ButtonClick");
+                player.Do("click MoveItemFromInventoryToAvailable");
+                Until(s, "Blade");
+                Assert.True(player.Until("text 0 / 1"), player.Log());
+                Lines(s, "click Finish Trade");
+                Assert.True(player.Until("The trade session has ended and all trades are final."), player.Log());
+                Assert.True(player.Until("text 0 lb"), player.Log());
             }
         }
 
