@@ -92,6 +92,18 @@ namespace SellaTro.Tests
             Do(s, "click DesignerModeButton", "click SelectButton");
             Assert.Equal("SC_GamesMasterMenu", Scene);
         }
+        [Fact]
+        public void ChooseGameSet_ChangeImage_PickedFileOutsideTheDataFolderWithCapitals()
+        {
+            Session s = Boot("300");
+            Do(s, "click NO THANKS", "click GamesMasterMenuButton", "click GoAloneButton", "click SelectButton", "click OK", "click Accept Licence");
+            string picture = Path.Combine(Directory.CreateTempSubdirectory().FullName, "My Pictures", "Portrait.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(picture));
+            File.Copy(Path.Combine(Packs.ContentFolder, "Data+Versions/19/StandaloneWindows64/gamesets/ugm_gs_sample/gsimage.png"), picture, true);
+            File.Delete(SetFolder + "gsimage.png");
+            Do(s, "click DesignerModeButton", "file " + picture, "click SelectButton", "click Yes Please");
+            Assert.True(File.Exists(SetFolder + "gsimage.png"));
+        }
         static DS_CharactersJSON Characters() => JsonUtility.FromJson<DS_CharactersJSON>(File.ReadAllText(SetFolder + "characters.json"));
 
         /// <summary>Player menu, go alone, the sample game set (its licence accepted) to character selection.</summary>
