@@ -116,6 +116,7 @@ namespace SellaTro {
             SourceText.text = CS_GlobalData.GlobalDataInstance.RulesReferenceData.GetSourceDisplay();
             SourceID = "";
             DescriptionEditor.Clear();
+            IllnessItemsScrollList.Clear();
         }
 
         protected override void SetWhatIsAvailableForThisGameSet() {

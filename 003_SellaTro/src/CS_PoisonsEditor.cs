@@ -83,6 +83,7 @@ namespace SellaTro
             SourceText.text = CS_GlobalData.GlobalDataInstance.RulesReferenceData.GetSourceDisplay(null);
             SourceID = "";
             DescriptionEditor.Clear();
+            PoisonItemsScrollList.Clear();
         }
 
         protected override void SetWhatIsAvailableForThisGameSet()
