@@ -100,7 +100,7 @@ namespace SellaTro.Data
 
         /// <summary>
         /// Same as the chapter version but with the prefix "chap_&lt;c&gt;_loc_&lt;l&gt;"; for
-        /// example, "chap_2_loc_1" also matches "chap_2_loc_15".
+        /// example, "chap_2_loc_1" also matches "chap_2_loc_15", whose files are skipped.
         /// </summary>
         IEnumerator DuplicateExternalFiles(uint _OriginalChapter, uint _DuplicateChapter, uint _OriginalLocation, uint _DuplicateLocation)
         {
@@ -146,7 +146,7 @@ namespace SellaTro.Data
             // overwritten.
             for (int i = 0; i < _FromFilename.Count; ++i)
             {
-                if (CS_UtilitiesFileIO.FileExists(_FromFilename[i]))
+                if (HasExactTag(_FromFilename[i], _FileFormat) && CS_UtilitiesFileIO.FileExists(_FromFilename[i]))
                 {
                     CS_UtilitiesFileIO.FileCopy(_FromFilename[i], _ToFilename[i], true);
                 }
