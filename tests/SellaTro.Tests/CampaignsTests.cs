@@ -209,6 +209,22 @@ namespace SellaTro.Tests
             Assert.Matches("\"Name\": \"Back Tunnel\",[^}]*\"CoordInfo\": \\{\\s*\"x\": 40,\\s*\"y\": 30", Text(CampaignFolder + "campaignareas.json"));
         }
 
+        [Fact]
+        public void Areas_DeletingAreaOne_KeepsTheFilesOfAreaTen()
+        {
+            Session s = ToCampaignMenu();
+            Do(s, "click CampaignPlayerButton", "click SelectButton", "click SelectButton", "click DesignerModeButton");
+            for (int i = 2; i <= 9; i++) Do(s, "click AddCampaignArea", "type InputBox Area " + i, "click Set New Name");
+            // area 10 is a copy of area 1, with its own element files
+            Do(s, "click DuplicateButton 1", "click Yes Please", "type InputBox Area Ten", "click Set New Name");
+            string area10 = CampaignFolder + "areaelements/ae_chap_1_loc_1_area_10.json";
+            Assert.True(File.Exists(area10));
+            Do(s, "click DeleteButton 1", "click Yes Please", "click Yes Please");
+            Assert.False(File.Exists(CampaignFolder + "areaelements/ae_chap_1_loc_1_area_1.json"));
+            Assert.True(File.Exists(area10));
+            Assert.True(File.Exists(CampaignFolder + "areaelements/loot_chap_1_loc_1_area_10.json"));
+        }
+
         static System.Collections.Generic.List<Data.DS_CampaignElementsJSON.DS_CampaignElementData> Elements =>
             CS_GlobalData.GlobalDataInstance.CampaignElementsData.CampaignElementsJSON.CampaignElementData;
 
