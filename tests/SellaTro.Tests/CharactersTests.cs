@@ -273,6 +273,13 @@ namespace SellaTro.Tests
             AssertShows(s, "Lost Relic");
         }
         [Fact]
+        public void CharacterSheet_AttackDamage_KeepsANegativeDiceModifier()
+        {
+            // an action's dice "1d4-1|1d6-2" with a +2 damage bonus on the first term, as the sheet's attack panel shows it
+            DS_EquipmentList equipment = ScriptableObject.CreateInstance<DS_EquipmentList>();
+            Assert.Equal("1d4+1piercing + 1d6-2fire", equipment.GetAttackDisplayText("1d4-1|1d6-2", "piercing|fire", "+2", false));
+        }
+        [Fact]
         public void Dice_RollDialogRollsAPhraseAndRefusesOthers_QuickRollInRange()
         {
             Session s = Boot("0");
