@@ -463,5 +463,21 @@ namespace SellaTro.Tests
             Assert.True(s.Exceptions.Count == 0, string.Join("\n", s.Exceptions));
             AssertShows(s, "The 'Loot' table column count do not match");
         }
+
+        [Fact]
+        public void Encounter_RandomTableJoinsDuringPlay_NumbersItsGoblinAfterTheOthers_SavesEachGroupOnce()
+        {
+            // a table of the game set (as the random encounters editor saves it): a goblin, then a group of 4 and a group of 5
+            string line(int qty, bool group) => "{\"ItemName\": \"Goblin\", \"QtyMin\": " + qty + ", \"QtyMax\": " + qty + ", \"NPCName\": \"\", \"GroupTogether\": " + (group ? "true" : "false") + "}";
+            File.WriteAllText(GameSetFolder + "randomencounters.json", "{\"RandomEncounterData\": [{\"TableName\": \"Cave\", \"TableID\": 1, \"Dice\": \"1d6\", \"EncounterRanges\": [{\"RangeName\": \"Goblins\", \"RangeFrom\": 1, \"RangeTo\": 6, \"EncounterItems\": ["
+                + line(1, false) + ", " + line(4, true) + ", " + line(5, true) + "]}]}]}");
+            Session s = ToCampaignPlayer();
+            Do(s, "click StartEncounterButton", "click Roll");
+            CloseFooters(s);
+            Do(s, "click AddRandomListButton", "click ButtonClick", "click Add", "click Accept Round", "click Accept Qty", "wait 2");
+            // the table's goblin is numbered after the two goblins already there, and each group keeps its own saved record
+            AssertShows(s, "Goblin (3)");
+            Assert.Contains("\"Qty\": 4,", Text(CampaignFolder + "areaelements/enc_chap_1_loc_1_area_1.json"));
+        }
     }
 }
