@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of the bundle manager (issue 12) on the content server's sample packs, driven through the start's session.</summary>
+    /// <summary>Jobs of the bundle manager on the content server's sample packs, driven through the start's session.</summary>
     [Collection("Engine")]
     public class BundleManagerTests : IDisposable
     {

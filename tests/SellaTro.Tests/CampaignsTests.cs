@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of the campaigns (issue 16), on the sample packs installed as a user installs them, at the GM tier the test sets
+    /// <summary>Jobs of the campaigns, on the sample packs installed as a user installs them, at the GM tier the test sets
     /// (total immersion where the audio needs it), through the start's session from the main menu: Games Master, designer mode, the
     /// sample game set, campaign selection, the campaign menu, chapters, locations, areas and the campaign player.</summary>
     [Collection("Engine")]

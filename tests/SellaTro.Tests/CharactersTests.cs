@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of issue 14 (game-set selection, character selection, creator, sheet, dice), each driven through the start's
+    /// <summary>Jobs of game-set selection, character selection, the creator, the sheet and the dice, each driven through the start's
     /// session on the sample game set installed through the bundle manager; the tier is the cloud stand-in's answer set here.</summary>
     [Collection("Engine")]
     public class CharactersTests : IDisposable

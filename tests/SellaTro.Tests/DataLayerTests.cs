@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>The data layer of issue 6: JSON lists of CS_GlobalData, given their ResourceFile/FileType by the start's scene table,
+    /// <summary>The data layer: JSON lists of CS_GlobalData, given their ResourceFile/FileType by the start's scene table,
     /// loading and saving through BC_JSONLists in an emptied data folder.</summary>
     [Collection("Engine")]
     public class DataLayerTests : IDisposable

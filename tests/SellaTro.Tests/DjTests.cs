@@ -18,7 +18,7 @@ using Record = Crosstales.DJ.Model.Record;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of 001_CrosstalesDJ (issue 3): records, providers, sets, Turntable, SimplePlayer and the tools.</summary>
+    /// <summary>Jobs of the audio player (Crosstales.DJ): records, providers, sets, Turntable, SimplePlayer and the tools.</summary>
     [Collection("Engine")]
     public class DjTests : IDisposable
     {

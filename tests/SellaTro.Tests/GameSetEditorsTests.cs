@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of the game-set editors (issue 15) at the GM tier, on the sample game set installed through the bundle manager:
+    /// <summary>Jobs of the game-set editors at the GM tier, on the sample game set installed through the bundle manager:
     /// main menu -> Games Master -> DESIGNER MODE -> the sample set -> GM menu -> the editors, driven through the start's session.</summary>
     [Collection("Engine")]
     public class GameSetEditorsTests : IDisposable

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Network play (issue 17): this process is one device, driven through the start's session; the other is a second process
+    /// <summary>Network play: this process is one device, driven through the start's session; the other is a second process
     /// of the start (Device) on a copy of the data folder. Both start signed in with the sample game set and campaign installed (Packs);
     /// the tier each needs is the cloud answer the test sets for it.</summary>
     [Collection("Engine")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of issue 13: Settings above the free tier, sound and theme settings, the help screen, the cloud test screen.</summary>
+    /// <summary>Jobs of Settings above the free tier, sound and theme settings, the help screen, the cloud test screen.</summary>
     [Collection("Engine")]
     public class SettingsTests : IDisposable
     {

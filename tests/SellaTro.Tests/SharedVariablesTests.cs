@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>The three jobs of 002_SellaTro: shared references, game events, runtime sets.</summary>
+    /// <summary>The three jobs of the shared variables: shared references, game events, runtime sets.</summary>
     public class SharedVariablesTests
     {
         public SharedVariablesTests() => Engine.Reset();

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of the start (issue 8): first run to the splash, the free-version gate, backup from start-up, the main menu.
+    /// <summary>Jobs of the start: first run to the splash, the free-version gate, backup from start-up, the main menu.
     /// Each test drives the program through the start's own session (scene table, typed lines) on an empty data folder.</summary>
     [Collection("Engine")]
     public class StartTests : IDisposable

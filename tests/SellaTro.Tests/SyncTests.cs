@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SellaTro.Tests
 {
-    /// <summary>Jobs of device sync and the GM's running campaign reaching the players (issue 18), through the start's session.</summary>
+    /// <summary>Jobs of device sync and the GM's running campaign reaching the players, through the start's session.</summary>
     [Collection("Engine")]
     public class SyncTests : IDisposable
     {
