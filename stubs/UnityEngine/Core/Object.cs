@@ -12,7 +12,7 @@ namespace UnityEngine
         internal bool destroyed;
         string _name = "";
         public virtual string name { get => _name; set => _name = value; }
-        internal Object Copy() { var o = (Object)MemberwiseClone(); return o; }
+        internal Object Copy() => (Object)MemberwiseClone();
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => id;
