@@ -181,7 +181,7 @@ namespace Crosstales.DJ.Provider
             {
                // Deferred by 0.1 seconds through Invoke, so the abstract load runs on a later
                // frame, not inside the caller.
-               Invoke("load", 0.1f);
+               Invoke("load", Constants.INVOKE_DELAY);
             }
          }
       }
