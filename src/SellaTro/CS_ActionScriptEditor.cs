@@ -467,10 +467,10 @@ namespace SellaTro {
             int ThisNumber = FaceList.IndexOf(CurrentlySelectedFace);
             if (_MoveUp && ThisNumber == 0) return;
             if (!_MoveUp && ThisNumber >= (FaceList.Count - 1)) return;
-            DS_DrawRollTypeFaceData TemporaryHeaderStorage = CurrentlySelectedFace;
+            DS_DrawRollTypeFaceData TemporaryFaceStorage = CurrentlySelectedFace;
                 FaceList.RemoveAt(ThisNumber);
-                FaceList.Insert((_MoveUp ? (ThisNumber-1) : (ThisNumber+1)), TemporaryHeaderStorage);
-            CurrentlySelectedFace = TemporaryHeaderStorage;
+                FaceList.Insert((_MoveUp ? (ThisNumber-1) : (ThisNumber+1)), TemporaryFaceStorage);
+            CurrentlySelectedFace = TemporaryFaceStorage;
             FaceScrollListView.SetListItemCount(FaceList.Count, false);
             FaceScrollListView.RefreshAllShownItem();
             FaceScrollListView.MovePanelToItemIndex(FaceList.IndexOf(CurrentlySelectedFace), 0);
@@ -558,14 +558,14 @@ namespace SellaTro {
             }
 
             UnityAction<DS_DrawRollTypeFaceData> ClickEvent1=delegate (DS_DrawRollTypeFaceData x) {
-                int PreviousHeader = FaceList.IndexOf(CurrentlySelectedFace);
-                if (PreviousHeader != FaceList.IndexOf(x)) {
+                int PreviousFace = FaceList.IndexOf(CurrentlySelectedFace);
+                if (PreviousFace != FaceList.IndexOf(x)) {
                     CurrentlySelectedFace = x;
                 } else {
                     CurrentlySelectedFace = null;
                 }
                 FaceScrollListView.RefreshItemByItemIndex(FaceList.IndexOf(CurrentlySelectedFace));
-                FaceScrollListView.RefreshItemByItemIndex(PreviousHeader);
+                FaceScrollListView.RefreshItemByItemIndex(PreviousFace);
             };
             // Left empty, so the row's open action does nothing at the face level.
             UnityAction ClickEvent2=delegate {
