@@ -283,8 +283,7 @@ namespace SellaTro
                 {
                     if (ActiveItems.ContainsKey(MainList[i].CharacterUniqueID) && ActiveItems[MainList[i].CharacterUniqueID])
                     {
-                        CS_ConnectedPlayerData _Character = MainList[i];
-                        ReturnList.Add(_Character);
+                        ReturnList.Add(MainList[i]);
                     }
                 }
             }

@@ -199,8 +199,7 @@ namespace SellaTro
                     if (CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers[i].ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player)
                         if (ActiveItems.ContainsKey(CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers[i].CharacterUniqueID) && ActiveItems[CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers[i].CharacterUniqueID])
                         {
-                            CS_ConnectedPlayerData ThisItem = CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers[i];
-                            ReturnList.Add(ThisItem);
+                            ReturnList.Add(CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers[i]);
                         }
                 }
             }

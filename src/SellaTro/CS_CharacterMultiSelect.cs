@@ -192,8 +192,7 @@ namespace SellaTro
                     if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[LL].ClientType == CS_GlobalCollections.ENUM_ClientType.Character || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[LL].ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
                         if (ActiveItems.ContainsKey(CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[LL].CharacterUniqueID) && ActiveItems[CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[LL].CharacterUniqueID])
                         {
-                            CS_ConnectedPlayerData TempPlaysetData = CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[LL];
-                            ReturnList.Add(TempPlaysetData);
+                            ReturnList.Add(CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[LL]);
                         }
             }
             else
