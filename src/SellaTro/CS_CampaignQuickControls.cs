@@ -223,7 +223,7 @@ namespace SellaTro
             _ModalPanelDetails.Button2Details = new EventButtonDetails("Ask To Roll", () =>
             {
                 foreach (CS_ConnectedPlayerData _Player in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
-                    if ((_Player.ClientType == 1 || _Player.ClientType == 5) && _Player.CharacterIsActive)
+                    if ((_Player.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || _Player.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional) && _Player.CharacterIsActive)
                         CS_ServerGeneralFunctions.ServerGeneralFunctionsInstance.AskPlayerToRoll(_Player.NetworkID, _Player.CharacterUniqueID, "Dice Polling", CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RollsMain[0].Value, 1, false, false, false);
             });
             CS_DialogGameModule.DialogController.OpenDicePollingEngine(_ModalPanelDetails, 0, _DCHeaders, _DCValues, null);

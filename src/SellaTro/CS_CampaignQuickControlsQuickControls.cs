@@ -258,7 +258,7 @@ namespace SellaTro
             bool _PlaySound = CS_CampaignPlayerFunctions.GetOption(_AllOptions, "SOUND", ref _TempOption);
             // Only type 0 counts as a scene change; every other FILETYPE value takes the animation
             // branch.
-            bool _IsSceneChange = _ControlType == 0;
+            bool _IsSceneChange = _ControlType == (int)CS_GlobalCollections.ENUM_ControlType.Scene;
             bool _BlockRaycasts = CS_CampaignPlayerFunctions.GetOption(_AllOptions, "BLK", ref _TempOption);
             bool _DisplayOnPlayersAsWellAsSpectators = CS_CampaignPlayerFunctions.GetOption(_AllOptions, "SEND_P", ref _TempOption);
             CS_ConnectedInstructionData _ConnectedInstructionData = null;

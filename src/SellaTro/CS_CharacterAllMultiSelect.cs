@@ -216,12 +216,12 @@ namespace SellaTro
 
                                 CS_ConnectedPlayerData _NewCharacter = new CS_ConnectedPlayerData();
                                 _NewCharacter.NetworkID = -1;
-                                _NewCharacter.RemoteGameCompatibilityVersion = 8;
+                                _NewCharacter.RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__;
                                 _NewCharacter.PlayerBroadcastName = "";
                                 _NewCharacter.PlayerUser = "";
                                 _NewCharacter.CharacterBaseGameSet = _GameSet.BaseGameSetID;
                                 _NewCharacter.CharacterGameSet = _GameSet.ID;
-                                _NewCharacter.ClientType = 1;
+                                _NewCharacter.ClientType = CS_GlobalCollections.ENUM_ClientType.Character;
                                 _NewCharacter.IsReady = false;
                                 _NewCharacter.HasDisconnected = false;
                                 _NewCharacter.MainCharacter = true;

@@ -318,11 +318,11 @@ namespace SellaTro
         /// </summary>
         private void SetupCharacterButtons()
         {
-            if (CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where((s) => ((s.CharacterSheet != null) && (s.ClientType == 1) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character))).Count() <= 1)
+            if (CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where((s) => ((s.CharacterSheet != null) && (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Player) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character))).Count() <= 1)
                 return;
 
             int _ButtonID = 0;
-            foreach (CS_ConnectedPlayerData _Character in CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where((s) => ((s.CharacterSheet != null) && (s.ClientType == 1) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character))).Take(6))
+            foreach (CS_ConnectedPlayerData _Character in CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where((s) => ((s.CharacterSheet != null) && (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Player) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character))).Take(6))
             {
                 CharacterButtons[_ButtonID].onClick.AddListener(() =>
                 {
@@ -1746,7 +1746,7 @@ namespace SellaTro
                 string _NewImageFileName = _FileDestination.ReplaceIgnoreCase("char_", "imgtn_").ReplaceIgnoreCase(".json", ".png");
                 
                 _AvailableCharacter.NetworkID = TNet.TNManager.playerID;
-                _AvailableCharacter.ClientType = 1;
+                _AvailableCharacter.ClientType = CS_GlobalCollections.ENUM_ClientType.Player;
                 _AvailableCharacter.PlayerUser = (string)CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.UGMLoginUserName;
                 _AvailableCharacter.PlayerBroadcastName = CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName;
                 _AvailableCharacter.CharacterBaseGameSet = CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetBaseID;
