@@ -318,18 +318,18 @@ namespace SellaTro
 
             /* Filter the list on prefix */
             if (ShapePrefixFilter == null)
-                TempList = TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                TempList = TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             else
             {
                 if (ShapePrefixFilter != "")
                 {
                     if (ShapeShowOriginalForm)
-                        TempList = TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                        TempList = TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                     else
-                        TempList = TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                        TempList = TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                 }
                 else
-                    TempList = TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                    TempList = TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             }
 
             int _GoTo = 0;
@@ -373,22 +373,22 @@ namespace SellaTro
                 TempList = MainList.ToList();
 
             if (ShapePrefixFilter == null)
-                TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph)).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
-                TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph)).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
+                TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             else
             {
                 if (ShapePrefixFilter != "")
                 {
                     if (ShapeShowOriginalForm)
-                        TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
-                        TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                        TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
+                        TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                     else
-                        TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
-                        TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                        TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
+                        TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                 }
                 else
-                    TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character)).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
-                    TempList.Where(s => s.ClientType == Convert.ToInt32(CS_GlobalCollections.ENUM_ClientType.Character) && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                    TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character)).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
+                    TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.Character) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             }
 
             /* Start up scroller */
