@@ -202,10 +202,10 @@ namespace SellaTro
                 // empty.
                 if (CurrentlySelectedItem != null)
                 {
-                    foreach (CS_ConnectedPlayerData TempGame in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
-                        if (TempGame.CharacterUniqueID == CurrentlySelectedItem.CharacterUniqueID)
+                    foreach (CS_ConnectedPlayerData ConnectedPlayer in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
+                        if (ConnectedPlayer.CharacterUniqueID == CurrentlySelectedItem.CharacterUniqueID)
                         {
-                            ReturnList.Add(TempGame);
+                            ReturnList.Add(ConnectedPlayer);
                             break;
                         }
                 }
