@@ -63,7 +63,7 @@ namespace SellaTro
             DialogHeader.SetText(ThisDialog.Header);
 
             // Placeholder Text
-            (PlaceholderText as TMP_Text).text = _Prompt;
+            PlaceholderText.text = _Prompt;
 
 			// Settings
 			AutoCloseAfterSeconds = 0;

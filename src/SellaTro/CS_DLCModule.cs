@@ -171,7 +171,7 @@ namespace SellaTro {
 				if (CS_UtilitiesFileIO.FileExists(CS_GlobalConst.__CACHE_ROOT__ + CS_GlobalConst.__PACKINDEXFILE__))
 					_NewPath = CS_GlobalConst.__CACHE_ROOT__ + CS_GlobalConst.__PACKINDEXFILE__;
 				else
-					_NewPath = (string)Application.streamingAssetsPath + "/" + CS_GlobalConst.__PACKINDEXFILE__;
+					_NewPath = Application.streamingAssetsPath + "/" + CS_GlobalConst.__PACKINDEXFILE__;
 				
 				// Lookup order is the cache first, then the copy shipped in streaming assets. If
 				// neither exists the coroutine stops before parsing.
@@ -200,10 +200,10 @@ namespace SellaTro {
 				ParsePackIndex(_BundleJSON);
 
 				//Check for newer versions of the pack list as we may encounter a failed update
-				if (((DS_VersionsJSON)CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON).PackIndexVersion < PackIndex.PackIndexVersion)
+				if (CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.PackIndexVersion < PackIndex.PackIndexVersion)
 				{
 					//Store the new version, save the cache and apply an update
-					((DS_VersionsJSON)CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON).PackIndexVersion = PackIndex.PackIndexVersion;
+					CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.PackIndexVersion = PackIndex.PackIndexVersion;
 					// Persisted straight away so the higher version survives a crash later in the
 					// update.
 					CS_GlobalData.GlobalDataInstance.VersionsData.SaveJSON();
