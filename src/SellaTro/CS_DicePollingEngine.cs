@@ -238,7 +238,7 @@ namespace SellaTro
             // Build the connected player list
             foreach (CS_ConnectedPlayerData _Element in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
             {
-                if ((_Element.ClientType == 1 || _Element.ClientType == 5) &&
+                if ((_Element.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _Element.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.TraditionalPlayer) &&
                     _Element.CharacterIsActive == true)
                 {
                     DicePollingData _NewData = new DicePollingData();

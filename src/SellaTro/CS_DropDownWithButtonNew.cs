@@ -308,7 +308,7 @@ namespace SellaTro
                 return -1f;
 
             // Int values hold thousandths; 2500 is returned as 2.5.
-            return (float)IntList[_Index] / 1000f;
+            return (float)IntList[_Index] / CS_GlobalConst.__FLOATMULTIPLIER__;
         }
 
         /// <summary>
@@ -452,7 +452,7 @@ namespace SellaTro
         {
             // The float is scaled to thousandths and rounded; 2.5 is looked up as 2500.
             for (int z = 0; z < IntList.Count; z++)
-                if (Convert.ToInt32(_FloatValue * 1000f).Equals(IntList[z]))
+                if (Convert.ToInt32(_FloatValue * CS_GlobalConst.__FLOATMULTIPLIER__).Equals(IntList[z]))
                     return z;
             return -1;
         }
