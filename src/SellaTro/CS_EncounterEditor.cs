@@ -319,7 +319,7 @@ namespace SellaTro
                                   _NewLineData.RandHPMax = x[0].HP;
                                   // Allegiance codes used throughout this editor: 1 is friend, 0
                                   // is neutral, -1 is enemy. Monsters start as enemies.
-                                  _NewLineData.FriendlyStatus = -1;
+                                  _NewLineData.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Enemy;
                                   TempEncounterList.Add(_NewLineData);
                                   CurrentlySelectedItem = _NewLineData;
                                   // The count is updated before the refresh and the scroll so that
@@ -350,7 +350,7 @@ namespace SellaTro
                                           _NewLineData.IsRandHP = false;
                                           _NewLineData.RandHPMin = x[0].HP;
                                           _NewLineData.RandHPMax = x[0].HP;
-                                          _NewLineData.FriendlyStatus = -1;
+                                          _NewLineData.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Enemy;
                                           TempEncounterList.Add(_NewLineData);
                                           CurrentlySelectedItem = _NewLineData;
                                           ScrollListView.SetListItemCount(TempEncounterList.Count, false);
@@ -400,7 +400,7 @@ namespace SellaTro
                                   // switches the force-roll toggle on when the panel opens.
                                   _NewLineData.ForceRange = -1;
                                   _NewLineData.IsRandHP = false;
-                                  _NewLineData.FriendlyStatus = -1;
+                                  _NewLineData.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Enemy;
                                   TempEncounterList.Add(_NewLineData);
                                   CurrentlySelectedItem = _NewLineData;
                                   ScrollListView.SetListItemCount(TempEncounterList.Count, false);
@@ -458,7 +458,7 @@ namespace SellaTro
                                   _NewLineData.IsRandHP = false;
                                   // NPCs start neutral (0), while monsters and tables start as
                                   // enemies (-1).
-                                  _NewLineData.FriendlyStatus = 0;
+                                  _NewLineData.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Neutral;
                                   TempEncounterList.Add(_NewLineData);
                                   CurrentlySelectedItem = _NewLineData;
                                   ScrollListView.SetListItemCount(TempEncounterList.Count, false);
@@ -914,17 +914,17 @@ namespace SellaTro
             _ModelDetails.CloseDetails = new EventButtonDetails("", () => { _Continue = true; });
             _ModelDetails.Button1Details = new EventButtonDetails("Friend", () => 
             {
-                CurrentlySelectedItem.FriendlyStatus = 1;
+                CurrentlySelectedItem.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Friendly;
                 _Continue = true; 
             });
             _ModelDetails.Button2Details = new EventButtonDetails("Neutral", () => 
             {
-                CurrentlySelectedItem.FriendlyStatus = 0;
+                CurrentlySelectedItem.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Neutral;
                 _Continue = true;
             });
             _ModelDetails.Button3Details = new EventButtonDetails("Enemy", () => 
             {
-                CurrentlySelectedItem.FriendlyStatus = -1;
+                CurrentlySelectedItem.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Enemy;
                 _Continue = true;
             });
             CS_DialogModule.DialogController.AskQuestion(_ModelDetails, false);
