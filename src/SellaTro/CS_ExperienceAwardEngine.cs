@@ -263,7 +263,7 @@ namespace SellaTro
 			{
 				// Only client types 1 and 5 with an active character are listed. CharacterXP is
 				// captured here and later used as the base for the value sent to players.
-				if ((CPD.ClientType == 1 || CPD.ClientType == 5) && CPD.CharacterIsActive)
+				if ((CPD.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || CPD.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional) && CPD.CharacterIsActive)
 				{
 					XPDistributionData XPD = new XPDistributionData ();
 
@@ -728,7 +728,7 @@ namespace SellaTro
 
 					// Save The DS Campaign CharacterALL Data List file
 					CS_GlobalData.GlobalDataInstance.CharacterALLList.SaveJSON ();
-				} else if ((_Player.ConnectedPlayerData.ClientType == 1 || _Player.ConnectedPlayerData.ClientType == 5) && _Player.ConnectedPlayerData.CharacterIsActive) {
+				} else if ((_Player.ConnectedPlayerData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || _Player.ConnectedPlayerData.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional) && _Player.ConnectedPlayerData.CharacterIsActive) {
 					// If there are some network players connected then send them a message
 					if (CS_ServerCharacterFunctions.ServerCharacterFunctionsInstance != null &&
 						CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count > 0) {
@@ -787,7 +787,7 @@ namespace SellaTro
 					}
 
 					// Is the character a network player
-					if (_Player.ConnectedPlayerData.ClientType == 5) {
+					if (_Player.ConnectedPlayerData.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional) {
 						yield return CS_GlobalData.GlobalDataInstance.LoadCharacterData(_Player.CharacterID, _Player.CharacterName);
 						if (MilestoneLevelUp == -1)
 							CS_GlobalData.GlobalDataInstance.ActiveCharacterNPCSingle.PersonalDetails.Experience = _Player.CharacterXP + _Player.XPAwarded;

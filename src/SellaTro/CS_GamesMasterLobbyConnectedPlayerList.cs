@@ -136,7 +136,7 @@ namespace SellaTro
 
             LoopListViewItem2 item2 = null;
 
-            if(itemData.ClientType == 1)
+            if(itemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player)
             {
                 //Player Item
                 item2 = listView.NewListViewItem("PF_LobbyPlayerType");
@@ -158,7 +158,7 @@ namespace SellaTro
                     else CS_DialogModule.DialogController.DisplayInformationBox("Lobby menu is not available for Shapes & Polymorphs.", 0);
                 });
             }
-            else if(itemData.ClientType == 2)
+            else if(itemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Spectator)
             {
                 //Spectator Item
                 item2 = listView.NewListViewItem("PF_LobbyPlayerType");
@@ -174,7 +174,7 @@ namespace SellaTro
                     MainLobby.OpenPlayerDetails(_ConnectedPlayer, index);
                 });
             }
-            else if(itemData.ClientType == 4)
+            else if(itemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController)
             {
                 //GM Controller
                 item2 = listView.NewListViewItem("PF_LobbyPlayerType");
@@ -190,7 +190,7 @@ namespace SellaTro
                     MainLobby.OpenPlayerDetails(_ConnectedPlayer, index);
                 });
             }
-            else if(itemData.ClientType == 3)
+            else if(itemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable)
             {
                 //ILTA Display Only
                 item2 = listView.NewListViewItem("PF_LobbyPlayerType");
@@ -206,7 +206,7 @@ namespace SellaTro
                     MainLobby.OpenPlayerDetails(_ConnectedPlayer, index);
                 });
             }
-            else if (itemData.ClientType == 7)
+            else if (itemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming)
             {
                 //Streaming Platform Display Only
                 item2 = listView.NewListViewItem("PF_LobbyPlayerType");

@@ -38,7 +38,7 @@ namespace SellaTro
         {
             if(_ItemData.IsReady == true)
             {
-                if (_ItemData.ClientType == 1 || _ItemData.ClientType == 5)
+                if (_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || _ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
                 {
                     // Ready players, types 1 and 5, show their character portrait when one exists,
                     // and fall back to the generic ready sprite otherwise.
@@ -72,7 +72,7 @@ namespace SellaTro
                 PlayerInformation.text = string.Format("{0} is joining the game...", _ItemData.PlayerBroadcastName);
                 CharacterInformation.text = "";
             }
-            else if (_ItemData.ClientType == 1)
+            else if (_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player)
             {
                 PlayerInformation.text = string.Format("Player: {0}{1}", _ItemData.PlayerBroadcastName, _ItemData.MainCharacter ? " *" : "");
                 if (_ItemData.CharacterSheet == null)
@@ -102,7 +102,7 @@ namespace SellaTro
                 }
                     
             }
-            else if (_ItemData.ClientType == 5)
+            else if (_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
             {
                 PlayerInformation.text = "Traditional Player";
                 if (_ItemData.CharacterSheet == null)
@@ -115,7 +115,7 @@ namespace SellaTro
                         CharacterInformation.text = string.Format("{0}<br>  <size=14>({1} {2})</size>", _ItemData.CharacterSheet.CharacterName, _ItemData.CharacterSheet.PersonalDetails.ClassStats[0].Name, _ItemData.CharacterSheet.PersonalDetails.SubRace);
                 }
             }
-            else if (_ItemData.ClientType == 3)
+            else if (_ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable)
             {
                 PlayerInformation.text = string.Format("Living Table Client: {0}", _ItemData.PlayerBroadcastName);
                 CharacterInformation.text = "Living Table Client Connected";
@@ -123,19 +123,19 @@ namespace SellaTro
                 // whatever their ready state.
                 ViewButton.image.sprite = CS_GamesMasterLobby.GamesMasterLobbyInstance.ILTASprite;
             }
-            else if (_ItemData.ClientType == 7)
+            else if (_ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming)
             {
                 PlayerInformation.text = string.Format("Streaming Client: {0}", _ItemData.PlayerBroadcastName);
                 CharacterInformation.text = "Streaming Client Connected";
                 ViewButton.image.sprite = CS_GamesMasterLobby.GamesMasterLobbyInstance.ILTASprite;
             }
-            else if (_ItemData.ClientType == 4)
+            else if (_ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController)
             {
                 PlayerInformation.text = string.Format("GM Controller: {0}", _ItemData.PlayerBroadcastName);
                 CharacterInformation.text = "GM Controller Connected";
                 ViewButton.image.sprite = CS_GamesMasterLobby.GamesMasterLobbyInstance.GMControllerSprite;
             }
-            else if(_ItemData.ClientType == 2)
+            else if(_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Spectator)
             {
                 PlayerInformation.text = string.Format("Spectator: {0}", _ItemData.PlayerBroadcastName);
                 CharacterInformation.text = string.Format("Spectator {0} Connected", _ItemData.GMModeActive ? "<color=red>GM Mode</color>" : "Mode");
@@ -151,7 +151,7 @@ namespace SellaTro
 
             // Only these types are checked against compatibility version 8; types 5, 0 and unknown
             // types never show a mismatch.
-            if ((_ItemData.ClientType == 1 || _ItemData.ClientType == 3 || _ItemData.ClientType == 7 || _ItemData.ClientType == 4 || _ItemData.ClientType == 2) && _ItemData.RemoteGameCompatibilityVersion != 8)
+            if ((_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Spectator) && _ItemData.RemoteGameCompatibilityVersion != 8)
             {
                 PlayerVersions.text = "<color=red>Version Mismatch</color>";
             }

@@ -49,7 +49,7 @@ namespace SellaTro
             SpecificFunctionButton.onClick.RemoveAllListeners();
             // Client type 2 gets the GM mode toggle; every other type gets the character sheet
             // sender.
-            if (PlayerDetails.ClientType == 2)
+            if (PlayerDetails.ClientType == CS_GlobalCollections.ENUM_ClientType.Spectator)
             {
                 this.SpecificFunctionText.text = "Toggle<br>GM Mode";
                 SpecificFunctionButton.onClick.AddListener(() => ToggleSpectatorGMMode());
@@ -61,7 +61,7 @@ namespace SellaTro
                 
 
             // Messaging is turned off only for client type 5.
-            SendMessageButton.interactable = PlayerDetails.ClientType != 5;
+            SendMessageButton.interactable = PlayerDetails.ClientType != CS_GlobalCollections.ENUM_ClientType.Traditional;
             // The specific function button stays disabled until the lobby has a campaign with a
             // non-empty name, so neither a character send nor a GM mode toggle can start without
             // one.
@@ -121,7 +121,7 @@ namespace SellaTro
         /// </summary>
         private IEnumerator SendCharacter(string _CharacterNPCID, bool _PremadeNPC)
         {
-            if (PlayerDetails.ClientType != 5 && PlayerDetails.ClientType != 6)
+            if (PlayerDetails.ClientType != CS_GlobalCollections.ENUM_ClientType.Traditional && PlayerDetails.ClientType != (int)CS_GlobalCollections.ENUM_ConnectedClientType.NPCInParty)
             {
                 CS_GlobalCanvas.GlobalCanvasInstance.OverlayAnimationsModule.ShowProgressBox("Generating Files", "Generating Character Files");
                 // The receiver is sent status 0 before generating, 1 before sending and 254 after,

@@ -82,7 +82,7 @@ namespace SellaTro
             CS_GlobalNetworking.GlobalNetworkingInstance.MainCharacter = null;
 
             CS_ConnectedPlayerData pnlPD = new CS_ConnectedPlayerData();
-            pnlPD.ClientType = 4;
+            pnlPD.ClientType = (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController;
             pnlPD.NetworkID = TNManager.playerID;
             pnlPD.PlayerBroadcastName = CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName;
             pnlPD.PlayerUser = CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.UGMLoginUserName;
