@@ -752,7 +752,7 @@ namespace SellaTro
                     // ClientType 5. Those values keep them out of GetConnectedPlayers and the sync
                     // targets.
                     _PlayerData.NetworkID        = -1;
-                    _PlayerData.RemoteGameCompatibilityVersion = 8;
+                    _PlayerData.RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__;
                     _PlayerData.PlayerBroadcastName      = "Traditional";            
                     _PlayerData.PlayerUser         = "Traditional";
                     _PlayerData.ClientType            = ClientTypeGamesMasterOnly;

@@ -151,7 +151,7 @@ namespace SellaTro
 
             // Only these types are checked against compatibility version 8; types 5, 0 and unknown
             // types never show a mismatch.
-            if ((_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Spectator) && _ItemData.RemoteGameCompatibilityVersion != 8)
+            if ((_ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming || _ItemData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _ItemData.ClientType == CS_GlobalCollections.ENUM_ClientType.Spectator) && _ItemData.RemoteGameCompatibilityVersion != CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__)
             {
                 PlayerVersions.text = "<color=red>Version Mismatch</color>";
             }

@@ -135,7 +135,7 @@ namespace SellaTro
             foreach (CS_ConnectedPlayerData _MyPlayer in CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers)
             {
                 _MyPlayer.IsReady = true;
-                _MyPlayer.RemoteGameCompatibilityVersion = 8;
+                _MyPlayer.RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__;
 
                 byte[] _CharacterData = _MyPlayer.GenerateData();
 
