@@ -57,7 +57,7 @@ namespace SellaTro
         private const byte ClientTypeNone            = 0;
         private const byte ClientTypeClient          = 1;
         private const byte ClientTypeGamesMasterOnly = 5;
-        private const byte ClientTypeGamesMaster     = 6;
+        private const byte ClientTypeNPCInParty      = 6;
 
         /// <summary>
         /// These are state codes passed to SyncFilesBeingReceived: 0 opens a transfer, 254 cancels
@@ -474,12 +474,12 @@ namespace SellaTro
             {
                 if (_LastnetworkID == _PlayerInfo.NetworkID) continue;
 
-                // Only real remote clients are kept. Unset (0), GM-only traditional (5) and games
-                // master (6) entries get no start message, because they have no remote client to
+                // Only real remote clients are kept. Unset (0), GM-only traditional (5) and NPC in
+                // party (6) entries get no start message, because they have no remote client to
                 // receive one.
                 if (_PlayerInfo.ClientType != ClientTypeNone
                     && _PlayerInfo.ClientType != ClientTypeGamesMasterOnly
-                    && _PlayerInfo.ClientType != ClientTypeGamesMaster)
+                    && _PlayerInfo.ClientType != ClientTypeNPCInParty)
                     _Players.Add(_PlayerInfo);
 
                 _LastnetworkID = _PlayerInfo.NetworkID;
@@ -508,7 +508,7 @@ namespace SellaTro
             foreach (CS_ConnectedPlayerData _ConnectedPlayer in _Players)
                 if ((_ConnectedPlayer.ClientType != ClientTypeNone || !_CheckForClientTypeNone)
                     && _ConnectedPlayer.ClientType != ClientTypeGamesMasterOnly
-                    && _ConnectedPlayer.ClientType != ClientTypeGamesMaster)
+                    && _ConnectedPlayer.ClientType != ClientTypeNPCInParty)
                     CS_ServerSyncFunctions.ServerSyncFunctionsInstance.SyncFilesBeingReceived(FileCheckInitialise, _ConnectedPlayer.NetworkID);
 
             yield return CS_SyncDevicesController.GenerateRemoteGameFileForTransfer(CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetSingleData, true);
@@ -521,7 +521,7 @@ namespace SellaTro
                 foreach (CS_ConnectedPlayerData _ConnectedPlayer in _Players)
                     if ((_ConnectedPlayer.ClientType != ClientTypeNone || !_CheckForClientTypeNone)
                         && _ConnectedPlayer.ClientType != ClientTypeGamesMasterOnly
-                        && _ConnectedPlayer.ClientType != ClientTypeGamesMaster)
+                        && _ConnectedPlayer.ClientType != ClientTypeNPCInParty)
                         CS_ServerSyncFunctions.ServerSyncFunctionsInstance.SyncFileForRemoteGame(CS_UtilitiesFileIO.FileReadAllBytes(_FileName), CS_GlobalData.GlobalDataInstance.GameStatesData.GameStatesJSON.CurrentGameSetSingleData, _ConnectedPlayer.NetworkID);
             }
             else
@@ -534,7 +534,7 @@ namespace SellaTro
                 foreach (CS_ConnectedPlayerData _ConnectedPlayer in _Players)
                     if ((_ConnectedPlayer.ClientType != ClientTypeNone || !_CheckForClientTypeNone)
                         && _ConnectedPlayer.ClientType != ClientTypeGamesMasterOnly
-                        && _ConnectedPlayer.ClientType != ClientTypeGamesMaster)
+                        && _ConnectedPlayer.ClientType != ClientTypeNPCInParty)
                         CS_ServerSyncFunctions.ServerSyncFunctionsInstance.SyncFilesBeingReceived(FileCheckComplete, _ConnectedPlayer.NetworkID);
             }
 
