@@ -81,7 +81,7 @@ namespace SellaTro
                 {
                     // Any playing type other than 0 is treated as a shape or polymorph and greyed
                     // out with a 0x33 alpha.
-                    if (_ItemData.CharacterSheet.PlayingCharacterType != 0)
+                    if (_ItemData.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Character)
                     {
                         //Is a shape or polymorph
                         PlayerInformation.text = "<color=#00000033>" + PlayerInformation.text + "</color>";

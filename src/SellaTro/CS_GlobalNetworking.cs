@@ -97,7 +97,7 @@ namespace SellaTro
             {                
                 Tools.ResolveIPs(null);                
             }
-            TNManager.SetTimeout(300);
+            TNManager.SetTimeout(CS_GlobalConst.__TNET_TIMEOUT___);
 
             // Start the anti-cheater.
             ObscuredInt.SetNewCryptoKey(123456789);
