@@ -2616,9 +2616,7 @@ namespace SellaTro
                 }
             }
 
-			string _NewExperienceString = MakeExperienceString(_TotalExperience, _ExperienceLeft);
-
-            return _NewExperienceString;
+            return MakeExperienceString(_TotalExperience, _ExperienceLeft);
         }
 
 		/// <summary>
