@@ -35,17 +35,17 @@ namespace SellaTro {
 			// stack-type value, e.g. "Potion" with 504.
 			ActionStackTypeDropDown.SetUpDropdown(new List<string> { "Normal", "Has Ammo", "Potion", "Spell (Global Charges)" , "Spell (Solo Charges)" , "Thrown", "Magical (Global Charges)", "Magical (Solo Charges)"},
 				null, null,
-				new List<int> { 500, 501,
-					504,	502,
-					505,	503,
-					506, 507});
+				new List<int> { (int)CS_StackingModule.ENUM_StackType.Action_Normal, (int)CS_StackingModule.ENUM_StackType.Action_HasAmmo,
+					(int)CS_StackingModule.ENUM_StackType.Action_Potion,	(int)CS_StackingModule.ENUM_StackType.Action_SpellGlobalCharges,
+					(int)CS_StackingModule.ENUM_StackType.Action_SpellSoloCharges,	(int)CS_StackingModule.ENUM_StackType.Action_Thrown,
+					(int)CS_StackingModule.ENUM_StackType.Action_MagicalGlobalCharges, (int)CS_StackingModule.ENUM_StackType.Action_MagicalSoloCharges});
 			// Listeners are added on every SetData call. Reusing the same instance stacks
 			// handlers.
 			ActionStackTypeDropDown.DropDownField.onValueChanged.AddListener((int _Index) => EnableCorrectInputForStack());
 			ActionNameEditor.InputFieldButton.onClick.AddListener(() => {
 				// 502 and 505 are the spell stack types, whose name is chosen from the spell
 				// compendium instead of typed.
-				if (ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == 502 || ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == 505) {
+				if (ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == (int)CS_StackingModule.ENUM_StackType.Action_SpellGlobalCharges || ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == (int)CS_StackingModule.ENUM_StackType.Action_SpellSoloCharges) {
 					ModalPanelDetails<UnityAction<List<SellaTro.Data.DS_SpellsJSON.DS_SpellData>>> SelectSpell = new ModalPanelDetails<UnityAction<List<SellaTro.Data.DS_SpellsJSON.DS_SpellData>>>("Spell Compendium", "Spell Compendium");
 					SelectSpell.Button1Details = new EventButtonDetails<UnityAction<List<SellaTro.Data.DS_SpellsJSON.DS_SpellData>>>("Cancel", (List<SellaTro.Data.DS_SpellsJSON.DS_SpellData> _) => { });
 					SelectSpell.Button2Details = new EventButtonDetails<UnityAction<List<SellaTro.Data.DS_SpellsJSON.DS_SpellData>>>("Use Spell", (List<SellaTro.Data.DS_SpellsJSON.DS_SpellData> _Item) => {
@@ -386,11 +386,11 @@ namespace SellaTro {
 		protected override bool ValidateData() {
 			// Spell types need a chosen spell, and magical types (506, 507) need a name. Other
 			// types may be saved without a name.
-			if ((ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == 502 || ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == 505) && String.IsNullOrEmpty(ActionNameEditor.GetDBValue())) {
+			if ((ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == (int)CS_StackingModule.ENUM_StackType.Action_SpellGlobalCharges || ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == (int)CS_StackingModule.ENUM_StackType.Action_SpellSoloCharges) && String.IsNullOrEmpty(ActionNameEditor.GetDBValue())) {
 				CS_DialogModule.DialogController.DisplayInformationBox("You have not chosen a spell for this spell action.");
 				return false;
 			} else
-			if ((ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == 506 || ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == 507) && String.IsNullOrEmpty(ActionNameEditor.GetDBValue())) {
+			if ((ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == (int)CS_StackingModule.ENUM_StackType.Action_MagicalGlobalCharges || ActionStackTypeDropDown.GetIntValueByIndex(ActionStackTypeDropDown.DropDownField.value) == (int)CS_StackingModule.ENUM_StackType.Action_MagicalSoloCharges) && String.IsNullOrEmpty(ActionNameEditor.GetDBValue())) {
 				CS_DialogModule.DialogController.DisplayInformationBox("You have not given this magical action a name.");
 				return false;
 			}
