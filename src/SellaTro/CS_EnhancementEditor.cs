@@ -70,7 +70,7 @@ namespace SellaTro
 
             // The values 0 to 3 are cast to ENUM_EnhancementType when saving and looked up by the
             // enum's int value when loading. They must stay aligned with that enum.
-            TypeEditor.SetUpDropdown(new List<string> { "None", "Class Feature", "Trait", "Feat" }, null, null, new List<int> { 0, 1, 2, 3 });
+            TypeEditor.SetUpDropdown(new List<string> { "None", "Class Feature", "Trait", "Feat" }, null, null, new List<int> { (int)CS_GlobalCollections.ENUM_EnhancementType.None, (int)CS_GlobalCollections.ENUM_EnhancementType.ClassFeature, (int)CS_GlobalCollections.ENUM_EnhancementType.Trait, (int)CS_GlobalCollections.ENUM_EnhancementType.Feat });
 
             // Display names are prefixed with "No Race Requirement" and the stored values with "".
             // Index 0 therefore saves an empty requirement. Both lists use the same OrderBy on

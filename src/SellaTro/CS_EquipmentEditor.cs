@@ -310,7 +310,7 @@ namespace SellaTro
                 CS_DialogModule.DialogController.GetQuickFloat(CurrentPanel, 0f, float.MaxValue, 0f, 999, WeightEditor.GetDBValueFloat());
             });
             // These values must match ENUM_LoadWeightType, because SaveData casts them directly.
-            HoldTypeDropDown.SetUpDropdown(new List<string>() { "No Storage Capacity", "Real Life (Eg. Rucksack)", "Added Weight No Effect (Eg. Bag of Holding)", "Not Player Carried (Eg. Wagon)" }, null, null, new List<int>() { 0, 1, 2, 3 });
+            HoldTypeDropDown.SetUpDropdown(new List<string>() { "No Storage Capacity", "Real Life (Eg. Rucksack)", "Added Weight No Effect (Eg. Bag of Holding)", "Not Player Carried (Eg. Wagon)" }, null, null, new List<int>() { (int)CS_GlobalCollections.ENUM_LoadWeightType.None, (int)CS_GlobalCollections.ENUM_LoadWeightType.RealLife, (int)CS_GlobalCollections.ENUM_LoadWeightType.AddedWeightNoEffect, (int)CS_GlobalCollections.ENUM_LoadWeightType.NotPlayerCarried });
             HoldWeightEditor.InputFieldButton.onClick.AddListener(() =>
             {
                 ModalPanelDetails<UnityAction<float>> CurrentPanel = new ModalPanelDetails<UnityAction<float>>("", "How much can this storage hold in weight?");
@@ -375,7 +375,7 @@ namespace SellaTro
 
             // The stored AbilityType is the position in this list: 0 highest, 1 lowest, 2
             // additive, 3 subtractive.
-            AbilitiesTypeDropDown.SetUpDropdown(new List<string>() { "Highest Value", "Lowest Value", "Additive", "Subtractive" }, null, null, new List<int>() { 0, 1, 2, 3 });
+            AbilitiesTypeDropDown.SetUpDropdown(new List<string>() { "Highest Value", "Lowest Value", "Additive", "Subtractive" }, null, null, new List<int>() { (int)CS_GlobalCollections.ENUM_AbilityType.Highest, (int)CS_GlobalCollections.ENUM_AbilityType.Lowest, (int)CS_GlobalCollections.ENUM_AbilityType.Add, (int)CS_GlobalCollections.ENUM_AbilityType.Remove });
 
             PropertiesScrollList.AddButton.onClick.AddListener(() =>
             {
