@@ -87,7 +87,7 @@ namespace SellaTro
                         _IntegerPicker.Button1Details = new EventButtonDetails<UnityAction<int>>("Cancel", (int _) => { });
                         // The rank name is used as its ID, and the list is re-sorted by order
                         // value after each add so the display matches the saved order.
-                        _IntegerPicker.Button2Details = new EventButtonDetails<UnityAction<int>>("Choose Order", (int _Order) => { RankScrollList.AddItem(new GenericMultiSelect() { ID = _NewRank, Title = string.Format("{0}<pos=50%>({1})", _NewRank, _Order), Value = (int)_Order }); RankScrollList.SortByValue(true); });
+                        _IntegerPicker.Button2Details = new EventButtonDetails<UnityAction<int>>("Choose Order", (int _Order) => { RankScrollList.AddItem(new GenericMultiSelect() { ID = _NewRank, Title = string.Format("{0}<pos=50%>({1})", _NewRank, _Order), Value = _Order }); RankScrollList.SortByValue(true); });
                         // Order values are limited to the range -1000 to 1000.
                         CS_DialogModule.DialogController.GetQuickIntAdv(_IntegerPicker, _MaxOrderValue, -1000, 1000);
                     }
@@ -232,7 +232,7 @@ namespace SellaTro
             // Sorting by order value and then ID keeps the saved order stable when two ranks share
             // the same value.
             foreach (CS_ListScrollerItem _RankOrder in RankScrollList.ListItemData.OrderBy(_RankOrder => _RankOrder.ItemData.Value).ThenBy(_RankOrder => _RankOrder.ItemData.ID))
-                _UpdateData.Ranks.Add(new DS_OrganisationRankData() { Rank = _RankOrder.ItemData.ID, ImportanceOrder = (int)_RankOrder.ItemData.Value });
+                _UpdateData.Ranks.Add(new DS_OrganisationRankData() { Rank = _RankOrder.ItemData.ID, ImportanceOrder = _RankOrder.ItemData.Value });
         }
 
         #endregion
