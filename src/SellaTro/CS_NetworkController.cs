@@ -813,7 +813,7 @@ namespace SellaTro
                 // Device sync always uses channel 77377 with no pass phrase and no prompt.
                 // OnJoinChannel treats this number as special and never saves it as the last
                 // channel.
-                TNManager.JoinChannel(77377);
+                TNManager.JoinChannel(CS_GlobalConst.__SPECIALSYNCCHANNEL__);
             }
             else
             {
@@ -909,7 +909,7 @@ namespace SellaTro
                 // Channel 77377 is the fixed channel used for device sync, so it is never saved as
                 // the last channel; otherwise the next channel prompt would default to the sync
                 // channel instead of the last game channel.
-                if (!(channelID == 77377))
+                if (!(channelID == CS_GlobalConst.__SPECIALSYNCCHANNEL__))
                     ObscuredPrefs.SetInt(CS_GlobalConst.__LASTCHANNEL__, channelID);
 
                 AutoShowJoinPanel = false;
