@@ -196,8 +196,7 @@ namespace SellaTro
                     if (ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData[i].Name)
                         && ActiveItems[CS_GlobalData.GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData[i].Name])
                     {
-                        DS_LanguageData rtnItem = CS_GlobalData.GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData[i];
-                        ReturnList.Add(rtnItem);
+                        ReturnList.Add(CS_GlobalData.GlobalDataInstance.LanguagesData.LanguagesJSON.LanguageData[i]);
                     }
                 }
             }

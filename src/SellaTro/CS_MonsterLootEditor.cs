@@ -180,8 +180,7 @@ namespace SellaTro
       /// </summary>
       private List<GenericMultiSelect> GetPickList()
       {
-         List<GenericMultiSelect> TheList = null;
-         return TheList;
+         return null;
       }
 
       /// <summary>

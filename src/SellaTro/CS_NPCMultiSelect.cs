@@ -178,8 +178,7 @@ namespace SellaTro
                 {
                     if (ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.CampaignNPCsData.CampaignNPCsAllJSON.NPCAllData[i].CharacterName) && ActiveItems[CS_GlobalData.GlobalDataInstance.CampaignNPCsData.CampaignNPCsAllJSON.NPCAllData[i].CharacterName])
                     {
-                        SellaTro.Data.DS_CharacterSingleJSON.DS_CharacterData entry = CS_GlobalData.GlobalDataInstance.CampaignNPCsData.CampaignNPCsAllJSON.NPCAllData[i];
-                        ReturnList.Add(entry);
+                        ReturnList.Add(CS_GlobalData.GlobalDataInstance.CampaignNPCsData.CampaignNPCsAllJSON.NPCAllData[i]);
                     }
                 }
             }
