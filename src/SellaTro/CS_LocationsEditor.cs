@@ -53,7 +53,7 @@ namespace SellaTro
                 // Confirming replaces the whole list with the selection rather than appending to
                 // it. ID and title are both the monster name, the same key the join in
                 // PopulateDisplay uses.
-                CS_DialogGameModule.DialogController.MonsterMultiSelectDialog(new ModalPanelDetails<UnityAction<List<DS_MonsterData>>>("Monster Compendium", "Monster Compendium") { Button1Details = new EventButtonDetails<UnityAction<List<DS_MonsterData>>>("Cancel", delegate (List<DS_MonsterData> _) { }), Button2Details = new EventButtonDetails<UnityAction<List<DS_MonsterData>>>("Select Equipment", delegate (List<DS_MonsterData> _EquipmentList) { MonstersScrollList.Clear(); for (int i = 0; i < _EquipmentList.Count; i++) { MonstersScrollList.AddItem(new GenericMultiSelect(_EquipmentList[i].Name, _EquipmentList[i].Name, _EquipmentList[i].Notes)); } }) }
+                CS_DialogGameModule.DialogController.MonsterMultiSelectDialog(new ModalPanelDetails<UnityAction<List<DS_MonsterData>>>("Monster Compendium", "Monster Compendium") { Button1Details = new EventButtonDetails<UnityAction<List<DS_MonsterData>>>("Cancel", delegate (List<DS_MonsterData> _) { }), Button2Details = new EventButtonDetails<UnityAction<List<DS_MonsterData>>>("Select Equipment", delegate (List<DS_MonsterData> _MonsterList) { MonstersScrollList.Clear(); for (int i = 0; i < _MonsterList.Count; i++) { MonstersScrollList.AddItem(new GenericMultiSelect(_MonsterList[i].Name, _MonsterList[i].Name, _MonsterList[i].Notes)); } }) }
                 , false, null, _SelectedMonsters, true, true); });
         }
 
