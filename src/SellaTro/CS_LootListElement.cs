@@ -210,13 +210,13 @@ namespace SellaTro
                     if (CS_ServerCharacterFunctions.ServerCharacterFunctionsInstance.SendStartTradingSession(CS_GlobalCollections.ENUM_TradeType.Looting, CS_GlobalCollections.ENUM_TradeStatus.Open, _ChosenCharacters))
                     {
                         // OPEN LOOT DISTRIBUTION ENGINE
-                        ModalPanelDetails _ModelXPEngine = new ModalPanelDetails(ElementData.Title, ElementData.Text);
-                        _ModelXPEngine.Button1Details = new EventButtonDetails("Cancel", () => { CS_DialogModule.DialogController.DisplayInformationBox("LOOTING CANCELLED!", 0.0f); SetLootDistributionStatus(); });
-                        _ModelXPEngine.Button2Details = new EventButtonDetails("Accept", () => { CS_DialogModule.DialogController.DisplayInformationBox("LOOTING SAVED!", 0.0f); SetLootDistributionStatus(); });
+                        ModalPanelDetails _ModelLootEngine = new ModalPanelDetails(ElementData.Title, ElementData.Text);
+                        _ModelLootEngine.Button1Details = new EventButtonDetails("Cancel", () => { CS_DialogModule.DialogController.DisplayInformationBox("LOOTING CANCELLED!", 0.0f); SetLootDistributionStatus(); });
+                        _ModelLootEngine.Button2Details = new EventButtonDetails("Accept", () => { CS_DialogModule.DialogController.DisplayInformationBox("LOOTING SAVED!", 0.0f); SetLootDistributionStatus(); });
                         // The session is opened only if SendStartTradingSession reports success.
                         // Either closing button refreshes the labels, because generation may have
                         // changed IsGenerated.
-                        CS_DialogGameModule.DialogController.OpenLootDistributionEngine(_ModelXPEngine, ElementData, TempHeader[0], _ChosenCharacters);
+                        CS_DialogGameModule.DialogController.OpenLootDistributionEngine(_ModelLootEngine, ElementData, TempHeader[0], _ChosenCharacters);
                     }
                 }
             }
