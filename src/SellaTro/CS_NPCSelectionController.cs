@@ -149,8 +149,8 @@ namespace SellaTro
             // takes effect at the end of the frame, and the coroutine waits at least a frame
             // before sizing, so the old portraits are not counted.
             if (_SelectionBuild != null) StopCoroutine(_SelectionBuild);
-            foreach (BC_Portrait _CurrentRitual in NPCRootScroller.GetComponentsInChildren<BC_Portrait>(true))
-                Object.Destroy(_CurrentRitual.gameObject);
+            foreach (BC_Portrait _Portrait in NPCRootScroller.GetComponentsInChildren<BC_Portrait>(true))
+                Object.Destroy(_Portrait.gameObject);
             _SelectionBuild = StartCoroutine(SetUpSelection(_ShowPreRolledCharacters, _ShowAllNPCs));
         }
         internal IEnumerator
