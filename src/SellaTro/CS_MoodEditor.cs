@@ -345,25 +345,25 @@ namespace SellaTro
         /// </summary>
         protected override void AddApplicableBundleItems(DS_BundlePackIndex _BundleContent)
         {
-            int _PackCount;
-            foreach (DS_BundlePackIndex.DS_MoodsData _Profile in _BundleContent.MoodsData)
+            int _VariantCount;
+            foreach (DS_BundlePackIndex.DS_MoodsData _MoodData in _BundleContent.MoodsData)
             {
-                _PackCount = 0;
-                AvailableBundleItemID.Add(_Profile.ID);
-                if (_Profile.Variants.Count <= 0) AvailableBundleItemDisplayList.Add(string.IsNullOrEmpty(_Profile.Name) ? _Profile.ID : _Profile.Name);
-                else AvailableBundleItemDisplayList.Add(string.Format("{0} <i>(with variants)</i>", (string.IsNullOrEmpty(_Profile.Name) ? _Profile.ID : _Profile.Name)));
-                AvailableBundleItemIntDataList.Add(_Profile.Variants.Count);
-                if (_Profile.Variants.Count > 0)
+                _VariantCount = 0;
+                AvailableBundleItemID.Add(_MoodData.ID);
+                if (_MoodData.Variants.Count <= 0) AvailableBundleItemDisplayList.Add(string.IsNullOrEmpty(_MoodData.Name) ? _MoodData.ID : _MoodData.Name);
+                else AvailableBundleItemDisplayList.Add(string.Format("{0} <i>(with variants)</i>", (string.IsNullOrEmpty(_MoodData.Name) ? _MoodData.ID : _MoodData.Name)));
+                AvailableBundleItemIntDataList.Add(_MoodData.Variants.Count);
+                if (_MoodData.Variants.Count > 0)
                 {
-                    AvailableBundleItemID.Add(_Profile.ID);
-                    AvailableBundleItemDisplayList.Add(string.Format("{0} (variant 1)", (string.IsNullOrEmpty(_Profile.Name) ? _Profile.ID : _Profile.Name)));
+                    AvailableBundleItemID.Add(_MoodData.ID);
+                    AvailableBundleItemDisplayList.Add(string.Format("{0} (variant 1)", (string.IsNullOrEmpty(_MoodData.Name) ? _MoodData.ID : _MoodData.Name)));
                     AvailableBundleItemIntDataList.Add(-1);
                 }
-                foreach (string _Variant in _Profile.Variants)
+                foreach (string _Variant in _MoodData.Variants)
                 {
-                    _PackCount += 1;
+                    _VariantCount += 1;
                     AvailableBundleItemID.Add(_Variant);
-                    AvailableBundleItemDisplayList.Add(string.Format("{0} (variant {1})", (string.IsNullOrEmpty(_Profile.Name) ? _Profile.ID : _Profile.Name), _PackCount + 1));
+                    AvailableBundleItemDisplayList.Add(string.Format("{0} (variant {1})", (string.IsNullOrEmpty(_MoodData.Name) ? _MoodData.ID : _MoodData.Name), _VariantCount + 1));
                     AvailableBundleItemIntDataList.Add(-1);
                 }
             }
