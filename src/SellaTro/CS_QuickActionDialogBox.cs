@@ -348,20 +348,20 @@ namespace SellaTro {
             if (String.IsNullOrEmpty(_TimeFormat)) _TimeFormat = "0:01:13:00:00:60:AM:PM::::Y";
             string[] TIn = _Time.Split(':');
             string[] TFormat = _TimeFormat.Split(':');
-            int Local, Local2;
-            string Local3 = "";
+            int Hour, Minute;
+            string PostFix = "";
 
             if (TIn.Length < 2)
                 return "";
 
-            if (!Int32.TryParse(TIn[0], out Local))
+            if (!Int32.TryParse(TIn[0], out Hour))
                 return "";
-            if (!Int32.TryParse(TIn[1], out Local2))
+            if (!Int32.TryParse(TIn[1], out Minute))
                 return "";
             if (TIn.Length == 3)
-                Local3 = TIn[2];
+                PostFix = TIn[2];
 
-            return String.Format("{0:" + TFormat[0] + "}" + _TimeSeparator + "{1:" + TFormat[3] + "}" + (!String.IsNullOrEmpty(Local3) ? "{2}" : ""), Local, Local2, Local3);
+            return String.Format("{0:" + TFormat[0] + "}" + _TimeSeparator + "{1:" + TFormat[3] + "}" + (!String.IsNullOrEmpty(PostFix) ? "{2}" : ""), Hour, Minute, PostFix);
         }
 
         //Private Buttons
