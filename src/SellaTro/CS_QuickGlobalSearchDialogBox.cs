@@ -411,18 +411,18 @@ public class CS_QuickGlobalSearchDialogBox : CS_DialogBox
         if (string.IsNullOrEmpty(_Time))            _Time          = "0:0";
         if (string.IsNullOrEmpty(_TimeFormat))      _TimeFormat    = "0:01:13:00:00:60:AM:PM::::Y";
 
-        string[] _ItemArrayA = _Time.Split(':');
-        string[] _ItemArrayB = _TimeFormat.Split(':');
+        string[] _TimeSplit = _Time.Split(':');
+        string[] _FormatSplit = _TimeFormat.Split(':');
 
         // The calculated variables
-        if (_ItemArrayA.Length < 2)                 return "";
-        if (!int.TryParse(_ItemArrayA[0], out int _Hours))    return "";
-        if (!int.TryParse(_ItemArrayA[1], out int _Minutes))  return "";
+        if (_TimeSplit.Length < 2)                  return "";
+        if (!int.TryParse(_TimeSplit[0], out int _Hours))    return "";
+        if (!int.TryParse(_TimeSplit[1], out int _Minutes))  return "";
         string _PostFix = "";
-        if (_ItemArrayA.Length == 3)                _PostFix  = _ItemArrayA[2];
+        if (_TimeSplit.Length == 3)                 _PostFix  = _TimeSplit[2];
 
-        return string.Format ("{0:" + _ItemArrayB[0 ] + "}" + _TimeSeparator +   // Hours
-                              "{1:" + _ItemArrayB[3 ] + "}" +                    // Minutes
+        return string.Format ("{0:" + _FormatSplit[0 ] + "}" + _TimeSeparator +   // Hours
+                              "{1:" + _FormatSplit[3 ] + "}" +                    // Minutes
                               (!string.IsNullOrEmpty(_PostFix) ? "{2}" : ""), _Hours, _Minutes, _PostFix);    // Postfix
     }
 }
