@@ -211,8 +211,7 @@ namespace SellaTro
 				{
 					if (ActiveItems.ContainsKey(ConnectedPlayerOverride[v].PlayerBroadcastName) && ActiveItems[ConnectedPlayerOverride[v].PlayerBroadcastName])
 					{
-						CS_ConnectedPlayerData r = ConnectedPlayerOverride[v];
-						ReturnList.Add(r);
+						ReturnList.Add(ConnectedPlayerOverride[v]);
 					}
 				}
 			}

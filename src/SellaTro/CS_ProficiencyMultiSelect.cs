@@ -174,8 +174,7 @@ namespace SellaTro
 				{
 					if (ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.ProficiencyData.ProficiencyJSON.ProficiencyData[v].Name) && ActiveItems[CS_GlobalData.GlobalDataInstance.ProficiencyData.ProficiencyJSON.ProficiencyData[v].Name])
 					{
-						DS_ProficiencyJSON.DS_ProficiencyData r = CS_GlobalData.GlobalDataInstance.ProficiencyData.ProficiencyJSON.ProficiencyData[v];
-						ReturnList.Add(r);
+						ReturnList.Add(CS_GlobalData.GlobalDataInstance.ProficiencyData.ProficiencyJSON.ProficiencyData[v]);
 					}
 				}
 			}

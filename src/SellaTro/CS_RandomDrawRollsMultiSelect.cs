@@ -142,8 +142,7 @@ namespace SellaTro
             if (MultiSelect)
             {   for (int i = 0; i < CS_GlobalData.GlobalDataInstance.RandomRollTablesData.RandomRollTablesJSON.RandomRollTableData.Count; i++)
                 {   if (ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.RandomRollTablesData.RandomRollTablesJSON.RandomRollTableData[i].Name) && ActiveItems[CS_GlobalData.GlobalDataInstance.RandomRollTablesData.RandomRollTablesJSON.RandomRollTableData[i].Name])
-                    {   var Item = CS_GlobalData.GlobalDataInstance.RandomRollTablesData.RandomRollTablesJSON.RandomRollTableData[i];
-                        ReturnList.Add(Item);
+                    {   ReturnList.Add(CS_GlobalData.GlobalDataInstance.RandomRollTablesData.RandomRollTablesJSON.RandomRollTableData[i]);
                     } 
                 }
             } else

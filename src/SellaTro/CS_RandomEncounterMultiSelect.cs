@@ -200,8 +200,7 @@ namespace SellaTro
                 {
                     if(this.ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.RandomEncounterTableData.RandomEncountersJSON.RandomEncounterData[a].TableName) && this.ActiveItems[CS_GlobalData.GlobalDataInstance.RandomEncounterTableData.RandomEncountersJSON.RandomEncounterData[a].TableName] )
                     {
-                        DS_RandomEncountersJSON.DS_RandomEncounterData _TempData = CS_GlobalData.GlobalDataInstance.RandomEncounterTableData.RandomEncountersJSON.RandomEncounterData[a];
-                        ReturnList.Add(_TempData);
+                        ReturnList.Add(CS_GlobalData.GlobalDataInstance.RandomEncounterTableData.RandomEncountersJSON.RandomEncounterData[a]);
                     }
                 }
             }

@@ -195,8 +195,7 @@ namespace SellaTro
                 {
                     if(this.ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.RandomLootTableData.RandomLootJSON.RandomLootData[a].TableName) && this.ActiveItems[CS_GlobalData.GlobalDataInstance.RandomLootTableData.RandomLootJSON.RandomLootData[a].TableName] )
                     {
-                        DS_RandomLootJSON.DS_RandomLootData _TempData = CS_GlobalData.GlobalDataInstance.RandomLootTableData.RandomLootJSON.RandomLootData[a];
-                        ReturnList.Add(_TempData);
+                        ReturnList.Add(CS_GlobalData.GlobalDataInstance.RandomLootTableData.RandomLootJSON.RandomLootData[a]);
                     }
                 }
             }
