@@ -967,14 +967,13 @@ namespace SellaTro
             {
                 // In the case of damage, use the temp values from the server as it has calculated the remainders etc
                 int _Damage = Mathf.Abs(_ModifiedValue);
-                int _Damage2 = _Damage;
 
-                if (_NewTempHP > _Damage2) _NewTempHP = _NewTempHP - _Damage2;
+                if (_NewTempHP > _Damage) _NewTempHP = _NewTempHP - _Damage;
                 else
                 {
-                    _Damage2 -= _NewTempHP;
+                    _Damage -= _NewTempHP;
                     _NewTempHP = 0;
-                    _NewHP = _NewHP - _Damage2;
+                    _NewHP = _NewHP - _Damage;
                 }
             }
             else
