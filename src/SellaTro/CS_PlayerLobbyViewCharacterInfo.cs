@@ -44,7 +44,7 @@ namespace SellaTro
                 return;
 
             // General player
-            if (_PlayerDetails.ClientType == 1 && (_PlayerDetails.IsReady || CS_GlobalControllers.GameMode == CS_GlobalCollections.ENUM_GameMode.Player))
+            if (_PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && (_PlayerDetails.IsReady || CS_GlobalControllers.GameMode == CS_GlobalCollections.ENUM_GameMode.Player))
             {
                 // Get the character details.
                 CharacterName.text = string.Format("<u>{0}</u>", _PlayerDetails.CharacterSheet.CharacterName);
@@ -84,10 +84,10 @@ namespace SellaTro
                 CharacterDetails.gameObject.SetActive(true);
             }
             // Spectator
-            else if ((_PlayerDetails.ClientType == 3 || _PlayerDetails.ClientType == 7 || _PlayerDetails.ClientType == 4 || _PlayerDetails.ClientType == 2) && (_PlayerDetails.IsReady || CS_GlobalControllers.GameMode == CS_GlobalCollections.ENUM_GameMode.Spectator))
+            else if ((_PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable || _PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming || _PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator) && (_PlayerDetails.IsReady || CS_GlobalControllers.GameMode == CS_GlobalCollections.ENUM_GameMode.Spectator))
             {
                 // Set the description label.
-                if (_PlayerDetails.ClientType == 3)
+                if (_PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.LivingTable)
                 {
                     // Living Table Display
                     CharacterName.text = "<u>Living Table User</u>";
@@ -99,7 +99,7 @@ namespace SellaTro
                     if (DescriptionText != null)
                         DescriptionText.text = "This is an \"Interactive Living Table\" connection used for displaying the surroundings visually all in realtime.";
                 }
-                else if (_PlayerDetails.ClientType == 7)
+                else if (_PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Streaming)
                 {
                     // Streaming Display
                     CharacterName.text = "<u>Streaming User</u>";
@@ -108,7 +108,7 @@ namespace SellaTro
                     if (DescriptionText != null)
                         DescriptionText.text = "This is a \"Streaming\" connection used for displaying realtime spectator data formatted especially for streaming.";
                 }
-                else if (_PlayerDetails.ClientType == 4)
+                else if (_PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController)
                 {
                     // GM Control Broadcast Display
                     CharacterName.text = "<u>GM Controller User</u>";
@@ -117,7 +117,7 @@ namespace SellaTro
                     if (DescriptionText != null)
                         DescriptionText.text = "This is a \"Games Master Controller\" connection used as an addtional controller.";
                 }
-                else if (_PlayerDetails.ClientType == 2)
+                else if (_PlayerDetails.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                 {
                     // Spectator Broadcast Display
                     CharacterName.text = "<u>Spectator User</u>";

@@ -417,7 +417,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.CharacterUniqueID == _ConnectedInstructionMessage.CharacterUniqueID || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.CharacterUniqueID == _ConnectedInstructionMessage.CharacterUniqueID || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNCampaignNoteToPlayer", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -582,7 +582,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.CharacterUniqueID == _ConnectedInstructionMessage.CharacterUniqueID || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.CharacterUniqueID == _ConnectedInstructionMessage.CharacterUniqueID || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNCampaignQuestToPlayer", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -674,7 +674,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendHitPointChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendHitPointChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendHitPointChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -990,7 +990,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.ClientType == 1 || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendHitPointChangeByGM", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -1059,7 +1059,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendHitDiceChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendHitDiceChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendHitDiceChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -1318,7 +1318,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendDeathSaveChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendDeathSaveChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendDeathSaveChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -1541,7 +1541,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendExperienceChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendExperienceChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendExperienceChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -1685,7 +1685,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.ClientType == 1 || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendExperienceChangeByGM", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -1750,7 +1750,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendStackChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendStackChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendStackChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -1890,7 +1890,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.ClientType == 1 || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendStackChangeByGM", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -1944,7 +1944,7 @@ namespace SellaTro
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
-                else if (_LoopPlayerData.ClientType == 1 || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2) tno.Send("_TNSendSpellSlotReplenishByPlayer", _LoopPlayerData.NetworkID, _SendData);
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator) tno.Send("_TNSendSpellSlotReplenishByPlayer", _LoopPlayerData.NetworkID, _SendData);
             }
 
             #endregion
@@ -2015,7 +2015,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendSpellSlotChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendSpellSlotChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendSpellSlotChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -2129,7 +2129,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.ClientType == 1 || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendSpellSlotChangeByGM", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -2259,7 +2259,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendConditionChangeByGM", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendConditionChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendConditionChangeByGM", _LoopPlayerData.NetworkID, _SendData);
@@ -2428,7 +2428,7 @@ namespace SellaTro
             byte[] _SendData = _ConnectedInstructionMessage.GenerateData();
             foreach (var _LoopPlayerData in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.GroupBy(x => x.NetworkID).Select(g => g.First()))
             {
-                if (_LoopPlayerData.ClientType == 1 || _LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendConditionChangeByGM", _LoopPlayerData.NetworkID, _SendData);
             }
         }
@@ -2503,7 +2503,7 @@ namespace SellaTro
                 if (TNManager.playerID == _LoopPlayerData.NetworkID) continue;
                 else if (_ChangeDoneByGM)
                     tno.Send("_TNSendShapeChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
-                else if (_LoopPlayerData.ClientType == 4 || _LoopPlayerData.ClientType == 2)
+                else if (_LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.GMController || _LoopPlayerData.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     tno.Send("_TNSendShapeChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
                 else
                     tno.Send("_TNSendShapeChangeByPlayer", _LoopPlayerData.NetworkID, _SendData);
@@ -3032,14 +3032,14 @@ namespace SellaTro
             IEnumerable<CS_ConnectedPlayerData> _FilteredConnectedPlayersList = null;
 
             if (_PlayerData == null && string.IsNullOrEmpty(_OnlyThisCharacter)) _FilteredConnectedPlayersList = (from w in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList
-                                                                               where w.ClientType == 1
+                                                                               where w.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player
                                                                                group w by w.NetworkID into g
                                                                                select g.FirstOrDefault());
             else if (!string.IsNullOrEmpty(_OnlyThisCharacter)) _FilteredConnectedPlayersList = (from w in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList
-                                                                                           where w.ClientType == 1 && w.CharacterSheet != null && w.CharacterSheet.CharacterID.Equals(_OnlyThisCharacter, System.StringComparison.OrdinalIgnoreCase)
+                                                                                           where w.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && w.CharacterSheet != null && w.CharacterSheet.CharacterID.Equals(_OnlyThisCharacter, System.StringComparison.OrdinalIgnoreCase)
                                                                                            select w);
             else if (_PlayerData != null) _FilteredConnectedPlayersList = (from w in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList
-                                                                      where w.ClientType == 1 && _PlayerData.NetworkID == w.NetworkID
+                                                                      where w.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && _PlayerData.NetworkID == w.NetworkID
                                                                       group w by w.NetworkID into g
                                                                       select g.FirstOrDefault());
 

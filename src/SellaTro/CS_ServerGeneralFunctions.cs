@@ -311,7 +311,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Direct Message To Spectators Sent");
             if (string.IsNullOrEmpty(_ForceFromCharacterUniqueID) && _ChooseCharacterForResponse && CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Count > 1)
             {
-                CS_DialogGameModule.DialogController.CharacterLocalMultiSelectDialog(new ModalPanelDetails<UnityAction<System.Collections.Generic.List<CS_ConnectedPlayerData>>>("Who is the message from?", "Who is the message from?") { Button1Details = new EventButtonDetails<UnityAction<System.Collections.Generic.List<CS_ConnectedPlayerData>>>("Cancel", (x) => { }), Button2Details = new EventButtonDetails<UnityAction<System.Collections.Generic.List<CS_ConnectedPlayerData>>>("OK", (x) => { if (x.Count > 0) { for (int i = 0; i < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; i++) { if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 2) { using (System.IO.MemoryStream _MemoryStream = new System.IO.MemoryStream()) using (System.IO.BinaryWriter _BinaryWriter = new System.IO.BinaryWriter(_MemoryStream)) { if (_UseCharacterName && x[0] != null && x[0].CharacterSheet != null) _BinaryWriter.Write(string.Format("<size=12><b>Message from {0} ({1}):</b></size><br>{2}", x[0].CharacterSheet.CharacterName, CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName, _Message)); else _BinaryWriter.Write(string.Format("<size=12><b>Message from {0}:</b></size><br>{1}", CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName, _Message)); _BinaryWriter.Write(_LargerScroller); _MemoryStream.Flush(); tno.Send(nameof(_TNDirectMessageToSpectators), CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].NetworkID, _MemoryStream.ToArray()); _BinaryWriter.Close(); } } } } }) }, false);
+                CS_DialogGameModule.DialogController.CharacterLocalMultiSelectDialog(new ModalPanelDetails<UnityAction<System.Collections.Generic.List<CS_ConnectedPlayerData>>>("Who is the message from?", "Who is the message from?") { Button1Details = new EventButtonDetails<UnityAction<System.Collections.Generic.List<CS_ConnectedPlayerData>>>("Cancel", (x) => { }), Button2Details = new EventButtonDetails<UnityAction<System.Collections.Generic.List<CS_ConnectedPlayerData>>>("OK", (x) => { if (x.Count > 0) { for (int i = 0; i < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; i++) { if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator) { using (System.IO.MemoryStream _MemoryStream = new System.IO.MemoryStream()) using (System.IO.BinaryWriter _BinaryWriter = new System.IO.BinaryWriter(_MemoryStream)) { if (_UseCharacterName && x[0] != null && x[0].CharacterSheet != null) _BinaryWriter.Write(string.Format("<size=12><b>Message from {0} ({1}):</b></size><br>{2}", x[0].CharacterSheet.CharacterName, CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName, _Message)); else _BinaryWriter.Write(string.Format("<size=12><b>Message from {0}:</b></size><br>{1}", CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName, _Message)); _BinaryWriter.Write(_LargerScroller); _MemoryStream.Flush(); tno.Send(nameof(_TNDirectMessageToSpectators), CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].NetworkID, _MemoryStream.ToArray()); _BinaryWriter.Close(); } } } } }) }, false);
             }
             else
             {
@@ -332,7 +332,7 @@ namespace SellaTro
 
                 for (int i = 0; i < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; i++)
                 {
-                    if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 2)
+                    if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator)
                     {
                         using (System.IO.MemoryStream _MemoryStream = new System.IO.MemoryStream())
                         using (System.IO.BinaryWriter _BinaryWriter = new System.IO.BinaryWriter(_MemoryStream))
@@ -1327,9 +1327,9 @@ namespace SellaTro
 
             foreach (CS_ConnectedPlayerData _ConnectedPlayer in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
             {
-                if (_SendToPlayers && _ConnectedPlayer.ClientType == 1) tno.Send(nameof(TNSendSceneChangeEvent), _ConnectedPlayer.NetworkID, _ConnectedInstructionDataArray);
-                else if (_SendToSpectators && _ConnectedPlayer.ClientType == 2) tno.Send(nameof(TNSendSceneChangeEvent), _ConnectedPlayer.NetworkID, _ConnectedInstructionDataArray);
-                else if (_ConnectedPlayer.ClientType != 1 && _ConnectedPlayer.ClientType != 2) tno.Send(nameof(TNSendSceneChangeEvent), _ConnectedPlayer.NetworkID, _ConnectedInstructionDataArray);
+                if (_SendToPlayers && _ConnectedPlayer.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player) tno.Send(nameof(TNSendSceneChangeEvent), _ConnectedPlayer.NetworkID, _ConnectedInstructionDataArray);
+                else if (_SendToSpectators && _ConnectedPlayer.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator) tno.Send(nameof(TNSendSceneChangeEvent), _ConnectedPlayer.NetworkID, _ConnectedInstructionDataArray);
+                else if (_ConnectedPlayer.ClientType != (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && _ConnectedPlayer.ClientType != (int)CS_GlobalCollections.ENUM_ConnectedClientType.Spectator) tno.Send(nameof(TNSendSceneChangeEvent), _ConnectedPlayer.NetworkID, _ConnectedInstructionDataArray);
             }
         }
         #endregion
