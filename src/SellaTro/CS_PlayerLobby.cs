@@ -285,7 +285,7 @@ namespace SellaTro
                     return;
 
                 _PlayerData.IsReady = true;
-                _PlayerData.RemoteGameCompatibilityVersion = 8;
+                _PlayerData.RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__;
 
                 byte[] _C_Bytes = _PlayerData.GenerateData();
                 // The unique ID sent is always CurrentCharacter's, whichever entry is being sent,

@@ -68,13 +68,12 @@ namespace SellaTro
                 // Player version
                 if (PlayerVersion != null)
                 {
-                    // The local compatibility version is the literal 8, written out in each
-                    // format; any remote value that differs shows both versions, the player's in
-                    // red.
-                    if (_PlayerDetails.RemoteGameCompatibilityVersion != 8)
-                        PlayerVersion.text = string.Format("<color=green>Your Version: {0} (c{1})</color> : <color=red>Players Version: {2} (c{3})</color>", CS_Globals.GetVersionNumber(), 8, _PlayerDetails.GameVersion, _PlayerDetails.RemoteGameCompatibilityVersion);
+                    // Any remote compatibility version that differs from the local one shows both
+                    // versions, the player's in red.
+                    if (_PlayerDetails.RemoteGameCompatibilityVersion != CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__)
+                        PlayerVersion.text = string.Format("<color=green>Your Version: {0} (c{1})</color> : <color=red>Players Version: {2} (c{3})</color>", CS_Globals.GetVersionNumber(), CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__, _PlayerDetails.GameVersion, _PlayerDetails.RemoteGameCompatibilityVersion);
                     else
-                        PlayerVersion.text = string.Format("<color=green>{0} (c{1})</color>", CS_Globals.GetVersionNumber(), 8);
+                        PlayerVersion.text = string.Format("<color=green>{0} (c{1})</color>", CS_Globals.GetVersionNumber(), CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__);
                 }
 
                 // All active state.
@@ -134,10 +133,10 @@ namespace SellaTro
                 if (PlayerVersion != null)
                 {
                     // This is the same version check and text as the player branch.
-                    if (_PlayerDetails.RemoteGameCompatibilityVersion != 8)
-                        PlayerVersion.text = string.Format("<color=green>Your Version: {0} (c{1})</color> : <color=red>Players Version: {2} (c{3})</color>", CS_Globals.GetVersionNumber(), 8, _PlayerDetails.GameVersion, _PlayerDetails.RemoteGameCompatibilityVersion);
+                    if (_PlayerDetails.RemoteGameCompatibilityVersion != CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__)
+                        PlayerVersion.text = string.Format("<color=green>Your Version: {0} (c{1})</color> : <color=red>Players Version: {2} (c{3})</color>", CS_Globals.GetVersionNumber(), CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__, _PlayerDetails.GameVersion, _PlayerDetails.RemoteGameCompatibilityVersion);
                     else
-                        PlayerVersion.text = string.Format("<color=green>{0} (c{1})</color>", CS_Globals.GetVersionNumber(), 8);
+                        PlayerVersion.text = string.Format("<color=green>{0} (c{1})</color>", CS_Globals.GetVersionNumber(), CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__);
                 }
 
                 // All active state.

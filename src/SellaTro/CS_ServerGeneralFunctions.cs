@@ -833,7 +833,7 @@ namespace SellaTro
             {
                 if (_ConnectedPlayerData.CharacterSheet == null || !CharacterGameSetValidation(false, null, null)) return;
                 _ConnectedPlayerData.IsReady = true;
-                _ConnectedPlayerData.RemoteGameCompatibilityVersion = 8; // This is the actual server compatibility version
+                _ConnectedPlayerData.RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__; // This is the actual server compatibility version
 
                 byte[] _ConnectedPlayerDataArray = _ConnectedPlayerData.GenerateData();
 
@@ -929,7 +929,7 @@ namespace SellaTro
                 {
                     _FoundIndex = i;
                     CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsReady = _IsReady;
-                    CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].RemoteGameCompatibilityVersion = 8;
+                    CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__;
                     break;
                 }
             }
