@@ -132,7 +132,7 @@ namespace SellaTro
         /// <param name="_ConnectedPlayerData"></param>
         public void SetGenericPlayerData(CS_ConnectedPlayerData _ConnectedPlayerData)
         {
-            _ConnectedPlayerData.ClientType = (int)CS_GlobalCollections.ENUM_ClientType.Player;
+            _ConnectedPlayerData.ClientType = CS_GlobalCollections.ENUM_ClientType.Player;
             _ConnectedPlayerData.NetworkID = TNManager.playerID;
             _ConnectedPlayerData.PlayerBroadcastName = CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName;
             _ConnectedPlayerData.PlayerUser = (string) CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.UGMLoginUserName;
@@ -638,7 +638,7 @@ namespace SellaTro
             // char_ab.json becomes imgtn_ab.png. Both replacements ignore case.
             _NewImageFileName = _CharacterFileName.ReplaceIgnoreCase("char_", "imgtn_").ReplaceIgnoreCase(".json", ".png");
             _AvailableCharacter.NetworkID = TNManager.playerID;
-            _AvailableCharacter.ClientType = (int)CS_GlobalCollections.ENUM_ClientType.Player;
+            _AvailableCharacter.ClientType = CS_GlobalCollections.ENUM_ClientType.Player;
             _AvailableCharacter.PlayerUser = (string)CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.UGMLoginUserName;
             _AvailableCharacter.PlayerBroadcastName = CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.BroadcastName;
             _AvailableCharacter.CharacterBaseGameSet = _CurrentGameSetSingle.BaseGameSetID;

@@ -58,7 +58,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Refresh Spectator Sent");
 
             foreach (CS_ConnectedPlayerData _NetworkPlayer in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
-                if (_NetworkPlayer.ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (_NetworkPlayer.ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNSendRefreshSpectator", _NetworkPlayer.NetworkID, _PlayerListData, _CampaignData);
         }
 
@@ -91,7 +91,7 @@ namespace SellaTro
             byte[] _Data = _ConnectedInstructionMessage.GenerateData();
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNEncounterSpectatorEngineOpen", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID, _Data);
         }
 
@@ -118,7 +118,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Close Encounter Spectator Engine Sent (GM)");
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNEncounterSpectatorEngineClose", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID);
         }
 
@@ -171,7 +171,7 @@ namespace SellaTro
                 CS_DebugModule.NetworkInfo("Send Close Info Panel Sent (GM)");
 
                 foreach (CS_ConnectedPlayerData _NetworkPlayer in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
-                    if (_NetworkPlayer.ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                    if (_NetworkPlayer.ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                         tno.Send("_TNSendEncounterCloseInfoByGM", _NetworkPlayer.NetworkID);
             }
             else
@@ -181,7 +181,7 @@ namespace SellaTro
                 byte[] _Data = _ConnectedInstructionMessage.GenerateData();
 
                 foreach (CS_ConnectedPlayerData _NetworkPlayer in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
-                    if (_NetworkPlayer.ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                    if (_NetworkPlayer.ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                         tno.Send("_TNSendEncounterTurnChangeByGM", _NetworkPlayer.NetworkID, _Data);
             }
         }
@@ -215,7 +215,7 @@ namespace SellaTro
             byte[] _Data = _ConnectedInstructionMessage.GenerateData();
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNExperienceSpectatorEngineOpen", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID, _Data);
         }
 
@@ -242,7 +242,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Close Experience Spectator Engine Sent (GM)");
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNExperienceSpectatorEngineClose", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID);
         }
 
@@ -267,7 +267,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Move Current Experience Spectator Engine Sent (GM)");
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNExperienceSpectatorEngineMove", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID, _MoveNext);
         }
 
@@ -300,7 +300,7 @@ namespace SellaTro
             byte[] _Data = _ConnectedInstructionMessage.GenerateData();
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNLootSpectatorEngineOpen", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID, _Data);
         }
 
@@ -327,7 +327,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Close Loot Spectator Engine Sent (GM)");
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNLootSpectatorEngineClose", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID);
         }
 
@@ -352,7 +352,7 @@ namespace SellaTro
             CS_DebugModule.NetworkInfo("Move Current Loot Spectator Engine Sent (GM)");
 
             for (int _CheckSpectators = 0; _CheckSpectators < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; _CheckSpectators++)
-                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+                if (CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                     tno.Send("_TNLootSpectatorEngineMove", CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[_CheckSpectators].NetworkID, _MoveNext);
         }
 
@@ -428,7 +428,7 @@ namespace SellaTro
 
             CS_DebugModule.NetworkInfo("Send Spectator GM Mode Event Sent");
 
-            if (_Player.ClientType == (int)CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
+            if (_Player.ClientType == CS_GlobalCollections.ENUM_ClientType.SpectatorDevice)
                 tno.Send("TNSendSpectatorGMModeEvent", _Player.NetworkID, _TurnGMModeOn);
         }
     }
