@@ -616,7 +616,7 @@ namespace SellaTro
                 HeaderScrollListView.RefreshItemByItemIndex(prevSelection);
             };
 
-            UnityAction guActionFunction = () =>
+            UnityAction goToActionFunction = () =>
             {
                 OpenPanelLevel(2);
             };
@@ -636,8 +636,8 @@ namespace SellaTro
                 MoveHeaderLine(false);
             };
 
-            if (CurrentlySelectedHeader != null && index == HeaderList.IndexOf(CurrentlySelectedHeader)) itemScript.SetItemData(details, selectFunction, removeActionFunction, guActionFunction, moveUpFunction, moveDownFunction, true, index);
-            else itemScript.SetItemData(details, selectFunction, removeActionFunction, guActionFunction, moveUpFunction, moveDownFunction, false, index);
+            if (CurrentlySelectedHeader != null && index == HeaderList.IndexOf(CurrentlySelectedHeader)) itemScript.SetItemData(details, selectFunction, removeActionFunction, goToActionFunction, moveUpFunction, moveDownFunction, true, index);
+            else itemScript.SetItemData(details, selectFunction, removeActionFunction, goToActionFunction, moveUpFunction, moveDownFunction, false, index);
             // The detail panel is refreshed each time a row is built, so it follows selection
             // changes made through the row callbacks.
             RefreshHeaderPanel();
@@ -855,7 +855,7 @@ namespace SellaTro
 
             // Opens the entries of the range; the selection made through this row's callbacks
             // decides which range that is.
-            UnityAction guActionFunction = () =>
+            UnityAction goToActionFunction = () =>
             {
                 OpenPanelLevel(3);
             };
@@ -875,8 +875,8 @@ namespace SellaTro
                 MoveRangeLine(false);
             };
 
-            if (CurrentlySelectedRange != null && index == RangeList.IndexOf(CurrentlySelectedRange)) itemScript.SetItemData(details, selectFunction, removeActionFunction, guActionFunction, moveUpFunction, moveDownFunction, true, index);
-            else itemScript.SetItemData(details, selectFunction, removeActionFunction, guActionFunction, moveUpFunction, moveDownFunction, false, index);
+            if (CurrentlySelectedRange != null && index == RangeList.IndexOf(CurrentlySelectedRange)) itemScript.SetItemData(details, selectFunction, removeActionFunction, goToActionFunction, moveUpFunction, moveDownFunction, true, index);
+            else itemScript.SetItemData(details, selectFunction, removeActionFunction, goToActionFunction, moveUpFunction, moveDownFunction, false, index);
             RefreshRangePanel();
             return item;
         }
@@ -1211,7 +1211,7 @@ namespace SellaTro
             };
 
             // The row still needs an action for its go-to control, so an empty one is passed.
-            UnityAction guActionFunction = () =>
+            UnityAction goToActionFunction = () =>
             {
                 //We're at the bottom so there is no GoTo
             };
@@ -1233,8 +1233,8 @@ namespace SellaTro
 
             // The row is given the table's campaign id so that NPC entries can be shown against
             // that campaign.
-            if (CurrentlySelectedItem != null && index == ItemList.IndexOf(CurrentlySelectedItem)) itemScript.SetItemData(CurrentlySelectedHeader.CampaignID, details, selectFunction, removeActionFunction, guActionFunction, moveUpFunction, moveDownFunction, true, index);
-            else itemScript.SetItemData(CurrentlySelectedHeader.CampaignID, details, selectFunction, removeActionFunction, guActionFunction, moveUpFunction, moveDownFunction, false, index);
+            if (CurrentlySelectedItem != null && index == ItemList.IndexOf(CurrentlySelectedItem)) itemScript.SetItemData(CurrentlySelectedHeader.CampaignID, details, selectFunction, removeActionFunction, goToActionFunction, moveUpFunction, moveDownFunction, true, index);
+            else itemScript.SetItemData(CurrentlySelectedHeader.CampaignID, details, selectFunction, removeActionFunction, goToActionFunction, moveUpFunction, moveDownFunction, false, index);
             RefreshItemPanel();
             return item;
         }
