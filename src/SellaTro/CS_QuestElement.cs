@@ -107,13 +107,13 @@ namespace SellaTro
             {
                 string _IgnoreOption = "";
 
-                string[] _Options2;
+                string[] _Options;
                 // Options are pipe separated; an empty value becomes one empty entry so the option
                 // lookup always gets an array.
-                if(string.IsNullOrEmpty(ElementData.Options)) { _Options2 = new string[]{ "" }; } else if(ElementData.Options.Contains("|")) { _Options2 = ElementData.Options.Split('|'); } else { _Options2 = new string[]{ ElementData.Options }; }
+                if(string.IsNullOrEmpty(ElementData.Options)) { _Options = new string[]{ "" }; } else if(ElementData.Options.Contains("|")) { _Options = ElementData.Options.Split('|'); } else { _Options = new string[]{ ElementData.Options }; }
 
                 // REQUIREACK is read here, but the result is not put into the instruction.
-                bool _Ignore = CS_CampaignPlayerFunctions.GetOption(_Options2, "REQUIREACK", ref _IgnoreOption);
+                bool _Ignore = CS_CampaignPlayerFunctions.GetOption(_Options, "REQUIREACK", ref _IgnoreOption);
 
                 foreach(CS_ConnectedPlayerData _CPD in _ChosenCharacters)
                 {
