@@ -126,7 +126,7 @@ namespace SellaTro
                     // The unique element ID goes first so clients can tell quests apart; the last
                     // three slots are sent empty.
                     _CPI.StringArray = new string[]{ GetUniqueElementID(), ElementData.Title, ElementData.Text, "", "", "" };
-                    _CPI.IntArray = new int[]{ 2, 0 };
+                    _CPI.IntArray = new int[]{ (int)CS_GlobalCollections.ENUM_QuestType.GMCreated, (int)CS_GlobalCollections.ENUM_QuestStatusType.None };
                     _CPI.BoolArray = new bool[]{ true };
 
                     if(!string.IsNullOrEmpty(ElementData.Image) || (!string.IsNullOrEmpty(ElementData.BundleID) && !string.IsNullOrEmpty(ElementData.BundleItemID)))
