@@ -256,7 +256,7 @@ namespace SellaTro
 
             DescriptionEditor.AssignValues(OriginalData.Description);
 
-            AbilitiesEditor.DropDownField.value = AbilitiesEditor.GetIndex((int)OriginalData.KeepAbilities);
+            AbilitiesEditor.DropDownField.value = AbilitiesEditor.GetIndex(OriginalData.KeepAbilities);
             // The stored ability entries are joined to the rules reference on Abbr. An entry with
             // no matching Abbr is left out of the list. The ID keeps the stored value, and the
             // title and description come from the reference data.
@@ -283,7 +283,7 @@ namespace SellaTro
                 AbilitiesScrollList.SetEnabled(false);
             }
 
-            SkillsEditor.DropDownField.value = SkillsEditor.GetIndex((int)OriginalData.KeepSkills);
+            SkillsEditor.DropDownField.value = SkillsEditor.GetIndex(OriginalData.KeepSkills);
             SkillsScrollList.GenerateListView(OriginalData.KeepSkillList.Join(
                 CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.SkillStatData,
                 _SkillAdvantagesList => _SkillAdvantagesList,
@@ -307,22 +307,22 @@ namespace SellaTro
                 SkillsScrollList.SetEnabled(false);
             }
 
-            XPEditor.DropDownField.value = XPEditor.GetIndex((int)OriginalData.ShareXP);
-            MainFormHPEditor.DropDownField.value = MainFormHPEditor.GetIndex((int)OriginalData.ResetHPMainFormOnChange);
-            ShapeHPEditor.DropDownField.value = ShapeHPEditor.GetIndex((int)OriginalData.ResetHPShapeOnChange);
-            EquipmentEditor.DropDownField.value = EquipmentEditor.GetIndex((int)OriginalData.ShareEquipment);
-            RaceEnhancementEditor.DropDownField.value = RaceEnhancementEditor.GetIndex((int)OriginalData.ShareEnhancementsRace);
-            SubRaceEnhancementEditor.DropDownField.value = SubRaceEnhancementEditor.GetIndex((int)OriginalData.ShareEnhancementsSubRace);
-            ClassEnhancementEditor.DropDownField.value = ClassEnhancementEditor.GetIndex((int)OriginalData.ShareEnhancementsClass);
-            SubClassEnhancementEditor.DropDownField.value = SubClassEnhancementEditor.GetIndex((int)OriginalData.ShareEnhancementsSubClass);
-            FeatEnhancementEditor.DropDownField.value = FeatEnhancementEditor.GetIndex((int)OriginalData.ShareEnhancementsFeats);
-            MagicEditor.DropDownField.value = MagicEditor.GetIndex((int)OriginalData.ShareMagic);
-            QuestsEditor.DropDownField.value = QuestsEditor.GetIndex((int)OriginalData.ShareQuests);
-            NotesEditor.DropDownField.value = NotesEditor.GetIndex((int)OriginalData.ShareNotes);
-            AlignmentEditor.DropDownField.value = AlignmentEditor.GetIndex((int)OriginalData.ShareAlignment);
-            PersonalityEditor.DropDownField.value = PersonalityEditor.GetIndex((int)OriginalData.SharePersonality);
+            XPEditor.DropDownField.value = XPEditor.GetIndex(OriginalData.ShareXP);
+            MainFormHPEditor.DropDownField.value = MainFormHPEditor.GetIndex(OriginalData.ResetHPMainFormOnChange);
+            ShapeHPEditor.DropDownField.value = ShapeHPEditor.GetIndex(OriginalData.ResetHPShapeOnChange);
+            EquipmentEditor.DropDownField.value = EquipmentEditor.GetIndex(OriginalData.ShareEquipment);
+            RaceEnhancementEditor.DropDownField.value = RaceEnhancementEditor.GetIndex(OriginalData.ShareEnhancementsRace);
+            SubRaceEnhancementEditor.DropDownField.value = SubRaceEnhancementEditor.GetIndex(OriginalData.ShareEnhancementsSubRace);
+            ClassEnhancementEditor.DropDownField.value = ClassEnhancementEditor.GetIndex(OriginalData.ShareEnhancementsClass);
+            SubClassEnhancementEditor.DropDownField.value = SubClassEnhancementEditor.GetIndex(OriginalData.ShareEnhancementsSubClass);
+            FeatEnhancementEditor.DropDownField.value = FeatEnhancementEditor.GetIndex(OriginalData.ShareEnhancementsFeats);
+            MagicEditor.DropDownField.value = MagicEditor.GetIndex(OriginalData.ShareMagic);
+            QuestsEditor.DropDownField.value = QuestsEditor.GetIndex(OriginalData.ShareQuests);
+            NotesEditor.DropDownField.value = NotesEditor.GetIndex(OriginalData.ShareNotes);
+            AlignmentEditor.DropDownField.value = AlignmentEditor.GetIndex(OriginalData.ShareAlignment);
+            PersonalityEditor.DropDownField.value = PersonalityEditor.GetIndex(OriginalData.SharePersonality);
 
-            ReferenceChangeDetailsEditor.DropDownField.value = ReferenceChangeDetailsEditor.GetIndex((int)OriginalData.ReferenceShape);
+            ReferenceChangeDetailsEditor.DropDownField.value = ReferenceChangeDetailsEditor.GetIndex(OriginalData.ReferenceShape);
         }
 
         /// <summary>

@@ -223,9 +223,9 @@ namespace SellaTro
 
         private void PopulateScrollSelect()
         {
-            // The cast requires AvailableSources to be a List at runtime. ToList makes a copy, so
-            // sorting or filtering TempList leaves the global data untouched.
-            TempList = ((List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>)CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AvailableSources).ToList();
+            // ToList makes a copy, so sorting or filtering TempList leaves the global data
+            // untouched.
+            TempList = CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AvailableSources.ToList();
             int targetIndex = 0;
 
             ScrollListView.enabled = true;
@@ -249,8 +249,8 @@ namespace SellaTro
         {
             // Filters on Lookup, not on the displayed Name, with a case-insensitive substring
             // match; an empty string restores the full list.
-            TempList = string.IsNullOrEmpty(_InputSearch) ? ((List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>)CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AvailableSources).ToList()
-                : ((List<DS_RulesReferencesJSON.DS_RulesReferenceSourceLookupData>)CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AvailableSources).Where(s => s.Lookup.ContainsIgnoreCase(_InputSearch)).ToList();
+            TempList = string.IsNullOrEmpty(_InputSearch) ? CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AvailableSources.ToList()
+                : CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.AvailableSources.Where(s => s.Lookup.ContainsIgnoreCase(_InputSearch)).ToList();
 
             // Sorting is ordinal, so 'Z' sorts before 'a'. The first population is not sorted, so
             // the order can change after the first keystroke.
