@@ -78,7 +78,7 @@ namespace SellaTro
             InitialList = new List<DS_TableLines>();
             // The table is parsed before the search listeners are attached. The listeners and the
             // list are only set up when parsing succeeded.
-            bool v =FormatTable(_TableToBeformatted);
+            bool _TableFormatted =FormatTable(_TableToBeformatted);
             AutoCloseAfterSeconds = 0;
             DisplayBeforeAllowClose = 2f;
             DialogAlpha = 0.82f;
@@ -88,7 +88,7 @@ namespace SellaTro
             ScrollRect _ScrollView = GetComponentInChildren<ScrollRect>();
             // A vertical position of 1 puts the scroll view at the top of the list.
             _ScrollView.verticalNormalizedPosition = 1f;
-            if (v)
+            if (_TableFormatted)
             {
                 SearchInput.onValueChanged.AddListener((x) => {
                     IncrementSearch(x);
