@@ -747,9 +747,9 @@ namespace SellaTro
 
         public void ActionTransaction(CS_ConnectedTradingAuctionData _ConnectedTradingAuctionData)
         {
-            DS_EquipmentJSON.DS_EquipmentItemData _ID = CS_GlobalData.GlobalDataInstance.EquipmentListData.GetEquipmentItem(_ConnectedTradingAuctionData.LookupName);
+            DS_EquipmentJSON.DS_EquipmentItemData _Equipment = CS_GlobalData.GlobalDataInstance.EquipmentListData.GetEquipmentItem(_ConnectedTradingAuctionData.LookupName);
 
-            if (_ID == null)
+            if (_Equipment == null)
                 return;
 
             // Inventory, GM-created and Setup transfers count as adding new stock. They raise both
@@ -806,15 +806,15 @@ namespace SellaTro
             // taker's transaction row gains +3 (_Amount * -1).
             int _Amount = ((_AddingNew || _ConnectedTradingAuctionData.TransType == CS_GlobalCollections.ENUM_TradeTransType.PutBack) ? _ConnectedTradingAuctionData.Qty : _ConnectedTradingAuctionData.Qty * -1);
 
-            AddToLoot(_ID, _ConnectedTradingAuctionData.OverrideName, _Amount, _AddingNew);
+            AddToLoot(_Equipment, _ConnectedTradingAuctionData.OverrideName, _Amount, _AddingNew);
 
             // The GM records every non-adding transaction from every character. A player client
             // records only rows whose character resolves to its own network ID, so each player
             // sees just their own takings.
             if (CS_GlobalControllers.GameMode == CS_GlobalCollections.ENUM_GameMode.GamesMaster && _AddingNew == false)
-                AddToTransactions(_ConnectedPlayerData, _ID, _ConnectedTradingAuctionData.OverrideName, _Amount * -1);
+                AddToTransactions(_ConnectedPlayerData, _Equipment, _ConnectedTradingAuctionData.OverrideName, _Amount * -1);
             else if (CS_GlobalControllers.GameMode != CS_GlobalCollections.ENUM_GameMode.GamesMaster && _AddingNew == false && _ConnectedPlayerData != null && _ConnectedPlayerData.NetworkID == TNManager.playerID)
-                AddToTransactions(_ConnectedPlayerData, _ID, _ConnectedTradingAuctionData.OverrideName, _Amount * -1);
+                AddToTransactions(_ConnectedPlayerData, _Equipment, _ConnectedTradingAuctionData.OverrideName, _Amount * -1);
         }
 
         private void AddToLoot(DS_EquipmentJSON.DS_EquipmentItemData _Equipment, string _OverrideName, int _Quantity, bool _AddingNew)
