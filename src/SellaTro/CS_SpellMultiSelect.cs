@@ -231,8 +231,8 @@ namespace SellaTro
                     if (ActiveItems.ContainsKey(CS_GlobalData.GlobalDataInstance.SpellListData.SpellsJSON.SpellData[i].Name) && 
                         ActiveItems[CS_GlobalData.GlobalDataInstance.SpellListData.SpellsJSON.SpellData[i].Name])
                     {
-                        DS_SpellsJSON.DS_SpellData _Tag = CS_GlobalData.GlobalDataInstance.SpellListData.SpellsJSON.SpellData[i];
-                        ReturnList.Add(_Tag);
+                        DS_SpellsJSON.DS_SpellData _Spell = CS_GlobalData.GlobalDataInstance.SpellListData.SpellsJSON.SpellData[i];
+                        ReturnList.Add(_Spell);
                     }
                 }                
             }
