@@ -818,13 +818,13 @@ namespace SellaTro
             /// The child key "Messages" must match the one Deserialize reads, or the list comes
             /// back empty.
             /// </summary>
-            public void Serialize(TNet.DataNode _DateNode)
+            public void Serialize(TNet.DataNode _DataNode)
             {
-                _DateNode.AddChild(@"Messages", StartUpMessages);
+                _DataNode.AddChild(@"Messages", StartUpMessages);
             }
-            public void Deserialize(TNet.DataNode _DateNode)
+            public void Deserialize(TNet.DataNode _DataNode)
             {
-                StartUpMessages = _DateNode.GetChild<System.Collections.Generic.List<string>>(@"Messages");
+                StartUpMessages = _DataNode.GetChild<System.Collections.Generic.List<string>>(@"Messages");
             }
         }
 
