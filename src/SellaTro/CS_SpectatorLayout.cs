@@ -143,7 +143,7 @@ namespace SellaTro
             // Only client types 1 and 5 that are not hidden and have an active character are
             // counted; the loops below use the same test.
             foreach (CS_ConnectedPlayerData connectedPlayerModule in CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList)
-                if ((connectedPlayerModule.ClientType == 1 || connectedPlayerModule.ClientType == 5) && connectedPlayerModule.IsHidden == false && connectedPlayerModule.CharacterIsActive) FoundNumberOfPlayers++;
+                if ((connectedPlayerModule.ClientType == ENUM_ClientType.Player || connectedPlayerModule.ClientType == ENUM_ClientType.Traditional) && connectedPlayerModule.IsHidden == false && connectedPlayerModule.CharacterIsActive) FoundNumberOfPlayers++;
 
             if (FoundNumberOfPlayers < 4)
             {
@@ -154,7 +154,7 @@ namespace SellaTro
                 CharacterGridLayout.constraintCount = 3;
                 for (int i = 0; i < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; i++)
                 {
-                    if ((CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 1 || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 5) && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsHidden == false && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].CharacterIsActive)
+                    if ((CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == ENUM_ClientType.Player || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == ENUM_ClientType.Traditional) && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsHidden == false && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].CharacterIsActive)
                     {
                         RectTransform add = Instantiate(LargeCharacterPanel, CharacterPanelRoot.transform).GetComponent<RectTransform>();
                         CS_SpectatorCharacterPanel SpectatorCharacterDisplay = add.GetComponent<CS_SpectatorCharacterPanel>();
@@ -187,7 +187,7 @@ namespace SellaTro
 
                 for (int i = 0; i < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; i++)
                 {
-                    if ((CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 1 || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 5) && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsHidden == false && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].CharacterIsActive)
+                    if ((CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == ENUM_ClientType.Player || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == ENUM_ClientType.Traditional) && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsHidden == false && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].CharacterIsActive)
                     {
                         RectTransform add = Instantiate(WideCharacterPanel, CharacterPanelRoot.transform).GetComponent<RectTransform>();
                         CS_SpectatorCharacterPanel SpectatorCharacterDisplay = add.GetComponent<CS_SpectatorCharacterPanel>();
@@ -219,7 +219,7 @@ namespace SellaTro
 
                 for (int i = 0; i < CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Count; i++)
                 {
-                    if ((CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 1 || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == 5) && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsHidden == false && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].CharacterIsActive)
+                    if ((CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == ENUM_ClientType.Player || CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].ClientType == ENUM_ClientType.Traditional) && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].IsHidden == false && CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList[i].CharacterIsActive)
                     {
                         RectTransform add = Instantiate(SmallCharacterPanel, CharacterPanelRoot.transform).GetComponent<RectTransform>();
                         CS_SpectatorCharacterPanel SpectatorCharacterDisplay = add.GetComponent<CS_SpectatorCharacterPanel>();

@@ -1043,7 +1043,7 @@ namespace SellaTro
                     // sheets (ClientType 1, or 6 when not owned locally), excluding the item's own
                     // character. This keeps their local copies consistent.
                     List<DS_CharacterSingleJSON.DS_StorageItemData> _Items = CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList
-                        .Where(_Player => _Player.ClientType == 1 || (_Player.ClientType == 6 && !CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Any(_MyPlayer => _Player.CharacterUniqueID == _MyPlayer.CharacterUniqueID)))
+                        .Where(_Player => _Player.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || (_Player.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.NPCInParty && !CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Any(_MyPlayer => _Player.CharacterUniqueID == _MyPlayer.CharacterUniqueID)))
                         .SelectMany(_Players => _Players.CharacterSheet.Storage
                             .Where(_StorageLocation => _Players.CharacterUniqueID != _InventoryItem.ConnectedPlayerData.CharacterUniqueID && _StorageLocation.StorageType == _InventoryItem.Storage.StorageType)
                             .SelectMany(_Storage => _Storage.StorageItems
@@ -1073,7 +1073,7 @@ namespace SellaTro
 
                     #region Transactions(Active Locations)
                     List<DS_CharacterSingleJSON.DS_StorageItemData> _Items = CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList
-                        .Where(_Player => _Player.ClientType == 1 || (_Player.ClientType == 6 && !CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Any(_MyPlayer => _Player.CharacterUniqueID == _MyPlayer.CharacterUniqueID)))
+                        .Where(_Player => _Player.ClientType == CS_GlobalCollections.ENUM_ClientType.Player || (_Player.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.NPCInParty && !CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Any(_MyPlayer => _Player.CharacterUniqueID == _MyPlayer.CharacterUniqueID)))
                         .SelectMany(_Players => _Players.CharacterSheet.Storage
                             .Where(_StorageLocation => _Players.CharacterUniqueID != _TransactionItem.ConnectedPlayerData.CharacterUniqueID && _StorageLocation.StorageType == CS_GlobalCollections.ENUM_StorageType.Self)
                             .SelectMany(_Storage => _Storage.StorageItems
