@@ -22,9 +22,9 @@ namespace SellaTro {
 				CS_GlobalData.GlobalDataInstance.VersionsData.LoadJSON();
 			}
 
-			// 19 is the current data version. Data below it is upgraded, data equal to it is left
-			// alone, and data above it means the app is older than the data.
-			if (19 > CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.DataVersion) {
+			// CS_Globals.__DATA_VERSION__ is the current data version. Data below it is upgraded,
+			// data equal to it is left alone, and data above it means the app is older than the data.
+			if (CS_Globals.__DATA_VERSION__ > CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.DataVersion) {
 				CS_GlobalData.UpdateStartUpDisplay("...UPGRADING YOUR EXPERIENCE...", "", _FeedbackHeaderText, _FeedbackDetailText);
 				CS_DebugModule.Heading($"<color=red>{(_PreDataLoadUpgrade ? "PRE-DATA LOAD" : "DATA")} UPGRADE REQUIRED</color> - <color=green>STARTED</color>", false, false);
 				// Both a missing file (seeded to -1 above) and a stored version of 0 count as a
@@ -131,10 +131,10 @@ namespace SellaTro {
 
 				CS_DebugModule.HeadingEnd($"<color=red>{(_PreDataLoadUpgrade ? "PRE-DATA LOAD" : "DATA")} UPGRADE REQUIRED</color> - <color=green>FINISHED</color>", false, false);
 			}
-			else if (19 == CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.DataVersion) {
+			else if (CS_Globals.__DATA_VERSION__ == CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.DataVersion) {
 				CS_DebugModule.Info($"NO {(_PreDataLoadUpgrade ? "PRE-DATA LOAD" : "DATA")} UPGRADE NECESSARY", false, false);
 			}
-			else if (19 < CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.DataVersion) {
+			else if (CS_Globals.__DATA_VERSION__ < CS_GlobalData.GlobalDataInstance.VersionsData.VersionsJSON.DataVersion) {
 				// The warning is shown only on the pre-load pass, so it is not shown a second time
 				// later. The coroutine stops here until the button callback sets _Continue, which
 				// means loading waits for the user to acknowledge.
