@@ -50,13 +50,13 @@ namespace SellaTro.Data
         /// </summary>
         public DS_GeneratorsJSON.DS_GeneratorData GetGeneratorCategory(ENUM_GeneratorType _GeneratorType, string _LookupCategory)
         {
-            foreach (var n3Generator in GeneratorsJSON.GeneratorData)
+            foreach (var _Generator in GeneratorsJSON.GeneratorData)
             {
-                if (n3Generator.Category == _LookupCategory)
+                if (_Generator.Category == _LookupCategory)
                 {
-                    if (n3Generator.CategoryTypes == (int)_GeneratorType)
+                    if (_Generator.CategoryTypes == (int)_GeneratorType)
                     {
-                        return n3Generator;
+                        return _Generator;
                     }
                 }
             }

@@ -74,13 +74,13 @@ namespace SellaTro.Data
             else
             {
                 int CalcXP = 0;
-                foreach (var n3ORSRD in CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.MonsterCRData)
+                foreach (var _MonsterCR in CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.MonsterCRData)
                 {
-                    if (n3ORSRD.ChallengeRating_Int == _MonsterData.CR_Int)
+                    if (_MonsterCR.ChallengeRating_Int == _MonsterData.CR_Int)
                     {
-                        if (n3ORSRD.XP > CalcXP)
+                        if (_MonsterCR.XP > CalcXP)
                         {
-                            CalcXP = n3ORSRD.XP;
+                            CalcXP = _MonsterCR.XP;
                         }
                     }
                 }
