@@ -26,9 +26,9 @@ namespace SellaTro.Data
         private int _SortByName(DS_EquipmentJSON.DS_EquipmentItemData x, DS_EquipmentJSON.DS_EquipmentItemData y)
         {
             // A null Name on x throws; a null Name on y ranks below any string.
-            int compareType = x.Name.CompareTo(y.Name);
-            if (compareType != 0)
-                return compareType;
+            int result = x.Name.CompareTo(y.Name);
+            if (result != 0)
+                return result;
 
             return x.Name.CompareTo(y.Name);
         }
