@@ -333,8 +333,7 @@ namespace SellaTro.Utilities.FileIO
 	    private static string DeCompressString7Zip(byte[] _InputBytes)
 	    {
 		    byte[] DecompressedData = SevenZipHelper.Decompress(_InputBytes);
-		    string decodedString = Encoding.UTF8.GetString(DecompressedData);
-		    return decodedString;
+		    return Encoding.UTF8.GetString(DecompressedData);
 	    }
 	    
     }
