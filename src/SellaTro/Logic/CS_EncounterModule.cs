@@ -133,10 +133,10 @@ namespace SellaTro.Logic
 			{
 				for (int _FullListCount = FullEncounterList.Count - 1; _FullListCount >= 0; _FullListCount--)
 				{
-					// Keeps only entries tied to connected clients of ClientType 1 or 5. Every
+					// Keeps only entries tied to connected clients of ClientType Player or Traditional. Every
 					// monster and NPC entry is dropped here and rebuilt from the stored temporary
 					// items below, so a reload never duplicates them.
-					if (FullEncounterList[_FullListCount].ConnectedPlayerData == null || (FullEncounterList[_FullListCount].ConnectedPlayerData.ClientType != 1 && FullEncounterList[_FullListCount].ConnectedPlayerData.ClientType != 5))
+					if (FullEncounterList[_FullListCount].ConnectedPlayerData == null || (FullEncounterList[_FullListCount].ConnectedPlayerData.ClientType != CS_GlobalCollections.ENUM_ClientType.Player && FullEncounterList[_FullListCount].ConnectedPlayerData.ClientType != CS_GlobalCollections.ENUM_ClientType.Traditional))
 					{
 						FullEncounterList.RemoveAt(_FullListCount);
 					}
@@ -257,10 +257,10 @@ namespace SellaTro.Logic
  		{
  			foreach (EncounterEngineData _EncounterItem in FullEncounterList)
  			{
- 				// Characters are saved only for ClientType 5. Any other entry that has an NPC
+ 				// Characters are saved only for ClientType Traditional. Any other entry that has an NPC
  				// sheet is saved as an NPC. The Load call must finish first: it picks the file, and
  				// SaveJSON writes the sheet that file's list holds, not the active one.
- 				if (_EncounterItem.CharacterSheet != null && _EncounterItem.ConnectedPlayerData != null && _EncounterItem.ConnectedPlayerData.ClientType == 5)
+ 				if (_EncounterItem.CharacterSheet != null && _EncounterItem.ConnectedPlayerData != null && _EncounterItem.ConnectedPlayerData.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
  				{
 					yield return CS_GlobalData.GlobalDataInstance.LoadCharacterData(_EncounterItem.CharacterSheet.CharacterID, _EncounterItem.CharacterSheet.CharacterName);
 
@@ -590,7 +590,7 @@ namespace SellaTro.Logic
 				// 0 further down.
 				if (_NewInitiative.FriendlyStatus == -999)
 				{
-					_NewInitiative.FriendlyStatus = -1;
+					_NewInitiative.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Enemy;
 				}
 
 				_NewInitiative.Qty = _Qty;
@@ -652,7 +652,7 @@ namespace SellaTro.Logic
 
 				if (_NewInitiative.FriendlyStatus == -999)
 				{
-					_NewInitiative.FriendlyStatus = 0;
+					_NewInitiative.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Neutral;
 				}
 
 				_NewInitiative.Name = _RandomEncounterDataRangeItemData.NPCName;
@@ -814,7 +814,7 @@ namespace SellaTro.Logic
 
 				if (_NewInitiative.FriendlyStatus == -999)
 				{
-					_NewInitiative.FriendlyStatus = -1;
+					_NewInitiative.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Enemy;
 				}
 
 				_NewInitiative.Qty = _Qty;
@@ -872,7 +872,7 @@ namespace SellaTro.Logic
 
 				if (_NewInitiative.FriendlyStatus == -999)
 				{
-					_NewInitiative.FriendlyStatus = 0;
+					_NewInitiative.FriendlyStatus = CS_GlobalCollections.FriendlyStatus.Neutral;
 				}
 
 				_NewInitiative.Name = _CampaignEncounterDataItemData.NPCName;
