@@ -158,7 +158,7 @@ namespace SellaTro
 
                 // The saved size is the user's card-size setting, capped at 1024. For example, a
                 // setting of 2048 saves at 1024, while 512 stays at 512.
-                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, lNewFile, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, lNewFile, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
                 StartCoroutine(CampaignAreaSelectionController.UpdatePortraitImage(lNewFile, this, (Sprite x) => { this.PortraitImage.sprite = x; }));
             }
         }

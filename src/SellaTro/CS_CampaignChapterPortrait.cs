@@ -148,7 +148,7 @@ namespace SellaTro {
 				//Check the directory then create it is not there
 				if (!CS_UtilitiesFileIO.DirectoryExists(CS_UtilitiesFileIO.FileGetFolderName(FileName))) {  CS_UtilitiesFileIO.DirectoryCreate(CS_UtilitiesFileIO.FileGetFolderName(FileName)); }
 				//Save the image to the new location
-				CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, FileName, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+				CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, FileName, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
 				//Reload the new image
 				StartCoroutine(CampaignChapterSelectionController.UpdatePortraitImage(FileName, this, (Sprite x) => { PortraitImage.sprite = x; }));
 			}

@@ -171,7 +171,7 @@ namespace SellaTro
                 if (!CS_UtilitiesFileIO.DirectoryExists(CS_UtilitiesFileIO.FileGetFolderName(_CampaignLocationImage))) CS_UtilitiesFileIO.DirectoryCreate(CS_UtilitiesFileIO.FileGetFolderName(_CampaignLocationImage));
                 // The longest side is capped at the card size from settings, but never above 1024.
                 // For example, a setting of 2048 gives 1024, and a setting of 512 gives 512.
-                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _CampaignLocationImage, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _CampaignLocationImage, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
                 StartCoroutine(CampaignLocationSelectionController.UpdatePortraitImage(_CampaignLocationImage, this, (x) =>
                 {
                     PortraitImage.sprite = x;

@@ -386,7 +386,7 @@ namespace SellaTro
                     CS_UtilitiesFileIO.DirectoryCreate(CS_UtilitiesFileIO.FileGetFolderName(_CampaignImage));
 
                 // Delete the existing file and recreate using the resized NEW file and reattempt to view the iMAGE.
-                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _CampaignImage, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _CampaignImage, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
 
                 // Reload the portrait image.
                 StartCoroutine(CampaignSelectionController.UpdatePortraitImage(_CampaignImage, this, (x) =>

@@ -826,7 +826,7 @@ public class CS_CharacterDetailsPersonal : BC_CharacterCreatorDetail
 
         // The full image is capped at the card-size setting and at most 1024. The thumbnail is
         // capped at the thumb setting and at most 512. The thumbnail uses the "imgtn_" prefix.
-        CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _ImagePathLarge, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+        CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _ImagePathLarge, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
         CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _ImagePathThumb, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeThumb_Int, 512f));
 
         // The portrait is reloaded from disk so the new file is shown straight away.

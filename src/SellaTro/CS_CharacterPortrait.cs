@@ -148,7 +148,7 @@ namespace SellaTro
                 CS_UtilitiesImages.SaveAndResizeImageToFile(
                     _NewImage,
                     FinalConvertedImagePath,
-                    Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+                    Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
                 CS_UtilitiesImages.SaveAndResizeImageToFile(
                     _NewImage,
                     FinalConvertedImageThumb,

@@ -130,7 +130,7 @@ namespace SellaTro
             {
                 // The saved image is capped at the smaller of the card size setting and 1024. For
                 // example, a setting of 2048 gives 1024.
-                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _PortraitPNG, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _PortraitPNG, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
                 StartCoroutine(GameSetSelectionController.UpdatePortraitImage(_PortraitPNG, this, delegate (Sprite x)
                 {
                     PortraitImage.sprite            = x;

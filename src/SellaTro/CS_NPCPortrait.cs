@@ -130,7 +130,7 @@ namespace SellaTro
             {
                 // The image sizes come from settings but are capped at 1024 for the full image and
                 // 512 for the thumbnail. For example, a setting of 2048 still gives 1024.
-                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _image_path, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, 1024f));
+                CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _image_path, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeCard_Int, CS_GlobalConst.__IMAGE_MAX_SIZE__));
                 CS_UtilitiesImages.SaveAndResizeImageToFile(_NewImage, _thumb_path, Mathf.Min(CS_GlobalData.GlobalDataInstance.SettingsData.SettingsJSON.MaxSizeThumb_Int, 512f));
 
                 StartCoroutine(NPCSelectionController.UpdatePortraitImage(_image_path, this,
