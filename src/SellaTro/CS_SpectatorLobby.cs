@@ -140,7 +140,7 @@ namespace SellaTro
                 PlayerData.IsReady = true;
                 // The compatibility version is written just before serialising, so the host
                 // receives it together with the ready flag.
-                PlayerData.RemoteGameCompatibilityVersion = 8;
+                PlayerData.RemoteGameCompatibilityVersion = CS_Globals.__REMOTE_GAME_COMPATIBILITY_VERSION__;
                 byte[] PlayerDataBytes = PlayerData.GenerateData();
                 CS_ServerGeneralFunctions.ServerGeneralFunctionsInstance.SendPlayerInfoToHost(PlayerDataBytes);
             }
