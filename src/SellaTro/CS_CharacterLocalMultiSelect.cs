@@ -274,13 +274,13 @@ namespace SellaTro
             if (ShapePrefixFilter == null)
                 TempList = string.IsNullOrEmpty(_InputSearch) ?
                     CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph).OrderBy(s => s.CharacterSheet.CharacterName).ToList()
-                    : CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                    : CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             else if (ShapePrefixFilter != "")
             {
                 if (ShapeShowOriginalForm)
                     TempList = string.IsNullOrEmpty(_InputSearch) ?
                         CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)).OrderBy(s => s.CharacterSheet.CharacterName).ToList()
-                        : CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter) && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                        : CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter) && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch)).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                 else
                     TempList = string.IsNullOrEmpty(_InputSearch) ?
                         CS_GlobalNetworking.GlobalNetworkingInstance.MyPlayers.Where(s => s.ClientType == (int)CS_GlobalCollections.ENUM_ConnectedClientType.Player && s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)).OrderBy(s => s.CharacterSheet.CharacterName).ToList()

@@ -262,12 +262,12 @@ namespace SellaTro
 
         public void IncrementSearch(string _InputSearch)
         {
-            // A non-empty search in this branch keeps only Character clients and drops traditional ones,
-            // while an empty search keeps both.
+            // In each branch a non-empty search narrows the empty-search list by character name.
             if (ShapePrefixFilter == null)
                 TempList = string.IsNullOrEmpty(_InputSearch) ? CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Where(s => (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character || s.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
                                                                                                              && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph).OrderBy(s => s.CharacterSheet.CharacterName).ToList()
-                                                              : CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))
+                                                              : CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Where(s => (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character || s.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
+                                                                                                             && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))
                                                                                                              .OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             else if (ShapePrefixFilter != "")
             {
@@ -275,7 +275,7 @@ namespace SellaTro
                     TempList = string.IsNullOrEmpty(_InputSearch) ? CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Where(s => (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character || s.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)
                                                              && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)).OrderBy(s => s.CharacterSheet.CharacterName).ToList()
                                   : CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Where(s => (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character || s.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional) 
-                                                                 && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter) && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))
+                                                                 && s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph && s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter) && s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))
                                                                  .OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                 else
                     TempList = string.IsNullOrEmpty(_InputSearch) ? CS_GlobalNetworking.GlobalNetworkingInstance.ConnectedPlayersList.Where(s => (s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character || s.ClientType == CS_GlobalCollections.ENUM_ClientType.Traditional)

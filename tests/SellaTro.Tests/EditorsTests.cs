@@ -235,6 +235,54 @@ namespace SellaTro.Tests
             Assert.Equal("Short Rest", Assert.Single(chosen).Name);
         }
 
+        /// <summary>Ann and her Polymorph and KnownShape forms (CharacterIDs under "C1") on this device, Anna at a traditional seat; each
+        /// with the sample game set's hero sheet under its rules, the detail panel showing six abilities as its prefab does.</summary>
+        static BC_BuilderDialog<CS_ConnectedPlayerData> CharacterPicker(bool _Local, string _ShapePrefix)
+        {
+            string sample = System.IO.Path.Combine(Packs.ContentFolder, "Data+Versions/19/StandaloneWindows64/gamesets/ugm_gs_sample/");
+            DS_RulesReferencesJSON rules = GlobalData().RulesReferenceData.RulesReferencesJSON = JsonUtility.FromJson<DS_RulesReferencesJSON>(System.IO.File.ReadAllText(sample + "rulesreferences.json"));
+            rules.RebuildLookup();
+            CS_GlobalNetworking.GlobalNetworkingInstance = null;
+            CS_GlobalNetworking net = Make<CS_GlobalNetworking>();
+            foreach (var (name, client, type, id) in new[] { ("Ann", CS_GlobalCollections.ENUM_ClientType.Character, CS_GlobalCollections.ENUM_PlayingCharacterType.Character, "C1"),
+                ("Ann Wolf", CS_GlobalCollections.ENUM_ClientType.Character, CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph, "C1-Wolf"),
+                ("Ann Bear", CS_GlobalCollections.ENUM_ClientType.Character, CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape, "C1-Bear"),
+                ("Anna", CS_GlobalCollections.ENUM_ClientType.Traditional, CS_GlobalCollections.ENUM_PlayingCharacterType.Character, "C2") })
+            {
+                var sheet = JsonUtility.FromJson<DS_CharacterSingleJSON>(System.IO.File.ReadAllText(sample + "char_sample_hero.json")).CharacterSingleData;
+                (sheet.CharacterName, sheet.CharacterID, sheet.PlayingCharacterType) = (name, id, type);
+                var player = new CS_ConnectedPlayerData { CharacterUniqueID = name, ClientType = client, CharacterSheet = sheet };
+                net.ConnectedPlayersList.Add(player);
+                net.MyPlayers.Add(player);
+            }
+            var details = new ModalPanelDetails<UnityEngine.Events.UnityAction<List<CS_ConnectedPlayerData>>>("Characters", "");
+            BC_BuilderDialog<CS_ConnectedPlayerData> picker = _Local ? Make<CS_CharacterLocalMultiSelect>() : Make<CS_CharacterMultiSelect>();
+            Get<CS_SpectatorCharacterPanel>(picker, "CharacterPanel").AbilityStats = new List<CS_AbilityPanel> { Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>(),
+                Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>() };
+            if (_Local)
+                ((CS_CharacterLocalMultiSelect)picker).OpenBuilder(details, "", false, null, null, true, _ShapePrefix, true, false);
+            else
+                ((CS_CharacterMultiSelect)picker).OpenBuilder(details, "", false, null, null, true, _ShapePrefix, true);
+            return picker;
+        }
+
+        [Theory]
+        [InlineData(false, null)]
+        [InlineData(false, "C1")]
+        [InlineData(true, null)]
+        [InlineData(true, "C1")]
+        public void CharacterPicker_Search_NarrowsTheListItOpensWith(bool _Local, string _ShapePrefix)
+        {
+            BC_BuilderDialog<CS_ConnectedPlayerData> picker = CharacterPicker(_Local, _ShapePrefix);
+            List<string> Shown() => Get<List<CS_ConnectedPlayerData>>(picker, "TempList").ConvertAll(x => x.CharacterUniqueID);
+            List<string> opened = Shown();
+
+            Get<TMP_InputField>(picker, "SearchInput").text = "ann";
+            Assert.Equal(opened, Shown());
+            Get<TMP_InputField>(picker, "SearchInput").text = "bear";
+            Assert.Equal(new List<string> { "Ann Bear" }, Shown());
+        }
+
         [Fact]
         public void LoreEditor_RefusesACategoryThatExists()
         {
