@@ -374,14 +374,14 @@ namespace SellaTro
 
             if (ShapePrefixFilter == null)
                 TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph)).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
-                TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
             else
             {
                 if (ShapePrefixFilter != "")
                 {
                     if (ShapeShowOriginalForm)
                         TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
-                        TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
+                        TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType != CS_GlobalCollections.ENUM_PlayingCharacterType.Polymorph) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();
                     else
                         TempList = string.IsNullOrEmpty(_InputSearch) ? TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter))).OrderBy(s => s.CharacterSheet.CharacterName).ToList() :
                         TempList.Where(s => s.ClientType == CS_GlobalCollections.ENUM_ClientType.Character && (s.CharacterSheet.PlayingCharacterType == CS_GlobalCollections.ENUM_PlayingCharacterType.KnownShape) && (s.CharacterSheet.CharacterID.ContainsIgnoreCase(ShapePrefixFilter)) && (s.CharacterSheet.CharacterName.ContainsIgnoreCase(_InputSearch))).OrderBy(s => s.CharacterSheet.CharacterName).ToList();

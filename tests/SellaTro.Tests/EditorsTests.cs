@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using SellaTro.Data;
 using SellaTro.UI;
@@ -281,6 +282,32 @@ namespace SellaTro.Tests
             Assert.Equal(opened, Shown());
             Get<TMP_InputField>(picker, "SearchInput").text = "bear";
             Assert.Equal(new List<string> { "Ann Bear" }, Shown());
+        }
+
+        [Fact]
+        public void CharacterAllPicker_Search_LeavesPolymorphFormsOut()
+        {
+            string sample = Path.Combine(Packs.ContentFolder, "Data+Versions/19/StandaloneWindows64/gamesets/ugm_gs_sample/"), hero = File.ReadAllText(sample + "char_sample_hero.json");
+            Packs.EmptyDataFolder();
+            string set = CS_GlobalConst.__JSON_ROOT__ + "gamesets/ugm_gs_sample/";
+            Directory.CreateDirectory(set + "characters");
+            File.Copy(sample + "GameSetSingle.json", set + "gamesetsingle.json");
+            File.WriteAllText(set + "characters.json", "{\"CharacterAllData\":[{\"CharacterID\":\"char_sample_hero\"},{\"CharacterID\":\"char_sample_wolf\"}]}");
+            File.WriteAllText(set + "characters/char_sample_hero.json", hero);
+            // the same hero in a Polymorph form, named so that a search for the hero finds it too
+            File.WriteAllText(set + "characters/char_sample_wolf.json", hero.Replace("char_sample_hero", "char_sample_wolf").Replace("Sample Hero", "Sample Hero Wolf").Replace("\"PlayingCharacterType\": 0", "\"PlayingCharacterType\": 2"));
+            GlobalData().RulesReferenceData.RulesReferencesJSON = JsonUtility.FromJson<DS_RulesReferencesJSON>(File.ReadAllText(sample + "rulesreferences.json"));
+            CS_GlobalData.GlobalDataInstance.RulesReferenceData.RulesReferencesJSON.RebuildLookup();
+
+            foreach (string prefix in new[] { null, "char_sample" })
+            {
+                CS_CharacterAllMultiSelect picker = Make<CS_CharacterAllMultiSelect>();
+                Get<CS_SpectatorCharacterPanel>(picker, "CharacterPanel").AbilityStats = new List<CS_AbilityPanel> { Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>(),
+                    Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>(), Make<CS_AbilityPanel>() };
+                picker.OpenBuilder(new ModalPanelDetails<UnityEngine.Events.UnityAction<List<CS_ConnectedPlayerData>>>("Characters", ""), "", false, null, null, false, prefix, true, null, null, false);
+                Get<TMP_InputField>(picker, "SearchInput").text = "sample";
+                Assert.Equal("Sample Hero", Assert.Single(Get<List<CS_ConnectedPlayerData>>(picker, "TempList")).CharacterSheet.CharacterName);
+            }
         }
 
         [Fact]
