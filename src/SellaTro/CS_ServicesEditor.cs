@@ -92,13 +92,13 @@ namespace SellaTro
                 CategoryEditor.AssignValues(OriginalData.Category);
             DescriptionEditor.AssignValues(OriginalData.Description);
             // Each row's ID is the service name, which is what the duplicate check in AddEditItem
-            // compares against.
+            // compares against. Data is a copy of the stored service, so edits reach it only on save.
             ServiceItemsScrollList.GenerateListView(OriginalData.ServiceItem.Select(_ServiceList => new GenericMultiSelect()
             {
                 ID = _ServiceList.Name,
                 Title = _ServiceList.Name,
                 Description = _ServiceList.Description,
-                Data = _ServiceList,
+                Data = JsonUtility.FromJson<DS_ServicesJSON.DS_ServiceDataItemData>(JsonUtility.ToJson(_ServiceList)),
             }).ToList(), new UnityEngine.Events.UnityAction<string, CS_ListScrollerItem>((x, y) => AddEditItem(y.ItemData, ServiceItemsScrollList)));
         }
 

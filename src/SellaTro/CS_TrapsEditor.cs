@@ -91,9 +91,9 @@ namespace SellaTro
 			DescriptionEditor.AssignValues(OriginalData.Description);
 			
 			// Each row's ID and Title both come from the trap name, so the duplicate check in
-			// AddEditItem compares new names against these IDs; the whole trap object rides along
-			// in Data so it can be written back on save.
-			TrapItemsScrollList.GenerateListView(OriginalData.TrapItem.Select(_TrapList => new GenericMultiSelect() {ID = _TrapList.Name, Title = _TrapList.Name, Description = _TrapList.Description, Data = _TrapList}).ToList(), (x,y) => AddEditItem(y.ItemData, TrapItemsScrollList));
+			// AddEditItem compares new names against these IDs; a copy of the trap object rides
+			// along in Data, so edits reach the stored trap only when it is saved.
+			TrapItemsScrollList.GenerateListView(OriginalData.TrapItem.Select(_TrapList => new GenericMultiSelect() {ID = _TrapList.Name, Title = _TrapList.Name, Description = _TrapList.Description, Data = JsonUtility.FromJson<DS_TrapsJSON.DS_TrapDataItemData>(JsonUtility.ToJson(_TrapList))}).ToList(), (x,y) => AddEditItem(y.ItemData, TrapItemsScrollList));
 		}
 
 		protected override void ClearDisplay()
