@@ -36,6 +36,7 @@ namespace SellaTro
 
         private GenericMultiSelect ItemData = null;
         private Data.DS_PoisonsJSON.DS_PoisonDataItemData ItemLink = null;
+        private CS_Cost Cost = null;
         private UnityAction<bool,GenericMultiSelect> SaveAction = null;
 
 
@@ -79,8 +80,8 @@ namespace SellaTro
                 dDetails.Button2Details = new EventButtonDetails("Update", delegate {}, delegate (string x){
                     DescriptionEditor.AssignValues(x);
                 });
-                // Description, effect and duration take multi-line input; name, cost and action
-                // script are single-line.
+                // Description, effect and duration take multi-line input; name and action script
+                // are single-line, and cost has its own dialog.
                 CS_DialogModule.DialogController.GetInput(dDetails, true, TMP_InputField.ContentType.Standard, TMP_InputField.LineType.MultiLineNewline);
             });
 
@@ -103,12 +104,13 @@ namespace SellaTro
             });
 
             CostEditor.InputFieldButton.onClick.AddListener(delegate {
-                ModalPanelDetails dDetails = new ModalPanelDetails("Change Poison Cost", CostEditor.GetDisplayText());
-                dDetails.Button1Details = new EventButtonDetails("Cancel", delegate { });
-                dDetails.Button2Details = new EventButtonDetails("Update", delegate {}, delegate (string x){
-                    CostEditor.AssignValues(x);
+                ModalPanelDetails<UnityAction<CS_Cost>> dDetails = new ModalPanelDetails<UnityAction<CS_Cost>>("Change Poison Cost", "Change Poison Cost");
+                dDetails.Button1Details = new EventButtonDetails<UnityAction<CS_Cost>>("Cancel", delegate (CS_Cost x) { });
+                dDetails.Button2Details = new EventButtonDetails<UnityAction<CS_Cost>>("Update", delegate (CS_Cost x) {
+                    Cost = x;
+                    CostEditor.AssignValues(x.DisplayCost());
                 });
-                CS_DialogModule.DialogController.GetInput(dDetails, true, TMP_InputField.ContentType.Standard);
+                CS_DialogGameModule.DialogController.CostEntryDialog(dDetails, Cost);
             });
 
             ActionScriptEditor.InputFieldButton.onClick.AddListener(delegate {
@@ -151,6 +153,7 @@ namespace SellaTro
             EffectEditor.AssignValues("");
             DurationEditor.AssignValues("");
             CostEditor.AssignValues("");
+            Cost = new CS_Cost(0, "");
             ActionScriptEditor.AssignValues("");
         }
 
@@ -174,8 +177,10 @@ namespace SellaTro
             DescriptionEditor.AssignValues(ItemLink.Description);
             EffectEditor.AssignValues(ItemLink.Effect);
             DurationEditor.AssignValues(ItemLink.Duration);
-            // Cost is shown as display text only. SaveData does not parse it back.
+            // The editor shows the cost's display text; the cost itself is kept in Cost, which only
+            // the cost dialog replaces.
             CostEditor.AssignValues(ItemLink.Cost.DisplayCost());
+            Cost = ItemLink.Cost;
             ActionScriptEditor.AssignValues(ItemLink.ActionScript);
         }
 
@@ -214,8 +219,7 @@ namespace SellaTro
             ItemLink.Description = DescriptionEditor.GetDBValue();
             ItemLink.Effect = EffectEditor.GetDBValue();
             ItemLink.Duration = DurationEditor.GetDBValue();
-            // Cost is replaced with a fresh CS_Cost; the text in CostEditor is not copied into it.
-            ItemLink.Cost = new CS_Cost();
+            ItemLink.Cost = Cost;
             ItemLink.ActionScript = ActionScriptEditor.GetDBValue();
             
             SaveAction?.Invoke(true, ItemData);

@@ -30,6 +30,7 @@ namespace SellaTro
 
         private GenericMultiSelect ItemData = null;
         private DS_ServicesJSON.DS_ServiceDataItemData ItemLink = null;
+        private CS_Cost Cost = null;
         private UnityEngine.Events.UnityAction<bool, GenericMultiSelect> SaveAction = null;
 
         private void SetUpComponents()
@@ -85,17 +86,16 @@ namespace SellaTro
 
             CostEditor.InputFieldButton.onClick.AddListener(() =>
             {
-                ModalPanelDetails details = new ModalPanelDetails("Change Service Cost", CostEditor.GetDisplayText());
-                details.Button1Details = new EventButtonDetails("Cancel", () =>
+                ModalPanelDetails<UnityEngine.Events.UnityAction<CS_Cost>> details = new ModalPanelDetails<UnityEngine.Events.UnityAction<CS_Cost>>("Change Service Cost", "Change Service Cost");
+                details.Button1Details = new EventButtonDetails<UnityEngine.Events.UnityAction<CS_Cost>>("Cancel", (x) =>
                 {
                 });
-                details.Button2Details = new EventButtonDetails("Update", () =>
+                details.Button2Details = new EventButtonDetails<UnityEngine.Events.UnityAction<CS_Cost>>("Update", (x) =>
                 {
-                }, (x) =>
-                {
-                    CostEditor.AssignValues(x);
+                    Cost = x;
+                    CostEditor.AssignValues(x.DisplayCost());
                 });
-                CS_DialogModule.DialogController.GetInput(details, true, TMP_InputField.ContentType.Standard);
+                CS_DialogGameModule.DialogController.CostEntryDialog(details, Cost);
             });
 
             ActionScriptEditor.InputFieldButton.onClick.AddListener(() =>
@@ -133,6 +133,7 @@ namespace SellaTro
             NameEditor.AssignValues("");
             DescriptionEditor.AssignValues("");
             CostEditor.AssignValues("");
+            Cost = new CS_Cost(0, "");
             ActionScriptEditor.AssignValues("");
         }
 
@@ -150,6 +151,7 @@ namespace SellaTro
             NameEditor.AssignValues(ItemLink.Name);
             DescriptionEditor.AssignValues(ItemLink.Description);
             CostEditor.AssignValues(ItemLink.Cost.DisplayCost());
+            Cost = ItemLink.Cost;
             ActionScriptEditor.AssignValues(ItemLink.ActionScript);
         }
 
@@ -187,9 +189,8 @@ namespace SellaTro
             ItemLink.SourceID = SourceID;
             ItemLink.Name = NameEditor.GetDBValue();
             ItemLink.Description = DescriptionEditor.GetDBValue();
-            // Cost is always replaced with a fresh CS_Cost; the text in CostEditor is not read
-            // here.
-            ItemLink.Cost = new CS_Cost();
+            // The cost is the one the cost dialog last returned, or the item's own when unchanged.
+            ItemLink.Cost = Cost;
             ItemLink.ActionScript = ActionScriptEditor.GetDBValue();
             SaveAction?.Invoke(true, ItemData);
         }

@@ -216,6 +216,27 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void ServicesPoisonsAndTrapsEditors_ItemCostSaved_DuplicateLeavesTheOriginal()
+        {
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton");
+            foreach (var (button, file, list, cost) in new[] { ("ServicesButton", "services", "ServiceItemsScrollList", true),
+                ("PoisonsButton", "poisons", "PoisonItemsScrollList", true), ("TrapsButton", "traps", "TrapItemsScrollList", false) })
+            {
+                Run(s, "click " + button, "click AddButton", "click button2", "click CategoryEditor/InputFieldButton", "type InputBox Zed " + file, "click button2",
+                    "click " + list + "/AddButton", "click NameEditor/InputFieldButton", "type InputBox Zed item", "click button2");
+                // a cost of 5 sp (the second click reaches the cost dialog's own amount field)
+                if (cost) Run(s, "click CostEditor/InputFieldButton", "click CostEditor/InputFieldButton", "click Plus5Button", "click OK", "pick DropDownField Silver", "click Update");
+                Run(s, "click ItemPopupPrefab(Clone)/SaveButton", "click SaveButton");
+                // the copy's item gets an action script; both items keep the cost, the original has no script
+                Run(s, "click DuplicateButton", "click button2", "click ItemClickedButton", "click ActionScriptEditor/InputFieldButton", "type InputBox Zed script",
+                    "click button2", "click ItemPopupPrefab(Clone)/SaveButton", "click SaveButton");
+                Assert.Equal(cost ? 2 : 0, System.Text.RegularExpressions.Regex.Matches(SetFile(file), "\"Cost\": 5,[^}]*\"Abbr\": \"sp\"").Count);
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(SetFile(file), "Zed script"));
+            }
+        }
+
+        [Fact]
         public void TableEditors_AddATableAndAnEntry_Save()
         {
             Session s = ToEditors();
