@@ -252,6 +252,8 @@ namespace SellaTro
 			OverrideXPEditor.AssignValues(OriginalData.ORXP.ToString());
 			SpeedScrollList.GenerateListView(GetSpeedList(), delegate (string x, CS_ListScrollerItem y) { EditSpeed(y.ItemData); });
 			AbilitiesScrollList.GenerateListView(GetAbilityList(), delegate (string x, CS_ListScrollerItem y) { EditAbility(y.ItemData); });
+			// Each row below carries a copy of the monster's entry in Data, so an edit changes the
+			// monster only when it is saved.
 			// This is an inner Join, so a save whose Abbr has no entry in AbilityStatData is left
 			// out of the list. Because PopulateDataForSaving rebuilds SaveData from the list, it
 			// would be dropped on the next save.
@@ -262,7 +264,7 @@ namespace SellaTro
 					ID = _SavesLookup.Abbr,
 					Title = string.Format("{0}<pos=75%>{1}", _SavesLookup.Name, CS_CoreRulesModule.GetIntWithPlusMinusPrefix(_SavesList.Value)),
 					Description = _SavesLookup.Description,
-					Data = _SavesList
+					Data = JsonUtility.FromJson<DS_MonsterAbilitiesAndSkills>(JsonUtility.ToJson(_SavesList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditAbility(y.ItemData, SavesScrollList, "Save", "Saves", true); });
 			SkillsScrollList.GenerateListView(OriginalData.SkillData.Join(
@@ -272,7 +274,7 @@ namespace SellaTro
 					ID = _SkillLookup.Abbr,
 					Title = string.Format("{0}<pos=75%>{1}", _SkillLookup.Name, CS_CoreRulesModule.GetIntWithPlusMinusPrefix(_SkillList.Value)),
 					Description = _SkillLookup.Description,
-					Data = _SkillList
+					Data = JsonUtility.FromJson<DS_MonsterAbilitiesAndSkills>(JsonUtility.ToJson(_SkillList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditSkill(y.ItemData, SkillsScrollList, "Skill", "Skills", true); });
 			// This is an inner Join on Link against damage-type Lookup. A link with no matching
@@ -284,7 +286,7 @@ namespace SellaTro
 					ID = _ImmunityLookup.Lookup,
 					Title = _ImmunityLookup.Name,
 					Description = _ImmunityLookup.Description,
-					Data = _ImmunitiesList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_ImmunitiesList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditDamage(y.ItemData, ImmunitiesScrollList, "Immunity", "Immunities", false); });
 			ResistancesScrollList.GenerateListView(OriginalData.ResistData.Join(
@@ -294,7 +296,7 @@ namespace SellaTro
 					ID = _ResistanceLookup.Lookup,
 					Title = _ResistanceLookup.Name,
 					Description = _ResistanceLookup.Description,
-					Data = _ResistancesList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_ResistancesList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditDamage(y.ItemData, ResistancesScrollList, "Resistance", "Resistances", false); });
 			VulnerabilitiesScrollList.GenerateListView(OriginalData.VulnerableData.Join(
@@ -304,7 +306,7 @@ namespace SellaTro
 					ID = _VulnerabilityLookup.Lookup,
 					Title = _VulnerabilityLookup.Name,
 					Description = _VulnerabilityLookup.Description,
-					Data = _VulnerabilitiesList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_VulnerabilitiesList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditDamage(y.ItemData, VulnerabilitiesScrollList, "Vulnerability", "Vulnerabilities", false); });
 			// Condition immunities are matched on the condition Name, not an abbreviation. The
@@ -316,7 +318,7 @@ namespace SellaTro
 					ID = _CondImmunityLookup.Name,
 					Title = _CondImmunityLookup.Name,
 					Description = _CondImmunityLookup.Description,
-					Data = _CondImmunitiesList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_CondImmunitiesList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditCondition(y.ItemData, ConditionImmunitiesScrollList, "Cond. Immunity", "Cond. Immunities", false); });
 
@@ -336,7 +338,7 @@ namespace SellaTro
 					ID = _FullList.Name,
 					Title = a._SensesList.Value == 0 ? _FullList.Name : string.Format("{0}<pos=75%>{1}", _FullList.Name, a._SensesList.Value),
 					Description = _FullList.Description,
-					Data = a._SensesList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(a._SensesList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, SensesScrollList, "Sense", "Senses", true, true, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Senses); });
 			// This is a left join, as with senses. A language missing from the language table
@@ -353,7 +355,7 @@ namespace SellaTro
 					ID = _FullList.Name,
 					Title = a._LangaugeList.Value == 0 ? _FullList.Name : string.Format("{0}<pos=75%>{1}", _FullList.Name, a._LangaugeList.Value),
 					Description = _FullList.Description,
-					Data = a._LangaugeList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(a._LangaugeList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, LanguagesScrollList, "Language", "Languages", true, true, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Language); });
 			TraitsScrollList.GenerateListView(OriginalData.TraitData.Select(
@@ -362,7 +364,7 @@ namespace SellaTro
 					ID = _TraitList.Name,
 					Title = _TraitList.Value == 0 ? _TraitList.Name : string.Format("{0}<pos=75%>{1}", _TraitList.Name, _TraitList.Value),
 					Description = _TraitList.Desc,
-					Data = _TraitList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_TraitList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, TraitsScrollList, "Trait", "Traits", true, false, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Trait); });
 			// Actions are matched by name against equipment. An action with no equipment match
@@ -379,7 +381,7 @@ namespace SellaTro
 					ID = _FullList.Name,
 					Title = a._ActionList.Value == 0 ? _FullList.Name : string.Format("{0}<pos=75%>{1}", _FullList.Name, a._ActionList.Value),
 					Description = _FullList.Description,
-					Data = a._ActionList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(a._ActionList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, ActionsScrollList, "Action", "Actions", true, true, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Action); });
 			// This is a left join against the spell list. The placeholder fills Details rather
@@ -396,7 +398,7 @@ namespace SellaTro
 					ID = _FullList.Name,
 					Title = a._SpellList.Value == 0 ? _FullList.Name : string.Format("{0}<pos=75%>{1}", _FullList.Name, a._SpellList.Value),
 					Description = _FullList.Details,
-					Data = a._SpellList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(a._SpellList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, SpellsScrollList, "Spell", "Spells", true, true, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Spell); });
 			ReactionsScrollList.GenerateListView(OriginalData.ReactData.Select(
@@ -405,7 +407,7 @@ namespace SellaTro
 					ID = _ReactionList.Name,
 					Title = _ReactionList.Value == 0 ? _ReactionList.Name : string.Format("{0}<pos=75%>{1}", _ReactionList.Name, _ReactionList.Value),
 					Description = _ReactionList.Desc,
-					Data = _ReactionList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_ReactionList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, ReactionsScrollList, "Reaction", "Reactions", true, false, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Reaction); });
 			// This is a left join against locations. An unmatched environment keeps its own Name
@@ -422,7 +424,7 @@ namespace SellaTro
 					ID = _FullList.Name,
 					Title = a._EnvirmonmentList.Value == 0 ? _FullList.Name : string.Format("{0}<pos=75%>{1}", _FullList.Name, a._EnvirmonmentList.Value),
 					Description = _FullList.Description,
-					Data = a._EnvirmonmentList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(a._EnvirmonmentList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, EnvironmentsScrollList, "Environment", "Environments", true, true, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.Environment); });
 			LegendaryActionsScrollList.GenerateListView(OriginalData.LegendaryData.Select(
@@ -431,7 +433,7 @@ namespace SellaTro
 					ID = _LegendActionList.Name,
 					Title = _LegendActionList.Value == 0 ? _LegendActionList.Name : string.Format("{0}<pos=75%>{1}", _LegendActionList.Name, _LegendActionList.Value),
 					Description = _LegendActionList.Desc,
-					Data = _LegendActionList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_LegendActionList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, LegendaryActionsScrollList, "Legendary Action", "Legendary Actions", true, false, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.LegendaryAction); });
 			LairActionsScrollList.GenerateListView(OriginalData.LairData.Select(
@@ -440,7 +442,7 @@ namespace SellaTro
 					ID = _LairActionList.Name,
 					Title = _LairActionList.Value == 0 ? _LairActionList.Name : string.Format("{0}<pos=75%>{1}", _LairActionList.Name, _LairActionList.Value),
 					Description = _LairActionList.Desc,
-					Data = _LairActionList
+					Data = JsonUtility.FromJson<DS_MonsterLinks>(JsonUtility.ToJson(_LairActionList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLink(y.ItemData, LairActionsScrollList, "Lair Action", "Lair Actions", true, false, CS_MonsterLinkEditor.ENUM_MonsterLinkSubType.LairAction); });
 			LootScrollList.GenerateListView(OriginalData.LootData.Select(
@@ -449,7 +451,7 @@ namespace SellaTro
 					ID = _LootList.Name,
 					Title = string.Format(_LootList.SingleQty == 0 ? "{0}" : _LootList.RandQty ? "{0}<pos=75%>{1}-{2}" : "{0}<pos=75%>{1}", _LootList.Name, _LootList.RandQty ? _LootList.MinQty : _LootList.SingleQty, _LootList.MaxQty),
 					Description = _LootList.Name,
-					Data = _LootList
+					Data = JsonUtility.FromJson<DS_MonsterLoot>(JsonUtility.ToJson(_LootList))
 				}).ToList(),
 				delegate (string x, CS_ListScrollerItem y) { AddEditLoot(y.ItemData, LootScrollList, "Loot Item", "Loot Items"); });
 

@@ -237,6 +237,25 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void MonsterEditor_CancelledEditAndDuplicate_LeaveTheOriginal()
+        {
+            Newtonsoft.Json.Linq.JToken monster(string name) => Newtonsoft.Json.Linq.JObject.Parse(SetFile("monsters"))["MonsterData"].First(m => (string)m["Name"] == name);
+            Session s = ToEditors();
+            // an edit of the Goblin's Stealth skill cancelled, then the Goblin saved unchanged
+            Run(s, "click EditCompendiumDataButton", "click MonstersButton", "click EditButton", "click ItemClickedButton 9", "click Plus1Button", "click OK", "click CancelButton",
+                "click EditButton", "click SaveButton");
+            Assert.Equal(6, (int)monster("Goblin")["SkillData"][0]["Value"]);
+            // the copy's Stealth skill and Nimble Escape trait get new values
+            Run(s, "click DuplicateButton", "click button2", "click ItemClickedButton 9", "click Plus1Button", "click OK",
+                "click ItemClickedButton 12", "click ValueEditor/InputFieldButton", "click Plus5Button", "click OK", "click MonsterLinkPopupPrefab(Clone)/SaveButton",
+                "click DataEditorPrefab(Clone)/SaveButton");
+            Assert.Equal(7, (int)monster("Goblin (Copy)")["SkillData"][0]["Value"]);
+            Assert.Equal(5, (int)monster("Goblin (Copy)")["TraitData"][0]["Value"]);
+            Assert.Equal(6, (int)monster("Goblin")["SkillData"][0]["Value"]);
+            Assert.Equal(0, (int)monster("Goblin")["TraitData"][0]["Value"]);
+        }
+
+        [Fact]
         public void TableEditors_AddATableAndAnEntry_Save()
         {
             Session s = ToEditors();
