@@ -212,10 +212,10 @@ namespace SellaTro
 			}
 
 			//Duplicate check for edit
-			if (EditMode == CS_GlobalCollections.ENUM_EditMode.Edit && CS_GlobalData.GlobalDataInstance.SubClassListData.GetSubClass(ClassNameEditor.GetDBValue(), SubClassNameEditor.GetDBValue()) != null && OriginalData != null && !OriginalData.SubClassName.Equals(SubClassNameEditor.GetDBValue(), System.StringComparison.OrdinalIgnoreCase))
+			if (EditMode == CS_GlobalCollections.ENUM_EditMode.Edit && CS_GlobalData.GlobalDataInstance.SubClassListData.GetSubClass(ClassNameEditor.GetDBValue(), SubClassNameEditor.GetDBValue()) != null && OriginalData != null && !(OriginalData.SubClassName.Equals(SubClassNameEditor.GetDBValue(), System.StringComparison.OrdinalIgnoreCase) && OriginalData.ClassName.Equals(ClassNameEditor.GetDBValue(), System.StringComparison.OrdinalIgnoreCase)))
 			{
-				// In Edit mode a match is allowed only when the name is unchanged apart from
-				// letter case, since that match is the record being edited.
+				// In Edit mode a match is allowed only when the class and name are unchanged apart
+				// from letter case, since that match is the record being edited.
 				CS_DialogModule.DialogController.DisplayInformationBox("Invalid Sub Class", "Sub Class name already exists.  Either create a new sub class or change the existing one.", 0f);
 				return false;
 			}

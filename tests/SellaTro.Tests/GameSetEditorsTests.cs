@@ -112,6 +112,21 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void SubClassesEditor_EditedIntoAClassThatHasTheName_IsRefused()
+        {
+            // "Evoker" of the Wizard, and "Evoker" of a new class; the second one moved to the Wizard is refused
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumDataButton", "click ClassButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton",
+                "type InputBox Zed Mage", "click button2", "click SaveButton", "click SubClassesButton");
+            foreach (string cls in new[] { "Wizard", "Zed Mage" })
+                Run(s, "click AddButton", "click button2", "click SubClassNameEditor/InputFieldButton", "type InputBox Evoker", "click button2",
+                    "click ClassNameEditor/InputFieldButton", "type SearchInput " + cls, "click Save Classes", "click SaveButton");
+            Run(s, "type SearchInput Zed Mage", "click EditButton", "click ClassNameEditor/InputFieldButton", "type SearchInput Wizard", "click Save Classes", "click SaveButton");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(SetFile("subclasses"), "\"ClassName\": \"Wizard\""));
+            AssertShows(s, "text Invalid Sub Class");
+        }
+
+        [Fact]
         public void CompendiumDataEditor_NewTrait_JoinsTheClassEnhancements()
         {
             Session s = ToEditors();
