@@ -293,11 +293,11 @@ namespace SellaTro
                 //Classes
                 for (int i = 0; i < CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData.Count;i++)
                 {
-                    // ProfSkills is handled as a single string, and the replacement is done as a
-                    // substring. The old name "Arcana" would therefore also change inside a longer
-                    // skill name such as "Arcana Lore".
+                    // ProfSkills is a comma-separated list held as a single string, so only a whole
+                    // entry is replaced. The old name "Arcana" therefore leaves a longer skill name
+                    // such as "Arcana Lore" as it is.
                     if (CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills != null && CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
-                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills = CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills.ReplaceIgnoreCase(OriginalName, _UpdateData.Name);
+                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills, @"(?<=^|,\s*)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?=\s*(,|$))", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
                 }
 
                 CS_GlobalData.GlobalDataInstance.ClassListData.SaveJSON();

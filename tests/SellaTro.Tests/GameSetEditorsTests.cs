@@ -195,6 +195,21 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void CompendiumRulesEditor_RenamedSkill_ChangesOnlyThatSkillInTheClasses()
+        {
+            // "Arc" renamed to "Arx": the Wizard's "Arcana" is another skill and keeps its name
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumRulesButton", "click SkillsButton", "click AddButton", "click button2", "click NameEditor/InputFieldButton",
+                "type InputBox Arc", "click button2", "click AbbrEditor/InputFieldButton", "type InputBox ARX", "click button2", "click SaveButton",
+                "click EditButton", "click NameEditor/InputFieldButton", "type InputBox Arx", "click button2", "click SaveButton");
+            Assert.Contains("\"Name\": \"Arx\"", SetFile("rulesreferences"));
+            Assert.Matches("\"ProfSkills\": \"Arcana\"", SetFile("classes"));
+            // "Arcana" itself renamed: the Wizard's entry follows it
+            Run(s, "type SearchInput Arcana", "click EditButton", "click NameEditor/InputFieldButton", "type InputBox Arcane Arts", "click button2", "click SaveButton");
+            Assert.Matches("\"ProfSkills\": \"Arcane Arts\"", SetFile("classes"));
+        }
+
+        [Fact]
         public void CompendiumRulesEditor_DuplicatedAbilitySkillAndSpecialRoll_LeaveReferencesOnTheOriginals()
         {
             Session s = ToEditors();
