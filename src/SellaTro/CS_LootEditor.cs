@@ -437,8 +437,10 @@ namespace SellaTro
         void OpenLineChangePanel()
         {
             //-SETUP PANEL DATA-->
-            SingleQtyInput.text = CurrentlySelectedItem.Qty.ToString();
+            // The toggle is set first: turning it on copies the min field, still holding the
+            // previous line's value, into the single quantity, which is then set from this line.
             RandomQtyToggle.isOn = CurrentlySelectedItem.IsRandQty;
+            SingleQtyInput.text = CurrentlySelectedItem.Qty.ToString();
             // When random quantity is off, min and max are shown equal to the single quantity so
             // turning the toggle on starts from that value.
             if (RandomQtyToggle.isOn)

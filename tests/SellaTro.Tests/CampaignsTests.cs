@@ -451,6 +451,22 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void LootEditor_RandomLineChangedAfterAPlainOne_KeepsItsQuantity()
+        {
+            // the guards' loot: the dagger (2), then a rope of 1 whose quantity is rolled from 3 to 6
+            string file = CampaignFolder + "areaelements/loot_chap_1_loc_1_area_1.json";
+            File.WriteAllText(file, Text(file).Replace("\"Qty\": 1,", "\"Qty\": 2,").Replace("                }\n            ],", "                }, {\"ItemName\": \"Rope\", "
+                + "\"OverrideName\": \"Rope\", \"Qty\": 1, \"QtyLeft\": 1, \"IsTemporary\": false, \"IsRandQty\": true, \"RandQtyMin\": 3, \"RandQtyMax\": 6}\n            ],"));
+            Session s = ToCampaignPlayer();
+            // the dagger's line opened and cancelled, then the rope's saved as it is
+            Do(s, "click ToggleDesignerButton", "click LootListPrefab(Clone)/EditElement", "click ButtonClick 1", "click ButtonChangeQty 1", "click CancelLineButton",
+                "click ButtonClick 2", "click ButtonChangeQty 2", "click SaveLineButton");
+            SaveEditor(s);
+            Do(s, "click SaveButton", "click Save");
+            Assert.Matches("\"ItemName\": \"Rope\",\\s*\"OverrideName\": \"Rope\",\\s*\"Qty\": 1,", Text(file));
+        }
+
+        [Fact]
         public void StoryText_ATableLinkBesideALookupOfAnotherKind_OpensTheTableAndTellsItsColumnsDoNotMatch()
         {
             Session s = ToCampaignPlayer();
