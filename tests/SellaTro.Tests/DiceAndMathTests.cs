@@ -86,6 +86,21 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void DoRoll_RollsEachRequestAfterTheLastAndDividesByZeroToZero()
+        {
+            CS_UtilitiesRolling roller = Roller();
+            var totals = new List<int>();
+            foreach (string phrase in new[] { "1d6", "1d6*1d4/0" })
+            {
+                roller.DoRoll("Roll", phrase, _Callback: (total, reason, header, breakdown) => totals.Add(total));
+                Engine.RunSeconds(3);
+            }
+            Assert.Equal(2, totals.Count);
+            Assert.InRange(totals[0], 1, 6);
+            Assert.Equal(0, totals[1]);
+        }
+
+        [Fact]
         public void DoRoll_ReportsAnInvalidPhraseAndCallsBackWithZero()
         {
             int total = -1;

@@ -957,7 +957,7 @@ namespace SellaTro.Dice
                 //Handle the operators
                 if (_DiceResults[rollPhrase].PhraseOperator == '-') { _Totals -= results; }
                 else if (_DiceResults[rollPhrase].PhraseOperator == '*') { _Totals *= results; }
-                else if (_DiceResults[rollPhrase].PhraseOperator == '/') { _Totals = Mathf.FloorToInt(_Totals / results); }
+                else if (_DiceResults[rollPhrase].PhraseOperator == '/') { _Totals = results == 0 ? 0 : Mathf.FloorToInt(_Totals / results); }
                 else { _Totals += results; }
 
                 //Add Roll Phrase - e.g. +(1d4+1)
