@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using SellaTro.Data;
+using SellaTro.Utilities.FileIO;
 using SellaTroStart;
 using UnityEngine;
 using Xunit;
@@ -128,6 +129,28 @@ namespace SellaTro.Tests
             var rows = (List<DS_CompendiumJSON.BC_CompendiumFlattened>)typeof(CS_CompendiumSelect).BaseType
                 .GetField("TempList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(select);
             Assert.Equal(new[] { "Attack", "Dodge", "Help" }, rows.Select(r => r.Entry));
+        }
+
+        [Fact]
+        public void Backup_DataFolderWithCapitalsAndALargeFile_ArchivedAndRestoredWhole()
+        {
+            // a name with capitals, as a case-sensitive disk keeps it, and a body larger than the archive stream's buffer
+            string file = Path.Combine(CS_GlobalConst.__JSON_ROOT__, "gamesets", "set1", "Notes", "Map.PNG");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            byte[] body = new byte[300000];
+            new System.Random(36).NextBytes(body);
+            File.WriteAllBytes(file, body);
+            string archive = Path.GetFullPath(CS_GlobalConst.__JSON_ROOT__ + "../ugm_backups/nightly.n3");
+            IEnumerator job = CS_LoadSaveCompressionModule.CompressDirectoryNew(CS_GlobalConst.__JSON_ROOT__, archive, null, null, null, new[] { ".ds_store" });
+            while (job.MoveNext()) { }
+
+            Directory.Delete(CS_GlobalConst.__JSON_ROOT__, true);
+            var names = new List<string>();
+            job = CS_LoadSaveCompressionModule.DecompressToDirectory(archive, CS_GlobalConst.__JSON_ROOT__, (name, _) => names.Add(name));
+            while (job.MoveNext()) { }
+            Assert.Contains(Path.Combine("gamesets", "set1", "Notes", "Map.PNG"), names);
+            // restored where the program's file helper reads it (lower case below the data folder)
+            Assert.Equal(body, CS_UtilitiesFileIO.FileReadAllBytes(CS_GlobalConst.__JSON_ROOT__ + "gamesets/set1/Notes/Map.PNG"));
         }
     }
 }

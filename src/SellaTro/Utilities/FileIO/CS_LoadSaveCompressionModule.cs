@@ -32,7 +32,7 @@ namespace SellaTro.Utilities.FileIO
                 zipStream.Write(BitConverter.GetBytes(c), 0, sizeof(char));
 
             //Compress file content
-            byte[] bytes = CS_UtilitiesFileIO.FileReadAllBytes(CS_UtilitiesFileIO.FilePathCombine(sDir, sRelativePath));
+            byte[] bytes = File.ReadAllBytes(Path.Combine(sDir, sRelativePath));
             zipStream.Write(BitConverter.GetBytes(bytes.Length), 0, sizeof(int));
             zipStream.Write(bytes, 0, bytes.Length);
         }
@@ -177,13 +177,13 @@ namespace SellaTro.Utilities.FileIO
             IEnumerable<string> _FileEnumerator;
 
             if(_ExcludeFilesFolders != null && _IncludeFilesFolders != null)
-                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Select(x => x.ToLower()).Where(x => Array.Exists(_IncludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)) && !Array.Exists(_ExcludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)));
+                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Where(x => Array.Exists(_IncludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)) && !Array.Exists(_ExcludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)));
             else if(_ExcludeFilesFolders != null)
-                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Select(x => x.ToLower()).Where(x => !Array.Exists(_ExcludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)));
+                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Where(x => !Array.Exists(_ExcludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)));
             else if (_IncludeFilesFolders != null)
-                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Select(x => x.ToLower()).Where(x => Array.Exists(_IncludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)));
+                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Where(x => Array.Exists(_IncludeFilesFolders, x2 => x.StartsWith(x2, StringComparison.OrdinalIgnoreCase)));
             else
-                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories).Select(x => x.ToLower());
+                _FileEnumerator = CS_UtilitiesFileIO.FileGetAll(sInDir, "*.*", SearchOption.AllDirectories);
 
             if(_ExcludeFiles != null)
                 _FileEnumerator = _FileEnumerator.Where(x => !Array.Exists(_ExcludeFiles, x2 => x.Contains(x2, StringComparison.OrdinalIgnoreCase)));
