@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using SellaTro.Data;
 using SellaTro.Utilities.FileIO;
+using SellaTro.Utilities.ImageUtils;
 using SellaTroStart;
 using UnityEngine;
 using Xunit;
@@ -151,6 +152,20 @@ namespace SellaTro.Tests
             Assert.Contains(Path.Combine("gamesets", "set1", "Notes", "Map.PNG"), names);
             // restored where the program's file helper reads it (lower case below the data folder)
             Assert.Equal(body, CS_UtilitiesFileIO.FileReadAllBytes(CS_GlobalConst.__JSON_ROOT__ + "gamesets/set1/Notes/Map.PNG"));
+        }
+
+        [Fact]
+        public void PortraitImage_MissingFileSavesNothing_ResizedCopyLeavesTheCallersTexture()
+        {
+            string saved = CS_GlobalConst.__JSON_ROOT__ + "img_hero.png";
+            CS_UtilitiesImages.SaveAndResizeImageToFile(CS_GlobalConst.__JSON_ROOT__ + "missing.png", saved, 64f);
+            Assert.False(File.Exists(saved));
+
+            Texture2D picked = new Texture2D(200, 100);
+            CS_UtilitiesImages.SaveAndResizeImageToFile(picked, saved, 50f);
+            Assert.Equal((200, 100), (picked.width, picked.height));
+            Texture2D resized = CS_UtilitiesImages.LoadImageFromFile(saved);
+            Assert.Equal((50, 25), (resized.width, resized.height));
         }
     }
 }

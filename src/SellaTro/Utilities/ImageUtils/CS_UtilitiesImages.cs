@@ -73,10 +73,10 @@ namespace SellaTro.Utilities.ImageUtils
         public static void SaveAndResizeImageToFile(string _ImageLoadFromFileName, string _ImageSaveToFileName, float _MaxSize)
         {
             Texture2D _OriginalTexture = new Texture2D(2, 2);
-            // Replaces the placeholder texture. A missing file gives null, which the overload
-            // below dereferences.
+            // Replaces the placeholder texture. A missing file gives null, and nothing is saved.
             _OriginalTexture = LoadImageFromFile(_ImageLoadFromFileName);
-            SaveAndResizeImageToFile(_OriginalTexture, _ImageSaveToFileName, _MaxSize);
+            if (_OriginalTexture != null)
+                SaveAndResizeImageToFile(_OriginalTexture, _ImageSaveToFileName, _MaxSize);
         }
 
         /// <summary>
@@ -98,9 +98,8 @@ namespace SellaTro.Utilities.ImageUtils
             if (_Proportion > 1)
             {
                 Texture2D _TempLargeTexture = new Texture2D(2, 2);
-                // This points at the caller's texture, so Scale resizes the caller's texture as
-                // well.
-                _TempLargeTexture = _Texture;
+                // A copy, so Scale leaves the caller's texture as it is.
+                _TempLargeTexture.CopyFrom(_Texture);
                 int FinalWidth = Mathf.FloorToInt(_Texture.width / _Proportion);
                 int FinalHeight = Mathf.FloorToInt(_Texture.height / _Proportion);
 
