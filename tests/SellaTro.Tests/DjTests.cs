@@ -278,6 +278,18 @@ namespace SellaTro.Tests
             Assert.Equal(random, Enumerable.Range(0, 3).Select(_ => set.Next(true)));
         }
 
+        [Fact]
+        public void BaseSet_SortWithoutFilterAfterAFilteredSort_GivesAllRecords()
+        {
+            var set = Set(Files(Mp3, Ogg, Wav));
+            var ogg = new RecordFilter { Format = "ogg" };
+
+            Assert.Equal(new[] { "Slow Tune" }, set.RecordsByTitle(false, ogg).Select(r => r.Title));
+            Assert.Equal(new[] { "Slow Tune" }, set.RecordsByTitle(true, ogg).Select(r => r.Title));
+            Assert.Equal(new[] { "Slow Tune", "Title X", "Tone" }, set.RecordsByTitle().Select(r => r.Title));
+            Assert.Equal(new[] { "Tone", "Title X", "Slow Tune" }, set.RecordsByTitle(true).Select(r => r.Title));
+        }
+
         // ---------------- 4. Turntable ----------------
         [Fact]
         public void Turntable_PlaysMp3OggAndWav_WithItsPlaybackEvents()

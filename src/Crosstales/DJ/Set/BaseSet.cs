@@ -253,7 +253,7 @@ namespace Crosstales.DJ.Set
                // sets the marker back to null.
                recordsByFilePathFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByFilePathDesc?.Count > 0)
+            else if (recordsByFilePathFilterDesc == null && recordsByFilePathDesc?.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByFilePath without filter DESC: CACHED!", this);
@@ -283,7 +283,7 @@ namespace Crosstales.DJ.Set
             recordsByFilePathAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.FilePath));
             recordsByFilePathFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByFilePathAsc?.Count > 0)
+         else if (recordsByFilePathFilterAsc == null && recordsByFilePathAsc?.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByFilePath without filter ASC: CACHED!", this);
@@ -320,7 +320,7 @@ namespace Crosstales.DJ.Set
                recordsByNameDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Name));
                recordsByNameFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByNameDesc.Count > 0)
+            else if (recordsByNameFilterDesc == null && recordsByNameDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByName without filter DESC: CACHED!", this);
@@ -350,7 +350,7 @@ namespace Crosstales.DJ.Set
             recordsByNameAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Name));
             recordsByNameFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByNameAsc.Count > 0)
+         else if (recordsByNameFilterAsc == null && recordsByNameAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByName without filter ASC: CACHED!", this);
@@ -386,7 +386,7 @@ namespace Crosstales.DJ.Set
                recordsByTitleDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Title));
                recordsByTitleFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByTitleDesc.Count > 0)
+            else if (recordsByTitleFilterDesc == null && recordsByTitleDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByTitle without filter DESC: CACHED!", this);
@@ -416,7 +416,7 @@ namespace Crosstales.DJ.Set
             recordsByTitleAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Title));
             recordsByTitleFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByTitleAsc.Count > 0)
+         else if (recordsByTitleFilterAsc == null && recordsByTitleAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByTitle without filter ASC: CACHED!", this);
@@ -454,7 +454,7 @@ namespace Crosstales.DJ.Set
                recordsByArtistDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Artist).ThenBy(entry => entry.Name));
                recordsByArtistFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByArtistDesc.Count > 0)
+            else if (recordsByArtistFilterDesc == null && recordsByArtistDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByArtist without filter DESC: CACHED!", this);
@@ -484,7 +484,7 @@ namespace Crosstales.DJ.Set
             recordsByArtistAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Artist).ThenBy(entry => entry.Name));
             recordsByArtistFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByArtistAsc.Count > 0)
+         else if (recordsByArtistFilterAsc == null && recordsByArtistAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByArtist without filter ASC: CACHED!", this);
@@ -520,7 +520,7 @@ namespace Crosstales.DJ.Set
                recordsByAlbumDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Album).ThenBy(entry => entry.Name));
                recordsByAlbumFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByAlbumDesc.Count > 0)
+            else if (recordsByAlbumFilterDesc == null && recordsByAlbumDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByAlbum without filter DESC: CACHED!", this);
@@ -550,7 +550,7 @@ namespace Crosstales.DJ.Set
             recordsByAlbumAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Album).ThenBy(entry => entry.Name));
             recordsByAlbumFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByAlbumAsc.Count > 0)
+         else if (recordsByAlbumFilterAsc == null && recordsByAlbumAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByAlbum without filter ASC: CACHED!", this);
@@ -586,7 +586,7 @@ namespace Crosstales.DJ.Set
                recordsByGenreDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Genre).ThenBy(entry => entry.Name));
                recordsByGenreFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByGenreDesc.Count > 0)
+            else if (recordsByGenreFilterDesc == null && recordsByGenreDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByGenre without filter DESC: CACHED!", this);
@@ -616,7 +616,7 @@ namespace Crosstales.DJ.Set
             recordsByGenreAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Genre).ThenBy(entry => entry.Name));
             recordsByGenreFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByGenreAsc.Count > 0)
+         else if (recordsByGenreFilterAsc == null && recordsByGenreAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByGenre without filter ASC: CACHED!", this);
@@ -652,7 +652,7 @@ namespace Crosstales.DJ.Set
                recordsByRatingDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Rating).ThenBy(entry => entry.Name));
                recordsByRatingFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByRatingDesc.Count > 0)
+            else if (recordsByRatingFilterDesc == null && recordsByRatingDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByRating without filter DESC: CACHED!", this);
@@ -682,7 +682,7 @@ namespace Crosstales.DJ.Set
             recordsByRatingAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Rating).ThenBy(entry => entry.Name));
             recordsByRatingFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByRatingAsc.Count > 0)
+         else if (recordsByRatingFilterAsc == null && recordsByRatingAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByRating without filter ASC: CACHED!", this);
@@ -718,7 +718,7 @@ namespace Crosstales.DJ.Set
                recordsByYearDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Year).ThenBy(entry => entry.Name));
                recordsByYearFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByYearDesc.Count > 0)
+            else if (recordsByYearFilterDesc == null && recordsByYearDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByYear without filter DESC: CACHED!", this);
@@ -748,7 +748,7 @@ namespace Crosstales.DJ.Set
             recordsByYearAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Year).ThenBy(entry => entry.Name));
             recordsByYearFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByYearAsc.Count > 0)
+         else if (recordsByYearFilterAsc == null && recordsByYearAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByYear without filter ASC: CACHED!", this);
@@ -784,7 +784,7 @@ namespace Crosstales.DJ.Set
                recordsByDurationDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Duration).ThenBy(entry => entry.Name));
                recordsByDurationFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByDurationDesc.Count > 0)
+            else if (recordsByDurationFilterDesc == null && recordsByDurationDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByDuration without filter DESC: CACHED!", this);
@@ -814,7 +814,7 @@ namespace Crosstales.DJ.Set
             recordsByDurationAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Duration).ThenBy(entry => entry.Name));
             recordsByDurationFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByDurationAsc.Count > 0)
+         else if (recordsByDurationFilterAsc == null && recordsByDurationAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByDuration without filter ASC: CACHED!", this);
@@ -850,7 +850,7 @@ namespace Crosstales.DJ.Set
                recordsByFileSizeDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.FileSize).ThenBy(entry => entry.Name));
                recordsByFileSizeFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByFileSizeDesc.Count > 0)
+            else if (recordsByFileSizeFilterDesc == null && recordsByFileSizeDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByFileSize without filter DESC: CACHED!", this);
@@ -880,7 +880,7 @@ namespace Crosstales.DJ.Set
             recordsByFileSizeAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.FileSize).ThenBy(entry => entry.Name));
             recordsByFileSizeFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByFileSizeAsc.Count > 0)
+         else if (recordsByFileSizeFilterAsc == null && recordsByFileSizeAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByFileSize without filter ASC: CACHED!", this);
@@ -916,7 +916,7 @@ namespace Crosstales.DJ.Set
                recordsByFormatDesc = new List<Record>(filterRecords(false, recordFilter).OrderByDescending(entry => entry.Format).ThenBy(entry => entry.Name));
                recordsByFormatFilterDesc = new RecordFilter(recordFilter);
             }
-            else if (recordsByFormatDesc.Count > 0)
+            else if (recordsByFormatFilterDesc == null && recordsByFormatDesc.Count > 0)
             {
                if (BaseConstants.DEV_DEBUG)
                   Debug.Log("RecordsByFormat without filter DESC: CACHED!", this);
@@ -946,7 +946,7 @@ namespace Crosstales.DJ.Set
             recordsByFormatAsc = new List<Record>(filterRecords(false, recordFilter).OrderBy(entry => entry.Format).ThenBy(entry => entry.Name));
             recordsByFormatFilterAsc = new RecordFilter(recordFilter);
          }
-         else if (recordsByFormatAsc.Count > 0)
+         else if (recordsByFormatFilterAsc == null && recordsByFormatAsc.Count > 0)
          {
             if (BaseConstants.DEV_DEBUG)
                Debug.Log("RecordsByFormat without filter ASC: CACHED!", this);
@@ -1272,7 +1272,7 @@ namespace Crosstales.DJ.Set
          if (BaseConstants.DEV_DEBUG)
             Debug.Log("filterRecords: No filtering!", this);
          // Runs once per switch from filtered to unfiltered; it clears the sorted caches too,
-         // because their unfiltered branches only rebuild when the cached list is empty.
+         // because their unfiltered branches keep any non-empty list that no filter copy marks.
          if (!cleared)
          {
             clearFilters();
