@@ -28,8 +28,8 @@ namespace SellaTro.Data
 
         /// <summary>
         /// Returns the current counter and then increments it, so the first caller gets the stored
-        /// value. The counter lives in the game-state data, yet SaveJSON here writes the chapter
-        /// file.
+        /// value. The game states hold the current chapter's record of this list, so SaveJSON here
+        /// writes the counter with the chapter file.
         /// </summary>
         public uint GetNextLocationID()
         {
