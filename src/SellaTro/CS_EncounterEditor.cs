@@ -535,11 +535,13 @@ namespace SellaTro
         /// </summary>
         private void OpenLineChangePanel()
         {
-            SingleQtyInput.text = CurrentlySelectedItem.Qty.ToString();
             // Setting these toggles can fire the listeners registered in LoadExistingElementData.
-            // The HP listener overwrites the HP fields with compendium HP, which is why the stored
-            // HP range is written into the fields further down, after the toggles are set.
+            // Turning the quantity toggle on copies the min field, still holding the previous
+            // row's value, into the single quantity, which is therefore set after it. The HP
+            // listener overwrites the HP fields with compendium HP, which is why the stored HP
+            // range is written into the fields further down, after the toggles are set.
             RandomQtyToggle.isOn = CurrentlySelectedItem.IsRandQty;
+            SingleQtyInput.text = CurrentlySelectedItem.Qty.ToString();
             RandomHPToggle.isOn = CurrentlySelectedItem.IsRandHP;
             // NPC rows hide every quantity, HP and force-roll control. Only the arrival round can
             // be edited for them.

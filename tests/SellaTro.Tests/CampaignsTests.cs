@@ -467,6 +467,22 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void EncounterEditor_RandomLineChangedAfterAPlainOne_KeepsItsQuantity()
+        {
+            // the goblins (2), then a goblin line of 1 whose quantity is rolled from 3 to 6
+            string file = CampaignFolder + "areaelements/enc_chap_1_loc_1_area_1.json";
+            File.WriteAllText(file, Text(file).Replace("\n            ],\n            \"EncounterLoot\"", ", {\"ItemName\": \"Goblin\", \"OverrideName\": \"Scout\", "
+                + "\"Qty\": 1, \"QtyLeft\": 1, \"IsTemporary\": false, \"IsRandQty\": true, \"RandQtyMin\": 3, \"RandQtyMax\": 6}\n            ],\n            \"EncounterLoot\""));
+            Session s = ToCampaignPlayer();
+            // the goblins' line opened and cancelled, then the scout's saved as it is
+            Do(s, "click ToggleDesignerButton", "click EncounterPrefab(Clone)/EditElement", "click ButtonClick 1", "click ButtonChangeQty", "click Change Entry",
+                "click CancelLineButton", "click ButtonClick 2", "click ButtonChangeQty", "click Change Entry", "click SaveLineButton");
+            SaveEditor(s);
+            Do(s, "click SaveButton", "click Save");
+            Assert.Matches("\"Qty\": 1,[^}]*\"OverrideName\": \"Scout\"", Text(file));
+        }
+
+        [Fact]
         public void StoryText_ATableLinkBesideALookupOfAnotherKind_OpensTheTableAndTellsItsColumnsDoNotMatch()
         {
             Session s = ToCampaignPlayer();
