@@ -277,8 +277,9 @@ namespace SellaTro
         }
 
         /// <summary>
-        /// Names are replaced as substrings, ignoring case, inside the free-text fields of classes,
-        /// races and sub-races. Abbreviations are replaced only where a list entry matches exactly,
+        /// Names are replaced ignoring case, as a whole entry of the classes' comma-separated saving
+        /// throw lists and as a whole word inside the free text of races and sub-races.
+        /// Abbreviations are replaced only where a list entry matches exactly,
         /// in equipment and monsters, and the new value is stored in upper case. Each database is
         /// saved once after its own pass. The name and abbreviation comparisons are case-sensitive,
         /// so a change in case alone still triggers the pass.
@@ -298,9 +299,9 @@ namespace SellaTro
                     //Check the saving throw list which uses the names not the abbreviations
                     if (CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves != null && CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
                     {
-                        // A substring replacement also rewrites any other text that contains the
-                        // old name.
-                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves = CS_GeneralExtensions.ReplaceIgnoreCase(CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves, OriginalName, _UpdateData.Name);
+                        // Only a whole entry of the comma-separated list is replaced, so other text
+                        // that contains the old name (an "In" inside "INT") is left as it is.
+                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves, @"(?<=^|,\s*)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?=\s*(,|$))", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
                     }
                 }
                 CS_GlobalData.GlobalDataInstance.ClassListData.SaveJSON();
@@ -312,7 +313,8 @@ namespace SellaTro
                     //Check the ability score increase list which uses the names not the abbreviations
                     if (CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease != null && CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
                     {
-                        CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease = CS_GeneralExtensions.ReplaceIgnoreCase(CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease, OriginalName, _UpdateData.Name);
+                        // The field is free text, so only the old name as a whole word is replaced.
+                        CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease, @"(?<!\w)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?!\w)", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     }
                 }
                 CS_GlobalData.GlobalDataInstance.RaceListData.SaveJSON();
@@ -324,7 +326,7 @@ namespace SellaTro
                     //Check the ability score increase list which uses the names not the abbreviations
                     if(CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease != null && CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
                     {
-                        CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease = CS_GeneralExtensions.ReplaceIgnoreCase(CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease, OriginalName, _UpdateData.Name);
+                        CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease, @"(?<!\w)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?!\w)", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     }
                 }
                 CS_GlobalData.GlobalDataInstance.SubRaceListData.SaveJSON();

@@ -210,6 +210,21 @@ namespace SellaTro.Tests
         }
 
         [Fact]
+        public void CompendiumRulesEditor_RenamedAbility_LeavesOtherTextInTheClassesAndRaces()
+        {
+            // "In" and "Core", new abilities renamed: the Wizard's "INT" save and the Human's "ability score" are other text
+            Session s = ToEditors();
+            Run(s, "click EditCompendiumRulesButton", "click AbilitiesButton");
+            foreach (var (name, abbr, renamed) in new[] { ("In", "INN", "Insight"), ("Core", "COR", "Heart") })
+                Run(s, "click AddButton", "click button2", "click NameEditor/InputFieldButton", "type InputBox " + name, "click button2",
+                    "click AbbrEditor/InputFieldButton", "type InputBox " + abbr, "click button2", "click SaveButton",
+                    "click EditButton", "click NameEditor/InputFieldButton", "type InputBox " + renamed, "click button2", "click SaveButton");
+            Assert.Contains("\"Name\": \"Heart\"", SetFile("rulesreferences"));
+            Assert.Contains("\"ProfSaves\": \"INT, WIS\"", SetFile("classes"));
+            Assert.Contains("\"AbilityScoreIncrease\": \"+1 to every ability score.\"", SetFile("races"));
+        }
+
+        [Fact]
         public void CompendiumRulesEditor_DuplicatedAbilitySkillAndSpecialRoll_LeaveReferencesOnTheOriginals()
         {
             Session s = ToEditors();
