@@ -301,7 +301,7 @@ namespace SellaTro
                     {
                         // Only a whole entry of the comma-separated list is replaced, so other text
                         // that contains the old name (an "In" inside "INT") is left as it is.
-                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves, @"(?<=^|,\s*)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?=\s*(,|$))", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
+                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves = CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSaves.ReplaceListEntryIgnoreCase(OriginalName, _UpdateData.Name);
                     }
                 }
                 CS_GlobalData.GlobalDataInstance.ClassListData.SaveJSON();
@@ -314,7 +314,7 @@ namespace SellaTro
                     if (CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease != null && CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
                     {
                         // The field is free text, so only the old name as a whole word is replaced.
-                        CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease, @"(?<!\w)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?!\w)", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease = CS_GlobalData.GlobalDataInstance.RaceListData.RacesJSON.RaceData[i].AbilityScoreIncrease.ReplaceWordIgnoreCase(OriginalName, _UpdateData.Name);
                     }
                 }
                 CS_GlobalData.GlobalDataInstance.RaceListData.SaveJSON();
@@ -326,7 +326,7 @@ namespace SellaTro
                     //Check the ability score increase list which uses the names not the abbreviations
                     if(CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease != null && CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
                     {
-                        CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease, @"(?<!\w)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?!\w)", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease = CS_GlobalData.GlobalDataInstance.SubRaceListData.SubRacesJSON.SubRaceData[i].AbilityScoreIncrease.ReplaceWordIgnoreCase(OriginalName, _UpdateData.Name);
                     }
                 }
                 CS_GlobalData.GlobalDataInstance.SubRaceListData.SaveJSON();

@@ -238,6 +238,18 @@ namespace SellaTro
             return _ThisString.Replace(_StringToCheck, _NewString, StringComparison.OrdinalIgnoreCase);
         }
 
+        // Replaces, ignoring case, only whole entries of a comma-separated list (one list per line)
+        public static string ReplaceListEntryIgnoreCase(this string _ThisString, string _StringToCheck, string _NewString)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(_ThisString, @"(?<=^|,\s*)" + System.Text.RegularExpressions.Regex.Escape(_StringToCheck) + @"(?=\s*(,|$))", _Match => _NewString, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
+        }
+
+        // Replaces, ignoring case, only whole words
+        public static string ReplaceWordIgnoreCase(this string _ThisString, string _StringToCheck, string _NewString)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(_ThisString, @"(?<!\w)" + System.Text.RegularExpressions.Regex.Escape(_StringToCheck) + @"(?!\w)", _Match => _NewString, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        }
+
         // Search / Replace with StringComparison
         public static string Replace(this string _ThisString, string _StringToCheck, string _NewString, StringComparison _ComparisonType)
         {

@@ -297,7 +297,7 @@ namespace SellaTro
                     // entry is replaced. The old name "Arcana" therefore leaves a longer skill name
                     // such as "Arcana Lore" as it is.
                     if (CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills != null && CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills.Contains(OriginalName, StringComparison.OrdinalIgnoreCase))
-                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills = System.Text.RegularExpressions.Regex.Replace(CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills, @"(?<=^|,\s*)" + System.Text.RegularExpressions.Regex.Escape(OriginalName) + @"(?=\s*(,|$))", _Match => _UpdateData.Name, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
+                        CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills = CS_GlobalData.GlobalDataInstance.ClassListData.ClassesJSON.ClassData[i].ProfSkills.ReplaceListEntryIgnoreCase(OriginalName, _UpdateData.Name);
                 }
 
                 CS_GlobalData.GlobalDataInstance.ClassListData.SaveJSON();
