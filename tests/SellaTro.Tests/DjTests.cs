@@ -345,6 +345,10 @@ namespace SellaTro.Tests
             RunUntil(() => tt.isAudioPlaying);
             Engine.RunSeconds(1.5f);
             Assert.True(loops >= 2 && tt.isAudioPlaying && ends == 1, $"loops {loops}, playing {tt.isAudioPlaying}, ends {ends}");
+
+            tt.enabled = false; // disabling the component stops the looping record
+            Engine.RunFrames(2);
+            Assert.False(tt.isPlayback || tt.Source.isPlaying);
         }
 
         [Fact]

@@ -995,7 +995,9 @@ namespace Crosstales.DJ
 
       public override void Stop()
       {
-         if (this != null && !isActiveAndEnabled)
+         // On a disabled component only a stopped turntable ignores the call, so OnDisable still
+         // ends a record that plays or downloads.
+         if (this != null && !isActiveAndEnabled && stopped)
             return;
 
          playback = false;
